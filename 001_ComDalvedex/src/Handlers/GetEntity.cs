@@ -1,0 +1,53 @@
+using Com.Dalvedex.Data;
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Web;
+using System.Net;
+using Newtonsoft.Json;
+using Com.Dalvedex.Common;
+using System.Collections;
+using System.Text.RegularExpressions;
+
+namespace Com.Dalvedex.Handlers
+{
+    public class GetEntity : IAjaxHandler
+    {
+        private static readonly Regex EntityNamePattern = new Regex("^[A-Za-z_][A-Za-z0-9_]*$");
+
+        public HandleResult HandleRequest(HttpListenerContext context, NameValueCollection queryString, string postContent)
+        {
+            string entityName = queryString["entityName"];
+            string condition = queryString["condition"];
+            string fields = queryString["fields"];
+            string order = queryString["order"];
+            if (entityName == null || !EntityNamePattern.IsMatch(entityName))
+            {
+                return new HandleResult()
+                {
+                    ResultCode = -1,
+                    Data = null,
+                    Message = "Invalid entity name"
+                };
+            }
+            string sql = string.IsNullOrEmpty(fields) ? "SELECT * FROM " + entityName : "SELECT " + fields + " FROM " + entityName;
+            if (!string.IsNullOrEmpty(condition))
+            {
+                sql += " WHERE " + condition;
+            }
+            if (!string.IsNullOrEmpty(order))
+            {
+                sql += " ORDER BY " + order;
+            }
+            string typeName = "Com.Dalvedex.Data." + entityName;
+            Type type = typeof(EntityData).Assembly.GetType(typeName);
+            IList result = DataManager.Instance.ExecuteQuery(sql, null, type);
+            return new HandleResult()
+            {
+                ResultCode = 0,
+                Data = result,
+                Message = ""
+            };
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Com.Dalvedex.Service
+{
+	public partial class JavaScriptInterop
+	{
+		public delegate void LoginStateChanged(bool isLogin);
+	}
+}

@@ -1,0 +1,963 @@
+using Com.Dalvedex.Common;
+using Com.Dalvedex.Data;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Text;
+
+namespace Com.Dalvedex.Print;
+
+public class DuiZhangDan76 : DuiZhangDan
+{
+    public DuiZhangDan76()
+    {
+        this.paperType = E_PAPER_TYPE.八十毫米;
+    }
+
+    public DuiZhangDan76(IDbCommand cmd)
+        : base(cmd)
+    {
+        this.paperType = E_PAPER_TYPE.八十毫米;
+    }
+
+
+    protected override string GetDanJuParam()
+    {
+        return Settings.GetSystemConfig("DuiZhangDan80");
+    }
+
+
+    public override string Generate(string orderid, bool isWeiXin, bool isWaiMai)
+    {
+        // Each flag is normalised so that a missing setting reads as false, except showYHQType,
+        // which reads as true when missing.
+        this.param.showDishTypeName = !object.Equals(this.param.showDishTypeName, null) && this.param.showDishTypeName;
+        this.param.showDishStatisticsTypeName = !object.Equals(this.param.showDishStatisticsTypeName, null) && this.param.showDishStatisticsTypeName;
+        this.param.selWMTitleFont = object.Equals(this.param.selWMTitleFont, null) ? "0" : this.param.selWMTitleFont;
+        this.param.showYHQType = object.Equals(this.param.showYHQType, null) || this.param.showYHQType;
+        this.param.showYuanJia = !object.Equals(this.param.showYuanJia, null) && this.param.showYuanJia;
+        this.param.showZuoFaAddPrice = !object.Equals(this.param.showZuoFaAddPrice, null) && this.param.showZuoFaAddPrice;
+        this.param.showRemark = !object.Equals(this.param.showRemark, null) && this.param.showRemark;
+        int selRemarkFont = (object.Equals(null, this.param.selRemarkFont)) ? 0 : Convert.ToInt32(this.param.selRemarkFont);
+        this.param.showHuiYuanJiaChaJia = !object.Equals(this.param.showHuiYuanJiaChaJia, null) && this.param.showHuiYuanJiaChaJia;
+        this.param.showHuiYuanJiaZongJia = !object.Equals(this.param.showHuiYuanJiaZongJia, null) && this.param.showHuiYuanJiaZongJia;
+        this.param.showYouHuiStatistics = !object.Equals(this.param.showYouHuiStatistics, null) && this.param.showYouHuiStatistics;
+        this.param.showConsumptionTotalAddZSMoney = !object.Equals(this.param.showConsumptionTotalAddZSMoney, null) && this.param.showConsumptionTotalAddZSMoney;
+        this.param.showServiceFee = !object.Equals(this.param.showServiceFee, null) && this.param.showServiceFee;
+        this.param.showTableMinConsume = !object.Equals(this.param.showTableMinConsume, null) && this.param.showTableMinConsume;
+        this.param.showPrinter = !object.Equals(this.param.showPrinter, null) && this.param.showPrinter;
+        this.param.showDishTotalNum = !object.Equals(this.param.showDishTotalNum, null) && this.param.showDishTotalNum;
+        // Quotes are doubled because the id is concatenated into every SQL string below; every
+        // query in this method reuses safeOrderId.
+        string safeOrderId = (orderid ?? "").Replace("'", "''");
+        string commandText = "SELECT * FROM OrderInfo with(nolock) WHERE UID='" + safeOrderId + "'";
+        string commandText2 = "SELECT * FROM OrderZhuoTai with(nolock) WHERE OrderID='" + safeOrderId + "'";
+        var commandText3 = "";
+        DataTable dataTable = ExecuteQuery(commandText);
+        // No order row means there is nothing to print and an empty string is returned before any
+        // other query runs.
+        if (dataTable.Rows.Count <= 0)
+        {
+            return "";
+        }
+        DataRow row = dataTable.Rows[0];
+
+
+
+        // Three query shapes: when merging is on, identical non-set dishes are summed into one row
+        // with GROUP BY and a plain UNION; otherwise every row is kept, sorted by add time when
+        // selDishDisplay is "0" and by type print order otherwise. Set meals are always listed one
+        // row each, and child rows with a ParentID are excluded from all three.
+        if (!param.showMergeSameDishPrint)
+            if (param.selDishDisplay.Equals("0"))
+            {
+                commandText3 =
+                    "select t.*,BaseDish.Memo,BaseDishType.TypeName,BaseDish.DisplayOrder,BaseDish.SalePrice,IFNULL(BaseDish.MinZheKou,0) as MinZheKou,IFNULL(BaseDishStatisticsType.UID,'系统类型') as StatisticsTypeUID,IFNULL(BaseDishStatisticsType.StatisticsName,'系统类型') as StatisticsName from (" +
+                    "SELECT '-1' AS UID,DishID,DishName,ZuoFaNames,KouWeiNames,UnitName,DishPrice,DishVIPPrice,DishZuoFaMoney,DishTotalMoney DishTotalMoney,DishNum DishNum,DishTuiCaiNum DishTuiCaiNum,DishZengSongNum DishZengSongNum,DishZheKouMoney DishZheKouMoney,DishPaidMoney DishPaidMoney,IsPackage,DishStatusID,DishTypeID,IsTeJia,DishDisplayOrder,AddTime,Memo6 " +
+                    " FROM OrderZhuoTaiDish with(nolock) " +
+                    " WHERE OrderID='" + safeOrderId + "' AND IsPackage <> 1 " +
+                    "   AND IFNULL(ParentID,'')= '' " +
+                    " UNION ALL " +
+                    "SELECT UID,DishID,DishName,ZuoFaNames,KouWeiNames,UnitName,DishPrice,DishVIPPrice,DishZuoFaMoney,DishTotalMoney,DishNum,DishTuiCaiNum,DishZengSongNum,DishZheKouMoney,DishPaidMoney,IsPackage,DishStatusID,DishTypeID,IsTeJia,DishDisplayOrder,AddTime,Memo6" +
+                    " FROM OrderZhuoTaiDish with(nolock)" +
+                    " WHERE OrderID='" + safeOrderId + "' AND IsPackage = 1 " +
+                    "   AND IFNULL(ParentID,'')= '')" +
+                    " as t INNER JOIN BaseDish with(nolock) ON BaseDish.UID = t.DishID INNER JOIN BaseDishType with(nolock) ON BaseDishType.UID = t.DishTypeID " +
+                    " LEFT JOIN BaseDishStatisticsType on BaseDishStatisticsType.UID=BaseDish.StatisticsTypeID ORDER BY "
+                    + " t.AddTime,t.DishDisplayOrder ";
+            }
+            else
+            {
+                commandText3 =
+                    "select t.*,BaseDish.Memo,BaseDishType.TypeName,BaseDish.DisplayOrder,BaseDish.SalePrice,IFNULL(BaseDish.MinZheKou,0) as MinZheKou,IFNULL(BaseDishStatisticsType.UID,'系统类型') as StatisticsTypeUID,IFNULL(BaseDishStatisticsType.StatisticsName,'系统类型') as StatisticsName from (" +
+                    "SELECT '-1' AS UID,DishID,DishName,ZuoFaNames,KouWeiNames,UnitName,DishPrice,DishVIPPrice,DishZuoFaMoney,DishTotalMoney DishTotalMoney,DishNum DishNum,DishTuiCaiNum DishTuiCaiNum,DishZengSongNum DishZengSongNum,DishZheKouMoney DishZheKouMoney,DishPaidMoney DishPaidMoney,IsPackage,DishStatusID,DishTypeID,IsTeJia,DishDisplayOrder,AddTime,Memo6 " +
+                    " FROM OrderZhuoTaiDish with(nolock) " +
+                    " WHERE OrderID='" + safeOrderId + "' AND IsPackage <> 1 " +
+                    "   AND IFNULL(ParentID,'')= '' " +
+                    " UNION ALL " +
+                    "SELECT UID,DishID,DishName,ZuoFaNames,KouWeiNames,UnitName,DishPrice,DishVIPPrice,DishZuoFaMoney,DishTotalMoney,DishNum,DishTuiCaiNum,DishZengSongNum,DishZheKouMoney,DishPaidMoney,IsPackage,DishStatusID,DishTypeID,IsTeJia,DishDisplayOrder,AddTime,Memo6" +
+                    " FROM OrderZhuoTaiDish with(nolock)" +
+                    " WHERE OrderID='" + safeOrderId + "' AND IsPackage = 1 " +
+                    "   AND IFNULL(ParentID,'')= '')" +
+                    " as t INNER JOIN BaseDish with(nolock) ON BaseDish.UID = t.DishID INNER JOIN BaseDishType with(nolock) ON BaseDishType.UID = t.DishTypeID " +
+                    " LEFT JOIN BaseDishStatisticsType on BaseDishStatisticsType.UID=BaseDish.StatisticsTypeID ORDER BY "
+                    + " BaseDishType.PrintOrder,BaseDish.DisplayOrder ";
+            }
+        else
+        {
+            commandText3 =
+                "select t.*,BaseDish.Memo,BaseDishType.TypeName,BaseDish.DisplayOrder,BaseDish.SalePrice,IFNULL(BaseDish.MinZheKou,0) as MinZheKou ,IFNULL(BaseDishStatisticsType.UID,'系统类型') as StatisticsTypeUID,IFNULL(BaseDishStatisticsType.StatisticsName,'系统类型') as StatisticsName from (" +
+                "SELECT '-1' AS UID,DishID,DishName,ZuoFaNames,KouWeiNames,UnitName,DishPrice,DishVIPPrice,DishZuoFaMoney,SUM(DishTotalMoney) DishTotalMoney,SUM(DishNum) DishNum,SUM(DishTuiCaiNum) DishTuiCaiNum,SUM(DishZengSongNum) DishZengSongNum,SUM(DishZheKouMoney) DishZheKouMoney,SUM(DishPaidMoney) DishPaidMoney,IsPackage,DishStatusID,DishTypeID,IsTeJia,IFNULL(Memo6,'') AS Memo6 " +
+                " FROM OrderZhuoTaiDish with(nolock) " +
+                " WHERE OrderID='" + safeOrderId + "' AND IsPackage <> 1 " +
+                "   AND IFNULL(ParentID,'')= '' GROUP BY DishID,DishName,ZuoFaNames,KouWeiNames,DishPrice,DishVIPPrice,DishZuoFaMoney,UnitName,IsPackage,DishStatusID,DishTypeID,IsTeJia,IFNULL(Memo6,'')  " +
+                " UNION " +
+                "SELECT UID,DishID,DishName,ZuoFaNames,KouWeiNames,UnitName,DishPrice,DishVIPPrice,DishZuoFaMoney,DishTotalMoney,DishNum,DishTuiCaiNum,DishZengSongNum,DishZheKouMoney,DishPaidMoney,IsPackage,DishStatusID,DishTypeID,IsTeJia,Memo6" +
+                " FROM OrderZhuoTaiDish with(nolock)" +
+                " WHERE OrderID='" + safeOrderId + "' AND IsPackage = 1 " +
+                "   AND IFNULL(ParentID,'')= '')" +
+                " as t INNER JOIN BaseDish with(nolock) ON BaseDish.UID = t.DishID INNER JOIN BaseDishType with(nolock) ON BaseDishType.UID = t.DishTypeID " +
+                " LEFT JOIN BaseDishStatisticsType on BaseDishStatisticsType.UID=BaseDish.StatisticsTypeID ORDER BY "
+                + " BaseDishType.PrintOrder,BaseDish.DisplayOrder ";
+        }
+
+        string commandText4 = "SELECT OrderZheKou.*,BaseZheKouTemplate.IsHuiYuanPrice FROM OrderZheKou with(nolock) LEFT JOIN BaseZheKouTemplate with(nolock) ON OrderZheKou.ZKID = BaseZheKouTemplate.UID WHERE OrderZheKou.OrderID='" + safeOrderId + "' AND OrderZheKou.BAK2 <> '0'";
+        string commandText6 = "SELECT * FROM OrderJieSuan with(nolock) WHERE OrderID='" + safeOrderId + "' AND IsValid = 1";
+        string commandText7 = "SELECT IFNULL(sum(DishTotalMoney),0) as DishTotalMoney,IFNULL(sum(DishPaidMoney),0) as DishPaidMoney,IFNULL(StatisticsName,'其它') as StatisticsName FROM (" +
+                              " SELECT OrderZhuoTaiDish.DishTotalMoney,OrderZhuoTaiDish.DishPaidMoney,BaseDishStatisticsType.StatisticsName,CAST(replace(BaseDishStatisticsType.StatisticsCode,'#','') AS int) as StatisticsCode " +
+                              " from OrderZhuoTaiDish with(nolock) " +
+                              " INNER JOIN BaseDish with(nolock) ON BaseDish.UID = OrderZhuoTaiDish.DishID " +
+                              " LEFT JOIN BaseDishStatisticsType with(nolock) ON BaseDish.StatisticsTypeID = BaseDishStatisticsType.UID " +
+                              " WHERE OrderZhuoTaiDish.OrderID = '" + safeOrderId + "') as t " +
+                              " GROUP BY StatisticsCode,StatisticsName order by StatisticsCode";
+        string text = UserManager.CurrentUserID;
+        string commandText8 = "SELECT * FROM SysGroupUser with(nolock) WHERE UID='" + (text ?? "").Replace("'", "''") + "'";
+        DataTable dataTable3 = ExecuteQuery(commandText2);
+        DataTable dataTable4 = ExecuteQuery(commandText3);
+        DataTable dataTable5 = ExecuteQuery(commandText4);
+        DataTable dataTable6 = ExecuteQuery(commandText6);
+        DataTable dataTable7 = null;
+        if (param.showStatisticsType)
+        {
+            dataTable7 = ExecuteQuery(commandText7);
+        }
+        DataTable dataTable8 = ExecuteQuery(commandText8);
+        string text2 = "折扣";
+        // Only the first discount row's name is used as the whole-order discount label; with no
+        // rows the label stays "折扣".
+        for (int i = 0; i < dataTable5.Rows.Count; i++)
+        {
+            text2 = dataTable5.Rows[i]["ZKName"].ToString(); //记录整单折扣
+            break;
+        }
+
+        StringBuilder stringBuilder = new StringBuilder();
+        if (param.showLogo && param.showLogoPosition == "0") //头
+        {
+            stringBuilder.Append(PrintPic("logo.png"));
+        }
+
+        this.SetPositionWelcome(stringBuilder, "0");
+        this.SetTitle(stringBuilder, param);
+        this.SetPositionWelcome(stringBuilder, "1");
+        // 空行
+        stringBuilder.Append(PrintBlank());
+
+        string text3 = "";
+        string text4 = "";
+        for (int j = 0; j < dataTable3.Rows.Count; j++)
+        {
+            // Table names are joined with commas for merged tables, and the waiter shown is the
+            // first non-empty one found.
+            text4 = text4 + dataTable3.Rows[j]["ZhuoTaiName"]?.ToString() + ",";
+            if (string.IsNullOrEmpty(text3))
+            {
+                text3 = (object.Equals(dataTable3.Rows[j]["WaiterName"], null) ? "" : dataTable3.Rows[j]["WaiterName"].ToString());
+            }
+        }
+
+        text4 = text4.TrimEnd(',');
+
+        // If ztFont does not parse, TryParse sets btlen to 0, not 3, so the default only survives
+        // when parsing is skipped.
+        int btlen = 3;
+        int.TryParse(param.ztFont, out btlen);
+        stringBuilder.Append(DanJu.GetPrintLine(text4, 1, btlen));
+        stringBuilder.Append(PrintBlank());
+
+        SysGroupUser currentUser = UserManager.CurrentUser;
+        if (!isWaiMai)
+        {
+            stringBuilder.Append(DanJu.GetPrintLine("账单号：" + (row["OrderCode"]?.ToString()), 0, 0));
+            stringBuilder.Append(DanJu.GetPrintLine("服务员：" + text3 + " 人数：" + (row["TotalPeopleNum"]?.ToString()), 0, 0));
+            if (this.param.showCanBie)
+            {
+                stringBuilder.Append(DanJu.GetPrintLine("餐别：" + base.GetCanBieByAddTime(Convert.ToDateTime(row["AddTime"]).ToString("yyyy-MM-ddTHH:mm:ss")), 0, 0));
+            }
+            if (this.param.showRelatedMemberInfo && !object.Equals(row["MemberName"], null) && !string.IsNullOrEmpty(row["MemberName"].ToString()))
+            {
+                stringBuilder.Append(DanJu.GetPrintLine("会员名称：" + row["MemberName"].ToString(), 0, 0));
+            }
+
+            if (param.showPrinter)
+            {
+                stringBuilder.Append(DanJu.GetPrintLine("打印人:" + (object.Equals(currentUser, null) ? "" : currentUser.TrueName.Trim()), 0, 0));
+            }
+
+            stringBuilder.Append(DanJu.GetPrintLine("开台时间：" + ((DateTime)row["AddTime"]).ToString("yyyy-MM-dd HH:mm:ss"), 0, 0));
+        }
+        else
+        {
+            string commandText9 = "SELECT * FROM OrderWaiMaiAddress with(nolock) WHERE OrderId = '" + safeOrderId + "'";
+            DataTable dataTable9 = ExecuteQuery(commandText9);
+            if (dataTable9.Rows.Count > 0)
+            {
+                DataRow dataRow = dataTable9.Rows[0];
+                stringBuilder.Append(DanJu.GetPrintLine("账单号：" + (row["OrderCode"]?.ToString()), 0, 0));
+                stringBuilder.Append(DanJu.GetPrintLine("顾客：" + (dataRow["LinkName"]?.ToString()), 0, Convert.ToInt32(this.param.selWMTitleFont)));
+                stringBuilder.Append(DanJu.GetPrintLine("联系电话：" + (dataRow["LinkTel"]?.ToString()), 0, Convert.ToInt32(this.param.selWMTitleFont)));
+                stringBuilder.Append(DanJu.GetPrintLine("地址：" + (dataRow["Address"]?.ToString()), 0, Convert.ToInt32(this.param.selWMTitleFont)));
+                stringBuilder.Append(DanJu.GetPrintLine("预约时间：" + DateTime.Parse(dataRow["ArriveTime"].ToString().Replace("T", " ")).ToString("yyyy-MM-dd HH:mm:ss"), 0, 0));
+            }
+        }
+
+        stringBuilder.Append(DanJu.GetPrintLine("打印时间：" + this.PrintTime.ToString("yyyy-MM-dd HH:mm:ss"), 0, 0));
+
+        // 分割行
+        stringBuilder.Append(PrintSeparatedLine());
+        bool flag = param.showHuiYuanJia;
+        String price_type = "折扣价";
+        decimal sumHYMoney = 0;
+        bool flag2 = false;
+        // With no discount row, a member discount is computed from the HYZhekouForOrder setting
+        // and flag2 marks that member prices were calculated; any failure is swallowed and the
+        // bill prints with the plain discount heading.
+        if (flag)
+        {
+            if (dataTable5.Rows.Count > 0)
+            {
+                price_type = CommonTool.ConvertToBool(dataTable5.Rows[0]["IsHuiYuanPrice"]) ? "会员价" : "折扣价";
+            }
+            else
+            {
+                try
+                {
+                    string transForOrder = Settings.GetSystemConfig("HYZhekouForOrder");
+                    //会员折算，如果常规处理没有处理菜品会员折扣信息，进一步处理
+                    if (transForOrder != "")
+                    {
+                        dataTable4 = base.CalDishVipPrice(transForOrder, dataTable4);
+                        price_type = "会员价";
+                        flag2 = true;
+                    }
+                }
+                catch (Exception)
+                {
+
+                }
+            }
+        }
+
+        if (flag)
+        {
+            if (param.showHuiYuanJiaZongJia)
+            {
+                price_type = "会员价".Equals(price_type) ? price_type : "折后价";
+                // 菜品名称+数量+单价+小计+折扣价，菜品数量显示是实际数量,单价显示的是原价，因为单价跟折后价相加大于小计
+                stringBuilder.Append(DanJu.GetPrintLine("品名          数量  单价   小计 " + price_type, 0, 0));
+            }
+            else
+            {
+                // 菜品名称+数量+原价+折扣价+小计，菜品数量显示是实际数量，不需要扩大倍数
+                stringBuilder.Append(DanJu.GetPrintLine("品名          数量  原价 " + price_type + "   小计", 0, 0));
+            }
+        }
+        else
+        {
+            stringBuilder.Append(DanJu.GetPrintLine("品名                数量   单价   金额", 0, 0));
+        }
+
+        // 分割行
+        stringBuilder.Append(PrintSeparatedLine());
+        param.selDishFont = object.Equals(param.selDishFont, null) ? "0" : param.selDishFont;
+
+        decimal sumYuanTotal = 0; //记录原总价，用于优化折扣使用
+        decimal sumWeiSongDan = 0; //记录未送单菜品总金额
+        if ((this.param.showDishTypeName || this.param.showDishStatisticsTypeName) && param.selDishDisplay.Equals("1"))
+        {
+            List<string> list = new List<string>();
+            for (int j = 0; j < dataTable4.Rows.Count; j++)
+            {
+                DataRow dataRow2 = dataTable4.Rows[j];
+                string item = dataRow2["DishTypeID"].ToString();
+                string statisticsItem = dataRow2["StatisticsTypeUID"].ToString();
+                // A type is added only once per list, in first-seen order of the query, so the
+                // group order follows the query ORDER BY. When both flags are on, dish type wins
+                // and statistics types are only collected for rows whose type is already listed.
+                if (base.param.showDishTypeName && list.IndexOf(item) == -1)
+                {
+                    list.Add(item);
+                }
+                else if (base.param.showDishStatisticsTypeName && list.IndexOf(statisticsItem) == -1)
+                {
+                    list.Add(statisticsItem);
+                }
+            }
+
+            for (int k = 0; k < list.Count; k++)
+            {
+                DataRow[] array;
+                if (this.param.showDishTypeName)
+                {
+                    array = dataTable4.Select("DishTypeID='" + list[k] + "'", "DisplayOrder asc");
+
+                }
+                else
+                {
+                    array = dataTable4.Select("StatisticsTypeUID='" + list[k] + "'", "DisplayOrder asc");
+                }
+
+                // A separate table per group is passed to the dish printer, so the per-group
+                // totals it returns are summed across groups; the whole-table branch assigns them
+                // instead.
+                DataTable printDishDt = dataTable4.Clone();
+                for (int l = 0; l < array.Length; l++)
+                {
+                    printDishDt.ImportRow(array[l]);
+                }
+
+                // The group header line shows the group's total, excluding the service fee row
+                // when the fee is shown separately.
+                if (base.JudgeIfPrintTypeNameForDZD(printDishDt, param.showServiceFee))
+                {
+                    text = ((array.Length != 0) ? (this.param.showDishTypeName ? array[0]["TypeName"].ToString() : array[0]["StatisticsName"].ToString()) : "");
+
+                    decimal typeMoney;
+                    try
+                    {
+                        if (this.param.showServiceFee)
+                        {
+                            //有服务费时，品项合计不取服务费的金额
+                            typeMoney = array.Where(p => p["DishName"].ToString() != "服务费").Sum((p) =>
+                            {
+                                return Convert.ToDecimal(p["DishTotalMoney"].ToString());
+                            });
+                        }
+                        else
+                        {
+                            typeMoney = array.Sum((p) => { return Convert.ToDecimal(p["DishTotalMoney"].ToString()); });
+                        }
+
+                        stringBuilder.Append(DanJu.GetPrintLine(DishTypePrintToZhangDanText(text, 30,
+                                int.Parse(this.param.selDishFont), Formatter.DecimalFormatter(typeMoney)), 0,
+                            int.Parse(this.param.selDishFont)));
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.WriteLog("对账单 菜品类型打印，错误原因:" + ex.ToString());
+                        stringBuilder.Append(DanJu.GetPrintLine("--" + text + "--", 0, int.Parse(this.param.selDishFont)));
+                    }
+
+                }
+
+                // Totals are accumulated per group here so that the sum over all groups matches
+                // the whole-table total.
+                Dictionary<string, decimal> skfa = PrintDuiZhangDan76Dish(printDishDt, stringBuilder, flag, flag2);
+                sumHYMoney += skfa["sumHYMoney"];
+                sumYuanTotal += skfa["sumYuanTotal"];
+                sumWeiSongDan += skfa["sumWeiSongDan"];
+            }
+        }
+        else
+        {
+            Dictionary<string, decimal> dkd = PrintDuiZhangDan76Dish(dataTable4, stringBuilder, flag, flag2);
+            sumHYMoney += dkd["sumHYMoney"];
+            // In the ungrouped path the totals are assigned rather than added, which is fine
+            // because this is the only call.
+            sumYuanTotal = dkd["sumYuanTotal"];
+            sumWeiSongDan = dkd["sumWeiSongDan"];
+        }
+
+
+        if (this.param.showDishTotalNum) //合计数量
+        {
+            stringBuilder.Append(PrintSeparatedLine());
+            decimal totalNum = 0;
+            for (int j = 0; j < dataTable4.Rows.Count; j++)
+            {
+                // The service fee row is left out of the dish count when the fee is printed on its
+                // own line.
+                if (!param.showServiceFee || !"服务费".Equals(dataTable4.Rows[j]["DishName"].ToString().Trim()))
+                {
+                    totalNum += decimal.Parse(dataTable4.Rows[j]["DishNum"].ToString());
+                }
+            }
+
+            stringBuilder.Append(DanJu.GetPrintLine("数量合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(totalNum), 10), 2, 1));
+        }
+
+        if (this.param.showTuiCai)
+        {
+            bool flag3 = this.WriteTuiCaiInfo(dataTable4, stringBuilder); //退菜汇总信息
+            this.WriteTuiCaiInfoForDetail(stringBuilder, orderid, false, flag3); //退菜明细行，根据参数判断是否显示
+        }
+        decimal num = this.WriteZengSongInfo(dataTable4, stringBuilder); //赠送汇总信息
+
+        stringBuilder.Append(PrintSeparatedLine());
+        if (flag2)
+        {
+            stringBuilder.Append(DanJu.GetPrintLine("会员价合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(sumHYMoney), 10), 2, 1));
+        }
+        // The consumption total is either the order's actual amount or the sum of dish totals,
+        // optionally plus the gifted amount. For example, 200 of dishes with 30 gifted gives 230
+        // when showConsumptionTotalAddZSMoney is on.
+        decimal num2 = 0;
+        if (param.showConsumptionTotalAddZSMoney)
+        {
+            if (param.showConsumptionTotal)
+            {
+                num2 = decimal.Parse(row["OrderShiJiMoney"].ToString()) + num;
+            }
+            else
+            {
+                num2 = sumYuanTotal + num;
+            }
+        }
+        else if (param.showConsumptionTotal)
+        {
+            num2 = decimal.Parse(row["OrderShiJiMoney"].ToString());
+        }
+        else
+        {
+            num2 = sumYuanTotal;
+        }
+        if (this.param.showServiceFee)
+        {
+            //计算服务费
+            decimal tempServiceFee = CalculateServiceFee(dataTable4);
+            // The item total is the consumption total minus the fee, e.g. 230 - 20 = 210 when the
+            // fee is 20.
+            stringBuilder.Append(DanJu.GetPrintLine("品项合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(num2 - tempServiceFee), 10), 2, 1));
+            stringBuilder.Append(DanJu.GetPrintLine("服务费:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(tempServiceFee), 10), 2, 1));
+        }
+        stringBuilder.Append(DanJu.GetPrintLine("消费合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(num2), 10), 2, 1));
+
+        List<string> list2 = base.DanXiangZheKou(orderid, 80);
+        this.param.showYouHuiInfoDetail = object.Equals(this.param.showYouHuiInfoDetail, null) || this.param.showYouHuiInfoDetail;
+        // The discount block is printed only when discount + waiver + rounding is non-zero; each
+        // amount is printed negated so it reads as a deduction.
+        if (this.param.showYouHuiInfo && decimal.Parse(row["OrderZheKouMoney"].ToString()) + decimal.Parse(row["OrderYouMianMoney"].ToString()) + decimal.Parse(row["OrderMoLingMoney"].ToString()) != 0m)
+        {
+            stringBuilder.Append(PrintSeparatedLine());
+            stringBuilder.Append(DanJu.GetPrintLine("优惠金额", 0, 0));
+            if (this.param.showYouHuiInfoDetail)
+            {
+                if (dataTable5.Rows.Count > 0)
+                {
+                    if (decimal.Parse(row["OrderZheKouMoney"].ToString()) != 0m)
+                    {
+                        stringBuilder.Append(DanJu.GetPrintLine(text2 + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(row["OrderZheKouMoney"].ToString())), 10), 2, 0));
+                    }
+
+                    if (this.param.showItemDiscount && list2.Count > 0)
+                    {
+                        // list2[1] holds the single-item discount amount and list2[0] holds the
+                        // prepared detail text appended further down.
+                        stringBuilder.Append(DanJu.GetPrintLine("(其中单品折扣:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(list2[1])) + ")", 10), 2, 0));
+                    }
+
+                }
+                else if (list2.Count > 0)
+                {
+                    stringBuilder.Append(DanJu.GetPrintLine("单品折扣:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(list2[1])), 10), 2, 0));
+                }
+
+                this.ShiTeJiaZheKou(stringBuilder, orderid, 80, dataTable5.Rows.Count > 0);
+                if (decimal.Parse(row["OrderYouMianMoney"].ToString()) > 0m)
+                {
+                    stringBuilder.Append(DanJu.GetPrintLine("优免:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(row["OrderYouMianMoney"].ToString())), 10), 2, 0));
+                }
+
+                if (this.param.showMoLingMoney)
+                {
+                    if (decimal.Parse(row["OrderMoLingMoney"].ToString()) > 0m)
+                    {
+                        stringBuilder.Append(DanJu.GetPrintLine("抹零:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(row["OrderMoLingMoney"].ToString())), 10), 2, 0));
+                    }
+                    else if (decimal.Parse(row["OrderMoLingMoney"].ToString()) < 0m)
+                    {
+                        stringBuilder.Append(DanJu.GetPrintLine("四舍五入:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(row["OrderMoLingMoney"].ToString())), 10), 2, 0));
+                    }
+
+                    stringBuilder.Append(DanJu.GetPrintLine("合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-(decimal.Parse(row["OrderZheKouMoney"].ToString()) + decimal.Parse(row["OrderYouMianMoney"].ToString()) + decimal.Parse(row["OrderMoLingMoney"].ToString()))), 10), 2, 1));
+                }
+                else
+                {
+                    stringBuilder.Append(DanJu.GetPrintLine("合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-(decimal.Parse(row["OrderZheKouMoney"].ToString()) + decimal.Parse(row["OrderYouMianMoney"].ToString()))), 10), 2, 1));
+                }
+
+            }
+            else
+            {
+                stringBuilder.Append(DanJu.GetPrintLine("合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-(decimal.Parse(row["OrderZheKouMoney"].ToString()) + decimal.Parse(row["OrderYouMianMoney"].ToString()) + decimal.Parse(row["OrderMoLingMoney"].ToString()))), 10), 2, 1));
+            }
+
+
+        }
+
+        if (this.param.showItemDiscount && list2.Count > 0)
+        {
+            stringBuilder.Append(list2[0]);
+        }
+        if (this.param.showStatisticsType && !object.Equals(dataTable7, null) && dataTable7.Rows.Count > 0)
+        {
+            stringBuilder.Append(PrintSeparatedLine());
+            stringBuilder.Append(DanJu.GetPrintLine("统计类型", 0, 0));
+            decimal num3 = 0m;
+            foreach (DataRow dataRow3 in dataTable7.Rows)
+            {
+                num3 += decimal.Parse(dataRow3["DishTotalMoney"].ToString());
+                stringBuilder.Append(DanJu.GetPrintLine(dataRow3["StatisticsName"].ToString() + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(dataRow3["DishTotalMoney"].ToString())), 10), 2, 0));
+            }
+
+            stringBuilder.Append(DanJu.GetPrintLine("合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(num3), 10), 2, 1));
+        }
+        decimal num4 = 0m;
+        if (this.param.showPayManner)
+        {
+            if (dataTable6.Rows.Count > 0)
+            {
+                stringBuilder.Append(PrintSeparatedLine());
+                stringBuilder.Append(DanJu.GetPrintLine("支付方式", 0, 0));
+                for (int j = 0; j < dataTable6.Rows.Count; j++)
+                {
+                    DataRow dataRow4 = dataTable6.Rows[j];
+                    num4 += decimal.Parse(dataRow4["ShiShouMoney"].ToString());
+                    // Cash rows show the amount received and the change; all other rows show the
+                    // amount actually collected. Every row adds its collected amount to the
+                    // payment total.
+                    if (!base.IsSpecialPayMannerInclude(dataRow4["CWKMID"].ToString().Trim(), "现金"))
+                    {
+                        string cwkmid = dataRow4["CWKMID"].ToString().Trim();
+                        if (base.IsSpecialPayMannerInclude(cwkmid, "会员卡") && dataRow4["Memo3"] != null && dataRow4["Memo3"].ToString().Trim() != "")
+                        {
+                            try
+                            {
+                                // Card number and coupon details are read from base64-encoded JSON
+                                // in Memo3; if decoding fails, the row is skipped without
+                                // printing.
+                                Dictionary<string, object> dictionary = JsonTool.ToDictionary(EncryptorManager.DecodeBase64(dataRow4["Memo3"].ToString().Trim()));
+                                if (!object.Equals(dictionary, null))
+                                {
+                                    stringBuilder.Append(DanJu.GetPrintLine(dataRow4["CWKMName"]?.ToString() + "(" + dictionary["cardNo"] + "):" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(dataRow4["ShiShouMoney"].ToString())), 10), 2, 0));
+                                }
+                            }
+                            catch (Exception)
+                            {
+                            }
+
+                        }
+                        else if (base.IsSpecialPayManner(cwkmid, "抵用券") && dataRow4["Memo1"] != null && dataRow4["Memo1"].ToString().Trim() != "")
+                        {
+                            stringBuilder.Append(DanJu.GetPrintLine(dataRow4["CWKMName"]?.ToString() + "(" + dataRow4["Memo1"]?.ToString() + "张):" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(dataRow4["ShiShouMoney"].ToString())), 10), 2, 0));
+                        }
+                        else if (base.IsSpecialPayManner(cwkmid, "优惠券") && dataRow4["Memo3"] != null && dataRow4["Memo3"].ToString().Trim() != "")
+                        {
+                            try
+                            {
+                                Dictionary<string, object> dictionary2 = JsonTool.ToDictionary(EncryptorManager.DecodeBase64(dataRow4["Memo3"].ToString().Trim()));
+                                if (!object.Equals(dictionary2, null))
+                                {
+                                    if (this.param.showYHQType)
+                                    {
+                                        stringBuilder.Append(DanJu.GetPrintLine(CommonConvertMethod.QuanNameConvertToChineseName(dictionary2["type"].ToString()) + "(" + dictionary2["usecount"] + "张):" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(dataRow4["ShiShouMoney"].ToString())), 10), 2, 0));
+                                    }
+                                    else
+                                    {
+                                        stringBuilder.Append(DanJu.GetPrintLine(dataRow4["CWKMName"]?.ToString() + "(" + dictionary2["usecount"] + "张):" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(dataRow4["ShiShouMoney"].ToString())), 10), 2, 0));
+                                    }
+
+                                }
+                            }
+                            catch (Exception)
+                            {
+                            }
+
+                        }
+                        else
+                        {
+                            stringBuilder.Append(DanJu.GetPrintLine(dataRow4["CWKMName"]?.ToString() + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(dataRow4["ShiShouMoney"].ToString())), 10), 2, 0));
+                        }
+                    }
+                    else
+                    {
+                        stringBuilder.Append(DanJu.GetPrintLine(dataRow4["CWKMName"]?.ToString() + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(dataRow4["ShouDaoMoney"].ToString())), 10), 2, 0));
+                        stringBuilder.Append(DanJu.GetPrintLine("找零:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(dataRow4["ZhaoLingMoney"].ToString())), 10), 2, 0));
+                    }
+                }
+
+                stringBuilder.Append(DanJu.GetPrintLine("合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(num4), 10), 2, 1));
+            }
+        }
+        else
+        {
+            for (int j = 0; j < dataTable6.Rows.Count; j++)
+            {
+                DataRow dataRow5 = dataTable6.Rows[j];
+                num4 += decimal.Parse(dataRow5["ShiShouMoney"].ToString());
+            }
+        }
+
+        if (this.param.showPaidInfo)
+        {
+            stringBuilder.Append(PrintSeparatedLine());
+            //应付金额
+            if (CommonTool.HandleNum(decimal.Parse(row["OrderShiJiMoney"].ToString()), 2, 0) != 0m)
+            {
+                stringBuilder.Append(DanJu.GetPrintLine("应付金额:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(row["OrderShiJiMoney"].ToString())), 10), 2, 1));
+            }
+
+            //还需支付
+            if (CommonTool.HandleNum(num4, 2, 0) != 0m)
+            {
+                stringBuilder.Append(DanJu.GetPrintLine("还需支付:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(row["OrderShiJiMoney"].ToString()) - num4), 10), 2, 1));
+            }
+
+            //未送单菜品总金额
+            if (CommonTool.HandleNum(sumWeiSongDan, 2, 0) != 0m)
+            {
+                stringBuilder.Append(DanJu.GetPrintLine("未送单:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(sumWeiSongDan), 10), 2, 1));
+            }
+        }
+
+        if (this.param.showRemark && !object.Equals(row["OrderDesc"], null) && !string.IsNullOrEmpty(row["OrderDesc"].ToString()))
+        {
+            stringBuilder.Append(PrintBlank());
+            stringBuilder.Append(DanJu.GetPrintLine("备注:" + this.RemoveNewlineSymbol(row["OrderDesc"].ToString()), 0, selRemarkFont));
+        }
+
+        // The tip header prints when the discount statistics are on, or when member pricing was
+        // computed and would save money.
+        if (flag2 && this.param.showHuiYuanJiaChaJia && sumYuanTotal - sumHYMoney > 0m || this.param.showYouHuiStatistics)
+        {
+            stringBuilder.Append(PrintBlank());
+            stringBuilder.Append(DanJu.GetPrintLine("-----温馨提示-----", 1, 0));
+        }
+
+        if (this.param.showYouHuiStatistics)
+        {
+            base.CalculateDiscountAmountForDZD(stringBuilder, orderid);
+        }
+
+        if (this.param.showTableMinConsume)
+        {
+            base.CalculateTableMinConsume(stringBuilder, orderid);
+        }
+
+        if (flag2 && this.param.showHuiYuanJiaChaJia && sumYuanTotal - sumHYMoney > 0m)
+        {
+            stringBuilder.Append(DanJu.GetPrintLine("邀请您成为会员,本次可以节省" + Formatter.DecimalMoneyFormatter(sumYuanTotal - sumHYMoney) + "元", 0, 1));
+        }
+
+        this.SetPositionWelcome(stringBuilder, "2");
+        if (this.param.showLogo && (this.param.showLogoPosition == "1" || object.Equals(this.param.showLogoPosition, null)))
+        {
+            stringBuilder.Append(PrintPic("logo.png"));
+        }
+
+        if (this.param.showQrcode)
+        {
+            stringBuilder.Append(PrintPic("公众号.png"));
+        }
+
+        // 打印扫描付款二维码
+        if (this.param.showZTPayCode)
+        {
+            stringBuilder.Append(DanJu.GetPrintLine("扫我付款", 1, 0));
+            this.param.showZTPayCodeType = this.param.showZTPayCodeType == null ? "0" : this.param.showZTPayCodeType;
+            if (this.param.showZTPayCodeType.Equals("0"))
+            {
+                stringBuilder.Append(PrintQrCode(Settings.WeiXinUrl + "/Stage/DishTransfer.html?GroupID|" + UserManager.CurrentGroupID.ToString() + "^StoreID|" + UserManager.CurrentStoreID.ToString() + "^ZhuoTaiUID|" + (dataTable3.Rows.Count > 0 ? dataTable3.Rows[0]["ZhuoTaiID"].ToString() : "")));
+            }
+            else if (this.param.showZTPayCodeType.Equals("1"))
+            {
+                stringBuilder.Append(PrintQrCode(Settings.WeiXinUrl + "/Stage/OrderZhuoTaiPay.html?GroupID|" + UserManager.CurrentGroupID.ToString() + "^StoreID|" + UserManager.CurrentStoreID.ToString() + "^ZhuoTaiUID|" + (dataTable3.Rows.Count > 0 ? dataTable3.Rows[0]["ZhuoTaiID"].ToString() : "")));
+            }
+            else if (this.param.showZTPayCodeType.Equals("2"))
+            {
+                stringBuilder.Append(PrintQrCode(Settings.WeiXinUrl + "/Stage/MiniTransfer.html?GroupID|" + UserManager.CurrentGroupID.ToString() + "^StoreID|" + UserManager.CurrentStoreID.ToString() + "^ZhuoTaiUID|" + (dataTable3.Rows.Count > 0 ? dataTable3.Rows[0]["ZhuoTaiID"].ToString() : "")));
+            }
+            else if (this.param.showZTPayCodeType.Equals("3"))
+            {
+
+                String belong = Settings.GetLocalParamValue("Belong");
+                if (!string.IsNullOrEmpty(belong))
+                {
+                    stringBuilder.Append(PrintQrCode(Settings.WeiXinUrl + "/Stage/Aggregate/"
+                    + belong + ".html?GroupID|"
+                    + UserManager.CurrentGroupID.ToString()
+                    + "^StoreID|" + UserManager.CurrentStoreID.ToString()
+                    + "^ZhuoTaiUID|" + (dataTable3.Rows.Count > 0 ? dataTable3.Rows[0]["ZhuoTaiID"].ToString() : "")
+                    + "^IsWaiMai|0^belong|" + belong));
+                }
+
+            }
+        }
+
+        if (isWaiMai && Settings.GetSystemConfig("IsPrintSecureCard", "0").Equals("1"))
+        {
+            stringBuilder.Append(PrintPic("80axk.bmp"));
+        }
+
+        // The print count is recorded on every call, even when showPrintCount hides it.
+        var printCount = RememberPrintCount(2, orderid, "", "", "", "");
+        if (this.param.showPrintCount)
+        {
+            stringBuilder.Append(DanJu.GetPrintLine("第" + printCount.ToString() + "次打印", 1, 0));
+        }
+
+        stringBuilder.Append(PrintCutPage());
+        return stringBuilder.ToString();
+    }
+
+
+    /// <summary> 对账单菜品打印
+    /// 
+    /// </summary>
+    /// <param name="dtOrderZhuoTaiDish"></param>
+    /// <param name="duiZhangDanText"></param>
+    /// <param name="isShowPriceForZheKou">True，显示折后价，False，不显示折后价</param>
+    /// <returns></returns>
+    private Dictionary<string, decimal> PrintDuiZhangDan76Dish(DataTable dtOrderZhuoTaiDish, StringBuilder duiZhangDanText, bool isShowPriceForZheKou, bool showCalHYPrice)
+    {
+        decimal sumHYMoney = 0; //记录会员菜价，用于优化折扣使用
+        decimal sumYuanTotal = 0; //记录原总价，用于优化折扣使用
+        decimal sumWeiSongDan = 0; //记录未送单菜品总金额
+        for (int i = 0; i < dtOrderZhuoTaiDish.Rows.Count; i++)
+        {
+            DataRow dr = dtOrderZhuoTaiDish.Rows[i];
+            // Rows with zero or negative quantity are skipped, so they add nothing to the totals
+            // either.
+            if (decimal.Parse(dr["DishNum"].ToString()) <= 0)
+            {
+                continue;
+            }
+
+            #region 配菜计算
+            decimal peiCaiMoney = GetPeiCaiMoneyForDuiZhangDan(dr);//单个菜品配菜价格
+            #endregion
+
+            // When the fee is shown separately, the service fee row only contributes to the totals
+            // and prints no dish line.
+            if (this.param.showServiceFee && "服务费".Equals(dr["DishName"].ToString().Trim()))
+            {
+                sumYuanTotal += decimal.Parse(dr["DishTotalMoney"].ToString());
+                if (dr["DishStatusID"].ToString().Equals("0"))
+                {
+                    sumWeiSongDan += decimal.Parse(dr["DishTotalMoney"].ToString());
+                }
+                if (isShowPriceForZheKou & showCalHYPrice)  //折后价
+                {
+                    sumHYMoney += Convert.ToDecimal(dr["DishVIPPrice"].ToString()) * Convert.ToDecimal(dr["DishNum"].ToString())
+                        + Convert.ToDecimal(dr["DishZuoFaMoney"].ToString()) + peiCaiMoney;
+                }
+            }
+            else
+            {
+                string text = CommonTool.ConvertToBool(dr["IsPackage"]) ? "(套)" + dr["DishName"].ToString().Trim() : dr["DishName"].ToString().Trim();
+
+                if (CommonTool.ConvertToBool(dr["IsTeJia"]))
+                {
+                    text = "(特)" + text;
+                }
+                if (decimal.Parse(dr["DishZheKouMoney"].ToString()) > 0)
+                {
+                    text = "↓" + text;
+                }
+                if (!param.showZuoFaAddPrice)
+                {
+                    if (!object.Equals(dr["ZuoFaNames"], null) && !string.IsNullOrEmpty(dr["ZuoFaNames"].ToString().Trim()) && param.showZuoFa)
+                    {
+                        text = text + "," + dr["ZuoFaNames"].ToString().Trim();
+                    }
+                    if (!object.Equals(dr["KouWeiNames"], null) && !string.IsNullOrEmpty(dr["KouWeiNames"].ToString().Trim()) && param.showKouWei)
+                    {
+                        text = text + "," + dr["KouWeiNames"].ToString().Trim();
+                    }
+                }
+                // Without the original-price option, the unit price is the line total divided by
+                // the quantity, e.g. 45 / 3 = 15. This is safe here because zero quantities were
+                // skipped above.
+                decimal dishPrice = this.param.showYuanJia ? decimal.Parse(dr["DishPrice"].ToString()) : decimal.Parse(dr["DishTotalMoney"].ToString()) / decimal.Parse(dr["DishNum"].ToString());
+
+
+
+
+                if (isShowPriceForZheKou)
+                {
+                    if (showCalHYPrice)
+                    {
+                        sumHYMoney = sumHYMoney + Convert.ToDecimal(dr["DishVIPPrice"].ToString()) * Convert.ToDecimal(dr["DishNum"].ToString())
+                        + Convert.ToDecimal(dr["DishZuoFaMoney"].ToString()) + peiCaiMoney; //总会员价
+                    }
+                    // With no discount the list price is shown; otherwise the member price plus
+                    // the per-unit cooking-method charge plus side dishes, e.g. 20 + 6/2 + 1 = 24.
+                    decimal zheKouPrice = decimal.Parse(dr["DishZheKouMoney"].ToString()) == 0 ? decimal.Parse(dr["DishPrice"].ToString()) : decimal.Parse(dr["DishVIPPrice"].ToString()) + decimal.Parse(dr["DishZuoFaMoney"].ToString()) / decimal.Parse(dr["DishNum"].ToString()) + peiCaiMoney;
+                    if (this.param.showHuiYuanJiaZongJia)//显示折后价，并且折后价合计之和与小计的总金额等于原总金额
+                    {
+                        // Names that fit in 11 width units share the line with the numbers; longer
+                        // names are printed on their own line in font 0, and the numbers follow on
+                        // the next line indented by 11.
+                        if (base.GetStrLength(text, 1) <= 11)
+                        {
+                            string textForzhekou = base.FixStringLength(text, 11) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(dr["DishNum"].ToString()), dr["UnitName"].ToString()) + dr["UnitName"].ToString(), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 6) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(dr["DishTotalMoney"].ToString())), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(dr["DishPaidMoney"].ToString())), 7);
+                            duiZhangDanText.Append(DanJu.GetPrintLine(textForzhekou, 0, int.Parse(param.selDishFont)));
+                        }
+                        else
+                        {
+                            duiZhangDanText.Append(DanJu.GetPrintLine(text, 0, 0));
+                            string textForzhekou = base.FixStringLength(" ", 11) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(dr["DishNum"].ToString()), dr["UnitName"].ToString()) + dr["UnitName"].ToString(), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 6) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(dr["DishTotalMoney"].ToString())), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(dr["DishPaidMoney"].ToString())), 7);
+                            duiZhangDanText.Append(DanJu.GetPrintLine(textForzhekou, 0, int.Parse(param.selDishFont)));
+                        }
+
+                    }
+                    else
+                    {
+                        if (base.GetStrLength(text, 1) <= 11)
+                        {
+                            string text2 = base.FixStringLength(text, 11) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(dr["DishNum"].ToString()), dr["UnitName"].ToString()) + dr["UnitName"].ToString(), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 6) + base.FixLeftStringLength(Formatter.DecimalFormatter(zheKouPrice), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(dr["DishTotalMoney"].ToString())), 7);
+                            duiZhangDanText.Append(DanJu.GetPrintLine(text2, 0, int.Parse(param.selDishFont)));
+                        }
+                        else
+                        {
+                            duiZhangDanText.Append(DanJu.GetPrintLine(text, 0, 0));
+                            string text2 = base.FixStringLength(" ", 11) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(dr["DishNum"].ToString()), dr["UnitName"].ToString()) + dr["UnitName"].ToString(), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 6) + base.FixLeftStringLength(Formatter.DecimalFormatter(zheKouPrice), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(dr["DishTotalMoney"].ToString())), 7);
+                            duiZhangDanText.Append(DanJu.GetPrintLine(text2, 0, int.Parse(param.selDishFont)));
+                        }
+                    }
+
+                }
+                else
+                {
+                    // Without the discount column the name field widens to 15 and the quantity
+                    // field to 9.
+                    if (base.GetStrLength(text, 1) <= 15)
+                    {
+                        string text2 = base.FixStringLength(text, 15) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(dr["DishNum"].ToString()), dr["UnitName"].ToString()) + dr["UnitName"].ToString(), 9) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(dr["DishTotalMoney"].ToString())), 7);
+                        duiZhangDanText.Append(DanJu.GetPrintLine(text2, 0, int.Parse(param.selDishFont)));
+                    }
+                    else
+                    {
+                        duiZhangDanText.Append(DanJu.GetPrintLine(text, 0, 0));
+                        string text2 = base.FixStringLength(" ", 15) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(dr["DishNum"].ToString()), dr["UnitName"].ToString()) + dr["UnitName"].ToString(), 9) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(dr["DishTotalMoney"].ToString())), 7);
+                        duiZhangDanText.Append(DanJu.GetPrintLine(text2, 0, int.Parse(param.selDishFont)));
+                    }
+                }
+                if (this.param.showZuoFaAddPrice)
+                {
+                    string zuoFaText = string.Empty;
+                    if (!object.Equals(dr["ZuoFaNames"], null) && !string.IsNullOrEmpty(dr["ZuoFaNames"].ToString().Trim()))
+                    {
+                        zuoFaText = dr["ZuoFaNames"].ToString().Trim();
+                    }
+                    if (!object.Equals(dr["KouWeiNames"], null) && !string.IsNullOrEmpty(dr["KouWeiNames"].ToString().Trim()))
+                    {
+                        if (string.IsNullOrEmpty(zuoFaText))
+                        {
+                            zuoFaText = dr["KouWeiNames"].ToString().Trim();
+                        }
+                        else
+                        {
+                            zuoFaText = zuoFaText + "," + dr["KouWeiNames"].ToString().Trim();
+                        }
+                    }
+                    decimal num = decimal.Parse(dr["DishZuoFaMoney"].ToString());
+                    if (!string.IsNullOrEmpty(zuoFaText))
+                    {
+                        zuoFaText = "  " + zuoFaText;
+                        if (base.GetStrLength(zuoFaText, 1) <= 20)
+                        {
+                            string text2 = base.FixStringLength(zuoFaText, 20) + base.FixLeftStringLength("+" + Formatter.DecimalFormatter(num), 10);
+                            duiZhangDanText.Append(DanJu.GetPrintLine(text2, 0, int.Parse(param.selDishFont)));
+                        }
+                        else
+                        {
+                            duiZhangDanText.Append(DanJu.GetPrintLine(zuoFaText, 0, int.Parse(param.selDishFont)));
+                            string text2 = base.FixStringLength(" ", 20) + base.FixLeftStringLength("+" + Formatter.DecimalFormatter(num), 10);
+                            duiZhangDanText.Append(DanJu.GetPrintLine(text2, 0, int.Parse(param.selDishFont)));
+                        }
+
+                    }
+                }
+                if (IsHandleDishData() && !object.Equals(null, dr["Memo"]) && !string.IsNullOrEmpty(dr["Memo"].ToString().Trim()))
+                {
+                    duiZhangDanText.Append(DanJu.GetPrintLine(dr["Memo"].ToString().Trim(), 0, 0));
+                }
+
+
+                //添加备菜内容
+                string peicai = "";
+                if (!object.Equals(dr["Memo6"], null) && !string.IsNullOrEmpty(dr["Memo6"].ToString().Trim()))
+                {
+                    peicai = dr["Memo6"].ToString().Trim();
+                }
+
+                if (!string.IsNullOrEmpty(peicai))
+                {
+                    foreach (var item in peicai.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList())
+                    {
+                        duiZhangDanText.Append(DanJu.GetPrintLine("(配)" + item, 0, int.Parse(param.selDishFont)));
+                    }
+                }
+
+                sumYuanTotal += decimal.Parse(dr["DishTotalMoney"].ToString());
+
+                if (dr["DishStatusID"].ToString().Equals("0"))
+                {
+                    sumWeiSongDan += decimal.Parse(dr["DishTotalMoney"].ToString());
+                }
+                if (this.param.showTaoCanDish && CommonTool.ConvertToBool(dr["IsPackage"]))
+                {
+                    List<Dictionary<string, object>> orderPackageDishDetailList = base.GetOrderPackageDishDetailList(dr);
+                    for (int k = 0; k < orderPackageDishDetailList.Count; k++)
+                    {
+                        Dictionary<string, object> dictionary = orderPackageDishDetailList[k];
+                        decimal num3 = decimal.Parse(dictionary["DishNum"].ToString());
+                        if (this.param.showTaoCanDishNum)
+                        {
+                            decimal num2 = object.Equals(dictionary["TuiCaiSum"], null) || Convert.IsDBNull(dictionary["TuiCaiSum"]) ? 0m : Convert.ToDecimal(dictionary["TuiCaiSum"].ToString());
+                            // A set-meal item's quantity is the set quantity times (gifted +
+                            // included quantity), minus returns. When that product is zero, the
+                            // return count is used instead.
+                            num3 = decimal.Parse(dr["DishNum"].ToString()) * (decimal.Parse(dictionary["DishZengSongNum"].ToString()) + num3);
+                            num3 = ((num3 == 0m) ? num2 : (num3 - num2));
+                        }
+                        // Items that end up at zero or fewer are not printed.
+                        if (!(num3 <= 0m))
+                        {
+                            if (base.GetStrLength("*" + dictionary["DishName"].ToString().Trim()) <= 24)
+                            {
+                                duiZhangDanText.Append(DanJu.GetPrintLine(base.FixStringLength("*" + dictionary["DishName"].ToString().Trim(), 24) + base.FixLeftStringLength(GetUnitFormatter(num3, dictionary["UnitName"].ToString()) + dictionary["UnitName"]?.ToString(), 10), 0, int.Parse(param.selDishFont)));
+                            }
+                            else
+                            {
+                                duiZhangDanText.Append(DanJu.GetPrintLine("*" + dictionary["DishName"].ToString().Trim(), 0, int.Parse(param.selDishFont)));
+                                duiZhangDanText.Append(DanJu.GetPrintLine(base.FixStringLength("*", 24) + base.FixLeftStringLength(GetUnitFormatter(num3, dictionary["UnitName"].ToString()) + dictionary["UnitName"]?.ToString(), 10), 0, int.Parse(param.selDishFont)));
+                            }
+                            if (IsHandleDishData() && !object.Equals(null, dictionary["Memo"]) && !string.IsNullOrEmpty(dictionary["Memo"].ToString().Trim()))
+                            {
+                                duiZhangDanText.Append(DanJu.GetPrintLine(dictionary["Memo"].ToString().Trim(), 0, 0));
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        return new Dictionary<string, decimal>() {
+                { "sumHYMoney", sumHYMoney }, { "sumYuanTotal", sumYuanTotal },{ "sumWeiSongDan",sumWeiSongDan}
+            };
+    }
+}
