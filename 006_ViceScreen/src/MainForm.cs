@@ -57,8 +57,8 @@ public partial class MainForm : Form
         // Polls both files every second on a pool thread, alongside the file watcher.
         Task.Factory.StartNew(() =>
         {
-            ReadCaip(@"C:\Caip.txt");
-            ReadCash(@"C:\Cash.txt");
+            ReadCaip(Path.GetFullPath(@"C:\Caip.txt"));
+            ReadCash(Path.GetFullPath(@"C:\Cash.txt"));
         });
     }
 
@@ -108,8 +108,8 @@ public partial class MainForm : Form
         var objWatcher = new FileSystemWatcher
         {
             InternalBufferSize = 1024 * 64, //缓冲区大小(最大的缓冲区)
-            Path = "C:\\",
-            Filters = { "Caip.txt", "Cash.txt" },
+            Path = System.IO.Path.GetFullPath("C:\\"),
+            Filter = "*.txt",
             NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.Size |
                            NotifyFilters.LastWrite
         };
@@ -122,8 +122,8 @@ public partial class MainForm : Form
         // Must run before ReadCaip and the isShowPrice layout below, because it sets isShowPrice,
         // isShowDishPic, isShowDishPaidMoney and scaleMode from atcy.ini.
         LoadTimer();
-        ReadCaip(@"C:\Caip.txt");
-        ReadCash(@"C:\Cash.txt");
+        ReadCaip(Path.GetFullPath(@"C:\Caip.txt"));
+        ReadCash(Path.GetFullPath(@"C:\Cash.txt"));
         if (isShowPrice)
         {
             Column2.Visible = true;

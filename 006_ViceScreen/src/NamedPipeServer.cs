@@ -26,7 +26,7 @@ class NamedPipeServer
                 // At most one instance may exist, so creating one while an earlier instance of
                 // this name is still open throws.
                 pipeServer = new NamedPipeServerStream("ViceScreen", PipeDirection.InOut, 1,
-                    PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+                    PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 
                 // The stream is passed as state so the callback uses this instance even after the
                 // field is replaced.
@@ -59,10 +59,11 @@ class NamedPipeServer
         switch (commandor)
         {
             case "hide":
-                MainForm.Instance.Hide();
+                // Runs on the UI thread: a call from this pipe thread deadlocks Mono's X11 driver.
+                MainForm.Instance.BeginInvoke(new Action(MainForm.Instance.Hide));
                 return new HandleResult { ResultCode = 0, Message = "", Data = "" };
             case "show":
-                MainForm.Instance.Show();
+                MainForm.Instance.BeginInvoke(new Action(MainForm.Instance.Show));
                 return new HandleResult { ResultCode = 0, Message = "", Data = "" };
             default:
                 return new HandleResult { ResultCode = 1, Message = "未知的参数" };

@@ -96,7 +96,7 @@ namespace HelpTools
                 else
                 {
                     
-                    HelpTools.Comparison.DataComparison dc = new Comparison.DataComparison();
+                    Com.Dalvedex.Business.Comparison.DataComparison dc = new Com.Dalvedex.Business.Comparison.DataComparison();
                     this.Invoke(new MethodInvoker(delegate ()
 
                     {

@@ -577,7 +577,7 @@ namespace UpgradeTool
         /// <returns></returns>
         protected bool Comparisons()
         {
-            AlsaTec.Comparison.DataComparison dataComparison = new AlsaTec.Comparison.DataComparison();
+            Com.Dalvedex.Business.Comparison.DataComparison dataComparison = new Com.Dalvedex.Business.Comparison.DataComparison();
             setUpgradeInfo("正在比对校验数据库");
 
             if (!File.Exists(Application.StartupPath + @"\patches\StandardData.xml"))
@@ -661,6 +661,38 @@ namespace UpgradeTool
             else
             {
                 return new SqlDataAdapter(cmd as SqlCommand);
+            }
+        }
+
+        /// <summary>
+        /// 处理正在运行的主程序：记下它的启动信息（升级完成后重新启动），再把它关闭以便替换文件
+        /// </summary>
+        /// <param name="isKill">true 直接结束进程；false 向主窗口发送关闭消息</param>
+        void handleProcess(bool isKill)
+        {
+            try
+            {
+                string exeFile = Application.StartupPath + @"\" + ProcessName + ".exe";
+                foreach (Process p in Process.GetProcessesByName(ProcessName))
+                {
+                    if (object.Equals(PInfo, null) && File.Exists(exeFile))
+                    {
+                        PInfo = new ProcessStartInfo(exeFile);
+                        PInfo.WorkingDirectory = Application.StartupPath;
+                    }
+                    if (isKill)
+                    {
+                        p.Kill();
+                    }
+                    else
+                    {
+                        SendMessage(p.MainWindowHandle, WM_CLOSE, 0, null);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLog("upgradeTool handleProcess():\r\n" + ex.ToString());
             }
         }
 

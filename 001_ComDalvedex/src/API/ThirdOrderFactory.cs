@@ -6,9 +6,7 @@ using System.Net;
 using Com.Dalvedex.Data;
 using Com.Dalvedex.Common;
 using System.IO;
-using Com.Dalvedex.Data.DishS;
 using System.Threading;
-using Com.Dalvedex.Data.NJ;
 using System.Data;
 
 

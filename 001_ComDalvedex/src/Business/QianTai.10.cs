@@ -28,7 +28,7 @@ namespace Com.Dalvedex.Business
                 var upsql =
                     $"UPDATE HisOrderBanci SET JiaoZhangMoney = (SELECT IFNULL(SUM(OrderShiJiMoney),0) OrderShiJiMoney FROM HisOrderInfo WHERE BanCiHaoID = '{banciID}') WHERE UID = '{banciID}'";
                 var upload_sql = $"DELETE FROM UploadedData WHERE UID = '{banciID}'";
-                result = DataManager.Instance.ExecuteBatch(upsql, upload_sql);
+                result = DataManager.Instance.ExecuteBatch(new[] { upsql, upload_sql });
             }
 
             return result;

@@ -527,7 +527,7 @@ namespace Com.Dalvedex.Business
                         // with no log entry.
                         for (int i = 0; i < 3; i++)
                         {
-                            Result<string> re = WebTool.GetHttpResult<string>(Settings.PayCenterUrl +
+                            HandleResult<string> re = WebTool.GetHttpResult<string>(Settings.PayCenterUrl +
                                                                               "/manager/AjaxHandler.ashx?methodName=RewriteOrderIDAndOrderCode&OutTradeNo=" +
                                                                               tradeId + "&OrderID=" + orderID +
                                                                               "&OrderCode=" + OrderCode, true, 20000);
@@ -568,7 +568,7 @@ namespace Com.Dalvedex.Business
                     // The order ID and trade number are sent as JSON, RSA-encrypted into the query
                     // string, with up to three attempts per row.
                     var vm = new { Param1 = orderID, Param2 = tradeId };
-                    Result<string> re = WebTool.GetHttpResult<string>(Settings.MemberUrl +
+                    HandleResult<string> re = WebTool.GetHttpResult<string>(Settings.MemberUrl +
                                                                       "/AjaxHandler.ashx?methodName=CRMChangeHisOrderIdForQT&params=" +
                                                                       EncryptorManager.RSAEncrypt(JsonTool.Serialize(vm)), true, 20000);
                     if (re.CompleteSuccess)
@@ -607,7 +607,7 @@ namespace Com.Dalvedex.Business
             // after a success, so rows that fail are picked up again on a later call.
             for (int i = 0; i < 3; i++)
             {
-                Result<string> re = WebTool.GetHttpResult<string>(Settings.ServerUrl +
+                HandleResult<string> re = WebTool.GetHttpResult<string>(Settings.ServerUrl +
                                                                   "/AjaxHandler.ashx?methodName=OverWriteOrderIDToCouponVerifyRecord&params=" +
                                                                   EncryptorManager.RSAEncrypt(VipCards.ToString()), true, 20000);
                 if (re.CompleteSuccess)
@@ -816,15 +816,5 @@ namespace Com.Dalvedex.Business
         }
 
         #endregion
-
-        /// <summary>
-        /// 转义SQL字符串中的单引号
-        /// </summary>
-        private static string EscapeSqlValue(string value)
-        {
-            // Single quotes are doubled, so O'Neil becomes O''Neil; null is passed through
-            // unchanged.
-            return value == null ? null : value.Replace("'", "''");
-        }
     }
 }

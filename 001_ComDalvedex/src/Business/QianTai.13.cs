@@ -8,7 +8,6 @@ using System.Data;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Security;
-using Com.Dalvedex.Common.WSH;
 
 namespace Com.Dalvedex.Business
 {
@@ -19,14 +18,12 @@ namespace Com.Dalvedex.Business
     {
         protected static readonly object lockObj = new object();
 
-        public delegate void AfterSongDanHandler(OrderInfo orderInfo, string batchNo, List<Dictionary<string, object>> orderZhuoTaiDishs, List<Dictionary<string, object>> orderPackageDishDetails);
-
-        public delegate void OrderChangedHandler(string orderID, bool isFinishOrder);
-
         public enum E_DAILY_BALANCE_STATUS : int
         {
             未日结 = 0,
             已日结 = 1,
+            Processing = 未日结,
+            Finished = 已日结,
         }
 
         private static string EscapeSqlText(string value)

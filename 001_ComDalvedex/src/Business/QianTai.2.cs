@@ -35,7 +35,7 @@ namespace Com.Dalvedex.Business
 					// GetZheKouMoney.
 					orderZheKou.ZheKouType = 0;
 
-					BaseUserInfo userInfo = UserManager.CurrentUser;
+					SysGroupUser userInfo = UserManager.CurrentUser;
 					// Only non-special-price dishes with a status other than 0, a nonzero total
 					// and an empty Memo7 are read. sumNum multiplies the row's quantity by its
 					// parent row's quantity, or by 1 when the row has no parent.

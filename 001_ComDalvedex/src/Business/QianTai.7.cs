@@ -158,7 +158,7 @@ namespace Com.Dalvedex.Business
             result = false;
             if (isUseTeJia)
             {
-                BaseDishCuXiaoDetail cuXiaoDetail = BaseDataHandler.Instance.GetCurrentCuXiaoDish(dishID, ref cuXiaoFangAnID);
+                BaseDishCuXiaoDetail cuXiaoDetail = BaseDataHandler.Instance.GetCurrentCuXiaoDish(dishID, out cuXiaoFangAnID);
                 if (!object.Equals(null, cuXiaoDetail))
                 {
                     teJia = cuXiaoDetail.Price;

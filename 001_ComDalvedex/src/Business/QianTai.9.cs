@@ -513,7 +513,7 @@ namespace Com.Dalvedex.Business
             errorMsg = "";
             // Only valid payment rows whose Memo2 is not "0" are refunded. Rows marked "0" are
             // treated as already refunded.
-            List<OrderJieSuan> jieSuanList = Handlers.BusinessHandler.Instance.GetOrderJieSuanList(orderID).Where(o => o.IsValid && !string.Equals(o.Memo2, "0")).ToList();
+            List<OrderJieSuan> jieSuanList = BusinessHandler.Instance.GetOrderJieSuanList(orderID).Where(o => o.IsValid && !string.Equals(o.Memo2, "0")).ToList();
             List<string> sqlList = new List<string>();
             foreach (OrderJieSuan item in jieSuanList)
             {
@@ -540,7 +540,7 @@ namespace Com.Dalvedex.Business
         /// <returns></returns>
         public static bool Refund(IDbCommand cmd, string orderID, out string errorMsg)
         {
-            List<OrderJieSuan> jieSuanList = Handlers.BusinessHandler.Instance.GetOrderJieSuanList(cmd, orderID).Where(o => o.IsValid && !string.Equals(o.Memo2, "0")).ToList();
+            List<OrderJieSuan> jieSuanList = BusinessHandler.Instance.GetOrderJieSuanList(cmd, orderID).Where(o => o.IsValid && !string.Equals(o.Memo2, "0")).ToList();
             return Refund(cmd, orderID, jieSuanList, out errorMsg);
         }
         public static bool Refund(IDbCommand cmd, string orderID,List<OrderJieSuan> jieSuanList, out string errorMsg)
@@ -704,7 +704,7 @@ namespace Com.Dalvedex.Business
                 sqls.Add("DELETE FROM OrderActivity WHERE OrderID = '" + EscapeSqlValue(jieSuan.OrderID) + "'");
             }
 
-            var dishes = Handlers.BusinessHandler.Instance.GetOrderZhuoTaiDishes(jieSuan.OrderID).Where(dzt =>
+            var dishes = BusinessHandler.Instance.GetOrderZhuoTaiDishes(jieSuan.OrderID).Where(dzt =>
             {
                 return dzt.Memo7.Contains(jieSuan.UID);
             }
@@ -731,7 +731,7 @@ namespace Com.Dalvedex.Business
         public static string RemoveSpecialJieSuan(string jieSuanID, string userID)
         {
             var ret = new HandleResult();
-            var jieSuan = Handlers.BusinessHandler.Instance.GetOrderJieSuan(jieSuanID);
+            var jieSuan = BusinessHandler.Instance.GetOrderJieSuan(jieSuanID);
             // A missing payment and one already refunded (Memo2 "0") produce the same message.
             if (Equals(null, jieSuan) || Equals(jieSuan.Memo2, "0"))
             {
@@ -901,16 +901,6 @@ namespace Com.Dalvedex.Business
             //打印退菜通知单
             method.GenerateTongZhiDan("退菜通知单", orderRemark);
             method.PrintIt();
-        }
-
-        /// <summary>
-        /// SQL字符串值转义
-        /// </summary>
-        private static string EscapeSqlValue(string value)
-        {
-            // Doubles single quotes so values can sit inside quoted SQL literals. A null value
-            // stays null.
-            return value?.Replace("'", "''");
         }
     }
 }

@@ -557,7 +557,7 @@ namespace Com.Dalvedex.Business
             if (CommonTool.IsUseZaiHuiOldVersion)
             {
                 resultZaiHui = ThirdOrderFactory.GetInstance(E_THIRD_DEVELOPER.再惠).GetAndHandleOrderData(E_GET_ORDER_MANNER.手动);
-                (ThirdOrderFactory.GetInstance(E_THIRD_DEVELOPER.再惠) as API.ZaiHui.ZaiHuiOrderHandler).GetAndHandlePayData(E_GET_ORDER_MANNER.手动);
+                (ThirdOrderFactory.GetInstance(E_THIRD_DEVELOPER.再惠) as Com.Dalvedex.API.ZaiHui.ZaiHuiOrderHandler).GetAndHandlePayData(E_GET_ORDER_MANNER.手动);
             }
 
             // Only sources with a positive count are listed in the message; when all are zero the
@@ -979,7 +979,7 @@ namespace Com.Dalvedex.Business
             if (CommonTool.IsUseZaiHuiOldVersion)
             {
                 ThirdOrderFactory.GetInstance(E_THIRD_DEVELOPER.再惠).GetAndHandleOrderData(E_GET_ORDER_MANNER.轮询);
-                (ThirdOrderFactory.GetInstance(E_THIRD_DEVELOPER.再惠) as API.ZaiHui.ZaiHuiOrderHandler).GetAndHandlePayData(E_GET_ORDER_MANNER.轮询);
+                (ThirdOrderFactory.GetInstance(E_THIRD_DEVELOPER.再惠) as Com.Dalvedex.API.ZaiHui.ZaiHuiOrderHandler).GetAndHandlePayData(E_GET_ORDER_MANNER.轮询);
             }
 
             if (!string.IsNullOrEmpty(Settings.GetLocalParamValue("FeiMaToken", "")))

@@ -1,6 +1,5 @@
 using Com.Dalvedex.Common;
 using Com.Dalvedex.Data;
-using Com.Dalvedex.Model.Dto;
 using Com.Dalvedex.Service;
 using System;
 using System.Linq;
@@ -13,7 +12,7 @@ namespace Com.Dalvedex.Handlers
     /// back-office server first and only touches the local database and its cache after the server
     /// reports success.
     /// </summary>
-    public class OperationHandler
+    public partial class OperationHandler
     {
         public static OperationHandler Instance = new OperationHandler();
 

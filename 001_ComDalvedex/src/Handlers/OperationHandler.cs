@@ -12,7 +12,6 @@ namespace Com.Dalvedex.Handlers
     /// </summary>
     public partial class OperationHandler
     {
-        public static OperationHandler Instance;
 
         private static string EscapeSqlValue(string value)
         {

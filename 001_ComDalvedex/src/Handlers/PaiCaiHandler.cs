@@ -1,8 +1,7 @@
 using Com.Dalvedex.Common;
 using Com.Dalvedex.Data;
-using Com.Dalvedex.Model.Dto;
 using Com.Dalvedex.Print;
-using Com.Dalvedex.Print.TongZhiDan;
+using static Com.Dalvedex.Print.TongZhiDan;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 

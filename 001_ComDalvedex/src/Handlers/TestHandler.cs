@@ -1,6 +1,5 @@
 using Com.Dalvedex.Common;
 using Com.Dalvedex.Data;
-using Com.Dalvedex.Data.DAL;
 using Newtonsoft.Json;
 
 namespace Com.Dalvedex.Handlers

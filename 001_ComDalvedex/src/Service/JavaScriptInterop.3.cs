@@ -7,24 +7,13 @@ using System.Threading;
 using System.IO;
 using System.Threading.Tasks;
 using Com.Dalvedex.Common;
-using Com.Dalvedex.Business.Service.HuiXin;
 using Com.Dalvedex.Service.Interface;
 using Com.Dalvedex.Data;
 using Com.Dalvedex.Print;
 using Com.Dalvedex.Business;
-using Com.Dalvedex.Service.Interface.Models;
 using Com.Dalvedex.Business.Service.AI;
-using Com.Dalvedex.Business.Service.QiGuan;
 using Newtonsoft.Json.Linq;
-using Com.Dalvedex.Business.CheckOut;
-using Com.Dalvedex.Model;
-using Com.Dalvedex.Business.Sevice.HukaLiuShui;
-using Com.Dalvedex.Model.Entity.DalvedexModel;
-using Com.Dalvedex.Model.System;
 using Com.Dalvedex.Business.API.HeSiLing;
-using Com.Dalvedex.Business.Service.Customer;
-using Com.Dalvedex.Business.YYService.DaZhongDH;
-using Com.Dalvedex.Business.Service.YuDingDuiXiangJi;
 
 namespace Com.Dalvedex.Service
 {

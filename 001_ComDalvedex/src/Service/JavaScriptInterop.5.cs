@@ -1,10 +1,5 @@
-using AopSdk;
-using Dalvedex.Data;
 using Com.Dalvedex.API.ZaiHui;
 using Com.Dalvedex.Business;
-using Com.Dalvedex.Business.API.Member;
-using Com.Dalvedex.Business.API.Ordering;
-using Com.Dalvedex.Business.Ordr;
 using Com.Dalvedex.Common;
 using Com.Dalvedex.Print;
 using Com.Dalvedex.Print.Templete;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using Newtonsoft.Json;
 using Com.Dalvedex.Common;
-using Com.Dalvedex.API.CanYouLFData;
 using Com.Dalvedex.Business;
 using Com.Dalvedex.Business.Coupon;
 using Com.Dalvedex.Print;

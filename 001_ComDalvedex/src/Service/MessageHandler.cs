@@ -1,8 +1,8 @@
 using Com.Dalvedex.API;
-using Com.Dalvedex.API.FeiMa;
 using Com.Dalvedex.API.KouBei;
 using Com.Dalvedex.API.ZaiHui;
 using Com.Dalvedex.Business;
+using Com.Dalvedex.Business.API.FeiMa;
 using Com.Dalvedex.Business.API.QiMai;
 using Com.Dalvedex.Business.API.XiJie;
 using Com.Dalvedex.Business.WaiMai;

@@ -231,7 +231,7 @@ namespace Com.Dalvedex.Common
         /// <param name="condition">查询条件</param>
         /// <param name="orderStr">排序条件</param>
         /// <returns></returns>
-        public virtual DataRow[] GetBaseDataRows(string tableName, string condition, string orderStr)
+        public virtual DataRow[] GetBaseDataRows(string tableName, string condition, string orderStr = "")
         {
             // Returns an empty array, never null, when the table cannot be loaded.
             DataTable dt = GetBaseData(tableName);

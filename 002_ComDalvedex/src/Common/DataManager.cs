@@ -1,4 +1,3 @@
-using Com.Dalvedex.Common.JSInterop;
 using Microsoft.Data.SqlClient;
 using Newtonsoft.Json.Linq;
 using System;
@@ -277,7 +276,7 @@ dbcc shrinkfile(" + dbLogName + ",0)";
             //升级前拉取标准数据库
             Task.Factory.StartNew(() => { return UpdateStandardData(); }).Wait();
 
-            Com.Dalvedex.Common.Comparison.DataComparison dataComparison = new Com.Dalvedex.Common.Comparison.DataComparison();
+            Com.Dalvedex.Business.Comparison.DataComparison dataComparison = new Com.Dalvedex.Business.Comparison.DataComparison();
             if (!System.IO.File.Exists(Settings.ApplicationRootPath + "patches" + System.IO.Path.DirectorySeparatorChar + "StandardData.xml"))
             {
                 errorMsg = "未找到标准数据库文件";
@@ -826,7 +825,7 @@ dbcc shrinkfile(" + dbLogName + ",0)";
         /// </summary>
         /// <param name="strSql"></param>
         /// <returns></returns>
-        public string ExecuteQuery(string strSql, dynamic args)
+        public string ExecuteQuery(string strSql, dynamic args = null)
         {
             System.Data.DataTable tb = ExecuteQueryReturnTable(strSql, args);
             if (tb != null)
@@ -868,7 +867,7 @@ dbcc shrinkfile(" + dbLogName + ",0)";
         /// </summary>
         /// <param name="strSql"></param>
         /// <returns></returns>
-        public DataTable ExecuteQueryReturnTable(string strSql, dynamic args)
+        public DataTable ExecuteQueryReturnTable(string strSql, dynamic args = null)
         {
             var beginTime = DateTime.Now;
             lock (GetLockedDataObject())
@@ -904,7 +903,7 @@ dbcc shrinkfile(" + dbLogName + ",0)";
         /// </summary>
         /// <param name="strSql"></param>
         /// <returns></returns>
-        public DataTable ExecuteQuery(IDbCommand cmd, string strSql, dynamic args)
+        public DataTable ExecuteQuery(IDbCommand cmd, string strSql, dynamic args = null)
         {
             IDataAdapter apter = null;
             DataTable dtb;

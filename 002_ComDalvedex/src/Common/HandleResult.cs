@@ -34,7 +34,7 @@ namespace Com.Dalvedex.Common
         /// <param name="result"></param>
         /// <param name="message"></param>
         /// <param name="data"></param>
-        public HandleResult(bool result, string message, object data)
+        public HandleResult(bool result, string message, object data = null)
         {
             this.ResultCode = result ? 0 : 1;
             this.Message = message;

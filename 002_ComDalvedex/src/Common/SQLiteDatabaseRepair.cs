@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Text;
-using FastReport;
 using Com.Dalvedex.Common;
-using OleDBDataHelper;
 using System.Data.SQLite;
 
 namespace Com.Dalvedex.Common

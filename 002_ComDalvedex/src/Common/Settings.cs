@@ -1,5 +1,4 @@
 using Com.Dalvedex.Data;
-using FastReport.Data;
 using Microsoft.Win32;
 using System;
 using System.Collections;

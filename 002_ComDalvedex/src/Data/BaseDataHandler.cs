@@ -271,7 +271,7 @@ namespace Com.Dalvedex.Data
                 " LEFT JOIN DishItemBg with(nolock) ON BaseDish.UID = DishItemBg.ItemID " +
                 " WHERE (BaseDish.IsEnable=1 AND BaseDishType.IsEnable=1  AND DishName <> '美团外卖临时菜' AND DishName <> '饿了么外卖临时菜') " +
                 " OR BaseDish.TypeID = '" + UserManager.CurrentStoreID.ToString() + "11111'";
-                if (Dalvedex.Common.Settings.GetSystemConfig("IsSortDishesBaseDishType") == "1") {
+                if (Dalvedex.Common.Settings.GetSystemConfig("IsSortDishesBaseDishType", "") == "1") {
                     baseDishList = EntityTool.ToEntityList<BaseDish>(DataManager.Instance.ExecuteQueryReturnTable(sql)).OrderBy(o => o.PrintOrder).ThenBy(o => o.DisplayOrder).ThenBy(o => o.QuickCode1).ToList();
                 }
                 else {
@@ -1369,7 +1369,7 @@ namespace Com.Dalvedex.Data
         /// <returns></returns>
         public string GetLocalDishTypeIDs()
         {
-            string dishTypeIds = string.Equals(Settings.GetLocalSetting<string>("setlocaldishtype", "0"), "1") ? Settings.GetLocalSetting<string>("dishtypes", "") : Settings.GetLocalParamValue("DishTypes");
+            string dishTypeIds = string.Equals(Settings.GetLocalSetting<string>("setlocaldishtype", "0"), "1") ? Settings.GetLocalSetting<string>("dishtypes", "") : Settings.GetLocalParamValue("DishTypes", "");
             if (string.IsNullOrWhiteSpace(dishTypeIds))
             {
                 // With no local setting, "''" is returned. It only excludes entries whose type id
@@ -2658,7 +2658,7 @@ namespace Com.Dalvedex.Data
         {
             // The local file value is used only when setlocaltmlc is "1". Otherwise the stored
             // parameter TMLC is used.
-            string tmlcList = Settings.GetLocalSetting<string>("setlocaltmlc", "0") == "1" ? Settings.GetLocalSetting<string>("tmlc", "") : Settings.GetLocalParamValue("TMLC");
+            string tmlcList = Settings.GetLocalSetting<string>("setlocaltmlc", "0") == "1" ? Settings.GetLocalSetting<string>("tmlc", "") : Settings.GetLocalParamValue("TMLC", "");
             if (string.IsNullOrWhiteSpace(tmlcList))
             {
                 tmlcList = "''";

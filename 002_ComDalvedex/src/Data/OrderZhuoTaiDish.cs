@@ -20,6 +20,15 @@ namespace Com.Dalvedex.Data
         }
 
         /// <summary>
+        /// 菜品状态（DishStatusID）：0-未送单，1-已送单
+        /// </summary>
+        public enum E_DISH_STATUS
+        {
+            未作法 = 0,
+            已做法 = 1,
+        }
+
+        /// <summary>
         /// 主键
         /// </summary>
         public string UID { get; set; }

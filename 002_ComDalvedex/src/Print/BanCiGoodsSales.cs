@@ -1,5 +1,4 @@
 using Com.Dalvedex.Data;
-using Com.Dalvedex.Switch;
 using Com.Dalvedex.Common;
 using System.Collections.Generic;
 using System.Data;

@@ -3,6 +3,7 @@ using System.Data;
 using System.Text;
 using System.Collections.Generic;
 using System.Linq;
+using Com.Dalvedex.Common;
 
 namespace Com.Dalvedex.Print
 {

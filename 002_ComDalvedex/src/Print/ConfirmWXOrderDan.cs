@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
 using Com.Dalvedex.Common;
-using Com.Dalvedex.Entity;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -31,6 +31,15 @@ namespace Com.Dalvedex.Print
         public static bool isAiBaoPrinter = Settings.GetLocalSetting("aiBaoPrinter", "0").Equals("1"); //是否为爱宝打印机,0表示非爱宝打印机,1表示爱宝打印机
 
         /// <summary>
+        /// 对齐方式、字号（同 E_DANJU_ALIGN、E_DANJU_FONT_SIZE 的取值）与 80 毫米单据的类别行宽
+        /// </summary>
+        public const int ALIGN_CENTER = 1;
+        public const int ALIGN_RIGHT = 2;
+        public const int SIZE_BIG_HEIHT = 1;
+        public const int SIZE_NORMAL_BIG = 3;
+        public const int WORD_WIDTH = 32;
+
+        /// <summary>
         /// 爱宝打印机的打印纸宽度,仅限爱宝打印机使用
         /// </summary>
         public E_PAPER_TYPE paperType { get; set; }
@@ -98,6 +107,14 @@ namespace Com.Dalvedex.Print
             {
                 return string.Format("align={0}&size={1}&text={2}\r\n", nFontAlign, nFontSize, pszString);
             }
+        }
+
+        /// <summary>
+        /// 获得一行正常大小的打印内容
+        /// </summary>
+        public static string GetPrintLine(string pszString, int nFontAlign)
+        {
+            return GetPrintLine(pszString, nFontAlign, 0);
         }
 
         public static string GetPrintLine(string pszString, int x, int y, int size, bool isBold)
@@ -333,7 +350,7 @@ namespace Com.Dalvedex.Print
             // the same line.
             return "[openqianxiang]";
         }
-        protected string PrintPic(string fileName,int nFontAlign)
+        protected string PrintPic(string fileName,int nFontAlign = 1)
         {
             if (isAiBaoPrinter)
             {
@@ -361,7 +378,7 @@ namespace Com.Dalvedex.Print
             }
         }
 
-        protected string PrintQrCode(string url, int nFontAlign)
+        protected string PrintQrCode(string url, int nFontAlign = 1)
         {
             return "[qr]align=" + nFontAlign.ToString() + "&text=" + url + "\r\n";
         }
@@ -442,9 +459,9 @@ namespace Com.Dalvedex.Print
         /// <param name="len">需要固定的字符长度,对于汉字是1个字符串占两个字母的长度</param>
         /// <param name="size">字体的大小</param>
         /// <returns></returns>
-        protected string FixLeftStringLength(string str, int len, E_DANJU_FONT_SIZE size = E_DANJU_FONT_SIZE.正常大小)
+        protected string FixLeftStringLength(string str, int len, E_DANJU_FONT_SIZE? size = E_DANJU_FONT_SIZE.正常大小)
         {
-            return FixLeftStringLength(str, len, (int)size);
+            return FixLeftStringLength(str, len, (int)(size ?? E_DANJU_FONT_SIZE.正常大小));
         }
 
         /// <summary>
@@ -723,7 +740,7 @@ namespace Com.Dalvedex.Print
         /// the query runs on the shared command. ExecuteBatch and ExecuteScalar follow the same
         /// rule.
         /// </summary>
-        public DataTable ExecuteQuery(string strSql, dynamic args)
+        public DataTable ExecuteQuery(string strSql, dynamic args = null)
         {
             if (object.Equals(cmd, null))
             {
@@ -1250,6 +1267,63 @@ namespace Com.Dalvedex.Print
             {
             }
         }
+        /// <summary>
+        /// The result keeps the first two and last two characters when there are six or more, and
+        /// the first and last when there are three to five. One or two characters become all stars.
+        /// For example, "12" gives "**", "12345" gives "1***5", and "1234567890" gives
+        /// "12******90". Null or empty input is returned unchanged.
+        /// </summary>
+        protected string HYCardIsEncryptForRMReport(String cardno)
+        {
+            string result = "";
+            if (!string.IsNullOrEmpty(cardno))
+            {
+                if (cardno.Length >= 0 && cardno.Length <= 2)
+                {
+                    for (int i = 0; i < cardno.Length; i++)
+                    {
+                        result += "*";
+                    }
+                    return result;
+                }
+                else if (cardno.Length > 2 && cardno.Length <= 5)
+                {
+                    for (int i = 0; i < cardno.Length - 2; i++)
+                    {
+                        result += "*";
+                    }
+                    return cardno.Substring(0, 1) + result + cardno.Substring(cardno.Length - 1, 1);
+                }
+                else
+                {
+                    for (int i = 0; i < cardno.Length - 4; i++)
+                    {
+                        result += "*";
+                    }
+                    return cardno.Substring(0, 1) + cardno.Substring(1, 1) + result + cardno.Substring(cardno.Length - 2, 1) + cardno.Substring(cardno.Length - 1, 1);
+                }
+            }
+            return cardno;
+        }
+
+        /// <summary>
+        /// The "#.###" format drops trailing zeros and rounds to three decimals. For example, 2.500
+        /// gives "2.5" and 3.000 gives "3". Zero gives an empty string. Non-numeric input is
+        /// returned unchanged.
+        /// </summary>
+        protected string RemovePoit(string value)
+        {
+            try
+            {
+                decimal a = Convert.ToDecimal(value);
+                return a.ToString("#.###");
+            }
+            catch (Exception)
+            {
+                return value;
+            }
+        }
+
         /// <summary>
         /// 去掉文字打印后的回车符
         /// </summary>

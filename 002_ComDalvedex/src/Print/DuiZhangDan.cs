@@ -115,7 +115,7 @@ namespace Com.Dalvedex.Print
         /// match the JSON keys. A key missing from the JSON keeps the initializer value below, not
         /// the setting InitParam would read.
         /// </summary>
-        protected class Param
+        protected internal class Param
         {
             public bool showTaoCanDish = true;
             public bool showTuiCai = true;

@@ -25,7 +25,7 @@ public class DuiZhangDan76 : DuiZhangDan
 
     protected override string GetDanJuParam()
     {
-        return Settings.GetSystemConfig("DuiZhangDan80");
+        return Settings.GetSystemConfig("DuiZhangDan80", "");
     }
 
 
@@ -244,7 +244,7 @@ public class DuiZhangDan76 : DuiZhangDan
             {
                 try
                 {
-                    string transForOrder = Settings.GetSystemConfig("HYZhekouForOrder");
+                    string transForOrder = Settings.GetSystemConfig("HYZhekouForOrder", "");
                     //会员折算，如果常规处理没有处理菜品会员折扣信息，进一步处理
                     if (transForOrder != "")
                     {
@@ -692,7 +692,7 @@ public class DuiZhangDan76 : DuiZhangDan
             else if (this.param.showZTPayCodeType.Equals("3"))
             {
 
-                String belong = Settings.GetLocalParamValue("Belong");
+                String belong = Settings.GetLocalParamValue("Belong", "");
                 if (!string.IsNullOrEmpty(belong))
                 {
                     stringBuilder.Append(PrintQrCode(Settings.WeiXinUrl + "/Stage/Aggregate/"

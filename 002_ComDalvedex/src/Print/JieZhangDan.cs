@@ -33,7 +33,7 @@ namespace Com.Dalvedex.Print
         public List<string> cwkmArrTmp = new List<string>()
             {"美团团购实收", "美团团购优惠", "抖音团购实收", "抖音团购优惠", "快手团购实收", "快手团购优惠"};
 
-        protected class Param
+        protected internal class Param
         {
             /// <summary>
             /// 是否显示会员价

@@ -1,3 +1,4 @@
+using Com.Dalvedex.Common;
 namespace Com.Dalvedex.Print
 {
     using Com.Dalvedex.Common;
@@ -20,12 +21,12 @@ namespace Com.Dalvedex.Print
         /// </summary>
         public JieZhangDan58()
         {
-            this.paperType = JieZhangDan.E_PAPER_TYPE.五十八毫米;
+            this.paperType = E_PAPER_TYPE.五十八毫米;
         }
 
         public JieZhangDan58(IDbCommand cmd) : base(cmd)
         {
-            this.paperType = JieZhangDan.E_PAPER_TYPE.五十八毫米;
+            this.paperType = E_PAPER_TYPE.五十八毫米;
         }
 
         protected override string GetDanJuParam()
@@ -340,7 +341,7 @@ namespace Com.Dalvedex.Print
                         // The last four characters of the order code are wrapped in
                         // GetAnotherPrintCmd to print them differently. This needs an OrderCode of
                         // at least 4 characters, or Substring throws.
-                        jieZhangDanText.Append(DanJu.GetPrintLine("账单号：" + dr["OrderCode"].ToString().Substring(0, dr["OrderCode"].ToString().Length - 4) + GetAnotherPrintCmd(dr["OrderCode"].ToString().Substring(dr["OrderCode"].ToString().Length - 4, 4)), 0, 0));
+                        jieZhangDanText.Append(DanJu.GetPrintLine("账单号：" + dr["OrderCode"].ToString().Substring(0, dr["OrderCode"].ToString().Length - 4) + GetAnotherPrintCmd(dr["OrderCode"].ToString().Substring(dr["OrderCode"].ToString().Length - 4, 4), 0, DanJu.SIZE_NORMAL_BIG), 0, 0));
                     }
                     else
                     {
@@ -367,7 +368,7 @@ namespace Com.Dalvedex.Print
                     DataRow dr1 = dt1.Rows[0];
                     if (param.showOrderCodeBigger)
                     {
-                        jieZhangDanText.Append(DanJu.GetPrintLine("账单号：" + dr["OrderCode"].ToString().Substring(0, dr["OrderCode"].ToString().Length - 4) + GetAnotherPrintCmd(dr["OrderCode"].ToString().Substring(dr["OrderCode"].ToString().Length - 4, 4)), 0, 0));
+                        jieZhangDanText.Append(DanJu.GetPrintLine("账单号：" + dr["OrderCode"].ToString().Substring(0, dr["OrderCode"].ToString().Length - 4) + GetAnotherPrintCmd(dr["OrderCode"].ToString().Substring(dr["OrderCode"].ToString().Length - 4, 4), 0, DanJu.SIZE_NORMAL_BIG), 0, 0));
                     }
                     else
                     {
@@ -655,7 +656,7 @@ namespace Com.Dalvedex.Print
                                 {
                                     // Memo6 entries are appended to the name here. The main dish
                                     // method instead prints each entry on its own "(配)" line.
-                                    var arrMemo = memo6TempDish.Split(',', StringSplitOptions.RemoveEmptyEntries);//StringSplitOptions.RemoveEmptyEntries为不返回空元素
+                                    var arrMemo = memo6TempDish.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);//StringSplitOptions.RemoveEmptyEntries为不返回空元素
                                     foreach (var item in arrMemo)
                                     {
                                         dishNameTemp = dishNameTemp + "," + item;
@@ -855,7 +856,7 @@ namespace Com.Dalvedex.Print
                                 }
                                 if (!(string.IsNullOrEmpty(memo6TempDish)))
                                 {
-                                    var arrMemo = memo6TempDish.Split(',', StringSplitOptions.RemoveEmptyEntries);//StringSplitOptions.RemoveEmptyEntries为不返回空元素
+                                    var arrMemo = memo6TempDish.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);//StringSplitOptions.RemoveEmptyEntries为不返回空元素
                                     foreach (var item in arrMemo)
                                     {
                                         dishNameTemp = dishNameTemp + "," + item;
@@ -1589,7 +1590,7 @@ namespace Com.Dalvedex.Print
 
 
             /*是否打印打印次数的方法*/
-            int printcount = RememberPrintCount(1, orderid);
+            int printcount = RememberPrintCount(1, orderid, "", "", "", "");
             if (param.showPrintCount)
             {
                 jieZhangDanText.Append(DanJu.GetPrintLine("第" + printcount + "次打印", 1, 0));
@@ -1602,7 +1603,7 @@ namespace Com.Dalvedex.Print
             {
                 jieZhangDanText.Append(PrintQianXiang());
             }
-            PayVoucher pv= new PayVoucher(Com.Dalvedex.Print.JieZhangDan.E_PAPER_TYPE.五十八毫米);
+            PayVoucher pv= new PayVoucher(E_PAPER_TYPE.五十八毫米);
             jieZhangDanText.Append( pv.GenerateFaPiaoVouchers(orderid));
             // Passes the reprint and WeChat flags along with the text to PrintDanJuNum, which
             // builds the final returned string.
@@ -1689,7 +1690,7 @@ namespace Com.Dalvedex.Print
                     }
                     if (!(string.IsNullOrEmpty(memo6TempDish)))
                     {
-                        var arrMemo = memo6TempDish.Split(',', StringSplitOptions.RemoveEmptyEntries);//StringSplitOptions.RemoveEmptyEntries为不返回空元素
+                        var arrMemo = memo6TempDish.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);//StringSplitOptions.RemoveEmptyEntries为不返回空元素
                         foreach (var item in arrMemo)
                         {
                             jieZhangDanText.Append(DanJu.GetPrintLine("(配)" + item, 0, int.Parse(this.param.selDishFont)));
@@ -1801,7 +1802,7 @@ namespace Com.Dalvedex.Print
                             }
                             if (!(string.IsNullOrEmpty(memo6Tmp)))
                             {
-                                var arrMemo = memo6Tmp.Split(',', StringSplitOptions.RemoveEmptyEntries);//StringSplitOptions.RemoveEmptyEntries为不返回空元素
+                                var arrMemo = memo6Tmp.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);//StringSplitOptions.RemoveEmptyEntries为不返回空元素
                                 foreach (var item in arrMemo)
                                 {
                                     jieZhangDanText.Append(DanJu.GetPrintLine("(配)" + item, 0, int.Parse(this.param.selDishFont)));
@@ -1953,7 +1954,7 @@ namespace Com.Dalvedex.Print
                     }
                     if (!(string.IsNullOrEmpty(memo6TempDish)))
                     {
-                        var arrMemo = memo6TempDish.Split(',', StringSplitOptions.RemoveEmptyEntries);//StringSplitOptions.RemoveEmptyEntries为不返回空元素
+                        var arrMemo = memo6TempDish.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);//StringSplitOptions.RemoveEmptyEntries为不返回空元素
                         foreach (var item in arrMemo)
                         {
                             jieZhangDanText.Append(DanJu.GetPrintLine("(配)" + item, 0, int.Parse(this.param.selDishFont)));
@@ -2061,7 +2062,7 @@ namespace Com.Dalvedex.Print
                             }
                             if (!(string.IsNullOrEmpty(memo6Tmp)))
                             {
-                                var arrMemo = memo6Tmp.Split(',', StringSplitOptions.RemoveEmptyEntries);//StringSplitOptions.RemoveEmptyEntries为不返回空元素
+                                var arrMemo = memo6Tmp.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);//StringSplitOptions.RemoveEmptyEntries为不返回空元素
                                 foreach (var item in arrMemo)
                                 {
                                     jieZhangDanText.Append(DanJu.GetPrintLine("(配)" + item, 0, int.Parse(this.param.selDishFont)));

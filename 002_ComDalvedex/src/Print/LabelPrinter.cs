@@ -131,7 +131,7 @@ namespace Com.Dalvedex.Print
             TSCLIB_DLL.windowsfont(x + this.offsetX, y + this.offsetY, fontSize, 0, (isBold ? 2 : 0), 0, string.IsNullOrEmpty(font)?"ARIAL":font, text);
         }
 
-        public void PrintLabel(int count)
+        public override void PrintLabel(int count)
         {
             TSCLIB_DLL.printlabel("1", count.ToString());
         }
@@ -158,7 +158,7 @@ namespace Com.Dalvedex.Print
             this.y += 90;
         }
 
-        public void PrintLabelTiaoMa(int x, int y, int height, int narrow, int wide, string code)
+        public override void PrintLabelTiaoMa(int x, int y, int height, int narrow, int wide, string code)
         {
              TSCLIB_DLL.barcode((x+this.offsetX).ToString(), (y + this.offsetY).ToString(), "128", height.ToString(), "1", "0", narrow.ToString(), wide.ToString(), code);
         }

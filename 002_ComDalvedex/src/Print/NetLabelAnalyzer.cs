@@ -7,6 +7,7 @@ using System.Threading;
 using System.IO;
 
 using System.Collections.Generic;
+using Com.Dalvedex.Common;
 
 namespace Com.Dalvedex.Print
 {

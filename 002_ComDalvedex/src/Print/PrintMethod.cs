@@ -617,7 +617,7 @@ namespace Com.Dalvedex.Print
         /// <param name="isWaiMai"></param>
         /// <param name="isBuDa">补打时，菜品名称要调用DishName2</param>
         /// <param name="isPrintFaPiao">打印发票</param>
-        public void GenerateJieZhangDan(string orderid, bool isOpenQianXiang, bool isWeiXin, bool isWaiMai, bool isBuDa, bool isPrintFaPiao=false)
+        public void GenerateJieZhangDan(string orderid, bool isOpenQianXiang = false, bool isWeiXin = false, bool isWaiMai = false, bool isBuDa = false, bool isPrintFaPiao=false)
         {
             // With both template flags on, the bill is rendered by the template at PrintIt time.
             // Printer choice is then left to the template, not made here.
@@ -1189,7 +1189,7 @@ namespace Com.Dalvedex.Print
 
                     // The dish filter can narrow that dish's method-option fields in place, and
                     // this dictionary is the caller's own.
-                    if (!this.JudgeLouCengDish(printer, caipinlouceng) || (!Equals(null, orderZhuoTaiDish) && !this.JudgePrintDish(printer, orderZhuoTaiDish)))
+                    if (!this.JudgeLouCengDish(printer, caipinlouceng) || (!Equals(null, orderZhuoTaiDish) && !JudgePrintDish(printer, orderZhuoTaiDish)))
                     {
                         continue;
                     }

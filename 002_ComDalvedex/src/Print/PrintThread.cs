@@ -300,13 +300,13 @@ namespace Com.Dalvedex.Print
 
             if (printer.PrinterType == E_PRINTER_TYPE.标签打印机)
             {
-                LabelAnalyzer analyzer = new LabelAnalyzer(printer, text);
-                return analyzer.PrintIt();
+                LabelAnalyzer labelAnalyzer = new LabelAnalyzer(printer, text);
+                return labelAnalyzer.PrintIt();
             }
             if (printer.PrinterType == E_PRINTER_TYPE.网络标签打印机)
             {
-                NetLabelAnalyzer analyzer = new NetLabelAnalyzer(printer, text);
-                return analyzer.PrintIt();
+                NetLabelAnalyzer netLabelAnalyzer = new NetLabelAnalyzer(printer, text);
+                return netLabelAnalyzer.PrintIt();
             }
 
 

@@ -1,3 +1,4 @@
+using Com.Dalvedex.Common;
 namespace Com.Dalvedex.Print
 {
     /// <summary>

@@ -1,4 +1,3 @@
-using Com.Dalvedex.Switch;
 using Com.Dalvedex.Common;
 
 

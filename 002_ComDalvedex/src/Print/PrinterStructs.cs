@@ -1,4 +1,5 @@
 using System;
+using Com.Dalvedex.Common;
 
 namespace Com.Dalvedex.Print
 {

@@ -1,6 +1,7 @@
 using Com.Dalvedex.Data;
 using System.Linq;
 using System.Text;
+using Com.Dalvedex.Common;
 
 namespace Com.Dalvedex.Print
 {

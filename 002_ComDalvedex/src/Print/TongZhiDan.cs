@@ -1,3 +1,4 @@
+using Com.Dalvedex.Common;
 namespace Com.Dalvedex.Print
 {
     using Com.Dalvedex.Common;
@@ -278,7 +279,7 @@ namespace Com.Dalvedex.Print
                 strPrint.Append(PrintBlank());
 
                 // The empty padded field after the finder label leaves space for a signature.
-                strPrint.Append(GetPrintLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "   发现人:" + FixLeftStringLength("", 10), E_DANJU_ALIGN.居右));
+                strPrint.Append(GetPrintLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "   发现人:" + FixLeftStringLength("", 10), (int)E_DANJU_ALIGN.居右));
 
                 strPrint.Append(PrintCutPage());
 

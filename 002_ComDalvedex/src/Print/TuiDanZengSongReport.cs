@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using Com.Dalvedex.Common;
 
 namespace Com.Dalvedex.Print
 {

@@ -75,7 +75,7 @@ namespace Com.Dalvedex.Print
         public string GetStoreName()
         {
             string storeName = "";
-            SysStoreInfo storeInfo = EntityTool.GetEntityUseCache<SysStoreInfo>();
+            SysStoreInfo storeInfo = EntityTool.GetEntityUseCache<SysStoreInfo>("", "", "");
             if (!object.Equals(null, storeInfo))
             {
                 storeName = storeInfo.StoreName.Trim();

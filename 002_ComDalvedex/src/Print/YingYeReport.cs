@@ -1,6 +1,5 @@
 using System;
 using Com.Dalvedex.Common;
-using Com.Dalvedex.Utility;
 using System.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

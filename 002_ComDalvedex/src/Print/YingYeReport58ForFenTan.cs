@@ -3,12 +3,10 @@ using System;
 using System.Collections;
 using Com.Dalvedex.Common;
 using System.Collections.Generic;
-using Com.Dalvedex.BLL;
 using System.Linq;
 using System.Data;
 using Newtonsoft.Json;
 using Com.Dalvedex.Data;
-using Com.Dalvedex.Data.DAO;
 
 namespace Com.Dalvedex.Print
 {

@@ -6,7 +6,6 @@ using System.Text;
 using Com.Dalvedex.Common;
 using Com.Dalvedex.Print.Printers;
 
-using DB;
 using System.Data;
 
 namespace Com.Dalvedex.Print

@@ -1,11 +1,9 @@
 using Com.Dalvedex.Common;
-using Com.Dalvedex.Common.Help;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using static Com.Dalvedex.Common.Help.DBUtil;
 
 namespace Com.Dalvedex.Print
 {

@@ -7,7 +7,6 @@ using System.Text;
 using Com.Dalvedex;
 using Com.Dalvedex.Data;
 using Com.Dalvedex.Common;
-using Dalvedex.Trinity.Common.Entities;
 
 namespace Com.Dalvedex.Print
 {

@@ -889,6 +889,18 @@ namespace Com.Dalvedex.API.ZaiHui
             return result;
         }
 
+        /// <summary>
+        /// 再惠通知退单：本地账单退单后在再惠退款
+        /// </summary>
+        protected override bool SetOrderRefund(string orderCode, bool isPrint, out string errorMsg)
+        {
+            if (!QianTai.Refund(orderCode, out errorMsg))
+            {
+                return false;
+            }
+            return ZaiHuiUtil.RefundOrder(orderCode, out errorMsg);
+        }
+
         protected bool JudgeExistZaiHuiOrder(string orderKey)
         {
             string sql = string.Format("SELECT count(*) C FROM ThirdChildOrderRecords WHERE uid='{0}'", SqlText(orderKey));

@@ -1,4 +1,3 @@
-using Com.Dalvedex.Model;
 using Com.Dalvedex.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

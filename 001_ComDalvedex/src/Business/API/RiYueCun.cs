@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Threading;
 
 using Com.Dalvedex.Common;
-using Com.Dalvedex.Common.Base;
 
 namespace Com.Dalvedex.Business.API
 {

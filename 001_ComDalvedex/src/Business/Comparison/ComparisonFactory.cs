@@ -1,3 +1,4 @@
+using Com.Dalvedex.Common;
 using System;
 
 namespace Com.Dalvedex.Business.Comparison

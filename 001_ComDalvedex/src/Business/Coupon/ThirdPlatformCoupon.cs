@@ -1206,14 +1206,14 @@ namespace Com.Dalvedex.Business.Coupon
                 string sql = "UPDATE OrderZhuoTaiDish SET IsTeJia=1,Memo7='" + jieSuanUID + "',DishZheKouMoney=0,DishPaidMoney=DishTotalMoney,UpdateTime='" + day + "',UpdateUser='" + staffID + "'  WHERE  UID = '" + orderDish.UID + "'";
                 finalSql.Add(sql);
                 //  插入核销表
-                string couponVerifyRecordSQL = "INSERT INTO CouponVerifyRecord(UID,OrderID,OrderJieSuanID,CouponCode,UseNum,CreditMoney,Source,IsEnable,DishID,DealID) values"
+                string dishVerifyRecordSQL = "INSERT INTO CouponVerifyRecord(UID,OrderID,OrderJieSuanID,CouponCode,UseNum,CreditMoney,Source,IsEnable,DishID,DealID) values"
                                             + "(" + "'" + uid + "',"
                                             + "'" + orderDish.OrderID + "','"
                                             + "" + jieSuanUID + "','"
                                             + coupon.ValidateCodes + "',"
                                             + orderDish.DishNum + "," + orderDish.DishTotalMoney + ","
                                             + "1,1," + "'" + orderDish.DishID + "'" + ",'')";
-                finalSql.Add(couponVerifyRecordSQL);
+                finalSql.Add(dishVerifyRecordSQL);
                 return finalSql;
             }
 

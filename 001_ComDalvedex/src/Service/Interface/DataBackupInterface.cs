@@ -5,7 +5,6 @@ namespace Com.Dalvedex.Service.Interface
 	using System.IO;
 	using Newtonsoft.Json;
 	using Com.Dalvedex.Common;
-	using Com.Dalvedex.Service.Biz;
 
 	public class DataBackupInterface
 	{

@@ -2,8 +2,6 @@ namespace Com.Dalvedex.Service.Interface
 {
 	using Newtonsoft.Json;
 	using Com.Dalvedex.Common;
-	using Com.Dalvedex.Service.Biz;
-	using Com.Dalvedex.Model;
 
 	/// <summary>
 	/// 强制对Android暴露的导出服务的DAL层接口

@@ -11,11 +11,6 @@ namespace Com.Dalvedex.Service.Interface
 {
     public partial class MobileInterface
     {
-        private static string EscapeSqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         /// <summary>
         /// 小程序使用，用于付款
         /// </summary>

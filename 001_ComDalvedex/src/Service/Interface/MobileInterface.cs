@@ -10,9 +10,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Com.Dalvedex.Business;
 using Com.Dalvedex.Common;
-using Com.Dalvedex.Common.CustomerModel;
-using Com.Dalvedex.Common.KitchenModel;
-using Com.Dalvedex.Common.WebServiceModel;
 using Com.Dalvedex.Data;
 using Com.Dalvedex.Print;
 

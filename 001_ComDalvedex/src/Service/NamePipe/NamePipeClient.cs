@@ -18,7 +18,7 @@ namespace Com.Dalvedex.Service.NamePipe
 
         public NamePipeClient()
         {
-            this.ServerName = "localhost";
+            this.ServerName = ".";
         }
         public static NamePipeClient GetInstance(E_NAME_PIPE_TYPE type)
         {

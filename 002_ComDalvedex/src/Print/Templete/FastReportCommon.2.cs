@@ -230,7 +230,7 @@ namespace Com.Dalvedex.Print.Templete
 
                             }
                         }
-                        else if (isSpecialPayManner(row["CWKMID"].ToString(), "签单"))
+                        else if (IsSpecialPayManner(row["CWKMID"].ToString(), "签单"))
                         {
                             // For sign-off payments, Memo3 is "signer,unit". With fewer than two
                             // parts, indexing [1] throws and that row's text is lost.
@@ -576,14 +576,14 @@ namespace Com.Dalvedex.Print.Templete
                                 tableForOrderCall.Rows.Add(addRow);
                             }
                         }
-                        else if (isSpecialPayManner(tmpCWKMID, "抵用券") && row["Memo1"] != null && (row["Memo1"].ToString().Trim() != ""))
+                        else if (IsSpecialPayManner(tmpCWKMID, "抵用券") && row["Memo1"] != null && (row["Memo1"].ToString().Trim() != ""))
                         {
                             addRow[0] = row["CWKMName"] + "(" + row["Memo1"] + "张)";
                             addRow[1] = Com.Dalvedex.Common.Formatter.DecimalMoneyFormatter(decimal.Parse(row["ShiShouMoney"].ToString()));
                             addRow[2] = (bool.Parse(row["IfShiShou"].ToString()) ? Com.Dalvedex.Common.Formatter.DecimalMoneyFormatter(decimal.Parse(row["ShiShouMoney"].ToString())) : "-" + Com.Dalvedex.Common.Formatter.DecimalMoneyFormatter(decimal.Parse(row["ShiShouMoney"].ToString())));
                             tableForOrderCall.Rows.Add(addRow);
                         }
-                        else if (isSpecialPayManner(tmpCWKMID, "优惠券") && row["Memo3"] != null && (row["Memo3"].ToString().Trim() != ""))
+                        else if (IsSpecialPayManner(tmpCWKMID, "优惠券") && row["Memo3"] != null && (row["Memo3"].ToString().Trim() != ""))
                         {
 
                             try
@@ -602,7 +602,7 @@ namespace Com.Dalvedex.Print.Templete
 
                             }
                         }
-                        else if (isSpecialPayManner(tmpCWKMID, "签单"))
+                        else if (IsSpecialPayManner(tmpCWKMID, "签单"))
                         {
                             string[] tmpPayDetails = row["Memo3"].ToString().Split(',');
 

@@ -1,9 +1,5 @@
 using Com.Dalvedex.Common;
 using Com.Dalvedex.Data;
-using FastReport;
-using FastReport.Export.Image;
-using FastReport.Export.Pdf;
-using FastReport.Utils;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -12,7 +8,6 @@ using System.Windows.Forms;
 using BarcodeLib;
 using Newtonsoft.Json;
 using System.Data;
-using FastReport.Export.OoXML;
 
 
 namespace Com.Dalvedex.Print.Templete
@@ -79,21 +74,21 @@ namespace Com.Dalvedex.Print.Templete
 
                 // 获取对账单存储的排版和单品折扣属性字段
                 string duiZhangDanConfig = Com.Dalvedex.Common.Settings.GetSystemConfig("DuiZhangDan80", "");
-                DuiZhangDanParam info;
+                DuiZhangDan.Param info;
                 if (!string.IsNullOrEmpty(duiZhangDanConfig))
                 {
                     try
                     {
-                        info = Newtonsoft.Json.JsonConvert.DeserializeObject<DuiZhangDanParam>(duiZhangDanConfig.Replace("^", ""));
+                        info = Newtonsoft.Json.JsonConvert.DeserializeObject<DuiZhangDan.Param>(duiZhangDanConfig.Replace("^", ""));
                     }
                     catch (Exception)
                     {
-                        info = new DuiZhangDanParam();
+                        info = new DuiZhangDan.Param();
                     }
                 }
                 else
                 {
-                    info = new DuiZhangDanParam();
+                    info = new DuiZhangDan.Param();
                 }
 
                 var otherDishTypeId = Com.Dalvedex.Common.DataManager.Instance.ExecuteQueryReturnTable("select UID from SysStoreInfo ", null).Rows[0]["UID"]?.ToString() + "11111";
@@ -396,7 +391,7 @@ namespace Com.Dalvedex.Print.Templete
 
                             continue;
                         }
-                        if (this.isSpecialPayManner(dr["CWKMID"].ToString(), "签单"))
+                        if (this.IsSpecialPayManner(dr["CWKMID"].ToString(), "签单"))
                         {
                             string[] qiandanBeizhu = dr["Memo3"].ToString().Split(',');
                             Huiyuanxinxi += "签单人:" + qiandanBeizhu[0] + "签单金额:" + Com.Dalvedex.Common.Formatter.DecimalMoneyFormatter(decimal.Parse(dr["ShiShouMoney"].ToString())) + "\r\n";
@@ -674,14 +669,14 @@ namespace Com.Dalvedex.Print.Templete
                             }
                         }
                         else
-                        if (this.isSpecialPayManner(targetCwkmID, "抵用券") && dr["Memo1"] != null && dr["Memo1"].ToString().Trim() != "")
+                        if (this.IsSpecialPayManner(targetCwkmID, "抵用券") && dr["Memo1"] != null && dr["Memo1"].ToString().Trim() != "")
                         {
                             drorder[0] = dr["CWKMName"]?.ToString() + "(" + dr["Memo1"]?.ToString() + "张)";
                             drorder[1] = Com.Dalvedex.Common.Formatter.DecimalMoneyFormatter(Decimal.Parse(dr["ShiShouMoney"].ToString()));
                             drorder[2] = Boolean.Parse(dr["IfShiShou"].ToString()) ? Com.Dalvedex.Common.Formatter.DecimalMoneyFormatter(Decimal.Parse(dr["ShiShouMoney"].ToString())) : "-" + Com.Dalvedex.Common.Formatter.DecimalMoneyFormatter(Decimal.Parse(dr["ShiShouMoney"].ToString()));
                             cwkmDataTable.Rows.Add(drorder);
                         }
-                        else if (this.isSpecialPayManner(targetCwkmID, "优惠券") && dr["Memo3"] != null && dr["Memo3"].ToString().Trim() != "")
+                        else if (this.IsSpecialPayManner(targetCwkmID, "优惠券") && dr["Memo3"] != null && dr["Memo3"].ToString().Trim() != "")
                         {
                             try
                             {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Com.Dalvedex.Common;
 using Com.Dalvedex.Data;
-using FastReport;
 using Newtonsoft.Json;
 
 namespace Com.Dalvedex.Print.Templete
@@ -81,23 +80,23 @@ namespace Com.Dalvedex.Print.Templete
                 #region 获取参数
                 // The print options are stored as JSON under the JieZhangDan80 key. Every '^' is
                 // stripped before parsing. Empty or unparsable text falls back to a default
-                // JieZhangDanParam, so printing still goes ahead with default options.
+                // JieZhangDan.Param, so printing still goes ahead with default options.
                 var jsonStr = Settings.GetSystemConfig("JieZhangDan80", "");
-                JieZhangDanParam param;
+                JieZhangDan.Param param;
                 if (!string.IsNullOrEmpty(jsonStr))
                 {
                     try
                     {
-                        param = JsonConvert.DeserializeObject<JieZhangDanParam>(jsonStr.Replace("^", ""));
+                        param = JsonConvert.DeserializeObject<JieZhangDan.Param>(jsonStr.Replace("^", ""));
                     }
                     catch (Exception e)
                     {
-                        param = new JieZhangDanParam();
+                        param = new JieZhangDan.Param();
                     }
                 }
                 else
                 {
-                    param = new JieZhangDanParam();
+                    param = new JieZhangDan.Param();
                 }
                 #endregion
 
@@ -324,7 +323,7 @@ namespace Com.Dalvedex.Print.Templete
                         }
                         #endregion
                         #region 签单记录获取
-                        else if (isSpecialPayManner(cwkmRow["CWKMID"].ToString(), "签单"))
+                        else if (IsSpecialPayManner(cwkmRow["CWKMID"].ToString(), "签单"))
                         {
                             // Memo3 on a signed-bill row is read as "signer,unit". If it has fewer
                             // than two parts, indexing throws, and the empty catch drops only this
@@ -675,7 +674,7 @@ namespace Com.Dalvedex.Print.Templete
                                 recordTable.Rows.Add(row);
                             }
                         }
-                        else if (isSpecialPayManner(CWKMID, "抵用券") && cwkmRow["Memo1"] != null && cwkmRow["Memo1"].ToString().Trim() != "")
+                        else if (IsSpecialPayManner(CWKMID, "抵用券") && cwkmRow["Memo1"] != null && cwkmRow["Memo1"].ToString().Trim() != "")
                         {
                             temQuanName = cwkmRow["CWKMName"].ToString() + "(" + cwkmRow["Memo1"].ToString() + "张)";
                             row[0] = temQuanName;
@@ -685,7 +684,7 @@ namespace Com.Dalvedex.Print.Templete
                                                : "-" + Formatter.DecimalMoneyFormatter(decimal.Parse(cwkmRow["ShiShouMoney"].ToString()));
                             recordTable.Rows.Add(row);
                         }
-                        else if (isSpecialPayManner(CWKMID, "优惠券") && cwkmRow["Memo3"] != null && cwkmRow["Memo3"].ToString().Trim() != "")
+                        else if (IsSpecialPayManner(CWKMID, "优惠券") && cwkmRow["Memo3"] != null && cwkmRow["Memo3"].ToString().Trim() != "")
                         {
                             try
                             {
@@ -706,7 +705,7 @@ namespace Com.Dalvedex.Print.Templete
                             {
                             }
                         }
-                        else if (isSpecialPayManner(CWKMID, "签单"))
+                        else if (IsSpecialPayManner(CWKMID, "签单"))
                         {
                             #region 签单信息获取
                             var signInfo = cwkmRow["Memo3"].ToString().Split(',');
@@ -822,7 +821,7 @@ namespace Com.Dalvedex.Print.Templete
                                 continue;
                             }
                         }
-                        else if (isSpecialPayManner(CWKMID, "抵用券") && cwkmRow["Memo1"] != null && cwkmRow["Memo1"].ToString().Trim() != "")
+                        else if (IsSpecialPayManner(CWKMID, "抵用券") && cwkmRow["Memo1"] != null && cwkmRow["Memo1"].ToString().Trim() != "")
                         {
                             temQuanName = cwkmRow["CWKMName"].ToString() + "(" + cwkmRow["Memo1"].ToString() + "张)";
                             row[0] = temQuanName;
@@ -832,7 +831,7 @@ namespace Com.Dalvedex.Print.Templete
                                                : "-" + Formatter.DecimalMoneyFormatter(decimal.Parse(cwkmRow["ShiShouMoney"].ToString()));
                             recordTableWithMemberBalance.Rows.Add(row);
                         }
-                        else if (isSpecialPayManner(CWKMID, "优惠券") && cwkmRow["Memo3"] != null && cwkmRow["Memo3"].ToString().Trim() != "")
+                        else if (IsSpecialPayManner(CWKMID, "优惠券") && cwkmRow["Memo3"] != null && cwkmRow["Memo3"].ToString().Trim() != "")
                         {
                             try
                             {
@@ -855,7 +854,7 @@ namespace Com.Dalvedex.Print.Templete
                                 continue;
                             }
                         }
-                        else if (!isSpecialPayManner(CWKMID, "签单"))
+                        else if (!IsSpecialPayManner(CWKMID, "签单"))
                         {
                             row[0] = cwkmRow["CWKMName"];
                             row[1] = Formatter.DecimalMoneyFormatter(decimal.Parse(cwkmRow["ShiShouMoney"].ToString()));

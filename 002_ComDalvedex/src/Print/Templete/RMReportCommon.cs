@@ -1,6 +1,5 @@
 using Com.Dalvedex.Common;
 using Com.Dalvedex.Data;
-using Com.Dalvedex.Model;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -560,44 +559,6 @@ namespace Com.Dalvedex.Print.Templete
 
        
 
-        /// <summary>
-        /// The result keeps the first two and last two characters when there are six or more, and
-        /// the first and last when there are three to five. One or two characters become all stars.
-        /// For example, "12" gives "**", "12345" gives "1***5", and "1234567890" gives
-        /// "12******90". Null or empty input is returned unchanged.
-        /// </summary>
-        private string HYCardIsEncryptForRMReport(String cardno)
-        {
-            string result = "";
-            if (!string.IsNullOrEmpty(cardno))
-            {
-                if (cardno.Length >= 0 && cardno.Length <= 2)
-                {
-                    for (int i = 0; i < cardno.Length; i++)
-                    {
-                        result += "*";
-                    }
-                    return result;
-                }
-                else if (cardno.Length > 2 && cardno.Length <= 5)
-                {
-                    for (int i = 0; i < cardno.Length - 2; i++)
-                    {
-                        result += "*";
-                    }
-                    return cardno.Substring(0, 1) + result + cardno.Substring(cardno.Length - 1, 1);
-                }
-                else
-                {
-                    for (int i = 0; i < cardno.Length - 4; i++)
-                    {
-                        result += "*";
-                    }
-                    return cardno.Substring(0, 1) + cardno.Substring(1, 1) + result + cardno.Substring(cardno.Length - 2, 1) + cardno.Substring(cardno.Length - 1, 1);
-                }
-            }
-            return cardno;
-        }
 
         /// <summary>
         /// Makes a one-row table whose columns are the dictionary keys, with every value stored as
@@ -628,23 +589,6 @@ namespace Com.Dalvedex.Print.Templete
         }
 
 
-        /// <summary>
-        /// The "#.###" format drops trailing zeros and rounds to three decimals. For example, 2.500
-        /// gives "2.5" and 3.000 gives "3". Zero gives an empty string. Non-numeric input is
-        /// returned unchanged.
-        /// </summary>
-        private string RemovePoit(string value)
-        {
-            try
-            {
-                decimal a = Convert.ToDecimal(value);
-                return a.ToString("#.###");
-            }
-            catch (Exception)
-            {
-                return value;
-            }
-        }
         #endregion
 
         /// <summary>

@@ -210,6 +210,43 @@ namespace Com.Dalvedex.Windows.AliPay
         }
 
         /// <summary>
+        /// 初始化bpaas服务。Same error contract as BPGetMetaInfo: failures arrive through finish
+        /// with code 3 and "E69001".
+        /// </summary>
+        public void BPCallInit(int seendId, string appId, string appVersion,
+            string json, CallbackAbcpResponse process, CallbackAbcpResponse finish)
+        {
+            if (mDylibAPI == IntPtr.Zero)
+            {
+                string msg = "[api]" + " load failed! libFile=" + mDylibFile;
+                Console.WriteLine("[{0}:{1}] ", "BPCallInit()", msg);
+                finish(seendId, 3, "E69001", msg, "");
+                return;
+            }
+
+            IntPtr ptr = GetProcAddress(mDylibAPI, "abcp_init");
+            if (ptr == IntPtr.Zero)
+            {
+                string msg = "[api]" + " abcp_init NOT exist! libFile=" + mDylibFile;
+                Console.WriteLine("[{0}:{1}] ", "BPCallInit()", msg);
+                finish(seendId, 3, "E69001", msg, "");
+                return;
+            }
+
+            try
+            {
+                type_abcp_init func = (type_abcp_init)Marshal.GetDelegateForFunctionPointer(ptr, typeof(type_abcp_init));
+                func(seendId, appId, appVersion, json, process, finish);
+            }
+            catch (SystemException err)
+            {
+                string msg = "[api]" + " abcp_init run exception!" + err.ToString();
+                Console.Out.WriteLine("[{0}:{1}] ", "func", msg);
+                finish(seendId, 3, "E69001", msg, "");
+            }
+        }
+
+        /// <summary>
         /// Local failures (DLL not loaded, export missing, marshalling exception) all call finish
         /// with code 3 and subCode "E69001", so callers handle a single error path. Callers must
         /// keep process and finish referenced while the SDK may still call them; the native pointer

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Concurrent;
-using System.Net.WebSockets.Managed;
+using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
 

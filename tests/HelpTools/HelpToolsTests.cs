@@ -1,0 +1,181 @@
+using System;
+using System.Data.SQLite;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Dalvedex.Tests
+{
+    /// <summary>
+    /// HelpTools：程序目录是临时文件夹，由那里生成的 Driver.exe 运行 HelpTools 的 Main，父窗口出现后由菜单完成一件事
+    /// </summary>
+    public class HelpToolsTests
+    {
+        static readonly string OutDir = Path.GetDirectoryName(new Uri(typeof(HelpToolsTests).Assembly.CodeBase).LocalPath);
+
+        [Fact]
+        public void ParentWindow_OpensTheFourForms_AndHoldsTheKeys()
+        {
+            Assert.Equal("FormAppver,FormBaoBiao,FormComparsionFile,FormLoadKey;16", Run("forms", null, null));
+        }
+
+        [Fact]
+        public void FormAppver_SavesTheEditionAsAppverInConfigIni()
+        {
+            string app = Path.Combine(Path.GetTempPath(), "ht" + Guid.NewGuid().ToString("N"));
+            Run("appver", app, null);
+            Assert.Contains("appver=3", File.ReadAllText(Path.Combine(app, "Config.ini")));
+        }
+
+        [Fact]
+        public void FormBaoBiao_ListsTheOrdersOfTheDateRange()
+        {
+            string orders = "[" + Order("a1", "A001") + "," + Order("b2", "B002") + "," + Order("c3", "C003") + "]";
+            Assert.Equal("A001,B002", Run("baobiao", null, orders));
+        }
+
+        static string Order(string uid, string code)
+        {
+            return "{\"UID\":\"" + uid + "\",\"OrderCode\":\"" + code + "\",\"TotalPeopleNum\":2,\"OrderYuanShiMoney\":12.5,\"OrderShiJiMoney\":10.5,\"JieSuanTime\":\"2024-03-01 12:00:00\"}";
+        }
+
+        /// <summary>
+        /// 准备程序目录（Config.ini、HelpTools 的配置、CanYin.db），本机服务器回答 orders，运行 job 后返回 result.txt
+        /// </summary>
+        static string Run(string job, string app, string orders)
+        {
+            app = app ?? Path.Combine(Path.GetTempPath(), "ht" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(app);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            string url = "http://127.0.0.1:" + port;
+            File.WriteAllText(Path.Combine(app, "Config.ini"), "[Setting]\r\ndefaulturl=" + url + "\r\n");
+            File.WriteAllText(Path.Combine(app, "Driver.exe.config"), Regex.Replace(File.ReadAllText(Path.Combine(OutDir, "HelpTools.exe.config")),
+                "key=\"defaulturl\" value=\"[^\"]*\"", "key=\"defaulturl\" value=\"" + url + "\""));
+            using (var conn = new SQLiteConnection("Data Source=" + Path.Combine(app, "CanYin.db")))
+            {
+                conn.Open();
+                new SQLiteCommand("CREATE TABLE SysStoreInfo(UID INTEGER, GroupID INTEGER); INSERT INTO SysStoreInfo VALUES(5, 7);" +
+                    "CREATE TABLE HisOrderInfo(UID TEXT, AddTime DATETIME); INSERT INTO HisOrderInfo VALUES('a1','2024-03-01 10:00:00'),('b2','2024-03-02 20:00:00'),('c3','2024-03-05 10:00:00');", conn).ExecuteNonQuery();
+            }
+
+            var builder = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Driver"), AssemblyBuilderAccess.Save, app);
+            var type = builder.DefineDynamicModule("Driver", "Driver.exe").DefineType("Driver", TypeAttributes.Public);
+            var main = type.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), new[] { typeof(string[]) });
+            var il = main.GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Call, typeof(HelpToolsDriver).GetMethod("Drive"));
+            il.Emit(OpCodes.Ret);
+            type.CreateType();
+            builder.SetEntryPoint(main);
+            builder.Save("Driver.exe");
+
+            var server = new HttpListener();
+            server.Prefixes.Add(url + "/");
+            server.Start();
+            new Thread(() =>
+            {
+                while (server.IsListening)
+                {
+                    try
+                    {
+                        HttpListenerContext context = server.GetContext();
+                        byte[] body = Encoding.UTF8.GetBytes(context.Request.Url.Query.Contains("GetOrderDel") ? orders ?? "[]" : "");
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                var info = new ProcessStartInfo("mono", "\"" + Path.Combine(app, "Driver.exe") + "\" " + job) { UseShellExecute = false, WorkingDirectory = app };
+                info.EnvironmentVariables["MONO_IOMAP"] = "all";
+                info.EnvironmentVariables["MONO_PATH"] = OutDir;
+                Process tool = Process.Start(info);
+                bool ended = tool.WaitForExit(120000);
+                if (!ended)
+                {
+                    tool.Kill();
+                }
+                Assert.True(ended, "HelpTools did not end");
+            }
+            finally
+            {
+                server.Stop();
+            }
+            return File.ReadAllText(Path.Combine(app, "result.txt"));
+        }
+    }
+
+    /// <summary>
+    /// 由测试生成的 Driver.exe 调用
+    /// </summary>
+    public static class HelpToolsDriver
+    {
+        /// <summary>
+        /// 运行 HelpTools 的 Main；父窗口出现后经菜单做 args[0] 这件事，结果写入 result.txt；提示框一出现就关掉
+        /// </summary>
+        public static void Drive(string[] args)
+        {
+            bool started = false;
+            Application.Idle += (s, e) =>
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    box.Close();
+                }
+                HelpTools.MDIParent parent = Application.OpenForms.OfType<HelpTools.MDIParent>().FirstOrDefault(f => f.Visible);
+                if (started || parent == null)
+                {
+                    return;
+                }
+                started = true;
+                File.WriteAllText(Path.Combine(Application.StartupPath, "result.txt"), Job(parent, args[0]));
+                Environment.Exit(0);
+            };
+            typeof(HelpTools.MDIParent).Assembly.EntryPoint.Invoke(null, new object[0]);
+        }
+
+        static string Job(HelpTools.MDIParent parent, string job)
+        {
+            ToolStripItemCollection menu = parent.MainMenuStrip.Items;
+            if (job == "forms")
+            {
+                foreach (ToolStripItem item in menu)
+                {
+                    item.PerformClick();
+                }
+                ((Button)parent.MdiChildren.OfType<HelpTools.FormLoadKey>().First().Controls["btnOk"]).PerformClick();
+                return string.Join(",", parent.MdiChildren.Select(f => f.GetType().Name).OrderBy(n => n)) + ";" + parent.m1Card.secKeyList.Count;
+            }
+            if (job == "appver")
+            {
+                menu[0].PerformClick();
+                Form appver = parent.MdiChildren.Single();
+                ((ComboBox)appver.Controls["comAppver"]).SelectedIndex = 2;
+                ((Button)appver.Controls["btnOk"]).PerformClick();
+                return "";
+            }
+            menu[1].PerformClick();
+            Form baobiao = parent.MdiChildren.Single();
+            ((DateTimePicker)baobiao.Controls["dt_Begin"]).Value = new DateTime(2024, 3, 1);
+            ((DateTimePicker)baobiao.Controls["dt_End"]).Value = new DateTime(2024, 3, 2);
+            ((Button)baobiao.Controls["btn_Query"]).PerformClick();
+            return string.Join(",", ((ListView)baobiao.Controls["listOrder"]).Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text));
+        }
+    }
+}

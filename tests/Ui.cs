@@ -1,0 +1,36 @@
+using System;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+// 窗体都在 Mono 的一个 WinForms 线程模型里：测试不并行
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Dalvedex.Tests
+{
+    /// <summary>
+    /// 测试辅助：按字段名取窗体上的控件，按方法名调用窗体的事件处理
+    /// </summary>
+    internal static class Ui
+    {
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+        }
+
+        /// <summary>
+        /// 调用私有的事件处理方法；处理方法抛出的异常原样抛出
+        /// </summary>
+        public static void Invoke(object owner, string handler)
+        {
+            try
+            {
+                owner.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(owner, new object[] { owner, EventArgs.Empty });
+            }
+            catch (TargetInvocationException e)
+            {
+                throw e.InnerException;
+            }
+        }
+    }
+}
