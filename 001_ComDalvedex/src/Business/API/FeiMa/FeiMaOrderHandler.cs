@@ -33,6 +33,24 @@ namespace Com.Dalvedex.Business.API.FeiMa
         }
 
         /// <summary>
+        /// 收到新订单推送：到云端拉取未处理订单
+        /// </summary>
+        public void HandleOrderDataFromMq(string orderCode)
+        {
+            Log.WriteLog(HandlerName + " 收到订单推送：" + orderCode);
+            GetAndHandleOrderData(E_GET_ORDER_MANNER.推送);
+        }
+
+        /// <summary>
+        /// 收到退单推送：到云端拉取已退订单并退单
+        /// </summary>
+        public void HandleRefundOrderDataFromMq(string orderCode)
+        {
+            Log.WriteLog(HandlerName + " 收到退单推送：" + orderCode);
+            GetRefoundOrderManual();
+        }
+
+        /// <summary>
         /// 拉取顾客已退的订单并退单
         /// </summary>
         public int GetRefoundOrderManual()
