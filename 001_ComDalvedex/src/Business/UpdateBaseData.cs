@@ -116,7 +116,7 @@ namespace Com.Dalvedex.Business
         /// <summary>
         /// 取得云端数据并写入本地表；isFull 为 true 时先清空返回的表
         /// </summary>
-        private static bool Download(string url, bool isFull, out string errorMsg)
+        internal static bool Download(string url, bool isFull, out string errorMsg)
         {
             errorMsg = "";
             HandleResult<string> httpResult = WebTool.TryGetHttpResult<string>(url, true, 60000, 3);
@@ -168,10 +168,10 @@ namespace Com.Dalvedex.Business
         /// <summary>
         /// 取本地表的列名，表不存在时返回空列表
         /// </summary>
-        private static List<string> GetLocalColumns(string tableName)
+        internal static List<string> GetLocalColumns(string tableName)
         {
             List<string> result = new List<string>();
-            if (string.IsNullOrWhiteSpace(tableName) || tableName.Any(c => !char.IsLetterOrDigit(c) && c != '_'))
+            if (string.IsNullOrWhiteSpace(tableName) || tableName.Any(c => !char.IsLetterOrDigit(c) && c != '_') || !DataManager.Instance.ExistTable(tableName))
             {
                 return result;
             }

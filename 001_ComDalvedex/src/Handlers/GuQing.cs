@@ -333,7 +333,7 @@ namespace Com.Dalvedex.Handlers
             switch (type)
             {
                 case E_GUQING_TYPE.按餐别:
-                    CanBieHandler.Instance.GetCurIntervalBaseCanBie(ref canBieID, ref startTime, ref endTime);
+                    CanBieHandler.Instance.GetCurIntervalBaseCanBie(out canBieID, out startTime, out endTime);
                     break;
                 case E_GUQING_TYPE.按天:
                     CanBieHandler.Instance.GetDayIntervalBaseCanBie(out startTime, out endTime);//按天则添加当天的24小时
@@ -572,7 +572,7 @@ Where BaseDishType.IsEnable = 1 AND BaseDish.IsEnable = 1  AND IFNULL(BaseDish.I
                 switch (defaultMode)
                 {
                     case 1:
-                        CanBieHandler.Instance.GetCurIntervalBaseCanBie(ref canBieID, ref startTime, ref endTime);
+                        CanBieHandler.Instance.GetCurIntervalBaseCanBie(out canBieID, out startTime, out endTime);
                         break;
                     case 2:
                         CanBieHandler.Instance.GetDayIntervalBaseCanBie(out startTime, out endTime);//按天则添加当天的24小时

@@ -173,7 +173,7 @@ namespace Com.Dalvedex.Handlers
             }
             var print = new PrintMethod();
             var dicInfo = orderZhuoTai.ToDictionary();
-            print.GenerateDuiZhangDan(dicInfo, 1);
+            print.GenerateDuiZhangDan(dicInfo, 1, false);
             print.PrintIt();
 
             return true;
@@ -205,7 +205,7 @@ namespace Com.Dalvedex.Handlers
 
             var print = new PrintMethod();
 
-            print.GenerateDuiZhangDan(dicInfo, 1);
+            print.GenerateDuiZhangDan(dicInfo, 1, false);
             print.PrintIt();
 
             return true;
@@ -415,7 +415,7 @@ namespace Com.Dalvedex.Handlers
             // The stock check works on the change in quantity, not on the new quantity. Going from
             // 3 to 5 checks 2; lowering the quantity passes a negative amount.
             var toAddNum = dishNum - orderZhuoTaiDish.DishNum;
-            var res = GuQing.Instance.JudgeGuQingBeforeDianDan(orderZhuoTaiDish.OrderZhuoTaiID, orderZhuoTaiDish.DishID, toAddNum);
+            var res = GuQing.Instance.JudgeGuQingBeforeDianDan(orderZhuoTaiDish.OrderZhuoTaiID, orderZhuoTaiDish.DishID, toAddNum, string.Equals(Settings.GetLocalSetting<string>("runmode", ""), "2"));
             if (!res.CompleteSuccess)
             {
                 return res;
@@ -502,7 +502,7 @@ namespace Com.Dalvedex.Handlers
             }
 
             var toAddNum = dishNum - orderPackageDish.DishNum;
-            var res = GuQing.Instance.JudgeGuQingBeforeDianDan(orderPackageDish.OrderZhuoTaiID, orderPackageDish.DishID, toAddNum);
+            var res = GuQing.Instance.JudgeGuQingBeforeDianDan(orderPackageDish.OrderZhuoTaiID, orderPackageDish.DishID, toAddNum, string.Equals(Settings.GetLocalSetting<string>("runmode", ""), "2"));
             if (!res.CompleteSuccess)
             {
                 return res;

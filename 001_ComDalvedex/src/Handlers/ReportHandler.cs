@@ -810,7 +810,7 @@ namespace Com.Dalvedex.Handlers
             bool dataEmpty = false;
             HandleResult tmp = method.GenerateXiaoShouDanReport(beginQueryDate, endQueryDate, cbID, sort, condition,
                 typeids,
-                tmlcList, ref dataEmpty);
+                tmlcList, out dataEmpty);
             // dataEmpty is filled through ref by GenerateXiaoShouDanReport. Only a true value lets
             // the report through.
             if (!dataEmpty)
@@ -858,7 +858,7 @@ namespace Com.Dalvedex.Handlers
             bool dataEmpty = false;
             HandleResult tmp = method.GenerateTuiDanZengSongReport(beginQueryDate, endQueryDate, cbID, sort, condition,
                 typeids,
-                tmlcList, ref dataEmpty);
+                tmlcList, out dataEmpty);
             // The result is always marked successful, even when the generator found nothing.
             result.Data = tmp.Data;
             result.CompleteSuccess = true;

@@ -1,4 +1,5 @@
 using Com.Dalvedex.Business.API.XiJie;
+using Com.Dalvedex.Business;
 using Com.Dalvedex.Common;
 using Com.Dalvedex.Data;
 using Com.Dalvedex.Print;

@@ -15,6 +15,7 @@ namespace Com.Dalvedex.Service
         string AddFoodItem(string key, string b64Images);
         string DeleteFoodItem(string key);
         string GetDishByTypeWithFeature(string TypeCode, string Filter, int PageIndex, int PageSize);
+        string AiAutoControl(int type);
     }
 
     /// <summary>

@@ -133,6 +133,17 @@ namespace Com.Dalvedex.Service
             }
         }
         /// <summary>
+        /// AI质检自动控制：type 1 检查识别服务是否可用，其它类型本识别服务不支持
+        /// </summary>
+        public string AiAutoControl(int type)
+        {
+            if (type == 1)
+            {
+                return checkService();
+            }
+            return JsonConvert.SerializeObject(new ResponsedResult() { Result = false, ErrorInfo = "不支持的控制类型：" + type });
+        }
+        /// <summary>
         /// Checks the service by querying registration with an empty body. An empty reply, an
         /// unreachable service or a state other than 0 all give Result = false.
         /// </summary>
@@ -263,7 +274,7 @@ where UID='" + EscapeSql(first.dish_id) + "'");
                             // quote-escaped ids joined with ','.
                             var list2 = DataManager.Instance.ExecuteQuery<SimilarDish>(@$"
 select UID dishid,DishName dishName,SalePrice salePrice from BaseDish  
-where UID in ('{id_str}')");
+where UID in ('{id_str}')", null);
                             // Walks the matches instead of the query rows, so similarDishes keeps
                             // the service's ranking and skips ids missing from BaseDish.
                             foreach (var similarItem in match_informationlist)

@@ -54,9 +54,4 @@ namespace Com.Dalvedex.Service
     /// 消息连接被阻断时的通知委托
     /// </summary>
     public delegate void ConnectionBlockHandler();
-
-    /// <summary>
-    /// 基础数据更新完成的通知委托
-    /// </summary>
-    public delegate void UpdateBaseDataCompleteDelegate();
 }

@@ -71,5 +71,13 @@ namespace Com.Dalvedex.Service
         {
             return Printer.PrintContents(printerID, printContents);
         }
+
+        /// <summary>
+        /// 登录成功后解除营业界面的锁定（通知前台营业页）
+        /// </summary>
+        private void unLockYingYe()
+        {
+            DesktopInterop.LoadUrlSpecialType(E_TAB_TYPE.QianTai, "javascript:unLockYingYe()");
+        }
     }
 }

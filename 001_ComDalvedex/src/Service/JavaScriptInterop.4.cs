@@ -1,6 +1,5 @@
 using Com.Dalvedex.API.KouBei;
 using Com.Dalvedex.API.ZaiHui;
-using Com.Dalvedex.APIs.KouBei;
 using Com.Dalvedex.Business;
 using Com.Dalvedex.Business.Service.AI;
 using Com.Dalvedex.Common;
@@ -22,7 +21,6 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Windows.Forms;
 using System.Windows.Threading;
-using static Com.Dalvedex.APIs.KouBei.KouBeiAPIHelper;
 using EntityTool = Com.Dalvedex.Common.EntityTool;
 
 #pragma warning disable CS1591, SYSLIB0011
@@ -279,7 +277,7 @@ namespace Com.Dalvedex.Service
         {
             try
             {
-                return JsonTool.Serialize(Business.API.TimeCard.GetTimeCard(content));
+                return JsonTool.Serialize(GetTimeCard(content));
             }
             catch (Exception ex)
             {

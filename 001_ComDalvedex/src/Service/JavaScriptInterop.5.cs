@@ -1,6 +1,7 @@
 using Com.Dalvedex.API.ZaiHui;
 using Com.Dalvedex.Business;
 using Com.Dalvedex.Common;
+using Com.Dalvedex.Data;
 using Com.Dalvedex.Print;
 using Com.Dalvedex.Print.Templete;
 using Com.Dalvedex.Service;

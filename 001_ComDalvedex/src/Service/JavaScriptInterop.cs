@@ -459,7 +459,7 @@ namespace Com.Dalvedex.Service
 		public void supplementPrinterData(string hisRecordID)
 		{
 			string strMsg = "";
-			if (!Printer.SupplementPrinterData(hisRecordID, ref strMsg))
+			if (!Printer.SupplementPrinterData(hisRecordID, out strMsg))
 			{
 				showErrorMsg("补打不成功！");
 			}

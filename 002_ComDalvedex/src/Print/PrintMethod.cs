@@ -710,7 +710,7 @@ namespace Com.Dalvedex.Print
         /// <param name="isWeiXin"></param>
         /// <param name="isWaiMai"></param>
         /// <returns></returns>
-        public string GetJieZhangDanJu(string orderid, E_PAPER_TYPE paperType, bool isOpenQianXiang, bool isWeiXin, bool isWaiMai, bool isBuDa)
+        public string GetJieZhangDanJu(string orderid, E_PAPER_TYPE paperType, bool isOpenQianXiang = false, bool isWeiXin = false, bool isWaiMai = false, bool isBuDa = false)
         {
             // Returns the bill text without queuing it, for callers that send it themselves.
             var danju = (JieZhangDan)GetDanJu(E_DANJU.结账单, paperType);

@@ -17,6 +17,11 @@ namespace Com.Dalvedex.Service.Interface
     /// </summary>
     public partial class MobileInterface
     {
+        /// <summary>
+        /// 正在处理的送单流水号（防止同一流水号重复送单）
+        /// </summary>
+        private static readonly List<string> lshList = new List<string>();
+
         public string SongDan(string lsh, string contentJsonStr, string operatorID, string printOption)
         {
             string successMsg = "";

@@ -293,7 +293,7 @@ namespace Com.Dalvedex.Service.Interface
                 }
                 if (dishObjects.Count > 0 || comboObjects.Count > 0)
                 {
-                    Dictionary<string, decimal> dishAndNum = QianTai.GetDishNumList(dishObjects, comboObjects);
+                    SortedList<string, decimal> dishAndNum = QianTai.GetDishNumList(dishObjects, comboObjects);
                     foreach (var kv in dishAndNum)
                     {
                         string dishName = "";
@@ -365,7 +365,7 @@ namespace Com.Dalvedex.Service.Interface
                         //刷新桌台
                         DesktopInterop.LoadUrlSpecialType(E_TAB_TYPE.QianTai, "javascript:refreshOrderZhuoTais()");
                         //推送账单内容
-                        QianTai.OnOrderChanged(orderZhuoTai["OrderID"].ToString());
+                        QianTai.OnOrderChanged(orderZhuoTai["OrderID"].ToString(), false);
                         return "{success:true, msg:\"" + notSubmitDishNames + "\", gq:\"" + gqCode + "\"}";
                     }
                     else

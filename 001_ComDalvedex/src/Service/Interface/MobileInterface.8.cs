@@ -259,7 +259,7 @@ namespace Com.Dalvedex.Service.Interface
             string canBieID = "";
             if (guQingType == 1)//时段
             {
-                if (!CanBieHandler.Instance.GetCurIntervalBaseCanBie(ref canBieID, ref startTime, ref endTime))
+                if (!CanBieHandler.Instance.GetCurIntervalBaseCanBie(out canBieID, out startTime, out endTime))
                 {
                     result.Message = "获取当前餐别出错";
                     return JsonTool.Serialize(result);
@@ -563,7 +563,7 @@ namespace Com.Dalvedex.Service.Interface
                 if (resp.Result)
                 {
                     DataTool.InsertLSH(lsh, "");
-                    QianTai.OnOrderChanged(orderID);
+                    QianTai.OnOrderChanged(orderID, false);
                     if (!string.IsNullOrEmpty(jsonJieSuan) && validateJieSuanForFastPay(orderID)
                         && QianTai.FinishOrderAndContinuation(orderID, songDanUserID, true))
                     {
@@ -645,7 +645,7 @@ namespace Com.Dalvedex.Service.Interface
                 if (resp.Result)
                 {
                     DataTool.InsertLSH(lsh, "");
-                    QianTai.OnOrderChanged(orderID);
+                    QianTai.OnOrderChanged(orderID, false);
                     if (!string.IsNullOrEmpty(jsonJieSuan) && validateJieSuanForFastPay(orderID)
                         && QianTai.FinishOrderAndContinuation(orderID, songDanUserID, true))
                     {
