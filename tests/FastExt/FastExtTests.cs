@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using System.IO.Pipes;
+using System.Diagnostics;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -44,6 +44,16 @@ namespace Dalvedex.Tests
             return form;
         }
 
+        /// <summary>
+        /// 管道调用等服务端在窗体线程上回应，所以在另一线程上调用，同时让窗体线程处理消息
+        /// </summary>
+        private static T RunOffUiThread<T>(Func<T> call)
+        {
+            var task = System.Threading.Tasks.Task.Run(call);
+            PumpUntil(() => task.IsCompleted);
+            return task.Result;
+        }
+
         private static bool PumpUntil(Func<bool> done)
         {
             for (var end = DateTime.Now.AddSeconds(10); !done() && DateTime.Now < end; Thread.Sleep(50))
@@ -52,21 +62,6 @@ namespace Dalvedex.Tests
             }
 
             return done();
-        }
-
-        /// <summary>
-        /// 与库的 NamePipeClient 相同：写一行命令，读到结尾得到 JSON 回复（Mono 只支持服务器名 "."）
-        /// </summary>
-        private static string Call(string command)
-        {
-            using (var client = new NamedPipeClientStream(".", "ViceScreen", PipeDirection.InOut, PipeOptions.Asynchronous))
-            {
-                client.Connect(5000);
-                var writer = new StreamWriter(client);
-                writer.WriteLine(command);
-                writer.Flush();
-                return new StreamReader(client).ReadToEnd();
-            }
         }
 
         [Fact]
@@ -88,9 +83,11 @@ namespace Dalvedex.Tests
         {
             using (var form = ShowForm())
             {
-                Assert.Contains("\"ResultCode\":0", Call("hide"));
+                // 库的 ViceScreen 先按进程名找客显程序：这里客显窗体就在测试进程里（Mono 下进程名是 mono-sgen）
+                var viceScreen = new Com.Dalvedex.Service.NamePipe.ViceScreen { ProcessName = Process.GetCurrentProcess().ProcessName };
+                Assert.Equal(0, RunOffUiThread(() => viceScreen.Hide<string>().ResultCode));
                 Assert.True(PumpUntil(() => !form.Visible));
-                Assert.Contains("\"ResultCode\":0", Call("show"));
+                Assert.Equal(0, RunOffUiThread(() => viceScreen.Show<string>().ResultCode));
                 Assert.True(PumpUntil(() => form.Visible));
             }
         }
