@@ -96,7 +96,8 @@ namespace Com.Dalvedex.Common
                     AddTime = DateTime.Now,
                     AddUser = string.IsNullOrEmpty(addUser) ? (UserManager.CurrentUserID ?? "") : addUser
                 };
-                log.Insert();
+                // 调用方可能正在写事务中（如结算、建班次），另一连接的写入要等它提交，所以放到线程池上写
+                System.Threading.Tasks.Task.Run(() => log.Insert());
             }
             catch (Exception ex)
             {

@@ -84,7 +84,6 @@ namespace Com.Dalvedex.Common
                     // exists, so the next call skips the setup and opens a database with only the
                     // tables created before the failure.
                     InitDatabase(newConnectionBuilder);
-                    newConnectionBuilder.ChangePassword(string.Empty);
                     // Closed explicitly before the pooled connection opens, so the file is not
                     // held by two differently configured connections at the moment journal mode
                     // changes to WAL.

@@ -1041,7 +1041,7 @@ namespace Com.Dalvedex.Print
                     Directory.CreateDirectory(pathDir);
                 }
                 //文件全路径
-                string filePath2 = System.IO.Path.GetDirectoryName(Settings.ApplicationRootPath) + "\\image\\" + dir + "\\" + orderid + ".png";
+                string filePath2 = System.IO.Path.GetDirectoryName(Settings.ApplicationRootPath) + Path.DirectorySeparatorChar + "image" + Path.DirectorySeparatorChar + dir + Path.DirectorySeparatorChar + orderid + ".png";
                 string invoicetype = Settings.GetSystemConfig("WXInvoiceParameter", "-1");
                 // This check comes before the file delete, so with invoicing turned off an earlier
                 // image for the order stays on disk.

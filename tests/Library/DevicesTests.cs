@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Com.Dalvedex.Common;
+using Com.Dalvedex.Data;
+using Com.Dalvedex.Handlers;
+using Com.Dalvedex.Print;
+using Com.Dalvedex.Service;
+using Xunit;
+using ZXing;
+
+namespace Dalvedex.Tests
+{
+    /// <summary>
+    /// 库连到外面的部分：网络打印机（本机 TCP）、MQTT 推送（本机 mosquitto）、账单二维码
+    /// </summary>
+    public class DevicesTests
+    {
+        public DevicesTests()
+        {
+            Lib.Seed();
+        }
+
+        /// <summary>
+        /// 本机的 ESC/POS 网络打印机：收下全部字节，对状态查询 DLE EOT n 回答“正常”，直到对方断开
+        /// </summary>
+        private static byte[] FakePrinter(TcpListener listener)
+        {
+            var received = new List<byte>();
+            listener.Server.ReceiveTimeout = 20000;
+            using (TcpClient client = listener.AcceptTcpClient())
+            using (NetworkStream stream = client.GetStream())
+            {
+                stream.ReadTimeout = 20000;
+                for (int b; (b = stream.ReadByte()) >= 0;)
+                {
+                    received.Add((byte)b);
+                    int n = received.Count;
+                    if (n >= 3 && received[n - 3] == 0x10 && received[n - 2] == 0x04)
+                    {
+                        stream.WriteByte(0x12);
+                    }
+                }
+            }
+            return received.ToArray();
+        }
+
+        [Fact]
+        public void NetworkPrinterGetsTheSelfCheckTicketAsEscPos()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                DateTime now = DateTime.Now;
+                Assert.True(new BasePrinter { UID = "prn01", StoreID = 1, Name = "厨房", PrinterType = (int)E_PRINTER_TYPE.网络打印机, IPAddress = "127.0.0.1", ComPort = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(), IsEnable = true, DanJuList = "", RelatedPrinter = "", AddTime = now, UpdateTime = now }.Insert());
+                JavaScriptInterop.Instance.clearCache("BasePrinter");
+
+                // 打印机设置页的“自检”
+                OperationHandler.Instance.CheckSelfPrinter("prn01");
+                byte[] bytes = FakePrinter(listener);
+
+                Assert.True(bytes.Length > 2 && bytes[0] == 0x1B && bytes[1] == 0x40, BitConverter.ToString(bytes, 0, Math.Min(8, bytes.Length)));
+                string text = Encoding.GetEncoding("GB2312").GetString(bytes);
+                Assert.Contains("厨房(自检)", text);
+                Assert.Contains("端口:" + ((IPEndPoint)listener.LocalEndpoint).Port, text);
+                // 切纸 ESC m
+                Assert.Contains("\x1Bm", text.Substring(text.IndexOf("端口:")));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        private class Received : IMessageCallback
+        {
+            public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
+            public ReceivedMessage Message;
+
+            public void Init()
+            {
+            }
+
+            public void HandleMessage(ReceivedMessage message, E_MESSAGE_LISTENER_TYPE type)
+            {
+                Message = message;
+                Done.Set();
+            }
+        }
+
+        [Fact]
+        public void MqttListennerHandsBrokerMessageToItsCallback()
+        {
+            // 监听器的端口固定为 1883，地址和账号来自设置：MqttAddress、ServerUrl 的 GetMQTTAccount
+            Process broker = Process.Start(new ProcessStartInfo("/usr/sbin/mosquitto", "-p 1883") { UseShellExecute = false, RedirectStandardError = true });
+            string serverUrl = Settings.ServerUrl, mqttAddress = Settings.MqttAddress, url;
+            var received = new Received();
+            try
+            {
+                using (Lib.Serve(ctx =>
+                {
+                    byte[] answer = Encoding.UTF8.GetBytes(JsonTool.Serialize(new { ResultCode = 0, Data = JsonTool.Serialize(new { UserName = "store1", Password = "secret" }) }));
+                    ctx.Response.OutputStream.Write(answer, 0, answer.Length);
+                    ctx.Response.Close();
+                }, out url))
+                {
+                    Settings.ServerUrl = url;
+                    Settings.MqttAddress = "127.0.0.1";
+                    MessageListenerFactory.SetMessageCallBack(received);
+                    Thread.Sleep(500);
+                    Assert.False(broker.HasExited, "mosquitto 没能在 1883 端口启动");
+
+                    MessageListenerFactory.StartListener(E_MESSAGE_LISTENER_TYPE.Mqtt, true);
+                    IMessageListener listener = MessageListenerFactory.GetInstance(E_MESSAGE_LISTENER_TYPE.Mqtt);
+                    for (int i = 0; i < 100 && listener.Status != E_MESSAGE_CONNECT_STATE.CONNECTED; i++) { Thread.Sleep(100); }
+                    Assert.Equal(E_MESSAGE_CONNECT_STATE.CONNECTED, listener.Status);
+                    listener.Send(JsonTool.Serialize(new { MessageType = 0, Data = "DataChanged:BaseDish" }));
+
+                    Assert.True(received.Done.Wait(10000), "10 秒内没有收到 broker 转来的消息");
+                    Assert.Equal("DataChanged:BaseDish", received.Message.Data);
+                }
+            }
+            finally
+            {
+                MessageListenerFactory.Stop();
+                MessageListenerFactory.SetMessageCallBack(new MessageHandler());
+                Settings.ServerUrl = serverUrl;
+                Settings.MqttAddress = mqttAddress;
+                broker.Kill();
+                broker.WaitForExit();
+            }
+        }
+
+        [Fact]
+        public void InvoiceQrCodeOfABillDecodesToItsUrl()
+        {
+            Assert.True(Settings.SetSystemConfig("WXInvoiceParameter", "0"));
+            Assert.Equal("order99.png", DanJu.GenerateFPImage("order99", "A0099", "25", 1, 1));
+
+            string file = Path.Combine(Lib.Root, "image", DateTime.Now.ToString("yyyyMMdd"), "order99.png");
+            using (var image = new Bitmap(file))
+            {
+                Result qr = new BarcodeReader().Decode(image);
+                Assert.Equal(Settings.WeiXinUrl + "/Stage/InvoiceMake.html?GroupID=1&StoreID=1&invoicetype=0&orderid=A0099&orderprice=25", qr?.Text);
+            }
+        }
+    }
+}
