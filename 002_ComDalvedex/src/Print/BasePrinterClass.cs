@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.Drawing;
+using System.Net.Sockets;
 using Com.Dalvedex.Common;
 
 namespace Com.Dalvedex.Print
@@ -10,6 +11,7 @@ namespace Com.Dalvedex.Print
     /// </summary>
     public abstract class BasePrinterClass : IPrinter
     {
+        protected const int ConnectTimeout = 3000;
         protected bool m_isInited;
         protected bool m_isPrinting;
 
@@ -158,11 +160,50 @@ namespace Com.Dalvedex.Print
         }
 
         /// <summary>
-        /// 图片文件路径（程序目录下 image 文件夹）
+        /// 打印程序目录下 image 文件夹中的图片，文件不存在时记日志
         /// </summary>
-        protected static string GetImagePath(string fileName)
+        protected void PrintPicFile(string fileName, int spaceCount)
         {
-            return Settings.ApplicationRootPath + "image" + System.IO.Path.DirectorySeparatorChar + fileName;
+            string path = Settings.ApplicationRootPath + "image" + System.IO.Path.DirectorySeparatorChar + fileName;
+            if (!System.IO.File.Exists(path))
+            {
+                Log.WriteLog("打印机【" + this.ShowPrinterName + "】打印图片，文件不存在：" + path);
+                return;
+            }
+            using (Bitmap image = new Bitmap(path))
+            {
+                this.PrintPic(image, spaceCount);
+            }
+        }
+
+        /// <summary>
+        /// 在 ConnectTimeout 内连接 IPAddress:port（网络打印机），超时或失败时记日志（kind 为日志中的打印机类别）并返回 null
+        /// </summary>
+        protected TcpClient ConnectTcp(int port, string kind)
+        {
+            TcpClient client = null;
+            try
+            {
+                client = new TcpClient();
+                IAsyncResult ar = client.BeginConnect(this.IPAddress, port, null, null);
+                if (!ar.AsyncWaitHandle.WaitOne(ConnectTimeout) || !client.Connected)
+                {
+                    Log.WriteLog(kind + "【" + this.ShowPrinterName + "】连接超时：" + this.PrinterName);
+                    client.Close();
+                    return null;
+                }
+                client.EndConnect(ar);
+                return client;
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLog(kind + "【" + this.ShowPrinterName + "】连接失败：" + this.PrinterName + "\r\n" + ex.ToString());
+                if (client != null)
+                {
+                    client.Close();
+                }
+                return null;
+            }
         }
 
         /// <summary>

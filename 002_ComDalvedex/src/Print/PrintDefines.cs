@@ -34,10 +34,6 @@ namespace Com.Dalvedex.Print
     [Serializable]
     public struct PrintBitmapPixel
     {
-        /// <summary>
-        /// 是否打印（黑点）
-        /// </summary>
-        public bool IsBlack { get; set; }
     }
 
     /// <summary>

@@ -16,7 +16,6 @@ namespace Com.Dalvedex.Print.Printers
     public class NetLabelPrinter : BasePrinterClass
     {
         private const int DefaultPort = 9100;
-        private const int ConnectTimeout = 3000;
         private static readonly Encoding TextEncoding = Encoding.GetEncoding(936);
         private TcpClient client;
         private NetworkStream stream;
@@ -43,26 +42,13 @@ namespace Com.Dalvedex.Print.Printers
         public override bool Open()
         {
             this.Close();
-            try
+            this.client = this.ConnectTcp(this.port, "标签打印机");
+            if (this.client == null)
             {
-                this.client = new TcpClient();
-                IAsyncResult ar = this.client.BeginConnect(this.IPAddress, this.port, null, null);
-                if (!ar.AsyncWaitHandle.WaitOne(ConnectTimeout) || !this.client.Connected)
-                {
-                    Log.WriteLog("标签打印机【" + this.ShowPrinterName + "】连接超时：" + this.PrinterName);
-                    this.Close();
-                    return false;
-                }
-                this.client.EndConnect(ar);
-                this.stream = this.client.GetStream();
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Log.WriteLog("标签打印机【" + this.ShowPrinterName + "】连接失败：" + this.PrinterName + "\r\n" + ex.ToString());
-                this.Close();
                 return false;
             }
+            this.stream = this.client.GetStream();
+            return true;
         }
 
         public override void Close()

@@ -12,7 +12,6 @@ namespace Com.Dalvedex.Print.Printers
     public class NetPrinter : EscPosPrinter
     {
         private const int DefaultPort = 9100;
-        private const int ConnectTimeout = 3000;
         private TcpClient client;
         private NetworkStream stream;
 
@@ -33,27 +32,14 @@ namespace Com.Dalvedex.Print.Printers
         public override bool Open()
         {
             this.Close();
-            try
+            this.client = this.ConnectTcp(this.Port, "打印机");
+            if (this.client == null)
             {
-                this.client = new TcpClient();
-                IAsyncResult ar = this.client.BeginConnect(this.IPAddress, this.Port, null, null);
-                if (!ar.AsyncWaitHandle.WaitOne(ConnectTimeout) || !this.client.Connected)
-                {
-                    Log.WriteLog("打印机【" + this.ShowPrinterName + "】连接超时：" + this.PrinterName);
-                    this.Close();
-                    return false;
-                }
-                this.client.EndConnect(ar);
-                this.stream = this.client.GetStream();
-                this.stream.WriteTimeout = ConnectTimeout * 2;
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Log.WriteLog("打印机【" + this.ShowPrinterName + "】连接失败：" + this.PrinterName + "\r\n" + ex.ToString());
-                this.Close();
                 return false;
             }
+            this.stream = this.client.GetStream();
+            this.stream.WriteTimeout = ConnectTimeout * 2;
+            return true;
         }
 
         public override void Close()

@@ -144,16 +144,7 @@ namespace Com.Dalvedex.Print.Printers
 
         public override void PrintPic(string fileName, int spaceCount)
         {
-            string path = GetImagePath(fileName);
-            if (!File.Exists(path))
-            {
-                Log.WriteLog("打印机【" + this.ShowPrinterName + "】打印图片，文件不存在：" + path);
-                return;
-            }
-            using (Bitmap image = new Bitmap(path))
-            {
-                this.PrintPic(image, spaceCount);
-            }
+            this.PrintPicFile(fileName, spaceCount);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using Com.Dalvedex.Business;
 using Com.Dalvedex.Common;
 using System;
 using System.Diagnostics;
@@ -11,22 +12,6 @@ namespace Com.Dalvedex.Windows.Common
     /// </summary>
     public static class WindowsCommon
     {
-        [StructLayout(LayoutKind.Sequential)]
-        private struct SYSTEMTIME
-        {
-            public ushort wYear;
-            public ushort wMonth;
-            public ushort wDayOfWeek;
-            public ushort wDay;
-            public ushort wHour;
-            public ushort wMinute;
-            public ushort wSecond;
-            public ushort wMilliseconds;
-        }
-
-        [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern bool SetLocalTime(ref SYSTEMTIME time);
-
         [DllImport("user32.dll", EntryPoint = "SetForegroundWindow")]
         [return: MarshalAs(UnmanagedType.Bool)]
         private static extern bool SetForegroundWindowNative(IntPtr hWnd);
@@ -124,26 +109,9 @@ namespace Com.Dalvedex.Windows.Common
             DateTime localTime = serverTime.ToLocalTime();
             if (Math.Abs((localTime - DateTime.Now).TotalMinutes) > 2)
             {
-                try
+                if (!SystemTimeManage.setSystemTime(localTime))
                 {
-                    SYSTEMTIME time = new SYSTEMTIME
-                    {
-                        wYear = (ushort)localTime.Year,
-                        wMonth = (ushort)localTime.Month,
-                        wDay = (ushort)localTime.Day,
-                        wHour = (ushort)localTime.Hour,
-                        wMinute = (ushort)localTime.Minute,
-                        wSecond = (ushort)localTime.Second,
-                        wMilliseconds = (ushort)localTime.Millisecond
-                    };
-                    if (!SetLocalTime(ref time))
-                    {
-                        Log.WriteLog("WindowsCommon AjudgeLocalTimeBaseServer() 校准时间失败:" + Marshal.GetLastWin32Error());
-                    }
-                }
-                catch (Exception ex)
-                {
-                    Log.WriteLog("WindowsCommon AjudgeLocalTimeBaseServer():" + ex.Message);
+                    Log.WriteLog("WindowsCommon AjudgeLocalTimeBaseServer() 校准时间失败:" + Marshal.GetLastWin32Error());
                 }
             }
             return true;
