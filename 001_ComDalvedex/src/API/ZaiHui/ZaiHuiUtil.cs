@@ -1,4 +1,4 @@
-using Com.Dalvedex.Common;
+﻿using Com.Dalvedex.Common;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -216,7 +216,7 @@ namespace Com.Dalvedex.API.ZaiHui
         /// </summary>
         public static List<Dictionary<string, object>> GetRelatedZaiHuiOrder(string orderID)
         {
-            return EntityTool.ToDictionaryList("SELECT * FROM ThirdChildOrderRecords WHERE ParentOrderID = '" + GetRelatedZaiHuiOrderID(orderID).Replace("'", "''") + "'");
+            return EntityTool.ToDictionaryList(DataManager.Instance.ExecuteQueryReturnTable("SELECT * FROM ThirdChildOrderRecords WHERE ParentOrderID = ?", new object[] { GetRelatedZaiHuiOrderID(orderID) }));
         }
 
         /// <summary>

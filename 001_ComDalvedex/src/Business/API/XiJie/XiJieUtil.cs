@@ -1,5 +1,6 @@
-using Com.Dalvedex.Common;
+﻿using Com.Dalvedex.Common;
 using Com.Dalvedex.Data;
+using System.Data;
 
 namespace Com.Dalvedex.Business.API.XiJie
 {
@@ -18,7 +19,8 @@ namespace Com.Dalvedex.Business.API.XiJie
             string orderCode = order is ThirdWebOrderRecords record ? record.OrderCode : null;
             if (orderCode == null)
             {
-                ThirdWebOrderRecords found = EntityTool.GetEntity<ThirdWebOrderRecords>("UID = '" + (System.Convert.ToString(order) ?? "").Replace("'", "''") + "'", "");
+                DataTable foundTable = DataManager.Instance.ExecuteQueryReturnTable("SELECT * FROM ThirdWebOrderRecords WHERE UID = ?", new object[] { System.Convert.ToString(order) ?? "" });
+                ThirdWebOrderRecords found = foundTable.Rows.Count > 0 ? foundTable.Rows[0].ToEntity<ThirdWebOrderRecords>() : null;
                 if (object.Equals(null, found))
                 {
                     return new HandleResult(false, "未找到订单", null);
