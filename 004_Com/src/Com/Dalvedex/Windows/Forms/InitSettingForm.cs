@@ -293,7 +293,7 @@ namespace Com.Dalvedex.Windows.Forms
                     if (DataManager.UsingSqlServer)
                     {
                         Log.WriteLog("测试SqlServer数据库连接");
-                        isConnectedSuccess = MSSqlHelper.TestConnection();
+                        isConnectedSuccess = MSSqlHelper.TestConnection(MSSqlHelper.ConnectionString);
 
                         if (!isConnectedSuccess)
                         {
@@ -888,7 +888,16 @@ namespace Com.Dalvedex.Windows.Forms
             cd.dwData = new IntPtr(1);
             cd.lpData = new IntPtr(0);
             cd.cbData = 0;
-            int aimHwnd = FindWindow(null, "AlsaTec");
+            int aimHwnd = 0;
+            try
+            {
+                aimHwnd = FindWindow(null, "AlsaTec");
+            }
+            catch (EntryPointNotFoundException ex)
+            {
+                // 非Windows系统（Mono）的user32没有FindWindow，也没有启动器窗口
+                Log.WriteLog("CloseLauncher:" + ex.Message);
+            }
             if (aimHwnd != 0)
             {
                 SendMessage(aimHwnd, WM_CLOSEWINDOW, 0, ref cd);

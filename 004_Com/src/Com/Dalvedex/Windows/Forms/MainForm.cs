@@ -31,11 +31,14 @@ namespace Com.Dalvedex.Windows.Forms
             DesktopInterop.FormInstance = this;
 
             tabPageMain.Tag = new TabObject(E_TAB_TYPE.MAIN, MainBrowser);
-            Control control = MainBrowser?.GetControl();
-            if (control != null)
+            if (MainBrowser != null)
             {
-                control.Dock = DockStyle.Fill;
-                tabPageMain.Controls.Add(control);
+                // 接管启动窗体预加载的浏览器（其初始化回调原先指向启动窗体）
+                ((BaseBrowser)MainBrowser).SetInitCompleteEvent(sender => AddBrowserControl(tabPageMain, (IBrowser)sender));
+                if (IsReady(MainBrowser))
+                {
+                    AddBrowserControl(tabPageMain, MainBrowser);
+                }
             }
 
             DesktopInterop.OnAddTab += DesktopInterop_OnAddTab;
@@ -73,11 +76,11 @@ namespace Com.Dalvedex.Windows.Forms
         /// </summary>
         private void Post(Action action)
         {
-            if (this.IsDisposed || !this.IsHandleCreated)
+            if (this.IsDisposed)
             {
                 return;
             }
-            this.BeginInvoke(new MethodInvoker(() =>
+            MethodInvoker invoker = () =>
             {
                 try
                 {
@@ -87,7 +90,15 @@ namespace Com.Dalvedex.Windows.Forms
                 {
                     Log.WriteLog("MainForm:\r\n" + ex.ToString());
                 }
-            }));
+            };
+            if (this.IsHandleCreated)
+            {
+                this.BeginInvoke(invoker);
+            }
+            else
+            {
+                invoker();
+            }
         }
 
         #region 选项卡
@@ -104,11 +115,34 @@ namespace Com.Dalvedex.Windows.Forms
         /// <summary>
         /// 在浏览器中执行"javascript:"脚本或打开网址
         /// </summary>
+        /// <summary>
+        /// 浏览器内核已创建（本机没有WebView2运行时则不会创建）
+        /// </summary>
+        private static bool IsReady(IBrowser browser)
+        {
+            WebView2 webView = browser?.GetControl() as WebView2;
+            return webView != null && !webView.IsDisposed && webView.CoreWebView2 != null;
+        }
+
+        /// <summary>
+        /// 内核初始化完成后才把浏览器控件放进选项卡：没有内核的WebView2控件无法绘制
+        /// </summary>
+        private void AddBrowserControl(TabPage page, IBrowser browser)
+        {
+            Post(() =>
+            {
+                Control control = browser.GetControl();
+                if (control != null && !page.IsDisposed)
+                {
+                    control.Dock = DockStyle.Fill;
+                    page.Controls.Add(control);
+                }
+            });
+        }
+
         private static void Run(IBrowser browser, string url)
         {
-            // 浏览器内核尚未创建（如本机没有WebView2运行时）时无法执行
-            WebView2 webView = browser?.GetControl() as WebView2;
-            if (webView == null || webView.CoreWebView2 == null)
+            if (!IsReady(browser))
             {
                 Log.WriteLog("MainForm 浏览器未就绪:" + url);
                 return;
@@ -145,15 +179,11 @@ namespace Com.Dalvedex.Windows.Forms
                     Run(((TabObject)page.Tag).browser, url);
                     return;
                 }
-                IBrowser browser = BaseBrowser.GetBrowser((E_TAB_TYPE)tabType, url, JavaScriptInteropWithForm.Instance);
-                page = new TabPage(text);
-                page.Tag = new TabObject((E_TAB_TYPE)tabType, browser);
-                Control control = browser.GetControl();
-                if (control != null)
-                {
-                    control.Dock = DockStyle.Fill;
-                    page.Controls.Add(control);
-                }
+                TabPage newPage = new TabPage(text);
+                IBrowser browser = BaseBrowser.GetBrowser((E_TAB_TYPE)tabType, url, JavaScriptInteropWithForm.Instance,
+                    sender => AddBrowserControl(newPage, (IBrowser)sender));
+                newPage.Tag = new TabObject((E_TAB_TYPE)tabType, browser);
+                page = newPage;
                 tabMain.TabPages.Add(page);
                 tabMain.SelectedTab = page;
             });

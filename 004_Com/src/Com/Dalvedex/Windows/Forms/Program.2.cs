@@ -19,13 +19,21 @@ namespace Com.Dalvedex.Windows.Forms
         /// <param name="windowTitle">主窗口标题</param>
         private static void ShowProcess(string windowTitle)
         {
-            foreach (Process process in GetRunningPrograms(windowTitle))
+            try
             {
-                IntPtr hWnd = process.MainWindowHandle;
-                WINDOWPLACEMENT placement = new WINDOWPLACEMENT();
-                placement.length = Marshal.SizeOf(typeof(WINDOWPLACEMENT));
-                GetWindowPlacement(hWnd, out placement);
-                ShowWindow(hWnd, placement.showCmd == SW_SHOWMINIMIZED ? SW_RESTORE : SW_SHOW);
+                foreach (Process process in GetRunningPrograms(windowTitle))
+                {
+                    IntPtr hWnd = process.MainWindowHandle;
+                    WINDOWPLACEMENT placement = new WINDOWPLACEMENT();
+                    placement.length = Marshal.SizeOf(typeof(WINDOWPLACEMENT));
+                    GetWindowPlacement(hWnd, out placement);
+                    ShowWindow(hWnd, placement.showCmd == SW_SHOWMINIMIZED ? SW_RESTORE : SW_SHOW);
+                }
+            }
+            catch (Exception ex)
+            {
+                // 非Windows系统（Mono）的user32没有这些函数
+                Log.WriteLog("ShowProcess:" + ex.Message);
             }
         }
 
@@ -35,13 +43,20 @@ namespace Com.Dalvedex.Windows.Forms
         /// <param name="windowTitle">主窗口标题</param>
         private static void CloseCurrentRunningProgram(string windowTitle)
         {
-            foreach (Process process in GetRunningPrograms(windowTitle))
+            try
             {
-                SendMessage(process.MainWindowHandle, WM_CLOSE, 0, null);
-                if (!process.WaitForExit(10000))
+                foreach (Process process in GetRunningPrograms(windowTitle))
                 {
-                    Log.WriteLog("CloseCurrentRunningProgram: 进程" + process.Id + "未在10秒内退出");
+                    SendMessage(process.MainWindowHandle, WM_CLOSE, 0, null);
+                    if (!process.WaitForExit(10000))
+                    {
+                        Log.WriteLog("CloseCurrentRunningProgram: 进程" + process.Id + "未在10秒内退出");
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLog("CloseCurrentRunningProgram:" + ex.Message);
             }
         }
 
