@@ -26,8 +26,8 @@ namespace Dalvedex.Tests
             {
                 if (baseUrl == null)
                 {
-                    Settings.ApplicationRootPath = Path.Combine(Path.GetTempPath(), "alsatec" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-                    Directory.CreateDirectory(Settings.ApplicationRootPath);
+                    // 程序目录与库的测试共用（Settings 是静态的）
+                    Settings.ApplicationRootPath = Lib.Root;
                     HttpServer.Instance.RemoteObj = JavaScriptInteropWithForm.Instance;
                     HttpServer.Instance.Start();
                     baseUrl = "http://localhost:" + Settings.GetLocalSetting<string>("portnum", "8090");

@@ -41,6 +41,8 @@ namespace Dalvedex.Tests
                 Check(new BaseDishType { UID = "type01", TypeName = "热菜", IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
                 Check(new BaseDish { UID = DishID, TypeID = "type01", DishCode = "01", DishName = "宫保鸡丁", UnitName = "份", SalePrice = 12.5m, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
                 Check(new BaseCaiWuKeMu { UID = CashID, CWKMName = "现金", CWKMCode = "01", IsEnable = true, StoreID = 1, AddUser = "", UpdateUser = "", Memo = "", IfShiShou = true, AddTime = now, UpdateTime = now }.Insert());
+                // 基础数据有缓存（客户端启动时已读过）：与下载基础数据后一样清掉
+                Cache.ClearAll();
             }
         }
 
