@@ -28,6 +28,8 @@ namespace Dalvedex.Tests
                 {
                     // 程序目录与库的测试共用（Settings 是静态的）
                     Settings.ApplicationRootPath = Lib.Root;
+                    // 端口取本机设置 portnum：用一个空闲端口，不与正在运行的客户端冲突
+                    Settings.SetLocalSettings("portnum", Lib.FreePort().ToString());
                     HttpServer.Instance.RemoteObj = JavaScriptInteropWithForm.Instance;
                     HttpServer.Instance.Start();
                     baseUrl = "http://localhost:" + Settings.GetLocalSetting<string>("portnum", "8090");
