@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Windows.Forms;
 using Xunit;
 
@@ -31,6 +32,23 @@ namespace Dalvedex.Tests
             {
                 throw e.InnerException;
             }
+        }
+
+        /// <summary>
+        /// 在 folder 里生成 Driver.exe：入口 Main(string[] args) 调用 drive(args)，使程序目录（Application.StartupPath）就是 folder
+        /// </summary>
+        public static void SaveDriver(string folder, MethodInfo drive)
+        {
+            var builder = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Driver"), AssemblyBuilderAccess.Save, folder);
+            var type = builder.DefineDynamicModule("Driver", "Driver.exe").DefineType("Driver", TypeAttributes.Public);
+            var main = type.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), new[] { typeof(string[]) });
+            var il = main.GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Call, drive);
+            il.Emit(OpCodes.Ret);
+            type.CreateType();
+            builder.SetEntryPoint(main);
+            builder.Save("Driver.exe");
         }
     }
 }

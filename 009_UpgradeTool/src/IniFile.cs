@@ -1,12 +1,9 @@
-using System;
-using System.IO;
-using System.Text;
 using System.Windows.Forms;
 
 namespace UpgradeTool
 {
     /// <summary>
-    /// 读取主程序的 Config.ini 配置文件
+    /// 读取主程序的 Config.ini 配置文件（由库的 Com.Dalvedex.Common.IniFile 读取）
     /// </summary>
     public class IniFile
     {
@@ -15,11 +12,11 @@ namespace UpgradeTool
         /// </summary>
         public static readonly IniFile Instance = new IniFile(Application.StartupPath + @"\Config.ini");
 
-        private readonly string fileName;
+        private readonly Com.Dalvedex.Common.IniFile file;
 
         public IniFile(string fileName)
         {
-            this.fileName = fileName;
+            file = new Com.Dalvedex.Common.IniFile(fileName);
         }
 
         /// <summary>
@@ -27,28 +24,7 @@ namespace UpgradeTool
         /// </summary>
         public string GetIniValue(string section, string key, string defaultValue)
         {
-            if (!File.Exists(fileName))
-            {
-                return defaultValue;
-            }
-            string curSection = "";
-            foreach (string line in File.ReadAllLines(fileName, Encoding.Default))
-            {
-                string text = line.Trim();
-                if (text.StartsWith("[") && text.EndsWith("]"))
-                {
-                    curSection = text.Substring(1, text.Length - 2).Trim();
-                }
-                else if (curSection.Equals(section, StringComparison.OrdinalIgnoreCase) && text.IndexOf('=') > 0)
-                {
-                    int index = text.IndexOf('=');
-                    if (text.Substring(0, index).Trim().Equals(key, StringComparison.OrdinalIgnoreCase))
-                    {
-                        return text.Substring(index + 1).Trim();
-                    }
-                }
-            }
-            return defaultValue;
+            return file.GetIniString(section, key, defaultValue);
         }
     }
 }

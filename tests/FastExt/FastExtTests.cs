@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Diagnostics;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -14,28 +13,26 @@ namespace Dalvedex.Tests
     /// </summary>
     public class FastExtTests
     {
-        // 即 C:\Caip.txt、C:\Cash.txt；写在被监视的目录里，少了 MONO_IOMAP 时测试失败而不是卡在 Load
-        private static readonly string CaipFile = Path.Combine(Path.GetFullPath(@"C:\"), "Caip.txt");
-        private static readonly string CashFile = Path.Combine(Path.GetFullPath(@"C:\"), "Cash.txt");
-
         /// <summary>
-        /// 按客户端的格式（GB2312）写两个文件，再显示窗体；Load 要等到文件改动才返回，所以另一线程不停改写
+        /// 客户端（JavaScriptInteropWithForm）为一张快餐单写两个文件，再显示窗体；Load 要等到文件改动才返回，所以另一线程不停改写
         /// </summary>
         private static ViceScreen.MainForm ShowForm()
         {
             // Mono 默认（inotify）的 WaitForChanged 不返回，改用轮询的监视器
             Environment.SetEnvironmentVariable("MONO_MANAGED_WATCHER", "1");
             Directory.CreateDirectory(Path.GetFullPath(@"C:\"));
-            var gb2312 = Encoding.GetEncoding("GB2312");
-            string[] caip = { "Name=宫保鸡丁,Price=28,Qty=1,Total=28,SubTotal=28,ID=101,Camera=0", "Name=米饭,Price=2,Qty=2,Total=4,SubTotal=4,ID=102,Camera=0" };
-            File.WriteAllLines(CashFile, new[] { "现金=10", "_QRCODE=https://pay.example/qr" }, gb2312);
+            Lib.Seed();
+            string orderID = LibraryTests.QuickMeal(2);
+            Assert.Equal(0, LibraryTests.Call("PayHandler", "AddPay", orderID, Lib.CashID, 10, 10).Value<int>("ResultCode"));
+            var client = Com.Dalvedex.Windows.Forms.JavaScriptInteropWithForm.Instance;
+            client.writeKXJieSuanFileWithQR(orderID, "https://pay.example/qr");
             var form = new ViceScreen.MainForm();
             var loaded = false;
             new Thread(() =>
             {
                 while (!loaded)
                 {
-                    File.WriteAllLines(CaipFile, caip, gb2312);
+                    client.writeKXDishFile(orderID);
                     Thread.Sleep(300);
                 }
             }) { IsBackground = true }.Start();
@@ -70,10 +67,10 @@ namespace Dalvedex.Tests
             using (var form = ShowForm())
             {
                 var total = Ui.Field<Label>(form, "lblTotalMoney");
-                Assert.True(PumpUntil(() => total.Text == "32" && Ui.Field<Panel>(form, "panelQR").Visible), total.Text);
-                Assert.Equal("22", Ui.Field<Label>(form, "lblLeftMoney").Text);
-                Assert.Equal("共2条记录", Ui.Field<Label>(form, "lblDishCount").Text);
-                Assert.Equal("米饭", Ui.Field<DataGridView>(form, "dataGridViewCaip").Rows[0].Cells[0].Value);
+                Assert.True(PumpUntil(() => total.Text == "25" && Ui.Field<Panel>(form, "panelQR").Visible), total.Text);
+                Assert.Equal("15", Ui.Field<Label>(form, "lblLeftMoney").Text);
+                Assert.Equal("共1条记录", Ui.Field<Label>(form, "lblDishCount").Text);
+                Assert.Equal("宫保鸡丁", Ui.Field<DataGridView>(form, "dataGridViewCaip").Rows[0].Cells[0].Value);
                 Assert.Equal("现金", Ui.Field<DataGridView>(form, "dataGridViewCash").Rows[0].Cells[0].Value);
             }
         }

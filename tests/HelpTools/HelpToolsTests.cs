@@ -4,12 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Reflection.Emit;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -55,11 +52,13 @@ namespace Dalvedex.Tests
         {
             app = app ?? Path.Combine(Path.GetTempPath(), "ht" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(app);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            string url = "http://127.0.0.1:" + port;
+            string url;
+            var server = Lib.Serve(context =>
+            {
+                byte[] body = Encoding.UTF8.GetBytes(context.Request.Url.Query.Contains("GetOrderDel") ? orders ?? "[]" : "");
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }, out url);
             File.WriteAllText(Path.Combine(app, "Config.ini"), "[Setting]\r\ndefaulturl=" + url + "\r\n");
             File.WriteAllText(Path.Combine(app, "Driver.exe.config"), Regex.Replace(File.ReadAllText(Path.Combine(OutDir, "HelpTools.exe.config")),
                 "key=\"defaulturl\" value=\"[^\"]*\"", "key=\"defaulturl\" value=\"" + url + "\""));
@@ -70,36 +69,8 @@ namespace Dalvedex.Tests
                     "CREATE TABLE HisOrderInfo(UID TEXT, AddTime DATETIME); INSERT INTO HisOrderInfo VALUES('a1','2024-03-01 10:00:00'),('b2','2024-03-02 20:00:00'),('c3','2024-03-05 10:00:00');", conn).ExecuteNonQuery();
             }
 
-            var builder = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Driver"), AssemblyBuilderAccess.Save, app);
-            var type = builder.DefineDynamicModule("Driver", "Driver.exe").DefineType("Driver", TypeAttributes.Public);
-            var main = type.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), new[] { typeof(string[]) });
-            var il = main.GetILGenerator();
-            il.Emit(OpCodes.Ldarg_0);
-            il.Emit(OpCodes.Call, typeof(HelpToolsDriver).GetMethod("Drive"));
-            il.Emit(OpCodes.Ret);
-            type.CreateType();
-            builder.SetEntryPoint(main);
-            builder.Save("Driver.exe");
+            Ui.SaveDriver(app, typeof(HelpToolsDriver).GetMethod("Drive"));
 
-            var server = new HttpListener();
-            server.Prefixes.Add(url + "/");
-            server.Start();
-            new Thread(() =>
-            {
-                while (server.IsListening)
-                {
-                    try
-                    {
-                        HttpListenerContext context = server.GetContext();
-                        byte[] body = Encoding.UTF8.GetBytes(context.Request.Url.Query.Contains("GetOrderDel") ? orders ?? "[]" : "");
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
-                    }
-                    catch (Exception)
-                    {
-                    }
-                }
-            }) { IsBackground = true }.Start();
             try
             {
                 var info = new ProcessStartInfo("mono", "\"" + Path.Combine(app, "Driver.exe") + "\" " + job) { UseShellExecute = false, WorkingDirectory = app };

@@ -27,7 +27,7 @@ namespace Dalvedex.Tests
         /// <summary>
         /// 页面的 callHandler：返回 HandleResult 的 JSON
         /// </summary>
-        private static JObject Call(string handler, string method, params object[] args)
+        internal static JObject Call(string handler, string method, params object[] args)
         {
             return JObject.Parse(JavaScriptInterop.Instance.callHandler(handler, method, JsonTool.Serialize(args)));
         }
@@ -40,7 +40,7 @@ namespace Dalvedex.Tests
         /// <summary>
         /// 开一张快餐单：点 num 份基础菜，重算金额（点菜页的做法），返回账单号
         /// </summary>
-        private static string QuickMeal(decimal num)
+        internal static string QuickMeal(decimal num)
         {
             JObject added = Call("OperationHandler", "AddOrderDishForQuickMealAuotKaiTai", Lib.DishID, num, Lib.UserID, 1);
             Assert.True(added.Value<int>("ResultCode") == 0, added.ToString());

@@ -3,9 +3,7 @@ using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Reflection.Emit;
 using System.Windows.Forms;
 using Xunit;
 
@@ -55,10 +53,7 @@ namespace Dalvedex.Tests
             Directory.CreateDirectory(app);
             Directory.CreateDirectory(server);
             Directory.CreateDirectory(zip);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = Lib.FreePort();
 
             File.WriteAllText(Path.Combine(app, "Config.ini"), "[Setting]\r\ndefaulturl=http://127.0.0.1:" + port + "\r\ndeviceactor=0\r\n");
             File.WriteAllText(Path.Combine(app, "version.ini"), "1.0.0");
@@ -75,16 +70,7 @@ namespace Dalvedex.Tests
             }
 
             // Driver.exe：入口调用本类的 Drive
-            var builder = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Driver"), AssemblyBuilderAccess.Save, app);
-            var type = builder.DefineDynamicModule("Driver", "Driver.exe").DefineType("Driver", TypeAttributes.Public);
-            var main = type.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), new[] { typeof(string[]) });
-            var il = main.GetILGenerator();
-            il.Emit(OpCodes.Ldarg_0);
-            il.Emit(OpCodes.Call, typeof(UpgradeToolDriver).GetMethod("Drive"));
-            il.Emit(OpCodes.Ret);
-            type.CreateType();
-            builder.SetEntryPoint(main);
-            builder.Save("Driver.exe");
+            Ui.SaveDriver(app, typeof(UpgradeToolDriver).GetMethod("Drive"));
 
             Process serverProcess = Start(Path.Combine(OutDir, "UpgradeServer.exe") + " " + port + " \"" + server + "\"", root);
             try

@@ -113,9 +113,6 @@ namespace Com.Dalvedex.Windows.Forms
         }
 
         /// <summary>
-        /// 在浏览器中执行"javascript:"脚本或打开网址
-        /// </summary>
-        /// <summary>
         /// 浏览器内核已创建（本机没有WebView2运行时则不会创建）
         /// </summary>
         private static bool IsReady(IBrowser browser)
@@ -140,6 +137,9 @@ namespace Com.Dalvedex.Windows.Forms
             });
         }
 
+        /// <summary>
+        /// 在浏览器中执行"javascript:"脚本或打开网址
+        /// </summary>
         private static void Run(IBrowser browser, string url)
         {
             if (!IsReady(browser))
@@ -183,9 +183,8 @@ namespace Com.Dalvedex.Windows.Forms
                 IBrowser browser = BaseBrowser.GetBrowser((E_TAB_TYPE)tabType, url, JavaScriptInteropWithForm.Instance,
                     sender => AddBrowserControl(newPage, (IBrowser)sender));
                 newPage.Tag = new TabObject((E_TAB_TYPE)tabType, browser);
-                page = newPage;
-                tabMain.TabPages.Add(page);
-                tabMain.SelectedTab = page;
+                tabMain.TabPages.Add(newPage);
+                tabMain.SelectedTab = newPage;
             });
         }
 
