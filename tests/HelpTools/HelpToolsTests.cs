@@ -40,6 +40,24 @@ namespace Dalvedex.Tests
             Assert.Equal("A001,B002", Run("baobiao", null, orders));
         }
 
+        [Fact]
+        public void FileRecovery_FetchesEveryMissingFile_BelowComparsionCnt()
+        {
+            string app = Path.Combine(Path.GetTempPath(), "ht" + Guid.NewGuid().ToString("N"));
+            using (var server = new ProductServer())
+            {
+                foreach (string name in new[] { "a.txt", "b.txt", "c.txt" })
+                {
+                    server.Put("QiantaiWeb/ClientFile/soft/" + name, "standard " + name);
+                }
+                Run("recover", app, null, server.Url);
+            }
+            foreach (string name in new[] { "a.txt", "b.txt", "c.txt" })
+            {
+                Assert.Equal("standard " + name, File.ReadAllText(Path.Combine(app, name)));
+            }
+        }
+
         static string Order(string uid, string code)
         {
             return "{\"UID\":\"" + uid + "\",\"OrderCode\":\"" + code + "\",\"TotalPeopleNum\":2,\"OrderYuanShiMoney\":12.5,\"OrderShiJiMoney\":10.5,\"JieSuanTime\":\"2024-03-01 12:00:00\"}";
@@ -48,12 +66,11 @@ namespace Dalvedex.Tests
         /// <summary>
         /// 准备程序目录（Config.ini、HelpTools 的配置、CanYin.db），本机服务器回答 orders，运行 job 后返回 result.txt
         /// </summary>
-        static string Run(string job, string app, string orders)
+        static string Run(string job, string app, string orders, string url = null)
         {
             app = app ?? Path.Combine(Path.GetTempPath(), "ht" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(app);
-            string url;
-            var server = Lib.Serve(context =>
+            var server = url != null ? null : Lib.Serve(context =>
             {
                 byte[] body = Encoding.UTF8.GetBytes(context.Request.Url.Query.Contains("GetOrderDel") ? orders ?? "[]" : "");
                 context.Response.OutputStream.Write(body, 0, body.Length);
@@ -86,9 +103,9 @@ namespace Dalvedex.Tests
             }
             finally
             {
-                server.Stop();
+                server?.Stop();
             }
-            return File.ReadAllText(Path.Combine(app, "result.txt"));
+            return job == "recover" ? "" : File.ReadAllText(Path.Combine(app, "result.txt"));
         }
     }
 
@@ -105,7 +122,13 @@ namespace Dalvedex.Tests
             bool started = false;
             Application.Idle += (s, e) =>
             {
-                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                var boxes = Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList();
+                if (started && args[0] == "recover" && boxes.Count > 0)
+                {
+                    // 文件恢复结束时出现提示框
+                    Environment.Exit(0);
+                }
+                foreach (Form box in boxes)
                 {
                     box.Close();
                 }
@@ -115,6 +138,11 @@ namespace Dalvedex.Tests
                     return;
                 }
                 started = true;
+                if (args[0] == "recover")
+                {
+                    parent.MainMenuStrip.Items[2].PerformClick();
+                    return;
+                }
                 File.WriteAllText(Path.Combine(Application.StartupPath, "result.txt"), Job(parent, args[0]));
                 Environment.Exit(0);
             };

@@ -109,6 +109,11 @@ namespace Com.Dalvedex.Business.Comparison
                 // Failures are only logged; the caller gets no signal that the file is missing.
                 Log.WriteLog("DataComparison DownLoad():\r\n" + ex.ToString());
             }
+            finally
+            {
+                // 关闭响应流，释放到服务器的连接
+                streamResponse?.Close();
+            }
         }
 
         public void DataComparisonByTableAndThread()

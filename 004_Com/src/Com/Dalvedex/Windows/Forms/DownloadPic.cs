@@ -77,12 +77,13 @@ namespace Com.Dalvedex.Windows.Forms
 
                     lblmsg.Text = "当前正在下载第" + (i + 1).ToString() + "张,共" + dt.Rows.Count.ToString() + "张";
                     string picDownUrl = (Com.Dalvedex.Common.Settings.ServerUrl + '/' + dt.Rows[i]["FilePath"].ToString());
+                    WebResponse webresponse = null;
                     try
                     {
                         HttpWebRequest httprequest = (HttpWebRequest)WebRequest.Create(picDownUrl);
                         httprequest.UserAgent = "Mozilla/5.0 (Windows NT 6.2; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/31.0.1650.57 Safari/537.36";
                         httprequest.Headers.Add("Accept-Encoding", "gzip");
-                        WebResponse webresponse = httprequest.GetResponse();
+                        webresponse = httprequest.GetResponse();
                         System.IO.Stream stream = webresponse.GetResponseStream();
                         // A response with no length reports -1, so the allocation throws and the
                         // image counts as failed.
@@ -126,6 +127,11 @@ namespace Com.Dalvedex.Windows.Forms
                         // row.
                         errorCount++;
                         Log.WriteLog("下载单独图片失败：" + picDownUrl + " - " + exception.ToString());
+                    }
+                    finally
+                    {
+                        // 每张图片下载后关闭响应，释放到服务器的连接
+                        webresponse?.Close();
                     }
                 }
 

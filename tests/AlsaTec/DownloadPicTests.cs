@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Windows.Forms;
+using Com.Dalvedex.Common;
+using Com.Dalvedex.Windows.Forms;
+using Xunit;
+
+namespace Dalvedex.Tests
+{
+    /// <summary>
+    /// 下载菜品图片（状态栏菜单打开的 DownloadPic 窗口）对产品服务器的替身
+    /// </summary>
+    public class DownloadPicTests
+    {
+        [Fact]
+        public void DownloadPic_SavesEveryPicture_AndTheServerStillAnswers()
+        {
+            Lib.Seed();
+            string folder = Path.Combine(Path.GetTempPath(), "pic" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string current = Directory.GetCurrentDirectory();
+            string[] uids = Enumerable.Range(1, 4).Select(i => "picdish" + i).ToArray();
+            using (var server = new ProductServer())
+            {
+                try
+                {
+                    foreach (string uid in uids)
+                    {
+                        server.Put("QiantaiWeb/upload/dish/" + uid + ".jpg", "picture of " + uid);
+                        Assert.True(DataManager.Instance.ExecuteNonQuery("INSERT INTO BaseDish (UID, TypeID, DishName, CostMoney, WebPrice, IsEnable, AddTime, UpdateTime) VALUES (?, 'type01', ?, 0, 0, 1, ?, ?)", new object[] { uid, uid, DateTime.Now, DateTime.Now }));
+                        Assert.True(DataManager.Instance.ExecuteNonQuery("INSERT INTO SysMedias (UID, ParentID, IsDefault, AddTime, AddUser, FilePath, MimeType, FileName) VALUES (?, ?, 1, ?, '', ?, 'image/jpeg', ?)", new object[] { "m" + uid, uid, DateTime.Now, "upload/dish/" + uid + ".jpg", uid + ".jpg" }));
+                    }
+                    // 图片存到当前目录的 image\dish\
+                    Directory.SetCurrentDirectory(folder);
+                    var thread = new Thread(() => new DownloadPic().ShowDialog());
+                    thread.SetApartmentState(ApartmentState.STA);
+                    thread.Start();
+                    // 下载结束时的提示框关掉后窗口关闭
+                    while (!thread.Join(200))
+                    {
+                        foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                        {
+                            box.Invoke((Action)box.Close);
+                        }
+                    }
+                    foreach (string uid in uids)
+                    {
+                        Assert.Equal("picture of " + uid, File.ReadAllText(Path.Combine(folder, "image", "dish", uid + ".jpg")));
+                    }
+                    var request = (HttpWebRequest)WebRequest.Create(Settings.ServerUrl + "/upload/dish/picdish1.jpg");
+                    request.Timeout = 5000;
+                    request.GetResponse().Close();
+                }
+                finally
+                {
+                    Directory.SetCurrentDirectory(current);
+                    DataManager.Instance.ExecuteNonQuery("DELETE FROM SysMedias WHERE UID LIKE 'mpicdish%'");
+                }
+            }
+        }
+    }
+}
