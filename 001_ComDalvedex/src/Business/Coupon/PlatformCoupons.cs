@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Com.Dalvedex.Common;
+using Com.Dalvedex.Data;
 
 namespace Com.Dalvedex.Business.Coupon
 {
@@ -13,6 +14,11 @@ namespace Com.Dalvedex.Business.Coupon
         /// 券类型：1美团 3抖音 4快手
         /// </summary>
         protected abstract int CouponType { get; }
+
+        /// <summary>
+        /// 平台名：验券记结算用本店的【平台名团购实收】【平台名团购优惠】财务科目
+        /// </summary>
+        protected abstract string PlatformName { get; }
 
         private string GetUrl(string methodName, string orderID)
         {
@@ -35,6 +41,12 @@ namespace Com.Dalvedex.Business.Coupon
 
         protected override HandleResult ValidateTrirdPlatformCouponRules(ConvertedTrirdPlatformCoupon convertedCoupon)
         {
+            relatedShiShouBaseCaiWuKeMu = BaseDataHandler.Instance.GetBaseCaiWuKeMuBaseName(PlatformName + "团购实收");
+            relatedYouHuiBaseCaiWuKeMu = BaseDataHandler.Instance.GetBaseCaiWuKeMuBaseName(PlatformName + "团购优惠");
+            if (relatedShiShouBaseCaiWuKeMu == null || relatedYouHuiBaseCaiWuKeMu == null)
+            {
+                return new HandleResult(false, "未维护财务科目【" + PlatformName + "团购实收】或【" + PlatformName + "团购优惠】", null);
+            }
             if (convertedCoupon.useNum <= 0)
             {
                 return new HandleResult(false, "核销数量必须大于0", null);
@@ -101,6 +113,7 @@ namespace Com.Dalvedex.Business.Coupon
     {
         private static readonly MeituanCoupon instance = new MeituanCoupon();
         protected override int CouponType { get { return 1; } }
+        protected override string PlatformName { get { return "美团"; } }
         public static MeituanCoupon getInstance() { return instance; }
     }
 
@@ -111,6 +124,7 @@ namespace Com.Dalvedex.Business.Coupon
     {
         private static readonly DouyinCoupon instance = new DouyinCoupon();
         protected override int CouponType { get { return 3; } }
+        protected override string PlatformName { get { return "抖音"; } }
         public static DouyinCoupon getInstance() { return instance; }
     }
 
@@ -121,6 +135,7 @@ namespace Com.Dalvedex.Business.Coupon
     {
         private static readonly KwaiCoupon instance = new KwaiCoupon();
         protected override int CouponType { get { return 4; } }
+        protected override string PlatformName { get { return "快手"; } }
         public static KwaiCoupon getInstance() { return instance; }
     }
 }

@@ -1,0 +1,76 @@
+using System.Threading;
+using Com.Dalvedex.Common;
+using Com.Dalvedex.Data;
+using Com.Dalvedex.Service;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Dalvedex.Tests
+{
+    /// <summary>
+    /// 团购券经客户端自己的入口（页面调用的 JavaScriptInterop 方法、callHandler 的 ThirdPlatformCouponHandler）走到产品服务器的替身
+    /// </summary>
+    public class CouponTests
+    {
+        public CouponTests()
+        {
+            Lib.Seed();
+        }
+
+        /// <summary>
+        /// 服务器券文件里的一张券；文件正被写时为 null
+        /// </summary>
+        private static JObject Coupon(ProductServer server, int index)
+        {
+            try
+            {
+                return (JObject)JArray.Parse(server.Get("coupons.json"))[index];
+            }
+            catch (JsonReaderException)
+            {
+                return null;
+            }
+        }
+
+        [Fact]
+        public void MeituanCouponIsUsedUpByVerifyAndGivenBackByRefund()
+        {
+            using (var server = new ProductServer())
+            {
+                server.Put("coupons.json", "[{\"Code\":\"mt001\",\"Platform\":\"meituan\",\"Deal\":\"deal01\",\"Title\":\"宫保鸡丁\",\"GroupType\":1,\"BuyPrice\":10,\"MarketPrice\":12.5,\"Left\":1,\"State\":\"valid\"}]");
+                JObject verified = JObject.Parse(JObject.Parse(JavaScriptInterop.Instance.verifyMtCoupon(1, "mt001", 1, "order-mt", "js-mt", "10", "10", "12.5")).Value<string>("Value"));
+                Assert.True(verified.Value<int>("ResultCode") == 0, verified.ToString());
+                Assert.Equal("used", Coupon(server, 0).Value<string>("State"));
+                // 用完的券再验被拒绝
+                JObject again = JObject.Parse(JObject.Parse(JavaScriptInterop.Instance.verifyMtCoupon(1, "mt001", 1, "order-mt", "js-mt", "10", "10", "12.5")).Value<string>("Value"));
+                Assert.Contains("已使用", again.Value<string>("Message"));
+
+                JavaScriptInterop.Instance.refundMtCoupon("1", "js-mt", new JArray("mt001"), "");
+                Assert.True(SpinWait.SpinUntil(() => Coupon(server, 0)?.Value<int>("Left") == 1, 5000));
+                Assert.Equal("valid", Coupon(server, 0).Value<string>("State"));
+            }
+        }
+
+        [Fact]
+        public void ThirdPlatformCouponIsQueriedAndBookedOnTheBill()
+        {
+            MemberTests.Subject("mtss01", "美团团购实收");
+            MemberTests.Subject("mtyh01", "美团团购优惠");
+            string orderID = LibraryTests.QuickMeal(1);
+            using (var server = new ProductServer())
+            {
+                server.Put("coupons.json", "[{\"Code\":\"mt002\",\"Platform\":\"meituan\",\"Deal\":\"deal02\",\"Title\":\"宫保鸡丁\",\"GroupType\":1,\"BuyPrice\":10,\"MarketPrice\":12.5,\"Left\":2,\"State\":\"valid\"}]");
+                JObject queried = LibraryTests.Call("ThirdPlatformCouponHandler", "GetThirdPlatformCouponInfo", orderID, "mt002", 1, "0");
+                Assert.True(queried.Value<int>("ResultCode") == 0, queried.ToString());
+                Assert.Equal(1, queried["Data"].Value<int>("orderMaxNum"));
+
+                JObject checkedIn = LibraryTests.Call("ThirdPlatformCouponHandler", "CheckThirdPlatformCoupon", orderID, "mt002", queried["Data"].ToString(), 1);
+                Assert.True(checkedIn.Value<int>("ResultCode") == 0, checkedIn.ToString());
+                Assert.Equal(1, Coupon(server, 0).Value<int>("Left"));
+                Assert.Equal(10m, EntityTool.GetEntity<OrderJieSuan>("OrderID='" + orderID + "' AND CWKMID='mtss01'").ShiShouMoney);
+                Assert.Equal(2.5m, EntityTool.GetEntity<OrderJieSuan>("OrderID='" + orderID + "' AND CWKMID='mtyh01'").ShiShouMoney);
+            }
+        }
+    }
+}

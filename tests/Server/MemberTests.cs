@@ -1,0 +1,112 @@
+using System;
+using System.Threading;
+using Com.Dalvedex.Business;
+using Com.Dalvedex.Common;
+using Com.Dalvedex.Data;
+using Com.Dalvedex.Handlers;
+using Com.Dalvedex.Service;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Dalvedex.Tests
+{
+    /// <summary>
+    /// 会员卡、次卡和移动支付经客户端自己的入口（callHandler、页面调用的 JavaScriptInterop 方法）走到产品服务器的替身
+    /// </summary>
+    public class MemberTests
+    {
+        private const string Card = "[{\"CardNo\":\"8001\",\"MemberID\":\"m01\",\"MemberName\":\"张三\",\"MobilePhone\":\"13800000001\",\"Password\":\"123456\",\"Balance\":100,\"JiFen\":0}]";
+
+        public MemberTests()
+        {
+            Lib.Seed();
+        }
+
+        /// <summary>
+        /// 本店的一个财务科目（没有时加上，并像下载基础数据后一样清缓存）
+        /// </summary>
+        internal static void Subject(string uid, string name)
+        {
+            if (BaseDataHandler.Instance.GetBaseCaiWuKeMu(uid) != null) { return; }
+            DateTime now = DateTime.Now;
+            Assert.True(new BaseCaiWuKeMu { UID = uid, CWKMName = name, CWKMCode = uid, IsEnable = true, StoreID = 1, AddUser = "", UpdateUser = "", Memo = "", IfShiShou = true, AddTime = now, UpdateTime = now }.Insert());
+            Cache.ClearAll();
+        }
+
+        [Fact]
+        public void SearchMemberFindsTheCardInTheServerFile()
+        {
+            using (var server = new ProductServer())
+            {
+                server.Put("members/cards.json", Card);
+                JObject found = LibraryTests.Call("PayHandler", "SearchMember", "", "138000", "", "", "");
+                Assert.True(found.Value<int>("ResultCode") == 0, found.ToString());
+                Assert.Equal("8001", found["Data"][0].Value<string>("CardNo"));
+                Assert.Null(found["Data"][0]["Password"]);
+            }
+        }
+
+        [Fact]
+        public void MemberPayIsBookedAndTakenOffTheCardAndAWrongPasswordIsRefused()
+        {
+            Subject("member01", "会员卡");
+            string orderID = LibraryTests.QuickMeal(1);
+            using (var server = new ProductServer())
+            {
+                server.Put("members/cards.json", Card);
+                JObject refused = LibraryTests.Call("PayHandler", "MemberPay", "member01", "8001", 12.5, orderID, "000000", "");
+                Assert.Equal("会员卡密码错误", refused.Value<string>("Message"));
+
+                JObject paid = LibraryTests.Call("PayHandler", "MemberPay", "member01", "8001", 12.5, orderID, "123456", "");
+                Assert.True(paid.Value<int>("ResultCode") == 0, paid.ToString());
+                OrderJieSuan jieSuan = EntityTool.GetEntity<OrderJieSuan>("OrderID='" + orderID + "' AND CWKMID='member01'");
+                Assert.Equal(12.5m, jieSuan.ShiShouMoney);
+                Assert.Equal("8001", jieSuan.Memo3);
+                Assert.Equal(87.5m, JArray.Parse(server.Get("members/cards.json"))[0].Value<decimal>("Balance"));
+            }
+        }
+
+        [Fact]
+        public void TimeCardIsReadAndUsedOnce()
+        {
+            using (var server = new ProductServer())
+            {
+                server.Put("members/timecards.json", "[{\"TimeCardNo\":\"T001\",\"CardName\":\"洗车十次卡\",\"LeftTimes\":3}]");
+                JObject card = JObject.Parse(JavaScriptInterop.Instance.getTimeCardIdea("{\"TimeCardNo\":\"T001\"}"));
+                Assert.True(card.Value<int>("ResultCode") == 0, card.ToString());
+                Assert.Equal(3, JObject.Parse(card.Value<string>("Data")).Value<int>("LeftTimes"));
+
+                JObject used = JObject.Parse(JavaScriptInterop.Instance.useTimeCard("{\"TimeCardNo\":\"T001\"}"));
+                Assert.True(used.Value<int>("ResultCode") == 0, used.ToString());
+                Assert.Equal(2, JArray.Parse(server.Get("members/timecards.json"))[0].Value<int>("LeftTimes"));
+            }
+        }
+
+        [Fact]
+        public void MobilePayAnswersUnpaid()
+        {
+            string orderID = LibraryTests.QuickMeal(1);
+            string previous = Settings.GetLocalSetting<string>("mobilepaymanner", "0");
+            string finished = null;
+            PayFinishedHandler onFinish = (id, result, message) => { if (id == orderID) { finished = result + " " + message; } };
+            MobilePay.PayFinishEvent += onFinish;
+            Settings.SetLocalSettings("mobilepaymanner", "1");
+            try
+            {
+                using (new ProductServer())
+                {
+                    JObject started = LibraryTests.Call("PayHandler", "MobilePay", orderID, (int)E_MOBILE_PAY_TYPE.微信支付, Lib.CashID, 12.5, "134567890123456789");
+                    Assert.True(started.Value<int>("ResultCode") == 0, started.ToString());
+                    Assert.True(SpinWait.SpinUntil(() => finished != null, 5000));
+                    Assert.Equal("FAIL 0 : 订单未支付", finished);
+                    Assert.Empty(BusinessHandler.Instance.GetOrderJieSuanList(orderID));
+                }
+            }
+            finally
+            {
+                MobilePay.PayFinishEvent -= onFinish;
+                Settings.SetLocalSettings("mobilepaymanner", previous);
+            }
+        }
+    }
+}
