@@ -1,0 +1,61 @@
+using System;
+using System.Data;
+using Com.Dalvedex.Common;
+using Com.Dalvedex.Data;
+using Com.Dalvedex.Handlers;
+using Com.Dalvedex.Service;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Dalvedex.Tests
+{
+    /// <summary>
+    /// 线上账单：在线登录（useweixin=1）后锁定侦听、开始轮询，服务器文件夹里的账单进到本地账单表
+    /// </summary>
+    public class WebOrderTests
+    {
+        public WebOrderTests()
+        {
+            Lib.Seed();
+        }
+
+        [Fact]
+        public void PollAfterOnlineLoginTakesTheServersOrderIntoTheClient()
+        {
+            string orderID = Guid.NewGuid().ToString("N"), zhuoTaiID = Guid.NewGuid().ToString("N"), now = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+            var tables = new JObject
+            {
+                ["OrderInfo"] = new JArray(new JObject { ["UID"] = orderID, ["StoreID"] = 1, ["OrderCode"] = "WX001", ["IsFromWeb"] = 1, ["TotalPeopleNum"] = 2, ["BeginTime"] = now, ["AddTime"] = now }),
+                ["OrderZhuoTai"] = new JArray(new JObject { ["UID"] = orderID + "zt", ["StoreID"] = 1, ["OrderID"] = orderID, ["ZhuoTaiID"] = zhuoTaiID, ["ZhuoTaiName"] = "微信桌", ["AddTime"] = now }),
+                ["OrderZhuoTaiDish"] = new JArray(new JObject { ["UID"] = orderID + "d1", ["StoreID"] = 1, ["OrderID"] = orderID, ["OrderZhuoTaiID"] = orderID + "zt", ["DishID"] = Lib.DishID, ["DishName"] = "宫保鸡丁", ["UnitName"] = "份", ["DishNum"] = 2, ["DishPrice"] = 12.5, ["IsPackage"] = 0, ["DishStatusID"] = 0, ["DishStatusDesc"] = "", ["OriginPrice"] = 12.5, ["BatchID"] = 1, ["AddTime"] = now })
+            };
+            string loginMode = Settings.GetLocalSetting<string>("LoginMode", "-1"), useWeiXin = Settings.GetLocalSetting<string>("useweixin", "0");
+            using (var server = new ProductServer())
+            {
+                server.Put("weborders.json", new JArray(new JObject { ["OrderID"] = orderID, ["Handled"] = false, ["Tables"] = tables }).ToString());
+                // 在线登录成功后（loginSuccess）：useweixin=1 时锁定侦听，再开始轮询线上账单（首次立即查询）
+                Settings.SetLocalSettings("LoginMode", "0");
+                Settings.SetLocalSettings("useweixin", "1");
+                try
+                {
+                    Assert.True(OperationHandler.Instance.LockWeiXinListener(1, 1).CompleteSuccess);
+                    TimerEvent.Instance.StartWeiXinTimer();
+                }
+                finally
+                {
+                    TimerEvent.Instance.StopWeiXinTimer();
+                    Settings.SetLocalSettings("LoginMode", loginMode);
+                    Settings.SetLocalSettings("useweixin", useWeiXin);
+                }
+
+                DataTable dishes = DataManager.Instance.ExecuteQueryReturnTable("SELECT d.DishNum, o.OrderCode FROM OrderZhuoTaiDish d JOIN OrderInfo o ON o.UID = d.OrderID WHERE d.OrderID = ?", new object[] { orderID });
+                Assert.Equal(1, dishes.Rows.Count);
+                Assert.Equal("WX001", dishes.Rows[0]["OrderCode"]);
+                Assert.Equal(2.0, Convert.ToDouble(dishes.Rows[0]["DishNum"]));
+                // 客户端告诉服务器已处理：下次轮询不再取
+                Assert.True(JArray.Parse(server.Get("weborders.json"))[0].Value<bool>("Handled"));
+                Assert.Equal("1", JArray.Parse(server.Get("weixinlistener.json"))[0].Value<string>("StoreID"));
+            }
+        }
+    }
+}
