@@ -77,10 +77,10 @@ namespace Dalvedex.Tests
         {
             File.Delete(Settings.InitFilePath);
             File.WriteAllText(Lib.Root + "AlsaTec.exe.Config", "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>"
-                + "<add key=\"useweixin\" value=\"0\" /><add key=\"serveraddr\" value=\"localhost:8090/\" /></appSettings></configuration>");
+                + "<add key=\"usejiaohao\" value=\"0\" /><add key=\"serveraddr\" value=\"localhost:8090/\" /></appSettings></configuration>");
             Assert.True(Settings.InitLocalSettings(out string error), error);
             string ini = File.ReadAllText(Settings.InitFilePath);
-            Assert.Contains("useweixin=0", ini);
+            Assert.Contains("usejiaohao=0", ini);
             // 地址末尾的斜杠去掉
             Assert.Contains("serveraddr=localhost:8090\r\n", ini + "\r\n");
             Assert.Equal("localhost:8090", Settings.GetLocalSetting<string>("serveraddr", ""));
