@@ -87,7 +87,7 @@ namespace UpgradeServer
 
         /// <summary>
         /// 正文里逗号分隔的每个配置名都答一个值：basedata\BaseSystemConfig.json 里该门店（或不分门店）那一行的 SystemConfigValue，没有则为空串；
-        /// 回答是扁平的 {名:值}
+        /// BindingWeiXinListener 为 weixinlistener.json 里该门店侦听客户端的 SerialNum；回答是扁平的 {名:值}
         /// </summary>
         public static string GetSystemConfigList(Call call)
         {
@@ -97,6 +97,12 @@ namespace UpgradeServer
             {
                 JToken row = configs.FirstOrDefault(c => (string)c["SystemConfigName"] == key && (c["StoreID"] == null || (string)c["StoreID"] == call["storeID"]));
                 answer[key] = row == null ? "" : (string)row["SystemConfigValue"];
+                if (key == "BindingWeiXinListener")
+                {
+                    // 侦听客户端是 LockWeiXinListener 记下的那台机器
+                    JToken listener = Store.Read(ListenerFile).FirstOrDefault(l => (string)l["StoreID"] == call["storeID"]);
+                    answer[key] = listener == null ? "" : (string)listener["SerialNum"];
+                }
             }
             return JsonConvert.SerializeObject(answer);
         }

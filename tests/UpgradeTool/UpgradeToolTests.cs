@@ -20,7 +20,7 @@ namespace Dalvedex.Tests
         [Fact]
         public void NoNewerVersion_EndsWithoutUpgrading()
         {
-            string app = Run("1.0.0;update.zip;1.0.0;UpgradeTool.zip", null);
+            string app = Run("1.0.0;update.zip;1.0.0;UpgradeTool.exe", null);
             Assert.Equal("1.0.0", File.ReadAllText(Path.Combine(app, "version.ini")));
             Assert.False(File.Exists(Path.Combine(app, "new.txt")));
         }
@@ -28,7 +28,7 @@ namespace Dalvedex.Tests
         [Fact]
         public void NewerVersion_DownloadsUnzipsCopiesPatchesAndWritesVersion()
         {
-            string app = Run("1.0.1;update.zip;1.0.0;UpgradeTool.zip", zip =>
+            string app = Run("1.0.1;update.zip;1.0.0;UpgradeTool.exe", zip =>
             {
                 Directory.CreateDirectory(Path.Combine(zip, "patches"));
                 File.WriteAllText(Path.Combine(zip, "new.txt"), "new");
