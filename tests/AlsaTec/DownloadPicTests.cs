@@ -15,10 +15,17 @@ namespace Dalvedex.Tests
     /// </summary>
     public class DownloadPicTests
     {
+        /// <summary>
+        /// 在构造函数里：测试方法编译时 Mono 就可能初始化 DataManager，要先定下程序目录
+        /// </summary>
+        public DownloadPicTests()
+        {
+            Lib.Seed();
+        }
+
         [Fact]
         public void DownloadPic_SavesEveryPicture_AndTheServerStillAnswers()
         {
-            Lib.Seed();
             string folder = Path.Combine(Path.GetTempPath(), "pic" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             string current = Directory.GetCurrentDirectory();
