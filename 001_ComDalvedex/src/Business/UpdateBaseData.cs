@@ -20,7 +20,6 @@ namespace Com.Dalvedex.Business
     /// </summary>
     public static class UpdateBaseData
     {
-        private static readonly object lockUpdate = new object();
         private static UpdateBaseDataCompleteDelegate updateCompleteEvent;
 
         /// <summary>
@@ -37,20 +36,19 @@ namespace Com.Dalvedex.Business
         }
 
         /// <summary>
-        /// 本地基础数据被修改后清空缓存，下次读取时重新加载
+        /// 本地基础数据被修改后清空表的缓存，下次读取时重新加载（系统配置等键值缓存由各自的方法维护）
         /// </summary>
         public static void SetDataChanged()
         {
-            Cache.ClearAll();
             Cache.Instance.Clear();
         }
 
         /// <summary>
-        /// 清空缓存并重新加载常用基础数据
+        /// 清空全部缓存并重新加载常用基础数据
         /// </summary>
         public static void InitSystemData()
         {
-            SetDataChanged();
+            Cache.ClearAll();
             BaseDataHandler.Instance.InitData();
             Settings.InitHuaDanParam();
         }
@@ -87,7 +85,7 @@ namespace Com.Dalvedex.Business
             if (result)
             {
                 Settings.SetLocalParam("lastupdateright", now);
-                SetDataChanged();
+                Cache.ClearAll();
             }
             else
             {
@@ -126,43 +124,77 @@ namespace Com.Dalvedex.Business
                 return false;
             }
             JObject tables = JObject.Parse(httpResult.Data);
-            lock (lockUpdate)
+            // 清空与写入在一个事务中：任何一行写入失败时整体回滚，本地表保持下载前的数据
+            lock (DataManager.GetLockedTransObject())
             {
-                foreach (var table in tables.Properties())
+                Dictionary<string, List<string>> localColumnsOf = tables.Properties().ToDictionary(t => t.Name, t => GetLocalColumns(t.Name));
+                IDbConnection conn = DataManager.Instance.GetConnection();
+                IDbTransaction trans = DataManager.Instance.BeginTrans(conn);
+                try
                 {
-                    List<string> localColumns = GetLocalColumns(table.Name);
-                    // 本地库中不存在的表不写入
-                    if (localColumns.Count == 0)
+                    IDbCommand cmd = conn.CreateCommand();
+                    cmd.Transaction = trans;
+                    foreach (var table in tables.Properties())
                     {
-                        continue;
-                    }
-                    if (isFull && !DataManager.Instance.ExecuteNonQuery("DELETE FROM [" + table.Name + "]"))
-                    {
-                        errorMsg = "清空表" + table.Name + "失败";
-                        return false;
-                    }
-                    foreach (JObject row in table.Value.OfType<JObject>())
-                    {
-                        var columns = row.Properties().Where(p => localColumns.Contains(p.Name, StringComparer.OrdinalIgnoreCase)).ToList();
-                        if (columns.Count == 0)
+                        List<string> localColumns = localColumnsOf[table.Name];
+                        // 本地库中不存在的表不写入
+                        if (localColumns.Count == 0)
                         {
                             continue;
                         }
-                        if (row["UID"] != null)
+                        if (isFull && !Execute(cmd, "DELETE FROM [" + table.Name + "]", new object[0]))
                         {
-                            DataManager.Instance.ExecuteNonQuery("DELETE FROM [" + table.Name + "] WHERE UID = ?", new object[] { row["UID"].ToString() });
-                        }
-                        string sql = "INSERT INTO [" + table.Name + "](" + string.Join(",", columns.Select(c => "[" + c.Name + "]")) + ") VALUES(" + string.Join(",", columns.Select(c => "?")) + ")";
-                        object[] args = columns.Select(c => c.Value.Type == JTokenType.Null ? (object)DBNull.Value : ((JValue)c.Value).Value).ToArray();
-                        if (!DataManager.Instance.ExecuteNonQuery(sql, args))
-                        {
-                            errorMsg = "写入表" + table.Name + "失败";
+                            errorMsg = "清空表" + table.Name + "失败";
                             return false;
                         }
+                        foreach (JObject row in table.Value.OfType<JObject>())
+                        {
+                            var columns = row.Properties().Where(p => localColumns.Contains(p.Name, StringComparer.OrdinalIgnoreCase)).ToList();
+                            if (columns.Count == 0)
+                            {
+                                continue;
+                            }
+                            if (row["UID"] != null)
+                            {
+                                Execute(cmd, "DELETE FROM [" + table.Name + "] WHERE UID = ?", new object[] { row["UID"].ToString() });
+                            }
+                            string sql = "INSERT INTO [" + table.Name + "](" + string.Join(",", columns.Select(c => "[" + c.Name + "]")) + ") VALUES(" + string.Join(",", columns.Select(c => "?")) + ")";
+                            object[] args = columns.Select(c => c.Value.Type == JTokenType.Null ? (object)DBNull.Value : ((JValue)c.Value).Value).ToArray();
+                            if (!Execute(cmd, sql, args))
+                            {
+                                errorMsg = "写入表" + table.Name + "失败";
+                                return false;
+                            }
+                        }
                     }
+                    DataManager.Instance.CommitTrans(trans);
+                    trans = null;
+                }
+                finally
+                {
+                    DataManager.Instance.RollbackTrans(trans);
+                    DataManager.Instance.CloseConnection(conn);
                 }
             }
             return true;
+        }
+
+        /// <summary>
+        /// 在事务的命令上执行语句，? 依次代入参数
+        /// </summary>
+        private static bool Execute(IDbCommand cmd, string sql, object[] args)
+        {
+            cmd.Parameters.Clear();
+            string[] parts = sql.Split('?');
+            for (int i = 0; i < args.Length; i++)
+            {
+                parts[i] += "@P" + i;
+                IDbDataParameter para = cmd.CreateParameter();
+                para.ParameterName = "@P" + i;
+                para.Value = args[i];
+                cmd.Parameters.Add(para);
+            }
+            return DataManager.Instance.ExecuteNonQuery(cmd, string.Concat(parts));
         }
 
         /// <summary>

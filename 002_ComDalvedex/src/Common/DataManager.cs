@@ -1061,7 +1061,7 @@ dbcc shrinkfile(" + dbLogName + ",0)";
 
             for (var i = 0; i < JsonData.Length; i++)
             {
-                InsertSingleRecord(cmd, tableName, JsonData[i]);
+                InsertSingleRecord(cmd, tableName, JsonData[i].ToString());
             }
         }
         #endregion

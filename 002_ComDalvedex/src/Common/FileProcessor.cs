@@ -41,12 +41,13 @@ namespace Com.Dalvedex.Common
         }
 
         /// <summary>
-        /// 移动文件（目标已存在时先删除）
+        /// 移动文件（目标已存在时先删除，目标目录不存在时先创建）
         /// </summary>
         public static bool MoveFile(string sourceFile, string destFile)
         {
             try
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(destFile));
                 if (File.Exists(destFile))
                 {
                     File.Delete(destFile);

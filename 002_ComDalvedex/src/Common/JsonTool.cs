@@ -1,9 +1,10 @@
+using Com.Dalvedex.Data;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Reflection;
 
 namespace Com.Dalvedex.Common
 {
@@ -13,11 +14,16 @@ namespace Com.Dalvedex.Common
     public static class JsonTool
     {
         /// <summary>
+        /// 标了 [NoSerialize] 的属性不序列化、不反序列化
+        /// </summary>
+        private static readonly JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new NoSerializeResolver() };
+
+        /// <summary>
         /// 序列化对象
         /// </summary>
         public static string Serialize(object obj)
         {
-            return JsonConvert.SerializeObject(obj);
+            return JsonConvert.SerializeObject(obj, settings);
         }
 
         /// <summary>
@@ -25,7 +31,7 @@ namespace Com.Dalvedex.Common
         /// </summary>
         public static string Serialize<T>(T obj)
         {
-            return JsonConvert.SerializeObject(obj, typeof(T), null);
+            return JsonConvert.SerializeObject(obj, typeof(T), settings);
         }
 
         /// <summary>
@@ -36,13 +42,13 @@ namespace Com.Dalvedex.Common
             return JsonConvert.SerializeObject(obj, new JsonSerializerSettings
             {
                 DateFormatString = "yyyy-MM-dd HH:mm:ss",
-                NullValueHandling = NullValueHandling.Ignore
+                NullValueHandling = NullValueHandling.Ignore,
+                ContractResolver = settings.ContractResolver
             });
         }
 
         /// <summary>
-        /// 反序列化为指定类型；object[]、ArrayList、Dictionary&lt;string, object&gt; 及其列表中的
-        /// 嵌套对象为 Dictionary&lt;string, object&gt;，嵌套数组为 object[]
+        /// 反序列化为指定类型；object[]、ArrayList、Dictionary&lt;string, object&gt; 中的嵌套对象、数组为 JObject、JArray
         /// </summary>
         public static T Deserialize<T>(string json)
         {
@@ -50,20 +56,7 @@ namespace Com.Dalvedex.Common
             {
                 return default(T);
             }
-            Type type = typeof(T);
-            if (type == typeof(Dictionary<string, object>) || type == typeof(object[]))
-            {
-                return (T)ToPlain(JToken.Parse(json));
-            }
-            if (type == typeof(ArrayList))
-            {
-                return (T)(object)new ArrayList((object[])ToPlain(JArray.Parse(json)));
-            }
-            if (type == typeof(List<Dictionary<string, object>>))
-            {
-                return (T)(object)ToDictionaryList(json);
-            }
-            return JsonConvert.DeserializeObject<T>(json);
+            return JsonConvert.DeserializeObject<T>(json, settings);
         }
 
         /// <summary>
@@ -75,11 +68,11 @@ namespace Com.Dalvedex.Common
             {
                 return null;
             }
-            return JsonConvert.DeserializeObject(json, type);
+            return JsonConvert.DeserializeObject(json, type, settings);
         }
 
         /// <summary>
-        /// JSON 对象转词典，嵌套对象转词典，数组转 object[]
+        /// JSON 对象转词典，嵌套对象、数组为 JObject、JArray
         /// </summary>
         public static Dictionary<string, object> ToDictionary(string json)
         {
@@ -87,7 +80,7 @@ namespace Com.Dalvedex.Common
             {
                 return null;
             }
-            return ToPlain(JToken.Parse(json)) as Dictionary<string, object>;
+            return Deserialize<Dictionary<string, object>>(json);
         }
 
         /// <summary>
@@ -95,16 +88,7 @@ namespace Com.Dalvedex.Common
         /// </summary>
         public static List<Dictionary<string, object>> ToDictionaryList(string json)
         {
-            var result = new List<Dictionary<string, object>>();
-            if (string.IsNullOrWhiteSpace(json))
-            {
-                return result;
-            }
-            foreach (JToken item in JArray.Parse(json))
-            {
-                result.Add(ToPlain(item) as Dictionary<string, object>);
-            }
-            return result;
+            return Deserialize<List<Dictionary<string, object>>>(json) ?? new List<Dictionary<string, object>>();
         }
 
         /// <summary>
@@ -123,29 +107,16 @@ namespace Com.Dalvedex.Common
             return Serialize(table.ToDictionaryList());
         }
 
-        private static object ToPlain(JToken token)
+        /// <summary>
+        /// 跳过标了 [NoSerialize] 的属性（如实体的 InsertSql、UpdateSql、DeleteSql）
+        /// </summary>
+        private class NoSerializeResolver : DefaultContractResolver
         {
-            switch (token.Type)
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
             {
-                case JTokenType.Object:
-                    var dic = new Dictionary<string, object>();
-                    foreach (JProperty property in ((JObject)token).Properties())
-                    {
-                        dic[property.Name] = ToPlain(property.Value);
-                    }
-                    return dic;
-                case JTokenType.Array:
-                    var list = new List<object>();
-                    foreach (JToken item in (JArray)token)
-                    {
-                        list.Add(ToPlain(item));
-                    }
-                    return list.ToArray();
-                case JTokenType.Null:
-                case JTokenType.Undefined:
-                    return null;
-                default:
-                    return ((JValue)token).Value;
+                JsonProperty property = base.CreateProperty(member, memberSerialization);
+                property.Ignored |= member.IsDefined(typeof(NoSerializeAttribute), true);
+                return property;
             }
         }
     }

@@ -138,6 +138,15 @@ namespace Com.Dalvedex.Windows.Forms
             WriteKXFile(@"C:\Cash.txt", lines);
         }
 
+        /// <summary>
+        /// 写页面的操作日志（与库里的操作日志一样经 Log.WriteOperationLog 写入）
+        /// </summary>
+        /// <param name="message"></param>
+        public override void writeOpLog(string message)
+        {
+            Log.WriteOperationLog(E_LOG_SOURCE.PC, message);
+        }
+
         private static List<string> GetKXJieSuanLines(string orderID)
         {
             DataTable dt = DataManager.Instance.ExecuteQueryReturnTable("SELECT CWKMName, ShiShouMoney FROM OrderJieSuan WHERE OrderID = ? AND IsValid = 1 ORDER BY JieSuanOrder", new object[] { orderID });
