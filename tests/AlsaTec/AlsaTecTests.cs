@@ -5,6 +5,7 @@ using System.Net;
 using System.Threading;
 using System.Windows.Forms;
 using Com.Dalvedex.Common;
+using Com.Dalvedex.Data;
 using Com.Dalvedex.Windows.Forms;
 using Com.Dalvedex.Windows.Modle;
 using Newtonsoft.Json.Linq;
@@ -67,6 +68,65 @@ namespace Dalvedex.Tests
             Assert.Equal(0, (int)result["ResultCode"]);
             var rows = ((JArray)result["Data"]).Where(o => (string)o["UID"] == uid).ToList();
             Assert.Equal("测试菜品", (string)Assert.Single(rows)["DishName"]);
+        }
+
+        private static JObject WinRemote(string method, params object[] args)
+        {
+            return Request(StartServer() + "/WinRemote?methodName=" + method, JsonTool.Serialize(args));
+        }
+
+        [Fact]
+        public void CallHandler_SetDishZuoFa_AnswersTheDishWithItsZuoFaMoney()
+        {
+            // 实体没有 UID 时序列化不碰 UpdateSql（[NoSerialize]）
+            Lib.Seed();
+            string zuoFaID = Guid.NewGuid().ToString("N");
+            Assert.True(new BaseZuoFa { UID = zuoFaID, ZuoFaName = "加辣", QuickCode = "JL", IsEnable = true, AddTime = DateTime.Now, UpdateTime = DateTime.Now, AddPriceTypeID = 3, AddMoneyPer = 2 }.Insert());
+            Cache.ClearAll();
+            var answer = WinRemote("callHandler", "PaiCaiHandler", "SetDishZuoFa", JsonTool.Serialize(new object[] { Lib.DishID, 12.5, 2, zuoFaID }));
+            var result = JObject.Parse((string)answer["Data"]);
+            Assert.Equal(0, (int)result["ResultCode"]);
+            Assert.Equal(4m, (decimal)result["Data"]["DishZuoFaMoney"]);
+            Assert.Equal(Lib.DishID, (string)result["Data"]["DishID"]);
+        }
+
+        [Fact]
+        public void AjaxHandler_GetEntity_WithFieldsWithoutUID_AnswersTheRows()
+        {
+            Lib.Seed();
+            var result = Request(StartServer() + "/AjaxHandler.ashx?methodName=GetEntity&entityName=BaseDish&fields=DishName", null);
+            Assert.Equal(0, (int)result["ResultCode"]);
+            Assert.Contains("宫保鸡丁", ((JArray)result["Data"]).Select(o => (string)o["DishName"]));
+        }
+
+        [Fact]
+        public void WinRemote_InsertWithEntityObjects_InsertsThem()
+        {
+            string time = "2024-01-02T03:04:05";
+            string first = Guid.NewGuid().ToString("N"), second = Guid.NewGuid().ToString("N");
+            var tables = new[] { new { TableName = "BaseDishType", Entities = new[] { new { UID = first, TypeName = "汤", IsEnable = 1, AddTime = time, UpdateTime = time } } } };
+            Assert.True((bool)WinRemote("insertEntities", JsonTool.Serialize(tables))["Data"]);
+            // insert 有两个重载，WinRemote 按名字找不到唯一的方法：页面经宿主对象直接调用，数组参数是 JArray
+            Assert.True(JavaScriptInteropWithForm.Instance.insert("BaseDishType", JArray.FromObject(new[] { new { UID = second, TypeName = "面", IsEnable = 1, AddTime = time, UpdateTime = time } })));
+            Assert.Equal("汤", EntityTool.GetEntity<BaseDishType>("UID='" + first + "'").TypeName);
+            Assert.Equal("面", EntityTool.GetEntity<BaseDishType>("UID='" + second + "'").TypeName);
+        }
+
+        [Fact]
+        public void WinRemote_RemoveSystemConfig_AnswersTrueAndTheKeyIsGone()
+        {
+            Assert.True((bool)WinRemote("setSystemConfig", "FaultTestConfig", "1")["Data"]);
+            Assert.True((bool)WinRemote("removeSystemConfig", "FaultTestConfig")["Data"]);
+            Assert.Equal("none", Settings.GetSystemConfig("FaultTestConfig", "none"));
+        }
+
+        [Fact]
+        public void WinRemote_WriteOpLog_LandsInTheOperationLog()
+        {
+            string message = "页面操作 " + Guid.NewGuid().ToString("N");
+            Assert.Equal(0, (int)WinRemote("writeOpLog", message)["ResultCode"]);
+            // 操作日志在线程池上写进本地日志表
+            Assert.True(SpinWait.SpinUntil(() => Convert.ToInt32(DataManager.Instance.ExecuteScalar("SELECT count(*) FROM SysLocalLog WHERE Content = '" + message + "'")) == 1, 5000));
         }
 
         [Fact]

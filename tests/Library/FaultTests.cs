@@ -1,0 +1,104 @@
+using System;
+using System.Data.SQLite;
+using System.IO;
+using System.Text;
+using Com.Dalvedex.Business;
+using Com.Dalvedex.Common;
+using Com.Dalvedex.Data;
+using Com.Dalvedex.Service;
+using Xunit;
+
+namespace Dalvedex.Tests
+{
+    /// <summary>
+    /// 库里修好的错：下载基础数据中途失败、修复损坏的数据库、推送的 Flow 调用手机端接口
+    /// </summary>
+    public class FaultTests
+    {
+        public FaultTests()
+        {
+            Lib.Seed();
+        }
+
+        private static int Count(string sql)
+        {
+            return Convert.ToInt32(DataManager.Instance.ExecuteScalar(sql));
+        }
+
+        [Fact]
+        public void DownloadWithABadRowLeavesTheEarlierUsers()
+        {
+            // 第一行完整，第二行缺必填的 TrueName：整个下载回滚，原来的用户还在，离线登录不落空
+            string row = "{\"UID\":\"{0}\",\"GroupID\":1,\"StoreID\":1,\"UserID\":\"0002\",\"TrueName\":{1},\"Password\":\"\",\"Telephone\":\"\",\"PasswordBak\":\"\","
+                + "\"LastCheckTime\":\"2024-01-02T03:04:05\",\"AddTime\":\"2024-01-02T03:04:05\",\"AddUser\":\"\",\"UpdateTime\":\"2024-01-02T03:04:05\",\"UpdateUser\":\"\"}";
+            byte[] answer = Encoding.UTF8.GetBytes("{\"ResultCode\":0,\"Message\":\"\",\"Data\":{\"SysGroupUser\":["
+                + row.Replace("{0}", "user02").Replace("{1}", "\"店长\"") + "," + row.Replace("{0}", "user03").Replace("{1}", "null") + "]}}");
+            string serverUrl = Settings.ServerUrl;
+            using (Lib.Serve(context => { context.Response.OutputStream.Write(answer, 0, answer.Length); context.Response.Close(); }, out string url))
+            {
+                Settings.ServerUrl = url;
+                try
+                {
+                    Assert.False(UpdateBaseData.UpdateRightData());
+                }
+                finally
+                {
+                    Settings.ServerUrl = serverUrl;
+                }
+            }
+            Assert.Equal(1, Count("SELECT count(*) FROM SysGroupUser WHERE UID = '" + Lib.UserID + "'"));
+            Assert.Equal(0, Count("SELECT count(*) FROM SysGroupUser WHERE UID = 'user02'"));
+        }
+
+        [Fact]
+        public void RepairMovesTheDamagedDatabaseIntoDbbakAndImportsItsRows()
+        {
+            // 修复的是程序目录下的 canyin.db（Windows 上即 CanYin.db；这里大小写不同是两个文件）：
+            // 一张表完好，另一张表的末尾几页写坏
+            string damaged = Lib.Root + "canyin.db";
+            string backup = Lib.Root + "dbbak" + Path.DirectorySeparatorChar + "canyin" + DateTime.Now.ToString("yyyyMMdd") + ".db";
+            using (var conn = new SQLiteConnection("Data Source=" + damaged + ";Version=3;"))
+            {
+                conn.Open();
+                using (var cmd = conn.CreateCommand())
+                {
+                    cmd.CommandText = "CREATE TABLE BaseDishType (UID VARCHAR(32), TypeName NVARCHAR(100), IsEnable BOOLEAN, AddTime DATETIME, UpdateTime DATETIME);"
+                        + "INSERT INTO BaseDishType VALUES ('repair01', '汤', 1, '2024-01-02T03:04:05', '2024-01-02T03:04:05');"
+                        + "CREATE TABLE Filler (Text VARCHAR(600));"
+                        + "WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 100) INSERT INTO Filler SELECT printf('%.500c', 'x') FROM n;";
+                    cmd.ExecuteNonQuery();
+                }
+            }
+            using (var file = new FileStream(damaged, FileMode.Open))
+            {
+                file.Seek(-8192, SeekOrigin.End);
+                byte[] garbage = new byte[8192];
+                for (int i = 0; i < garbage.Length; i++) { garbage[i] = 0xFF; }
+                file.Write(garbage, 0, garbage.Length);
+            }
+            // 启动窗口登记的进度显示不在这里
+            SQLiteDatabaseRepair.Changed = null;
+
+            Assert.True(SQLiteDatabaseRepair.RepairDatabase());
+            Assert.False(File.Exists(damaged));
+            Assert.True(File.Exists(backup));
+            Assert.Equal("汤", EntityTool.GetEntity<BaseDishType>("UID='repair01'").TypeName);
+        }
+
+        [Fact]
+        public void FlowMessageWithInvokeType1RunsAMobileInterfaceMethodOnAnOrder()
+        {
+            string orderID = LibraryTests.QuickMeal(1);
+            OrderZhuoTai zhuoTai = EntityTool.GetEntity<OrderZhuoTai>("OrderID='" + orderID + "'");
+            var invoke = new InvokeObj { methodName = "updateOrderZTPeopleNum", invokeType = 1 };
+            invoke.AddParam(zhuoTai.UID);
+            invoke.AddParam("5");
+            invoke.AddParam(Lib.UserID);
+            // 与消息监听收到推送时一样交给消息处理
+            MessageListenerFactory.HandleMessage(new ReceivedMessage { MessageType = 1, Data = "Flow:" + JsonTool.Serialize(new SendContent { Content = invoke.ToJSON() }) }, E_MESSAGE_LISTENER_TYPE.SiganlR);
+
+            Assert.Equal(5, EntityTool.GetEntity<OrderZhuoTai>("UID='" + zhuoTai.UID + "'").ZTPeopleNum);
+            Assert.Equal(5, EntityTool.GetEntity<OrderInfo>("UID='" + orderID + "'").TotalPeopleNum);
+        }
+    }
+}
