@@ -11,7 +11,7 @@ using Xunit;
 namespace Dalvedex.Tests
 {
     /// <summary>
-    /// 库里修好的错：下载基础数据中途失败、修复损坏的数据库、推送的 Flow 调用手机端接口
+    /// 库：下载基础数据中途失败、修复损坏的数据库（修好的错），推送的 Flow 调用手机端接口
     /// </summary>
     public class FaultTests
     {
@@ -94,7 +94,7 @@ namespace Dalvedex.Tests
             invoke.AddParam(zhuoTai.UID);
             invoke.AddParam("5");
             invoke.AddParam(Lib.UserID);
-            // 与消息监听收到推送时一样交给消息处理
+            // 与消息监听收到推送时一样交给消息处理；FlowInterface 继承 MobileInterface，方法在 FlowInterface.Instance 上执行
             MessageListenerFactory.HandleMessage(new ReceivedMessage { MessageType = 1, Data = "Flow:" + JsonTool.Serialize(new SendContent { Content = invoke.ToJSON() }) }, E_MESSAGE_LISTENER_TYPE.SiganlR);
 
             Assert.Equal(5, EntityTool.GetEntity<OrderZhuoTai>("UID='" + zhuoTai.UID + "'").ZTPeopleNum);

@@ -100,7 +100,7 @@ namespace Com.Dalvedex.Service
 				}
 
 				MethodInfo methodInfo = Type.GetType(typeString, false, true).GetMethod(this.methodName);
-				object winFlow = invokeType == 1 ? (object)Com.Dalvedex.Service.Interface.MobileInterface.Instance : Com.Dalvedex.Service.Interface.FlowInterface.Instance;
+				Com.Dalvedex.Service.Interface.FlowInterface winFlow = Com.Dalvedex.Service.Interface.FlowInterface.Instance;
 				object returnResult = "";
 
 				if (this.sendParams.Count <= 0)

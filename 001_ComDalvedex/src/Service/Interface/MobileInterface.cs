@@ -17,7 +17,7 @@ namespace Com.Dalvedex.Service.Interface
 {
     public partial class MobileInterface
     {
-        public static MobileInterface Instance = new MobileInterface();
+        public static MobileInterface Instance;
 
         private static string EscapeSqlText(string value)
         {
