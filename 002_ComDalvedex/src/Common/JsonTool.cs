@@ -2,6 +2,7 @@ using Com.Dalvedex.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Reflection;
@@ -48,13 +49,18 @@ namespace Com.Dalvedex.Common
         }
 
         /// <summary>
-        /// 反序列化为指定类型；object[]、ArrayList、Dictionary&lt;string, object&gt; 中的嵌套对象、数组为 JObject、JArray
+        /// 反序列化为指定类型；ArrayList 为对象数组，元素是 Dictionary&lt;string, object&gt;；
+        /// object[]、Dictionary&lt;string, object&gt; 中的嵌套对象、数组为 JObject、JArray
         /// </summary>
         public static T Deserialize<T>(string json)
         {
             if (string.IsNullOrWhiteSpace(json))
             {
                 return default(T);
+            }
+            if (typeof(T) == typeof(ArrayList))
+            {
+                return (T)(object)new ArrayList(JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(json, settings));
             }
             return JsonConvert.DeserializeObject<T>(json, settings);
         }
