@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading;
 using Com.Dalvedex.Business;
 using Com.Dalvedex.Common;
@@ -100,6 +101,10 @@ namespace Dalvedex.Tests
                     Assert.True(SpinWait.SpinUntil(() => finished != null, 5000));
                     Assert.Equal("FAIL 0 : 订单未支付", finished);
                     Assert.Empty(BusinessHandler.Instance.GetOrderJieSuanList(orderID));
+                    // 支付已有结果：不再向支付中心轮询（查询间隔 5 秒）
+                    Thread.Sleep(6000);
+                    string log = Log.GetLogFile(DateTime.Now);
+                    Assert.DoesNotContain("methodName=PayQuery&storeid=1&orderid=" + orderID, File.Exists(log) ? File.ReadAllText(log) : "");
                 }
             }
             finally

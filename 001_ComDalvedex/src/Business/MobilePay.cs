@@ -76,14 +76,15 @@ namespace Com.Dalvedex.Business
         errorMsg = "缺少支付条码";
         return;
       }
+      // 在发起支付前打开查询：支付回答若已是结果，处理它时的停止查询不会再被这里打开
+      CanQuery = true;
+      BeginQueryTime = DateTime.Now;
       HandleResult<string> payResult = ToPay(payMoney, scanCode, CwkmUID);
       if (!payResult.CompleteSuccess)
       {
         errorMsg = payResult.Message;
         return;
       }
-      CanQuery = true;
-      BeginQueryTime = DateTime.Now;
       QueryPayResultAsync();
     }
     /// <summary>
