@@ -2,7 +2,6 @@ using System;
 using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -49,36 +48,28 @@ namespace Dalvedex.Tests
         static string Run(string versionAnswer, Action<string> fillZip)
         {
             string root = Path.Combine(Path.GetTempPath(), "upg" + Guid.NewGuid().ToString("N"));
-            string app = Path.Combine(root, "app"), server = Path.Combine(root, "server"), zip = Path.Combine(root, "zip");
+            string app = Path.Combine(root, "app"), zip = Path.Combine(root, "zip");
             Directory.CreateDirectory(app);
-            Directory.CreateDirectory(server);
             Directory.CreateDirectory(zip);
-            int port = Lib.FreePort();
-
-            File.WriteAllText(Path.Combine(app, "Config.ini"), "[Setting]\r\ndefaulturl=http://127.0.0.1:" + port + "\r\ndeviceactor=0\r\n");
-            File.WriteAllText(Path.Combine(app, "version.ini"), "1.0.0");
-            using (var conn = new SQLiteConnection("Data Source=" + Path.Combine(app, "CanYin.db")))
+            using (var server = new ProductServer())
             {
-                conn.Open();
-                new SQLiteCommand("CREATE TABLE Dish(id INTEGER PRIMARY KEY, name TEXT)", conn).ExecuteNonQuery();
-            }
-            File.WriteAllText(Path.Combine(server, "clientversion.txt"), versionAnswer);
-            if (fillZip != null)
-            {
-                fillZip(zip);
-                new ICSharpCode.SharpZipLib.Zip.FastZip().CreateZip(Path.Combine(server, "update.zip"), zip, true, null);
-            }
-
-            // Driver.exe：入口调用本类的 Drive
-            Ui.SaveDriver(app, typeof(UpgradeToolDriver).GetMethod("Drive"));
-
-            Process serverProcess = Start(Path.Combine(OutDir, "UpgradeServer.exe") + " " + port + " \"" + server + "\"", root);
-            try
-            {
-                for (int i = 0; i < 50 && !Answers("http://127.0.0.1:" + port + "/qiantaiweb/clientfile/v8/clientversion.ashx"); i++)
+                File.WriteAllText(Path.Combine(app, "Config.ini"), "[Setting]\r\ndefaulturl=" + server.Url + "\r\ndeviceactor=0\r\n");
+                File.WriteAllText(Path.Combine(app, "version.ini"), "1.0.0");
+                using (var conn = new SQLiteConnection("Data Source=" + Path.Combine(app, "CanYin.db")))
                 {
-                    System.Threading.Thread.Sleep(200);
+                    conn.Open();
+                    new SQLiteCommand("CREATE TABLE Dish(id INTEGER PRIMARY KEY, name TEXT)", conn).ExecuteNonQuery();
                 }
+                server.Put("clientversion.txt", versionAnswer);
+                if (fillZip != null)
+                {
+                    fillZip(zip);
+                    new ICSharpCode.SharpZipLib.Zip.FastZip().CreateZip(Path.Combine(server.Folder, "update.zip"), zip, true, null);
+                }
+
+                // Driver.exe：入口调用本类的 Drive
+                Ui.SaveDriver(app, typeof(UpgradeToolDriver).GetMethod("Drive"));
+
                 Process tool = Start("\"" + Path.Combine(app, "Driver.exe") + "\" AlsaTec", app);
                 bool ended = tool.WaitForExit(120000);
                 if (!ended)
@@ -86,10 +77,6 @@ namespace Dalvedex.Tests
                     tool.Kill();
                 }
                 Assert.True(ended, "UpgradeTool did not end");
-            }
-            finally
-            {
-                serverProcess.Kill();
             }
             return app;
         }
@@ -102,19 +89,6 @@ namespace Dalvedex.Tests
             info.EnvironmentVariables["HOME"] = workingDirectory;
             info.EnvironmentVariables["TMPDIR"] = workingDirectory;
             return Process.Start(info);
-        }
-
-        static bool Answers(string url)
-        {
-            try
-            {
-                new WebClient().DownloadString(url);
-                return true;
-            }
-            catch (WebException)
-            {
-                return false;
-            }
         }
     }
 
