@@ -113,6 +113,34 @@ namespace Dalvedex.Tests
         }
 
         [Fact]
+        public void WinRemote_ArrayArguments_ReachTheMethodsAsArrays()
+        {
+            // 参数中的 JSON 数组交给 object[] 或 dynamic 参数时是数组：要插入的表、查询变量、远程调用的参数、要备份的账单号
+            string time = "2024-01-02T03:04:05";
+            string soup = Guid.NewGuid().ToString("N"), noodle = Guid.NewGuid().ToString("N"), order = Guid.NewGuid().ToString("N");
+            var types = new[] { new { UID = soup, TypeName = "汤", IsEnable = 1, AddTime = time, UpdateTime = time }, new { UID = noodle, TypeName = "面", IsEnable = 1, AddTime = time, UpdateTime = time } };
+            Assert.True((bool)WinRemote("insertEntities", (object)new[] { new { TableName = "BaseDishType", Entities = types } })["Data"]);
+            var rows = JArray.Parse((string)WinRemote("executeQuery", "SELECT TypeName FROM BaseDishType WHERE UID=? OR UID=? ORDER BY TypeName", new[] { soup, noodle })["Data"]);
+            Assert.Equal(new[] { "汤", "面" }, rows.Select(o => (string)o["TypeName"]).OrderBy(s => s));
+            // 远程收银机是本机的本地服务（/sqlliteremote）
+            var remote = WinRemote("ExecuteRemote", new Uri(StartServer()).Authority, "executeQuery", new object[] { "SELECT TypeName FROM BaseDishType WHERE UID=?", new[] { soup } });
+            Assert.Equal("汤", (string)Assert.Single(JArray.Parse((string)remote["Data"]))["TypeName"]);
+            // 备份文件写在当前目录的 bak\ 下
+            Assert.True(DataManager.Instance.ExecuteNonQuery("INSERT INTO HisOrderInfo (UID, OrderCode) VALUES (?, 'A001')", new object[] { order }));
+            string backup = Path.Combine(Directory.GetCurrentDirectory(), "bak", order + ".cmmdata");
+            try
+            {
+                Assert.True((bool)WinRemote("backUpBusinessData", new[] { order }, order)["Data"]);
+                Assert.Contains(order, EncryptorManager.DecodeBase64(File.ReadAllText(backup)));
+                Assert.Equal(0, Convert.ToInt32(DataManager.Instance.ExecuteScalar("SELECT count(*) FROM HisOrderInfo WHERE UID = '" + order + "'")));
+            }
+            finally
+            {
+                File.Delete(backup);
+            }
+        }
+
+        [Fact]
         public void WinRemote_RemoveSystemConfig_AnswersTrueAndTheKeyIsGone()
         {
             Assert.True((bool)WinRemote("setSystemConfig", "FaultTestConfig", "1")["Data"]);

@@ -77,7 +77,7 @@ namespace Conm.Dalvedex.Service
                                         object objParamTemp = null;
                                         if (objParam is Newtonsoft.Json.Linq.JArray)
                                         {
-                                            objParamTemp = JsonTool.Deserialize<object[]>(JsonTool.Serialize(objParam));
+                                            objParamArray[i] = objParamTemp = JsonTool.Deserialize<object[]>(JsonTool.Serialize(objParam));
                                         }
                                         else
                                         {
