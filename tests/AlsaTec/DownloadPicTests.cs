@@ -23,13 +23,18 @@ namespace Dalvedex.Tests
             Lib.Seed();
         }
 
-        [Fact]
-        public void DownloadPic_SavesEveryPicture_AndTheServerStillAnswers()
+        /// <summary>
+        /// 本地设置 IsDownloadDishPicToDishNameFile 为 1 时图片按菜名存，否则按 UID
+        /// </summary>
+        [Theory]
+        [InlineData("0")]
+        [InlineData("1")]
+        public void DownloadPic_SavesEveryPicture_AndTheServerStillAnswers(string byDishName)
         {
             string folder = Path.Combine(Path.GetTempPath(), "pic" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             string current = Directory.GetCurrentDirectory();
-            string[] uids = Enumerable.Range(1, 4).Select(i => "picdish" + i).ToArray();
+            string[] uids = Enumerable.Range(1, 3).Select(i => "pic" + byDishName + "dish" + i).ToArray();
             using (var server = new ProductServer())
             {
                 try
@@ -37,9 +42,10 @@ namespace Dalvedex.Tests
                     foreach (string uid in uids)
                     {
                         server.Put("QiantaiWeb/upload/dish/" + uid + ".jpg", "picture of " + uid);
-                        Assert.True(DataManager.Instance.ExecuteNonQuery("INSERT INTO BaseDish (UID, TypeID, DishName, CostMoney, WebPrice, IsEnable, AddTime, UpdateTime) VALUES (?, 'type01', ?, 0, 0, 1, ?, ?)", new object[] { uid, uid, DateTime.Now, DateTime.Now }));
+                        Assert.True(DataManager.Instance.ExecuteNonQuery("INSERT INTO BaseDish (UID, TypeID, DishName, CostMoney, WebPrice, IsEnable, AddTime, UpdateTime) VALUES (?, 'type01', ?, 0, 0, 1, ?, ?)", new object[] { uid, "菜" + uid, DateTime.Now, DateTime.Now }));
                         Assert.True(DataManager.Instance.ExecuteNonQuery("INSERT INTO SysMedias (UID, ParentID, IsDefault, AddTime, AddUser, FilePath, MimeType, FileName) VALUES (?, ?, 1, ?, '', ?, 'image/jpeg', ?)", new object[] { "m" + uid, uid, DateTime.Now, "upload/dish/" + uid + ".jpg", uid + ".jpg" }));
                     }
+                    Settings.SetLocalSettings("IsDownloadDishPicToDishNameFile", byDishName);
                     // 图片存到当前目录的 image\dish\
                     Directory.SetCurrentDirectory(folder);
                     var thread = new Thread(() => new DownloadPic().ShowDialog());
@@ -55,16 +61,17 @@ namespace Dalvedex.Tests
                     }
                     foreach (string uid in uids)
                     {
-                        Assert.Equal("picture of " + uid, File.ReadAllText(Path.Combine(folder, "image", "dish", uid + ".jpg")));
+                        Assert.Equal("picture of " + uid, File.ReadAllText(Path.Combine(folder, "image", "dish", (byDishName == "1" ? "菜" : "") + uid + ".jpg")));
                     }
-                    var request = (HttpWebRequest)WebRequest.Create(Settings.ServerUrl + "/upload/dish/picdish1.jpg");
+                    var request = (HttpWebRequest)WebRequest.Create(Settings.ServerUrl + "/upload/dish/" + uids[0] + ".jpg");
                     request.Timeout = 5000;
                     request.GetResponse().Close();
                 }
                 finally
                 {
                     Directory.SetCurrentDirectory(current);
-                    DataManager.Instance.ExecuteNonQuery("DELETE FROM SysMedias WHERE UID LIKE 'mpicdish%'");
+                    Settings.SetLocalSettings("IsDownloadDishPicToDishNameFile", "0");
+                    DataManager.Instance.ExecuteNonQuery("DELETE FROM SysMedias WHERE UID LIKE 'mpic%'");
                 }
             }
         }

@@ -41,20 +41,26 @@ namespace Dalvedex.Tests
         }
 
         [Fact]
-        public void FileRecovery_FetchesEveryMissingFile_BelowComparsionCnt()
+        public void FileRecovery_FetchesEveryMissingOrChangedFile_ByteForByte_IntoSubfolders()
         {
             string app = Path.Combine(Path.GetTempPath(), "ht" + Guid.NewGuid().ToString("N"));
+            string[] names = { "a.txt", "b.txt", "c.txt", "html/menu.html", "plugins/extra.dll" };
+            // 不是有效 UTF-8 的字节
+            byte[] dll = { 0x4D, 0x5A, 0x90, 0x00, 0xFF, 0xFE, 0xC3, 0x28, 0x80 };
+            Directory.CreateDirectory(app);
+            File.WriteAllText(Path.Combine(app, "a.txt"), "local a.txt");
             using (var server = new ProductServer())
             {
-                foreach (string name in new[] { "a.txt", "b.txt", "c.txt" })
+                foreach (string name in names)
                 {
                     server.Put("QiantaiWeb/ClientFile/soft/" + name, "standard " + name);
                 }
+                File.WriteAllBytes(Path.Combine(server.Folder, "QiantaiWeb/ClientFile/soft/plugins/extra.dll"), dll);
                 Run("recover", app, null, server.Url);
             }
-            foreach (string name in new[] { "a.txt", "b.txt", "c.txt" })
+            foreach (string name in names)
             {
-                Assert.Equal("standard " + name, File.ReadAllText(Path.Combine(app, name)));
+                Assert.Equal(name.EndsWith(".dll") ? dll : Encoding.UTF8.GetBytes("standard " + name), File.ReadAllBytes(Path.Combine(app, name)));
             }
         }
 

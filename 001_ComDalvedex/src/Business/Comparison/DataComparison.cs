@@ -93,13 +93,9 @@ namespace Com.Dalvedex.Business.Comparison
                 // leaving any earlier file untouched.
                 if ((int)res.ContentLength > 0)
                 {
-                    StreamReader reader = new StreamReader(streamResponse);
+                    Directory.CreateDirectory(Path.GetDirectoryName(fileName));
                     FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.Write);
-                    string modelStr = reader.ReadToEnd();
-                    // The body is decoded as text and re-encoded as UTF-8, so only text files come
-                    // through unchanged.
-                    byte[] bytes = Encoding.UTF8.GetBytes(modelStr);
-                    fs.Write(bytes, 0, bytes.Length);
+                    streamResponse.CopyTo(fs);
                     fs.Close();
                     fs.Dispose();
                 }

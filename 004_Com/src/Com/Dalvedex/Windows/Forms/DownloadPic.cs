@@ -45,7 +45,7 @@ namespace Com.Dalvedex.Windows.Forms
             try
             {
                 string imgPath = System.IO.Directory.GetCurrentDirectory() + "\\image\\dish\\";
-                string sql = "SELECT distinct BaseDish.UID,BaseDish.DishCode,SysMedias.FilePath as FilePath FROM SysMedias INNER JOIN BaseDish ON SysMedias.ParentID = BaseDish.UID INNER JOIN BaseDishType ON BaseDishType.UID = BaseDish.TypeID where BaseDish.IsEnable=1 AND BaseDishType.IsEnable=1 AND SysMedias.IsDefault = 1";
+                string sql = "SELECT distinct BaseDish.UID,BaseDish.DishCode,BaseDish.DishName,SysMedias.FilePath as FilePath FROM SysMedias INNER JOIN BaseDish ON SysMedias.ParentID = BaseDish.UID INNER JOIN BaseDishType ON BaseDishType.UID = BaseDish.TypeID where BaseDish.IsEnable=1 AND BaseDishType.IsEnable=1 AND SysMedias.IsDefault = 1";
 
                 var dt = JavaScriptInterop.Instance.executeQueryReturnTable(sql);
                 int count = dt.Rows.Count;
