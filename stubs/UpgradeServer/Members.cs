@@ -7,7 +7,8 @@ using Newtonsoft.Json.Linq;
 namespace UpgradeServer
 {
     /// <summary>
-    /// 会员卡（members\cards.json：CardNo、MemberID、MemberName、MobilePhone、Password、Balance、JiFen）、
+    /// 会员卡（members\cards.json，客户端读的键：mcardno 卡号、mcardmemberid 会员ID、mcardmemtruename 姓名、mcardphone 手机号、mcardmembirth 生日、
+    /// mcardzhekoutemid 折扣模板、memberDeskTagLevel 等级；另有 Password、Balance 余额、JiFen 积分）、
     /// 会员卡支付记录（members\payments.json）、积分记录（members\points.json）、次卡（members\timecards.json：TimeCardNo、LeftTimes）
     /// </summary>
     static partial class Handlers
@@ -21,7 +22,7 @@ namespace UpgradeServer
         {
             string search = (string)Params(call)["strSearch"] ?? "";
             JArray found = new JArray(Store.Read(Cards).Children<JObject>()
-                .Where(c => search != "" && new[] { "CardNo", "MemberID", "MemberName", "MobilePhone" }.Any(k => ((string)c[k] ?? "").Contains(search)))
+                .Where(c => search != "" && new[] { "mcardno", "mcardmemberid", "mcardmemtruename", "mcardphone" }.Any(k => ((string)c[k] ?? "").Contains(search)))
                 .Select(c => { c.Remove("Password"); return c; }));
             return found.Count == 0 ? Call.Result(1, "未找到会员卡【" + search + "】", null) : Call.Result(0, "", found);
         }
@@ -36,7 +37,7 @@ namespace UpgradeServer
             lock (Store.Lock)
             {
                 JArray cards = Store.Read(Cards);
-                JObject card = RowOf(cards, "CardNo", (string)p["CardNo"]);
+                JObject card = RowOf(cards, "mcardno", (string)p["CardNo"]);
                 if (card == null)
                 {
                     return Call.Result(1, "会员卡【" + p["CardNo"] + "】不存在", null);
@@ -51,8 +52,8 @@ namespace UpgradeServer
                 }
                 card["Balance"] = (decimal)card["Balance"] - money;
                 Store.Write(Cards, cards);
-                Store.Append(Payments, new JObject { ["OrderID"] = p["OrderID"], ["CardNo"] = card["CardNo"], ["Money"] = money, ["Refunded"] = 0m, ["Time"] = DateTime.Now });
-                return Call.Result(0, "", new JObject { ["CardNo"] = card["CardNo"], ["Money"] = money, ["Balance"] = card["Balance"] });
+                Store.Append(Payments, new JObject { ["OrderID"] = p["OrderID"], ["CardNo"] = card["mcardno"], ["Money"] = money, ["Refunded"] = 0m, ["Time"] = DateTime.Now });
+                return Call.Result(0, "", new JObject { ["CardNo"] = card["mcardno"], ["Money"] = money, ["Balance"] = card["Balance"] });
             }
         }
 
@@ -82,7 +83,7 @@ namespace UpgradeServer
         }
 
         /// <summary>
-        /// 消费积分：实际金额每 1 元 1 分，记到 MemberID 的卡上
+        /// 消费积分：实际金额每 1 元 1 分，记到卡号为 MemberID（账单的 MemberID 即卡号）的卡上
         /// </summary>
         public static string CardPayJiFen(Call call)
         {
@@ -90,7 +91,7 @@ namespace UpgradeServer
             lock (Store.Lock)
             {
                 JArray cards = Store.Read(Cards);
-                JObject card = RowOf(cards, "MemberID", (string)p["MemberID"]);
+                JObject card = RowOf(cards, "mcardno", (string)p["MemberID"]);
                 if (card == null)
                 {
                     return Call.Result(1, "会员【" + p["MemberID"] + "】不存在", null);
@@ -104,7 +105,7 @@ namespace UpgradeServer
         }
 
         /// <summary>
-        /// 反结算：收回该单（BackOrderID）给会员的积分，Data 为收回的积分
+        /// 反结算：收回该单（BackOrderID）给卡号为 MemberId 的卡的积分，Data 为收回的积分
         /// </summary>
         public static string FanJieSuanReturn(Call call)
         {
@@ -114,7 +115,7 @@ namespace UpgradeServer
                 JArray cards = Store.Read(Cards), points = Store.Read(Points);
                 JObject[] given = points.Children<JObject>().Where(r => (string)r["OrderID"] == (string)p["BackOrderID"] && (string)r["MemberID"] == (string)p["MemberId"]).ToArray();
                 decimal back = given.Sum(r => (decimal)r["JiFen"]);
-                JObject card = RowOf(cards, "MemberID", (string)p["MemberId"]);
+                JObject card = RowOf(cards, "mcardno", (string)p["MemberId"]);
                 if (card != null && back > 0)
                 {
                     card["JiFen"] = (decimal)card["JiFen"] - back;
@@ -127,13 +128,13 @@ namespace UpgradeServer
         }
 
         /// <summary>
-        /// 按会员ID（UID）取会员，Data 为 [{UID, MemberName, MobilePhone}] 的 JSON 文本
+        /// 按 UID（客户端传账单的 MemberID，即卡号）取会员，Data 为 [{UID, MemberName, MobilePhone}] 的 JSON 文本
         /// </summary>
         public static string GetMemberByMemberUID(Call call)
         {
-            JObject card = RowOf(Store.Read(Cards), "MemberID", call["UID"]);
+            JObject card = RowOf(Store.Read(Cards), "mcardno", call["UID"]);
             return card == null ? Call.Result(1, "会员【" + call["UID"] + "】不存在", null)
-                : Call.Result(0, "", new JArray(new JObject { ["UID"] = card["MemberID"], ["MemberName"] = card["MemberName"], ["MobilePhone"] = card["MobilePhone"] }).ToString(Formatting.None));
+                : Call.Result(0, "", new JArray(new JObject { ["UID"] = card["mcardmemberid"], ["MemberName"] = card["mcardmemtruename"], ["MobilePhone"] = card["mcardphone"] }).ToString(Formatting.None));
         }
 
         /// <summary>
@@ -201,7 +202,7 @@ namespace UpgradeServer
                 JArray cards = Store.Read(Cards), payments = Store.Read(Payments);
                 JObject payment = payments.Children<JObject>().LastOrDefault(r => (string)r["OrderID"] == (string)p["OrderID"] && (string)r["CardNo"] == (string)p["CardInfo"]
                     && (decimal)r["Money"] - (decimal)r["Refunded"] >= money);
-                JObject card = payment == null ? null : RowOf(cards, "CardNo", (string)payment["CardNo"]);
+                JObject card = payment == null ? null : RowOf(cards, "mcardno", (string)payment["CardNo"]);
                 if (card == null)
                 {
                     return Call.Result(1, "未找到可退" + money + "元的会员卡支付", null);

@@ -9,14 +9,14 @@ namespace UpgradeServer
     {
         /// <summary>
         /// 登录：basedata\SysGroupUser.json 里 UserID 相同（不分大小写）且 Password 与所传的相同（与客户端比较的一样，不分大小写）的用户；
-        /// 刷卡登录（shouQuanCode）找授权码相同的用户。找到则 Data 为该用户（不含密码），否则拒绝
+        /// 刷卡登录（shouQuanCode）找授权码相同的用户；只认启用（IsEnable）的用户，与客户端一样。找到则 Data 为该用户（不含密码），否则拒绝
         /// </summary>
         public static string SysGroupUserLogin(Call call)
         {
             string card = call["shouQuanCode"];
-            JObject user = Store.Read("basedata/SysGroupUser.json").OfType<JObject>().FirstOrDefault(u => string.IsNullOrEmpty(card)
+            JObject user = Store.Read("basedata/SysGroupUser.json").OfType<JObject>().FirstOrDefault(u => (bool?)u["IsEnable"] == true && (string.IsNullOrEmpty(card)
                 ? string.Equals((string)u["UserID"], call["userID"], StringComparison.OrdinalIgnoreCase) && string.Equals((string)u["Password"] ?? "", call["password"] ?? "", StringComparison.OrdinalIgnoreCase)
-                : string.Equals((string)u["ShouQuanCode"], card, StringComparison.OrdinalIgnoreCase));
+                : string.Equals((string)u["ShouQuanCode"], card, StringComparison.OrdinalIgnoreCase)));
             if (user == null)
             {
                 return Call.Result(1, string.IsNullOrEmpty(card) ? "用户名或密码错误" : "授权卡无效", null);

@@ -1,6 +1,8 @@
+using System;
 using System.Threading;
 using Com.Dalvedex.Common;
 using Com.Dalvedex.Data;
+using Com.Dalvedex.Handlers;
 using Com.Dalvedex.Service;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -53,23 +55,41 @@ namespace Dalvedex.Tests
         }
 
         [Fact]
-        public void ThirdPlatformCouponIsQueriedAndBookedOnTheBill()
+        public void ThirdPlatformCouponIsBookedOnTheBillAndRefundGivesItBack()
         {
             MemberTests.Subject("mtss01", "美团团购实收");
             MemberTests.Subject("mtyh01", "美团团购优惠");
-            string orderID = LibraryTests.QuickMeal(1);
+            // 抖音的实收科目在类型“抖音”下（交班单按类型 1032 读它）
+            if (EntityTool.GetEntity<BaseCaiWuKeMuType>("UID='1032'") == null)
+            {
+                Assert.True(new BaseCaiWuKeMuType { UID = "1032", Name = "抖音", AddUser = "", UpdateUser = "", AddTime = DateTime.Now, UpdateTime = DateTime.Now }.Insert());
+            }
+            MemberTests.Subject("dyss01", "抖音团购实收", "1032");
+            MemberTests.Subject("dyyh01", "抖音团购优惠");
             using (var server = new ProductServer())
             {
-                server.Put("coupons.json", "[{\"Code\":\"mt002\",\"Platform\":\"meituan\",\"Deal\":\"deal02\",\"Title\":\"宫保鸡丁\",\"GroupType\":1,\"BuyPrice\":10,\"MarketPrice\":12.5,\"Left\":2,\"State\":\"valid\"}]");
-                JObject queried = LibraryTests.Call("ThirdPlatformCouponHandler", "GetThirdPlatformCouponInfo", orderID, "mt002", 1, "0");
-                Assert.True(queried.Value<int>("ResultCode") == 0, queried.ToString());
-                Assert.Equal(1, queried["Data"].Value<int>("orderMaxNum"));
+                server.Put("coupons.json", "[{\"Code\":\"mt002\",\"Platform\":\"meituan\",\"Deal\":\"deal02\",\"Title\":\"宫保鸡丁\",\"GroupType\":1,\"BuyPrice\":10,\"MarketPrice\":12.5,\"Left\":2,\"State\":\"valid\"},"
+                    + "{\"Code\":\"dy002\",\"Platform\":\"douyin\",\"Deal\":\"deal03\",\"Title\":\"宫保鸡丁\",\"GroupType\":1,\"BuyPrice\":10,\"MarketPrice\":12.5,\"Left\":2,\"State\":\"valid\"}]");
+                foreach (var c in new[] { new { Index = 0, Code = "mt002", Type = 1, ShiShou = "mtss01", YouHui = "mtyh01" }, new { Index = 1, Code = "dy002", Type = 3, ShiShou = "dyss01", YouHui = "dyyh01" } })
+                {
+                    string orderID = LibraryTests.QuickMeal(1);
+                    JObject queried = LibraryTests.Call("ThirdPlatformCouponHandler", "GetThirdPlatformCouponInfo", orderID, c.Code, c.Type, "0");
+                    Assert.True(queried.Value<int>("ResultCode") == 0, queried.ToString());
+                    Assert.Equal(1, queried["Data"].Value<int>("orderMaxNum"));
 
-                JObject checkedIn = LibraryTests.Call("ThirdPlatformCouponHandler", "CheckThirdPlatformCoupon", orderID, "mt002", queried["Data"].ToString(), 1);
-                Assert.True(checkedIn.Value<int>("ResultCode") == 0, checkedIn.ToString());
-                Assert.Equal(1, Coupon(server, 0).Value<int>("Left"));
-                Assert.Equal(10m, EntityTool.GetEntity<OrderJieSuan>("OrderID='" + orderID + "' AND CWKMID='mtss01'").ShiShouMoney);
-                Assert.Equal(2.5m, EntityTool.GetEntity<OrderJieSuan>("OrderID='" + orderID + "' AND CWKMID='mtyh01'").ShiShouMoney);
+                    JObject checkedIn = LibraryTests.Call("ThirdPlatformCouponHandler", "CheckThirdPlatformCoupon", orderID, c.Code, queried["Data"].ToString(), c.Type);
+                    Assert.True(checkedIn.Value<int>("ResultCode") == 0, checkedIn.ToString());
+                    Assert.Equal(1, Coupon(server, c.Index).Value<int>("Left"));
+                    OrderJieSuan shiShou = EntityTool.GetEntity<OrderJieSuan>("OrderID='" + orderID + "' AND CWKMID='" + c.ShiShou + "'");
+                    Assert.Equal(10m, shiShou.ShiShouMoney);
+                    Assert.Equal(2.5m, EntityTool.GetEntity<OrderJieSuan>("OrderID='" + orderID + "' AND CWKMID='" + c.YouHui + "'").ShiShouMoney);
+
+                    // 撤销实收：券还回服务器，实收和优惠两行作废
+                    JObject refunded = LibraryTests.Call("PayHandler", "Refund", shiShou.UID);
+                    Assert.True(refunded.Value<int>("ResultCode") == 0, refunded.ToString());
+                    Assert.Equal(2, Coupon(server, c.Index).Value<int>("Left"));
+                    Assert.Empty(BusinessHandler.Instance.GetOrderJieSuanList(orderID));
+                }
             }
         }
     }

@@ -16,7 +16,7 @@ namespace Dalvedex.Tests
     /// </summary>
     public class MemberTests
     {
-        private const string Card = "[{\"CardNo\":\"8001\",\"MemberID\":\"m01\",\"MemberName\":\"张三\",\"MobilePhone\":\"13800000001\",\"Password\":\"123456\",\"Balance\":100,\"JiFen\":0}]";
+        private const string Card = "[{\"mcardno\":\"8001\",\"mcardmemberid\":\"m01\",\"mcardmemtruename\":\"张三\",\"mcardphone\":\"13800000001\",\"mcardmembirth\":\"1990-01-01\",\"mcardzhekoutemid\":\"-1\",\"memberDeskTagLevel\":0,\"Password\":\"123456\",\"Balance\":100,\"JiFen\":0}]";
 
         public MemberTests()
         {
@@ -24,26 +24,37 @@ namespace Dalvedex.Tests
         }
 
         /// <summary>
-        /// 本店的一个财务科目（没有时加上，并像下载基础数据后一样清缓存）
+        /// 本店的一个财务科目（没有时加上，并像下载基础数据后一样清缓存）；typeID 为它的财务科目类型
         /// </summary>
-        internal static void Subject(string uid, string name)
+        internal static void Subject(string uid, string name, string typeID = null)
         {
             if (BaseDataHandler.Instance.GetBaseCaiWuKeMu(uid) != null) { return; }
             DateTime now = DateTime.Now;
-            Assert.True(new BaseCaiWuKeMu { UID = uid, CWKMName = name, CWKMCode = uid, IsEnable = true, StoreID = 1, AddUser = "", UpdateUser = "", Memo = "", IfShiShou = true, AddTime = now, UpdateTime = now }.Insert());
+            Assert.True(new BaseCaiWuKeMu { UID = uid, CWKMName = name, CWKMCode = uid, CWKMTypeID = typeID, IsEnable = true, StoreID = 1, AddUser = "", UpdateUser = "", Memo = "", IfShiShou = true, AddTime = now, UpdateTime = now }.Insert());
             Cache.ClearAll();
         }
 
         [Fact]
-        public void SearchMemberFindsTheCardInTheServerFile()
+        public void SearchedMemberIsBoundToTheBillAndItsPointsReachTheCard()
         {
+            string orderID = LibraryTests.QuickMeal(1);
             using (var server = new ProductServer())
             {
                 server.Put("members/cards.json", Card);
-                JObject found = LibraryTests.Call("PayHandler", "SearchMember", "", "138000", "", "", "");
+                JObject found = LibraryTests.Call("PayHandler", "SearchMember", orderID, "138000", "", "", "");
                 Assert.True(found.Value<int>("ResultCode") == 0, found.ToString());
-                Assert.Equal("8001", found["Data"][0].Value<string>("CardNo"));
                 Assert.Null(found["Data"][0]["Password"]);
+                JObject bound = LibraryTests.Call("OperationHandler", "UpdateRelatedMember", orderID, found["Data"][0].ToString());
+                Assert.True(bound.Value<int>("ResultCode") == 0, bound.ToString());
+                Assert.Equal("8001", EntityTool.GetEntity<OrderInfo>("UID='" + orderID + "'").MemberID);
+
+                // 结账时同步积分一次，页面的 postJiFenAsync 再积一次
+                Assert.Equal(0, LibraryTests.Call("PayHandler", "AddPay", orderID, Lib.CashID, 12.5, 12.5).Value<int>("ResultCode"));
+                Assert.True(QianTai.CheckJieSuan(orderID, out string message), message);
+                Assert.True(BusinessFacade.FinishOrderAndContinuation(orderID));
+                JavaScriptInterop.Instance.postJiFenAsync(orderID, "");
+                Assert.True(SpinWait.SpinUntil(() => EntityTool.GetEntity<HisOrderInfo>("UID='" + orderID + "'").BAK1 == "12.00,12.00,24.00", 10000));
+                Assert.Equal(24m, JArray.Parse(server.Get("members/cards.json"))[0].Value<decimal>("JiFen"));
             }
         }
 

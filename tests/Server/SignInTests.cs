@@ -42,7 +42,7 @@ namespace Dalvedex.Tests
         }
 
         [Fact]
-        public void LoginOnline_AnswersTheUserForTheRightPasswordAndRefusesAWrongOne()
+        public void LoginOnline_AnswersTheUserForTheRightPasswordAndRefusesAWrongOneOrADisabledUser()
         {
             using (var server = new ProductServer())
             {
@@ -52,6 +52,12 @@ namespace Dalvedex.Tests
                 Assert.Equal("店长", (string)right["Data"]["TrueName"]);
                 JObject wrong = JObject.Parse(LoginHandler.Instance.LoginOnline(1, "0009", "124", "", ""));
                 Assert.NotEqual(0, (int)wrong["ResultCode"]);
+                // 停用的用户按密码、按授权卡都登录不了
+                JArray disabled = JArray.Parse(Users());
+                foreach (JToken user in disabled) { user["IsEnable"] = false; user["ShouQuanCode"] = "card09"; }
+                server.Put("basedata/SysGroupUser.json", disabled.ToString());
+                Assert.NotEqual(0, (int)JObject.Parse(LoginHandler.Instance.LoginOnline(1, "0009", "123", "", ""))["ResultCode"]);
+                Assert.NotEqual(0, (int)JObject.Parse(LoginHandler.Instance.LoginOnline(1, "", "", "card09", ""))["ResultCode"]);
             }
         }
 

@@ -197,7 +197,8 @@ namespace Com.Dalvedex.Business
             string typeName = string.IsNullOrWhiteSpace(orderJieSuan.CWKMTypeName) ? orderJieSuan.CWKMName : orderJieSuan.CWKMTypeName;
             int couponType = typeName == "抖音" ? 3 : (typeName == "快手" ? 4 : 1);
             ThirdPlatformCoupon coupon = ThirdPlatformCoupon.GetCouponInstance(couponType);
-            HandleResult result = coupon.RefundCoupon(orderJieSuan, @params.Length > 0 ? Convert.ToString(@params[0]) : orderJieSuan.Memo3);
+            // Memo3 为验券时券信息 JSON 的 Base64，撤销用其中的券码 ValidateCodes
+            HandleResult result = coupon.RefundCoupon(orderJieSuan, @params.Length > 0 ? Convert.ToString(@params[0]) : JsonTool.Deserialize<ConvertedTrirdPlatformCoupon>(EncryptorManager.DecodeBase64(orderJieSuan.Memo3)).ValidateCodes);
             if (!result.CompleteSuccess)
             {
                 errorMsg = result.Message;
