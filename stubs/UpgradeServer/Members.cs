@@ -96,10 +96,16 @@ namespace UpgradeServer
                 {
                     return Call.Result(1, "会员【" + p["MemberID"] + "】不存在", null);
                 }
+                // 一张单只积一次分：再次提交时回答当时的积分
+                JObject given = Store.Read(Points).Children<JObject>().FirstOrDefault(r => (string)r["OrderID"] == (string)p["OrderCode"] && (string)r["MemberID"] == (string)p["MemberID"]);
+                if (given != null)
+                {
+                    return Call.Result(0, "", new JObject { ["beforeJiFen"] = given["Before"], ["curJiFen"] = given["JiFen"], ["afterJiFen"] = (decimal)given["Before"] + (decimal)given["JiFen"] });
+                }
                 decimal before = (decimal?)card["JiFen"] ?? 0, points = Math.Floor((decimal)p["ShiJiJine"]);
                 card["JiFen"] = before + points;
                 Store.Write(Cards, cards);
-                Store.Append(Points, new JObject { ["OrderID"] = p["OrderCode"], ["MemberID"] = p["MemberID"], ["JiFen"] = points });
+                Store.Append(Points, new JObject { ["OrderID"] = p["OrderCode"], ["MemberID"] = p["MemberID"], ["JiFen"] = points, ["Before"] = before });
                 return Call.Result(0, "", new JObject { ["beforeJiFen"] = before, ["curJiFen"] = points, ["afterJiFen"] = before + points });
             }
         }

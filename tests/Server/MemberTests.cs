@@ -48,13 +48,15 @@ namespace Dalvedex.Tests
                 Assert.True(bound.Value<int>("ResultCode") == 0, bound.ToString());
                 Assert.Equal("8001", EntityTool.GetEntity<OrderInfo>("UID='" + orderID + "'").MemberID);
 
-                // 结账时同步积分一次，页面的 postJiFenAsync 再积一次
+                // 结账时积分；页面的 postJiFenAsync 再提交同一张单时不重复积分
                 Assert.Equal(0, LibraryTests.Call("PayHandler", "AddPay", orderID, Lib.CashID, 12.5, 12.5).Value<int>("ResultCode"));
                 Assert.True(QianTai.CheckJieSuan(orderID, out string message), message);
                 Assert.True(BusinessFacade.FinishOrderAndContinuation(orderID));
+                Assert.Equal("0.00,12.00,12.00", EntityTool.GetEntity<HisOrderInfo>("UID='" + orderID + "'").BAK1);
+                Assert.True(DataManager.Instance.ExecuteNonQuery("UPDATE HisOrderInfo SET BAK1 = '' WHERE UID = ?", new object[] { orderID }));
                 JavaScriptInterop.Instance.postJiFenAsync(orderID, "");
-                Assert.True(SpinWait.SpinUntil(() => EntityTool.GetEntity<HisOrderInfo>("UID='" + orderID + "'").BAK1 == "12.00,12.00,24.00", 10000));
-                Assert.Equal(24m, JArray.Parse(server.Get("members/cards.json"))[0].Value<decimal>("JiFen"));
+                Assert.True(SpinWait.SpinUntil(() => EntityTool.GetEntity<HisOrderInfo>("UID='" + orderID + "'").BAK1 == "0.00,12.00,12.00", 10000));
+                Assert.Equal(12m, JArray.Parse(server.Get("members/cards.json"))[0].Value<decimal>("JiFen"));
             }
         }
 
