@@ -28,7 +28,7 @@ namespace UpgradeServer
         }
 
         /// <summary>
-        /// 会员卡支付：核对密码和余额，扣款并按 OrderID 记下这笔支付
+        /// 会员卡支付：请求带密码时核对密码（自助称重读卡、扫会员码的支付不带密码），核对余额，扣款并按 OrderID 记下这笔支付
         /// </summary>
         public static string CardPay(Call call)
         {
@@ -42,7 +42,7 @@ namespace UpgradeServer
                 {
                     return Call.Result(1, "会员卡【" + p["CardNo"] + "】不存在", null);
                 }
-                if ((string)card["Password"] != ((string)p["Password"] ?? ""))
+                if (!string.IsNullOrEmpty((string)p["Password"]) && (string)card["Password"] != (string)p["Password"])
                 {
                     return Call.Result(1, "会员卡密码错误", null);
                 }

@@ -80,6 +80,36 @@ namespace Dalvedex.Tests
             }
         }
 
+        /// <summary>
+        /// 自助称重：点菜、称重、改数量、删称重项后，账单合计与付款金额跟着变；扫会员码付款不带密码，从卡上扣款后结账
+        /// </summary>
+        [Fact]
+        public void SelfWeighBillFollowsChangesAndIsPaidByMemberCodeWithoutPassword()
+        {
+            Subject("member01", "会员卡");
+            DateTime now = DateTime.Now;
+            Assert.True(new BaseDish { UID = "weigh01", TypeID = "type01", DishCode = "w1", DishName = "称重自助", UnitName = "千克", SalePrice = 40m, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Assert.True(Settings.SetSystemConfig("BindSelfWeighedDishID", "weigh01"));
+            Cache.ClearAll();
+            Func<JObject, JToken> bill = r => JArray.Parse(r.Value<string>("Data"));
+            using (var server = new ProductServer())
+            {
+                server.Put("members/cards.json", Card);
+                Assert.Equal(0, LibraryTests.Call("SelfWeightHandler", "Init").Value<int>("ResultCode"));
+                LibraryTests.Call("SelfWeightHandler", "SaveOrderDish", "[{\"UID\":\"" + Lib.DishID + "\",\"DishNum\":2}]");
+                JToken weighed = bill(LibraryTests.Call("SelfWeightHandler", "SetWeight", 0.5, false));
+                Assert.Equal(45m, weighed.Last.Value<decimal>("Money"));
+                Assert.Equal(57.5m, bill(LibraryTests.Call("SelfWeightHandler", "SaveOrderDish", "[{\"UID\":\"" + Lib.DishID + "\",\"DishNum\":3}]")).Last.Value<decimal>("Money"));
+                Assert.Equal(37.5m, bill(LibraryTests.Call("SelfWeightHandler", "DeleteOrderDish", weighed[1].Value<string>("UID"))).Last.Value<decimal>("Money"));
+
+                JObject paid = LibraryTests.Call("SelfWeightHandler", "Pay", "8001");
+                Assert.True(paid.Value<int>("ResultCode") == 0, paid.ToString());
+                Assert.Equal(62.5m, JArray.Parse(server.Get("members/cards.json"))[0].Value<decimal>("Balance"));
+                JObject finished = LibraryTests.Call("SelfWeightHandler", "FinishOrder");
+                Assert.True(finished.Value<int>("ResultCode") == 0, finished.ToString());
+            }
+        }
+
         [Fact]
         public void TimeCardIsReadAndUsedOnce()
         {

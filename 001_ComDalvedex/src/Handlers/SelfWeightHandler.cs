@@ -470,6 +470,8 @@ namespace Com.Dalvedex.Handlers
                 // Totals are recalculated after every change, so the returned bill matches the
                 // database.
                 QianTai.CalculateOrder(OrderID,false);
+                //重新赋值
+                SelfOrder = BusinessHandler.Instance.GetOrderInfo(OrderID);
                 result.CompleteSuccess = true;
 
                 result.Data = JsonTool.Serialize(GetBillInfo());
@@ -729,6 +731,9 @@ namespace Com.Dalvedex.Handlers
             if (DataManager.Instance.ExecuteBatch(sqlArray))
             {
                 QianTai.CalculateOrder(OrderID,false);
+
+                //重新赋值
+                SelfOrder = BusinessHandler.Instance.GetOrderInfo(OrderID);
 
                 result.ResultCode = 0;
 
