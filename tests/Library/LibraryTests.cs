@@ -133,6 +133,45 @@ namespace Dalvedex.Tests
             Assert.Equal(12.5m, Order(orderID).OrderShiJiMoney);
         }
 
+        /// <summary>
+        /// 手持机经云端推送的 Flow 调用（invokeType 1，MobileInterface 的方法），与消息监听收到推送时一样交给消息处理
+        /// </summary>
+        private static void Flow(string method, params string[] args)
+        {
+            var invoke = new InvokeObj { methodName = method, invokeType = 1 };
+            foreach (string arg in args) { invoke.AddParam(arg); }
+            MessageListenerFactory.HandleMessage(new ReceivedMessage { MessageType = 1, Data = "Flow:" + JsonTool.Serialize(new SendContent { Content = invoke.ToJSON() }) }, E_MESSAGE_LISTENER_TYPE.SiganlR);
+        }
+
+        [Fact]
+        public void DineInTableIsOpenedOrderedMovedAndSettledIntoHistory()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new SysGroupUser { UID = "mgr01", GroupID = 1, StoreID = 1, UserID = "0009", TrueName = "店长", Password = "", Telephone = "", PasswordBak = "", LastCheckTime = now, AddTime = now, AddUser = "", UpdateTime = now, UpdateUser = "", IsEnable = true, IsManager = true }.Insert());
+            foreach (string id in new[] { "zt01", "zt02" })
+            {
+                Assert.True(new BaseZhuoTai { UID = id, ZTCode = id, ZTName = id, TMLCID = "", DisplayID = 1, StoreID = 1, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            }
+            Cache.ClearAll();
+
+            // 开台、点两份菜送单、换到 zt02、现金结算（付款带流水号，按它防重复）
+            Flow("PadKaiTai", "zt01", "2", "mgr01");
+            string orderID = EntityTool.GetEntity<OrderZhuoTai>("ZhuoTaiID='zt01'").OrderID;
+            Flow("PadSongDan", "lsh01", "zt01", "mgr01", JsonTool.Serialize(new[] { new { UID = "ozd01", DishID = Lib.DishID, DishName = "宫保鸡丁", DishTypeID = "type01", DishTypeName = "热菜", UnitID = "", UnitName = "份", DishNum = 2, DishNumOK = true,
+                DishPrice = 12.5, DishVIPPrice = 12.5, DishWebPrice = 12.5, DishZuoFaMoney = 0, DishTotalMoney = 25, DishZheKouMoney = 0, DishPaidMoney = 25, DishCostMoney = 0, DishStatusDesc = "", IsPackage = false } }), "[]");
+            Assert.Equal(25m, Order(orderID).OrderShiJiMoney);
+            Flow("HuanTai", "zt01", "zt02", "mgr01", "lsh02");
+            Assert.Equal(orderID, EntityTool.GetEntity<OrderZhuoTai>("ZhuoTaiID='zt02'").OrderID);
+            Flow("addJieSuan", orderID, "3", "pay01", "25", "", "", "25");
+            Flow("finishOrderNew", orderID, "1", "mgr01");
+
+            Assert.Null(Order(orderID));
+            Assert.Equal(1, EntityTool.GetEntity<HisOrderInfo>("UID='" + orderID + "'").OrderStatus);
+            Assert.Equal("zt02", EntityTool.GetEntity<HisOrderZhuoTai>("OrderID='" + orderID + "'").ZhuoTaiID);
+            Assert.Equal(25m, EntityTool.GetEntity<HisOrderJieSuan>("OrderID='" + orderID + "'").ShiShouMoney);
+            Assert.Empty(EntityTool.GetEntityList<OrderZhuoTai>("ZhuoTaiID IN ('zt01','zt02')"));
+        }
+
         [Fact]
         public void RefusedKoubeiSyncReturnsThePlatformError()
         {
