@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -131,6 +132,77 @@ namespace Dalvedex.Tests
             string orderID = QuickMeal(1);
             Assert.NotEqual(0, Call("ZheKouHandler", "ApplyZheKou", orderID, "", -10, "", 0).Value<int>("ResultCode"));
             Assert.Equal(12.5m, Order(orderID).OrderShiJiMoney);
+        }
+
+        [Fact]
+        public void DiscountTemplateIsAppliedAndRevoked()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new BaseZheKouTemplate { UID = "zk01", TempName = "八折", TempCode = "01", Parameters = 80, IsEnable = true, StoreID = 1, CanBieID = "", AddUser = "", UpdateUser = "", Memo = "", CaiPuIDs = "", ZongBuUID = "", AddTime = now, UpdateTime = now }.Insert());
+            Cache.ClearAll();
+            string orderID = QuickMeal(2);
+            Assert.Equal(0, Call("ZheKouHandler", "ApplyZheKou", orderID, "zk01", 0, "", 0).Value<int>("ResultCode"));
+            Assert.Equal(20m, Order(orderID).OrderShiJiMoney);
+            Assert.Equal("八折", EntityTool.GetEntity<OrderZheKou>("OrderID='" + orderID + "'").ZKName);
+
+            Assert.Equal(0, Call("ZheKouHandler", "DeleteZheKou", orderID).Value<int>("ResultCode"));
+            Assert.Equal(25m, Order(orderID).OrderShiJiMoney);
+            Assert.Null(EntityTool.GetEntity<OrderZheKou>("OrderID='" + orderID + "'"));
+        }
+
+        /// <summary>
+        /// 沽清：按天限量 2 份，快餐单点到第 3 份被拒；退菜原因“沽清”把余量设成 0；删除沽清后又能点；沽清上传到产品服务器
+        /// </summary>
+        [Fact]
+        public void SoldOutDishIsRefusedUntilItsLimitIsDeleted()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new BaseDish { UID = "dish02", TypeID = "type01", DishCode = "02", DishName = "鱼香肉丝", UnitName = "份", SalePrice = 10m, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Assert.True(DataManager.Instance.ExecuteNonQuery("INSERT INTO BaseSystemConfig(SystemConfigID,StoreID,SystemConfigName,SystemConfigValue,Memo) VALUES (9002,1,'IsNeedUploadGuQingData','1','')"));
+            Cache.ClearAll();
+            using (var server = new ProductServer())
+            {
+                Assert.Equal(0, Call("GuQing", "SetGuQing", JsonTool.Serialize(new[] { new { DishID = "dish02", DishName = "鱼香肉丝", DishNum = 2, GuQingType = 1 } })).Value<int>("ResultCode"));
+                JObject added = Call("OperationHandler", "AddOrderDishForQuickMealAuotKaiTai", "dish02", 1, Lib.UserID, 1);
+                OrderZhuoTaiDish dish = added["Data"]["Dish"].ToObject<OrderZhuoTaiDish>();
+                Func<JObject> addOne = () => Call("OperationHandler", "AddOrderDishForQuickMeal", dish.OrderID, dish.OrderZhuoTaiID, "dish02", 1, Lib.UserID, 1, 0);
+                Assert.Equal(0, addOne().Value<int>("ResultCode"));
+                Assert.Equal("鱼香肉丝数量不够，仅剩2份", addOne().Value<string>("Message"));
+
+                Assert.Equal(0, Call("OperationHandler", "TuiCai", dish.UID, 1, "沽清", Lib.UserID, false).Value<int>("ResultCode"));
+                OrderGuQing guQing = EntityTool.GetEntity<OrderGuQing>("DishID='dish02'");
+                Assert.Equal(0m, guQing.DishNumber);
+                Assert.Equal("鱼香肉丝已被沽清", addOne().Value<string>("Message"));
+                Assert.True(SpinWait.SpinUntil(() => (server.Get("uploads/OrderGuQing.json") ?? "").Contains("\"DishNumber\": 0"), 5000));
+
+                Assert.Equal(0, Call("GuQing", "DeleteGuQing", guQing.UID).Value<int>("ResultCode"));
+                Assert.Equal(0, addOne().Value<int>("ResultCode"));
+            }
+        }
+
+        /// <summary>
+        /// 满额赠菜（活动类型 2）：满 20 元送一份，快餐单 25 元时列出并应用；点到 50 元再应用，赠菜换成两份，账单上只留一条活动记录
+        /// </summary>
+        [Fact]
+        public void FullAmountGiftIsListedAppliedAndReplacedWhenTheBillGrows()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(DataManager.Instance.ExecuteNonQuery("INSERT INTO BaseSystemConfig(SystemConfigID,StoreID,SystemConfigName,SystemConfigValue,Memo) VALUES (9001,1,'IsUseActivity','1','')"));
+            Assert.True(new BaseCanBie { UID = "cb01", SeqID = 1, StoreID = 1, CBName = "全天", StartTime = DateTime.Today, EndTime = DateTime.Today.AddSeconds(86399), AddUser = "", UpdateUser = "", Memo = "", IsEnable = true, CanPreordain = true, AddTime = now, UpdateTime = now }.Insert());
+            Assert.True(new BaseActivity { UID = "act01", ActivityName = "满20送菜", ActivityType = 2, IsOverLay = true, IsEnable = true, StoreID = 1, AddUser = "", UpdateUser = "", AddTime = now, UpdateTime = now, StartTime = now.AddDays(-1), EndTime = now.AddDays(1), IsLongTerm = true, DishTypeIDs = "", DishIDs = "", CanBieIDs = "", Weeks = "", ActivityPrice = 20, ZongBuUID = "" }.Insert());
+            Assert.True(new BaseActivityDetail { UID = "actd01", ActivityID = "act01", ActivityDishID1 = "", ActivityDishID2 = Lib.DishID, ActivityNum1 = 0, ActivityNum2 = 1, StoreID = 1, AddUser = "", UpdateUser = "", AddTime = now, UpdateTime = now, StartTime = now, EndTime = now, BAK1 = "", BAK2 = "", BAK3 = "", ZongBuUID = "" }.Insert());
+            Cache.ClearAll();
+
+            string orderID = QuickMeal(2);
+            string zhuoTaiID = EntityTool.GetEntity<OrderZhuoTai>("OrderID='" + orderID + "'").UID;
+            JObject listed = Call("ActivityHandler", "GetManZengActivities", zhuoTaiID);
+            Assert.Equal("满赠活动【满20送菜】,送宫保鸡丁1份", listed["Data"].Single().Value<string>("ActivityInfo"));
+            Assert.Equal(0, Call("ActivityHandler", "ApplyActivity", zhuoTaiID, "act01").Value<int>("ResultCode"));
+
+            Assert.Equal(0, Call("OperationHandler", "AddOrderDishForQuickMeal", orderID, zhuoTaiID, Lib.DishID, 2, Lib.UserID, 1, 0).Value<int>("ResultCode"));
+            Assert.Equal(0, Call("ActivityHandler", "ApplyActivity", zhuoTaiID, "act01").Value<int>("ResultCode"));
+            Assert.Equal(2m, EntityTool.GetEntityList<OrderZhuoTaiDish>("OrderID='" + orderID + "' AND ActivityParam='act01'").Single().DishNum);
+            Assert.Equal(2, EntityTool.GetEntityList<OrderActivity>("OrderID='" + orderID + "'").Single().Times);
         }
 
         /// <summary>

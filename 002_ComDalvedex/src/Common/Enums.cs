@@ -1,16 +1,16 @@
 namespace Com.Dalvedex.Common
 {
     /// <summary>
-    /// 促销活动类型（BaseActivity.ActivityType）
+    /// 促销活动类型（BaseActivity.ActivityType）：单品活动 0、1、7，满额活动 2、4、9、10（见 BaseDataHandler.GetDishActivity、GetAllFullAmountActivities）
     /// </summary>
     public enum E_ACTIVITY_TYPE
     {
-        满金额推荐一个菜 = 1,
-        整单满额折扣 = 2,
-        满额追加菜 = 3,
+        满金额推荐一个菜 = 2,
+        整单满额折扣 = 10,
+        满额追加菜 = 9,
         满额优免 = 4,
-        买菜同送 = 5,
-        买菜异送 = 6,
+        买菜同送 = 0,
+        买菜异送 = 1,
         底料免费 = 7
     }
 

@@ -36,19 +36,19 @@ namespace Com.Dalvedex.Business.Activity
         /// <summary>
         /// 满金额赠菜
         /// </summary>
-        Full_AmoutPresente = 1,
+        Full_AmoutPresente = 2,
         /// <summary>
-        /// 满额追加菜（半价）
+        /// 整单满额折扣
         /// </summary>
-        Full_Amout_BanJia = 3,
+        Full_Amout_BanJia = 10,
         /// <summary>
         /// 满额优免
         /// </summary>
         Rule4 = 4,
         /// <summary>
-        /// 买菜同送
+        /// 满额追加菜
         /// </summary>
-        Rule5 = 5,
+        Rule5 = 9,
     }
 
     /// <summary>
