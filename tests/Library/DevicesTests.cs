@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Com.Dalvedex.Business;
 using Com.Dalvedex.Common;
 using Com.Dalvedex.Data;
 using Com.Dalvedex.Handlers;
@@ -18,7 +19,7 @@ using ZXing;
 namespace Dalvedex.Tests
 {
     /// <summary>
-    /// 库连到外面的部分：网络打印机（本机 TCP）、MQTT 推送（本机 mosquitto）、账单二维码
+    /// 库连到外面的部分：网络打印机（本机 TCP）、叫号屏（本机 TCP）、MQTT 推送（本机 mosquitto）、账单二维码
     /// </summary>
     public class DevicesTests
     {
@@ -77,6 +78,91 @@ namespace Dalvedex.Tests
             {
                 listener.Stop();
             }
+        }
+
+        [Fact]
+        public void ShiftReportOfTheClosedShiftPrintsOnTheFrontDeskNetworkPrinter()
+        {
+            string orderID = LibraryTests.QuickMeal(2);
+            Assert.Equal(0, LibraryTests.Call("PayHandler", "AddPay", orderID, Lib.CashID, 25, 25).Value<int>("ResultCode"));
+            Assert.True(QianTai.CheckJieSuan(orderID, out string message), message);
+            Assert.True(BusinessFacade.FinishOrderAndContinuation(orderID));
+            string banCiID = EntityTool.GetEntity<HisOrderInfo>("UID='" + orderID + "'").BanCiHaoID;
+            Assert.True(new BanCiHandler().JieBanExtra(EntityTool.GetEntity<OrderBanCi>("UID='" + banCiID + "'"), 25).CompleteSuccess);
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string localPrinter = Settings.GetLocalSetting<string>("localprinter", "");
+            try
+            {
+                DateTime now = DateTime.Now;
+                Assert.True(new BasePrinter { UID = "prn02", StoreID = 1, Name = "前台", PrinterType = (int)E_PRINTER_TYPE.网络打印机, IPAddress = "127.0.0.1", ComPort = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(), IsEnable = true, DanJuList = "", RelatedPrinter = "", AddTime = now, UpdateTime = now }.Insert());
+                JavaScriptInterop.Instance.clearCache("BasePrinter");
+                Settings.SetLocalSettings("localprinter", "prn02");
+
+                // 交班：结班单排进前台打印机的队列，再打印
+                var print = new PrintMethod();
+                Assert.True(print.GenerateJieBanDan(EntityTool.GetEntity<HisOrderBanCi>("UID='" + banCiID + "'"), null, out string error), error);
+                print.PrintIt();
+                string text = Encoding.GetEncoding("GB2312").GetString(FakePrinter(listener));
+
+                Assert.Contains("结班单", text);
+                Assert.Contains("班次号：" + EntityTool.GetEntity<HisOrderBanCi>("UID='" + banCiID + "'").BanCiHao, text);
+                Assert.Contains("收银员：收银员", text);
+                Assert.Contains("现金(", text);
+            }
+            finally
+            {
+                Settings.SetLocalSettings("localprinter", localPrinter);
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void CallNumberScreenGetsTheCall_AndATableCardCallsItsDishesOnce()
+        {
+            // 登录时开启的叫号服务器，端口取本机设置 jiaohaoport
+            int port = Lib.FreePort();
+            Settings.SetLocalSettings("jiaohaoport", port.ToString());
+            CallNumServer.Start();
+            try
+            {
+                using (var screen = new TcpClient("127.0.0.1", port))
+                {
+                    string now = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+                    Assert.True(DataManager.Instance.ExecuteNonQuery("INSERT INTO JiaoHaoRecord(UID,StoreID,OrderID,OrderZhuoTaiDishUID,ZTName,DishName,IsCallNumber,Count,Memo,AddUser,AddTime,UpdateUser,UpdateTime) VALUES(?,1,?,'',?,'',1,1,'',?,?,?,?)",
+                        new object[] { "jh01", "order01", "A012", Lib.UserID, now, Lib.UserID, now }));
+                    // 叫号屏连上（服务器在自己的线程里收下连接）后，页面推送这条叫号记录
+                    Assert.True(SpinWait.SpinUntil(() =>
+                    {
+                        JavaScriptInterop.Instance.sendJiaoHaoRecord("jh01");
+                        return Convert.ToInt32(DataManager.Instance.ExecuteScalar("SELECT count(*) FROM MachineJiaoHaoRecord WHERE JiaoHaoRecordUID = 'jh01'")) > 0;
+                    }, 5000));
+                    screen.ReceiveTimeout = 5000;
+                    Assert.Equal("A012", JsonTool.Deserialize<Dictionary<string, object>>(new StreamReader(screen.GetStream(), Encoding.UTF8).ReadLine())["ZTName"]);
+                }
+            }
+            finally
+            {
+                CallNumServer.Stop();
+            }
+
+            // 划菜叫号：台卡绑定的桌台名即划菜号，叫过的品项不再叫
+            Assert.True(Settings.SetSystemConfig("UseHuaCaiNum", "1"));
+            string orderID = LibraryTests.QuickMeal(1);
+            Assert.True(Settings.SetSystemConfig("UseHuaCaiNum", "0"));
+            Assert.Equal(0, LibraryTests.Call("PayHandler", "AddPay", orderID, Lib.CashID, 12.5, 12.5).Value<int>("ResultCode"));
+            Assert.True(QianTai.CheckJieSuan(orderID, out string message), message);
+            Assert.True(BusinessFacade.FinishOrderAndContinuation(orderID));
+            string huaCaiNum = EntityTool.GetEntity<HisOrderZhuoTaiDish>("OrderID='" + orderID + "'").HuaCaiNum;
+            DateTime time = DateTime.Now;
+            Assert.True(new BaseZhuoTai { UID = "card" + huaCaiNum, ZTCode = huaCaiNum, ZTName = huaCaiNum, ZTQuickCode = "card" + huaCaiNum, TMLCID = "", DisplayID = 1, StoreID = 1, IsEnable = true, AddTime = time, UpdateTime = time }.Insert());
+
+            HandleResult called = JsonTool.Deserialize<HandleResult>(JavaScriptInterop.Instance.soundForHuaCaiCallNumber("card" + huaCaiNum));
+            Assert.Equal(0, called.ResultCode);
+            Assert.Equal(huaCaiNum, called.Data);
+            Assert.True(EntityTool.GetEntity<HisOrderZhuoTaiDish>("OrderID='" + orderID + "'").IsHuaCai);
+            Assert.NotEqual(0, JsonTool.Deserialize<HandleResult>(JavaScriptInterop.Instance.soundForHuaCaiCallNumber("card" + huaCaiNum)).ResultCode);
         }
 
         private class Received : IMessageCallback

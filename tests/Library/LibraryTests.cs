@@ -136,7 +136,7 @@ namespace Dalvedex.Tests
         /// <summary>
         /// 手持机经云端推送的 Flow 调用（invokeType 1，MobileInterface 的方法），与消息监听收到推送时一样交给消息处理
         /// </summary>
-        private static void Flow(string method, params string[] args)
+        internal static void Flow(string method, params string[] args)
         {
             var invoke = new InvokeObj { methodName = method, invokeType = 1 };
             foreach (string arg in args) { invoke.AddParam(arg); }

@@ -1,0 +1,48 @@
+using System;
+using System.Threading;
+using Com.Dalvedex.Common;
+using Com.Dalvedex.Data;
+using Com.Dalvedex.Service;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Dalvedex.Tests
+{
+    /// <summary>
+    /// 预订：预订记录上传到产品服务器的替身，开台后预点菜转成账单品项（页面的 callHandler）
+    /// </summary>
+    public class PreorderTests
+    {
+        public PreorderTests()
+        {
+            Lib.Seed();
+        }
+
+        [Fact]
+        public void UploadPreorder_LandsOnTheServer_AndItsDishesBecomeBillItemsOfTheOpenedTable()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new HisPreordain { UID = "pre01", GroupID = 1, StoreID = 1, Contact = "李四", Tel2 = "13900000000", PeopleNum = 4, Status = 0, ZhuoTaiUIDs = "ztpre", ZhuoTaiNames = "包间", ManagerUID = "", ManagerName = "", AddTime = now, AddUser = Lib.UserID, UpdateTime = now, UpdateUser = Lib.UserID, PreordainDate = now }.Insert());
+            Assert.True(new PreorderDish { UID = "pd01", PreorderID = "pre01", DishID = Lib.DishID, DishName = "宫保鸡丁", DishNum = 3, UnitID = "", UnitName = "份", ZuoFaIDs = "", ZuoFaNames = "", KouWeiIDs = "", KouWeiNames = "", DishPrice = 12.5m, DishTotalMoney = 37.5m, DishStatusDesc = "", AddUser = Lib.UserID, AddTime = now, Memo1 = "", Memo2 = "", Memo3 = "", ParentID = "" }.Insert());
+            using (var server = new ProductServer())
+            {
+                JavaScriptInterop.Instance.uploadPreorder("pre01");
+                Assert.True(SpinWait.SpinUntil(() => (server.Get("uploads/HisPreordain.json") ?? "").Contains("13900000000"), 10000));
+            }
+
+            Assert.True(new BaseTingMianLouCeng { UID = "lcpre", TMLCName = "包间区", Description = "", IsEnable = true, StoreID = 1, AddTime = now, UpdateTime = now }.Insert());
+            Assert.True(new BaseZhuoTai { UID = "ztpre", ZTCode = "bj1", ZTName = "包间", TMLCID = "lcpre", DisplayID = 1, StoreID = 1, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Assert.True(new SysGroupUser { UID = "mgrpre", GroupID = 1, StoreID = 1, UserID = "0019", TrueName = "领班", Password = "", Telephone = "", PasswordBak = "", LastCheckTime = now, AddTime = now, AddUser = "", UpdateTime = now, UpdateUser = "", IsEnable = true, IsManager = true }.Insert());
+            Cache.ClearAll();
+            LibraryTests.Flow("PadKaiTai", "ztpre", "4", "mgrpre");
+            OrderZhuoTai table = EntityTool.GetEntity<OrderZhuoTai>("ZhuoTaiID='ztpre'");
+
+            JObject converted = LibraryTests.Call("OperationHandler", "ConvertFromPreordainDish", table.UID, "pre01");
+            Assert.True(converted.Value<int>("ResultCode") == 0, converted.ToString());
+            JToken dish = Assert.Single(converted["Data"]["orderZhuoTaiDishes"]);
+            Assert.Equal(table.OrderID, (string)dish["OrderID"]);
+            Assert.Equal(3m, (decimal)dish["DishNum"]);
+            Assert.Equal(37.5m, (decimal)dish["DishTotalMoney"]);
+        }
+    }
+}
