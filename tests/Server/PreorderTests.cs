@@ -9,7 +9,7 @@ using Xunit;
 namespace Dalvedex.Tests
 {
     /// <summary>
-    /// 预订：预订记录上传到产品服务器的替身，开台后预点菜转成账单品项（页面的 callHandler）
+    /// 预订：预订记录上传到产品服务器的替身，开台后预点菜和它的配菜转成账单品项（页面的 callHandler）
     /// </summary>
     public class PreorderTests
     {
@@ -24,6 +24,8 @@ namespace Dalvedex.Tests
             DateTime now = DateTime.Now;
             Assert.True(new HisPreordain { UID = "pre01", GroupID = 1, StoreID = 1, Contact = "李四", Tel2 = "13900000000", PeopleNum = 4, Status = 0, ZhuoTaiUIDs = "ztpre", ZhuoTaiNames = "包间", ManagerUID = "", ManagerName = "", AddTime = now, AddUser = Lib.UserID, UpdateTime = now, UpdateUser = Lib.UserID, PreordainDate = now }.Insert());
             Assert.True(new PreorderDish { UID = "pd01", PreorderID = "pre01", DishID = Lib.DishID, DishName = "宫保鸡丁", DishNum = 3, UnitID = "", UnitName = "份", ZuoFaIDs = "", ZuoFaNames = "", KouWeiIDs = "", KouWeiNames = "", DishPrice = 12.5m, DishTotalMoney = 37.5m, DishStatusDesc = "", AddUser = Lib.UserID, AddTime = now, Memo1 = "", Memo2 = "", Memo3 = "", ParentID = "" }.Insert());
+            // 挂在它下面的配菜，每份主菜加一份
+            Assert.True(new PreorderDish { UID = "pd02", PreorderID = "pre01", DishID = Lib.DishID, DishName = "宫保鸡丁", DishNum = 1, UnitID = "", UnitName = "份", ZuoFaIDs = "", ZuoFaNames = "", KouWeiIDs = "", KouWeiNames = "", DishPrice = 12.5m, DishTotalMoney = 12.5m, DishStatusDesc = "", AddUser = Lib.UserID, AddTime = now, Memo1 = "", Memo2 = "", Memo3 = "", ParentID = "pd01" }.Insert());
             using (var server = new ProductServer())
             {
                 JavaScriptInterop.Instance.uploadPreorder("pre01");
@@ -42,7 +44,8 @@ namespace Dalvedex.Tests
             JToken dish = Assert.Single(converted["Data"]["orderZhuoTaiDishes"]);
             Assert.Equal(table.OrderID, (string)dish["OrderID"]);
             Assert.Equal(3m, (decimal)dish["DishNum"]);
-            Assert.Equal(37.5m, (decimal)dish["DishTotalMoney"]);
+            Assert.Equal(75m, (decimal)dish["DishTotalMoney"]);
+            Assert.Equal((string)dish["UID"], (string)Assert.Single(converted["Data"]["orderZhuoTaiDishesInPackage"])["ParentID"]);
         }
     }
 }

@@ -154,8 +154,7 @@ namespace Com.Dalvedex.Handlers
                     orderZhuoTaiDish.UpdateTime = DateTime.Now;
                     orderZhuoTaiDish.SongDanUserName = UserManager.CurrentUserName;
                     orderZhuoTaiDish.SongDanTime = DateTime.Now;
-                    // Keeps the pre-order ParentID. Later, the children of each main dish are
-                    // looked up by comparing this value with the main dish's UID.
+                    // Keeps the pre-order ParentID until its main dish is converted below.
                     orderZhuoTaiDish.ParentID = preorderDish.ParentID;
                     orderZhuoTaiDishesInPackage.Add(orderZhuoTaiDish);
                 }
@@ -246,7 +245,8 @@ namespace Com.Dalvedex.Handlers
                     // The cooking-method surcharge is computed only after the method IDs have been
                     // copied onto the item, because the call reads the item.
                     orderZhuoTaiDish.DishZuoFaMoney = QianTai.CalPriceBaseZuoFa(orderZhuoTaiDish, orderZhuoTaiDish.ZuoFaIDs);
-                    List<OrderZhuoTaiDish> orderZhuoTaiDishChilds = orderZhuoTaiDishesInPackage.Where(o => string.Equals(o.ParentID, orderZhuoTaiDish.UID)).ToList();
+                    List<OrderZhuoTaiDish> orderZhuoTaiDishChilds = orderZhuoTaiDishesInPackage.Where(o => string.Equals(o.ParentID, parentDish.UID)).ToList();
+                    orderZhuoTaiDishChilds.ForEach(o => o.ParentID = orderZhuoTaiDish.UID);
                     decimal peiCaiMoney = 0;
                     //执行配菜计算，则进行配菜计算
                     if (orderZhuoTaiDishChilds.Count() > 0)
