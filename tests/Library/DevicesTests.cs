@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Com.Dalvedex.Common;
 using Com.Dalvedex.Data;
@@ -76,6 +78,48 @@ namespace Dalvedex.Tests
             finally
             {
                 listener.Stop();
+            }
+        }
+
+        /// <summary>
+        /// 快餐单付现金结账后，页面打结账单（OperationHandler.PrintJieZhangDan）到前台网络打印机：80 毫米与 58 毫米纸上分隔线与菜品表头同宽，支付方式、统计类型的标题行也打出来
+        /// </summary>
+        [Fact]
+        public void BillReceiptOfAClosedQuickMealIsPrintedAtItsPaperWidth()
+        {
+            string orderID = LibraryTests.QuickMeal(2);
+            LibraryTests.PayCashAndClose(orderID, 50);
+            string previous = Settings.GetLocalSetting<string>("localprinter", "");
+            try
+            {
+                foreach (var paper in new[] { new { Type = E_PAPER_TYPE.八十毫米, Width = 42 }, new { Type = E_PAPER_TYPE.五十八毫米, Width = 32 } })
+                {
+                    var listener = new TcpListener(IPAddress.Loopback, 0);
+                    listener.Start();
+                    try
+                    {
+                        DateTime now = DateTime.Now;
+                        string uid = "jzd" + (int)paper.Type;
+                        Assert.True(new BasePrinter { UID = uid, StoreID = 1, Name = "前台", PrinterType = (int)E_PRINTER_TYPE.网络打印机, PaperType = (int)paper.Type, IPAddress = "127.0.0.1", ComPort = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(), IsEnable = true, DanJuList = "", RelatedPrinter = "", AddTime = now, UpdateTime = now }.Insert());
+                        JavaScriptInterop.Instance.clearCache("BasePrinter");
+                        Settings.SetLocalSettings("localprinter", uid);
+
+                        Assert.True(LibraryTests.Call("OperationHandler", "PrintJieZhangDan", orderID, false, false).Value<bool>("Data"));
+                        string text = Encoding.GetEncoding("GB2312").GetString(FakePrinter(listener));
+                        Assert.Contains("支付方式:", text);
+                        Assert.Contains("统计类型:", text);
+                        Assert.Contains("现金:     50.00", text);
+                        Assert.All(Regex.Matches(text, "-{10,}").Cast<Match>(), line => Assert.Equal(paper.Width, line.Length));
+                    }
+                    finally
+                    {
+                        listener.Stop();
+                    }
+                }
+            }
+            finally
+            {
+                Settings.SetLocalSettings("localprinter", previous);
             }
         }
 

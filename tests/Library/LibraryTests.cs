@@ -50,6 +50,16 @@ namespace Dalvedex.Tests
             return orderID;
         }
 
+        /// <summary>
+        /// 付现金（收到 paid 元）并结账：账单移进历史表
+        /// </summary>
+        internal static void PayCashAndClose(string orderID, decimal paid)
+        {
+            Assert.Equal(0, Call("PayHandler", "AddPay", orderID, Lib.CashID, Order(orderID).OrderShiJiMoney, paid).Value<int>("ResultCode"));
+            Assert.True(QianTai.CheckJieSuan(orderID, out string message), message);
+            Assert.True(BusinessFacade.FinishOrderAndContinuation(orderID));
+        }
+
         [Fact]
         public void NewDatabaseHasSchemaAndEntityComesBackThroughGetEntity()
         {
@@ -208,7 +218,7 @@ namespace Dalvedex.Tests
         /// <summary>
         /// 手持机经云端推送的 Flow 调用（invokeType 1，MobileInterface 的方法），与消息监听收到推送时一样交给消息处理
         /// </summary>
-        private static void Flow(string method, params string[] args)
+        internal static void Flow(string method, params string[] args)
         {
             var invoke = new InvokeObj { methodName = method, invokeType = 1 };
             foreach (string arg in args) { invoke.AddParam(arg); }
@@ -242,6 +252,23 @@ namespace Dalvedex.Tests
             Assert.Equal("zt02", EntityTool.GetEntity<HisOrderZhuoTai>("OrderID='" + orderID + "'").ZhuoTaiID);
             Assert.Equal(25m, EntityTool.GetEntity<HisOrderJieSuan>("OrderID='" + orderID + "'").ShiShouMoney);
             Assert.Empty(EntityTool.GetEntityList<OrderZhuoTai>("ZhuoTaiID IN ('zt01','zt02')"));
+        }
+
+        /// <summary>
+        /// 整单退（手持机的 Flow 调用 setOrderRefund）：已结账的快餐单反结算、作废付款、退掉全部菜品，以 0 元重新结账
+        /// </summary>
+        [Fact]
+        public void PaidQuickMealIsRefundedWhole()
+        {
+            string orderID = QuickMeal(2);
+            PayCashAndClose(orderID, 25);
+            Flow("setOrderRefund", orderID);
+
+            HisOrderInfo his = EntityTool.GetEntity<HisOrderInfo>("UID='" + orderID + "'");
+            Assert.Equal(0m, his.OrderShiJiMoney);
+            Assert.Equal(1, his.FanJieSuanNum);
+            Assert.False(EntityTool.GetEntity<HisOrderJieSuan>("OrderID='" + orderID + "'").IsValid);
+            Assert.Equal(2m, EntityTool.GetEntity<HisOrderZhuoTaiDish>("OrderID='" + orderID + "'").DishTuiCaiNum);
         }
 
         [Fact]

@@ -60,6 +60,35 @@ namespace Dalvedex.Tests
             }
         }
 
+        /// <summary>
+        /// 反结算（手持机的 Flow 调用 FanJieSuan）：绑定会员结账的单回到未结账单，积分从卡上收回；作废原付款、重新付款结账后再积分
+        /// </summary>
+        [Fact]
+        public void ReverseSettledMemberBillGivesBackItsPointsAndIsClosedAgain()
+        {
+            string orderID = LibraryTests.QuickMeal(1);
+            using (var server = new ProductServer())
+            {
+                server.Put("members/cards.json", Card);
+                Func<decimal> points = () => JArray.Parse(server.Get("members/cards.json"))[0].Value<decimal>("JiFen");
+                JObject found = LibraryTests.Call("PayHandler", "SearchMember", orderID, "138000", "", "", "");
+                Assert.Equal(0, LibraryTests.Call("OperationHandler", "UpdateRelatedMember", orderID, found["Data"][0].ToString()).Value<int>("ResultCode"));
+                LibraryTests.PayCashAndClose(orderID, 12.5m);
+                Assert.Equal(12m, points());
+
+                LibraryTests.Flow("FanJieSuan", orderID, "点错");
+                OrderInfo reopened = EntityTool.GetEntity<OrderInfo>("UID='" + orderID + "'");
+                Assert.Equal(1, reopened.FanJieSuanNum);
+                Assert.Null(EntityTool.GetEntity<HisOrderInfo>("UID='" + orderID + "'"));
+                Assert.Equal(0m, points());
+
+                Assert.Equal(0, LibraryTests.Call("PayHandler", "Refund", EntityTool.GetEntity<OrderJieSuan>("OrderID='" + orderID + "'").UID).Value<int>("ResultCode"));
+                LibraryTests.PayCashAndClose(orderID, 20);
+                Assert.Equal(7.5m, EntityTool.GetEntity<HisOrderJieSuan>("OrderID='" + orderID + "' AND IsValid=1").ZhaoLingMoney);
+                Assert.Equal(12m, points());
+            }
+        }
+
         [Fact]
         public void MemberPayIsBookedAndTakenOffTheCardAndAWrongPasswordIsRefused()
         {

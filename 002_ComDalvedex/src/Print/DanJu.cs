@@ -125,12 +125,11 @@ namespace Com.Dalvedex.Print
         }
 
         /// <summary>
-        /// The line is passed as the format string. A brace in the text is read as a format item,
-        /// and an unmatched one makes string.Format throw. Only pass text without braces.
+        /// 获得一行正常大小、居左的打印内容
         /// </summary>
         public static string GetPrintLine(string line)
         {
-            return string.Format(line + "\r\n");
+            return GetPrintLine(line, 0, 0);
         }
 
         /// <summary>
@@ -140,9 +139,9 @@ namespace Com.Dalvedex.Print
         {
             // Each paper width has its own fixed separator length. The DanJuLineStyle setting "0"
             // gives a solid line, and any other value gives a spaced dash line. Widths other than
-            // 58 mm and 76 mm use the shorter line, which is shortened again for the AiBao
+            // 80 mm and 76 mm use the shorter line, which is shortened again for the AiBao
             // printer.
-            if (paperType == E_PAPER_TYPE.五十八毫米)
+            if (paperType == E_PAPER_TYPE.八十毫米)
             {
                 if (Settings.GetSystemConfig("DanJuLineStyle", "0").Equals("0"))
                 {
@@ -205,9 +204,9 @@ namespace Com.Dalvedex.Print
         /// </summary>
         protected string PrintSeparatedLineNew(string printOption)
         {
-            // This matches PrintSeparatedLine, except that on 58 mm paper a printOption of exactly
+            // This matches PrintSeparatedLine, except that on 80 mm paper a printOption of exactly
             // "1" selects a longer line. Other paper widths ignore printOption.
-            if (paperType == E_PAPER_TYPE.五十八毫米)
+            if (paperType == E_PAPER_TYPE.八十毫米)
             {
                 if (Settings.GetSystemConfig("DanJuLineStyle", "0").Equals("0"))
                 {
