@@ -79,6 +79,56 @@ namespace Dalvedex.Tests
             }
         }
 
+        /// <summary>
+        /// 扮作辅助程序（计时费 TimeFeeTool、摄像头 CameraAPI）：连上登录时开启的管道 AlsaTec，写一条 UTF-8 JSON，读回答
+        /// </summary>
+        private static string SendToPipe(string json)
+        {
+            using (var pipe = new System.IO.Pipes.NamedPipeClientStream(".", "AlsaTec", System.IO.Pipes.PipeDirection.InOut))
+            {
+                pipe.Connect(5000);
+                byte[] bytes = Encoding.UTF8.GetBytes(json);
+                pipe.Write(bytes, 0, bytes.Length);
+                return new StreamReader(pipe, Encoding.UTF8).ReadToEnd();
+            }
+        }
+
+        [Fact]
+        public void HelperProgramsReachTheClientThroughTheAlsaTecPipe()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string localPrinter = Settings.GetLocalSetting<string>("localprinter", "");
+            var urls = new List<string>();
+            DesktopInterop.MethodCallOneParamStringDelegate loadUrl = url => { lock (urls) { urls.Add(url); } };
+            DesktopInterop.OnLoadUrl += loadUrl;
+            try
+            {
+                DateTime now = DateTime.Now;
+                Assert.True(new BasePrinter { UID = "prnPipe", StoreID = 1, Name = "前台", PrinterType = (int)E_PRINTER_TYPE.网络打印机, IPAddress = "127.0.0.1", ComPort = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(), IsEnable = true, DanJuList = "4", RelatedPrinter = "", AddTime = now, UpdateTime = now }.Insert());
+                JavaScriptInterop.Instance.clearCache("BasePrinter");
+                Settings.SetLocalSettings("localprinter", "prnPipe");
+                // 登录成功时开启
+                Com.Dalvedex.Service.NamePipe.NamedPipeServer.Start();
+
+                // 计时费程序的打印（MsgType 3）交给本机打印机
+                Assert.Contains("\"ResultCode\":0", SendToPipe("{\"MsgType\":3,\"OrderID\":\"o1\",\"ZhuoTaiUID\":\"z1\",\"PrintText\":\"align=0&size=0&text=台球桌1 计时费30元\\r\\n\"}"));
+                Assert.Contains("台球桌1 计时费30元", Encoding.GetEncoding("GB2312").GetString(FakePrinter(listener)));
+
+                // 摄像头的会员搜索结果交给页面
+                Assert.Contains("\"ResultCode\":0", SendToPipe("{\"Operator\":\"SEARCH\",\"result\":{\"ResultCode\":0,\"Message\":\"\",\"Data\":\"8001\"}}"));
+                lock (urls) { Assert.Contains(urls, u => u.StartsWith("javascript:SetCameraSearchMember(") && u.Contains("8001")); }
+            }
+            finally
+            {
+                DesktopInterop.OnLoadUrl -= loadUrl;
+                Settings.SetLocalSettings("localprinter", localPrinter);
+                DataManager.Instance.ExecuteNonQuery("DELETE FROM BasePrinter WHERE UID = ?", new object[] { "prnPipe" });
+                JavaScriptInterop.Instance.clearCache("BasePrinter");
+                listener.Stop();
+            }
+        }
+
         private class Received : IMessageCallback
         {
             public readonly ManualResetEventSlim Done = new ManualResetEventSlim();

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Threading;
 using Com.Dalvedex.Common;
 using Com.Dalvedex.Data;
 using Com.Dalvedex.Handlers;
@@ -56,6 +57,50 @@ namespace Dalvedex.Tests
                 Assert.True(JArray.Parse(server.Get("weborders.json"))[0].Value<bool>("Handled"));
                 Assert.Equal("1", JArray.Parse(server.Get("weixinlistener.json"))[0].Value<string>("StoreID"));
             }
+        }
+
+        /// <summary>
+        /// 待确认的线上账单（OrderStatus 0）：开了“确认未付款账单”和“推送给手机端”时，经本机消息中心（LocalMessageCenterUrl）告诉与该桌关联的服务员
+        /// </summary>
+        [Fact]
+        public void UnconfirmedOrderIsPushedToTheTablesWaiterThroughTheLocalMessageCenter()
+        {
+            string orderID = Guid.NewGuid().ToString("N"), zhuoTaiID = Guid.NewGuid().ToString("N"), now = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+            Assert.True(DataManager.Instance.Insert("BaseZhuoTai", new[] { JsonTool.Serialize(new { UID = zhuoTaiID, ZTName = "A9", TMLCID = "lc9", MinMoney = 0, DisplayID = 9, StoreID = 1 }) }));
+            Assert.True(DataManager.Instance.Insert("BaseZhuoTaiRelatedUser", new[] { JsonTool.Serialize(new { UID = orderID, ZhuoTaiIDs = zhuoTaiID, TMLCIDs = "", UserID = Lib.UserID, StoreID = 1, AddTime = now, AddUser = "", UpdateTime = now, UpdateUser = "" }) }));
+            JavaScriptInterop.Instance.clearCache("BaseZhuoTai");
+            var tables = new JObject
+            {
+                ["OrderInfo"] = new JArray(new JObject { ["UID"] = orderID, ["StoreID"] = 1, ["OrderCode"] = "WX009", ["IsFromWeb"] = 1, ["OrderStatus"] = 0, ["AddTime"] = now }),
+                ["OrderZhuoTai"] = new JArray(new JObject { ["UID"] = orderID + "zt", ["StoreID"] = 1, ["OrderID"] = orderID, ["ZhuoTaiID"] = zhuoTaiID, ["ZhuoTaiName"] = "A9", ["AddTime"] = now })
+            };
+            string pushed = null, center;
+            string loginMode = Settings.GetLocalSetting<string>("LoginMode", "-1"), useWeiXin = Settings.GetLocalSetting<string>("useweixin", "0");
+            using (var server = new ProductServer())
+            using (Lib.Serve(c => { pushed = c.Request.Url.PathAndQuery + " " + new System.IO.StreamReader(c.Request.InputStream).ReadToEnd(); c.Response.Close(); }, out center))
+            {
+                server.Put("weborders.json", new JArray(new JObject { ["OrderID"] = orderID, ["Handled"] = false, ["Tables"] = tables }).ToString());
+                Settings.SetLocalSettings("LocalMessageCenterUrl", center.Replace("http://", ""));
+                // 新配置行的编号取当时的时分秒毫秒：同一毫秒里第二行插不进，稍后再写
+                Assert.True(SpinWait.SpinUntil(() => Settings.SetSystemConfig("IsConfirmNoCashedWXOrder", "1"), 1000));
+                Assert.True(SpinWait.SpinUntil(() => Settings.SetSystemConfig("IsPushToAppWhenReceivedNoConfirmedOrder", "1"), 1000));
+                Settings.SetLocalSettings("LoginMode", "0");
+                Settings.SetLocalSettings("useweixin", "1");
+                try
+                {
+                    Assert.True(OperationHandler.Instance.LockWeiXinListener(1, 1).CompleteSuccess);
+                    TimerEvent.Instance.StartWeiXinTimer();
+                }
+                finally
+                {
+                    TimerEvent.Instance.StopWeiXinTimer();
+                    Settings.SetSystemConfig("IsConfirmNoCashedWXOrder", "0");
+                    Settings.SetSystemConfig("IsPushToAppWhenReceivedNoConfirmedOrder", "0");
+                    Settings.SetLocalSettings("LoginMode", loginMode);
+                    Settings.SetLocalSettings("useweixin", useWeiXin);
+                }
+            }
+            Assert.Equal("/?methodName=SendMessage&userID=0001 {\"Item1\":\"neworder \",\"Item2\":\"" + orderID + "\"}", pushed);
         }
     }
 }

@@ -58,11 +58,11 @@ namespace Com.Dalvedex.Service.NamePipe
             this.PipeBuffer = new byte[Config.BufferSize];
 
             // -1 allows as many instances as the system permits, so all servers share one name.
-            // Message mode provides the IsMessageComplete boundary used when reading.
+            // Byte mode: Mono supports no message mode (it throws PlatformNotSupportedException).
             this.PipeStream = new NamedPipeServerStream(
                 Config.PipeName,
                 PipeDirection.InOut, -1,
-                PipeTransmissionMode.Message,
+                PipeTransmissionMode.Byte,
                 PipeOptions.Asynchronous
                 );
             this.ResetEvent = new ManualResetEvent(false);
@@ -134,9 +134,9 @@ namespace Com.Dalvedex.Service.NamePipe
                 Array.Copy(PipeBuffer, 0, data, 0, data.Length);
                 PipeMessage.AddRange(data);
 
-                // Keep reading until the message ends. Example: a 2500-byte message with a
+                // Keep reading while a chunk fills the buffer. Example: a 2500-byte message with a
                 // 1024-byte buffer arrives as 1024, 1024 and 452 bytes.
-                if (!PipeStream.IsMessageComplete)
+                if (length == PipeBuffer.Length)
                 {
                     PipeStream.BeginRead(PipeBuffer, 0, PipeBuffer.Length, OnStreamRead, null);
                 }
@@ -194,7 +194,6 @@ namespace Com.Dalvedex.Service.NamePipe
                 if (!string.IsNullOrEmpty(InvokeMessage))
                 {
                     byte[] sendData = Config.PipeEncoding.GetBytes(InvokeMessage);
-                    this.PipeStream.WaitForPipeDrain();
                     //发送信息给客户端
                     this.PipeStream.Write(sendData, 0, sendData.Length);
                     this.PipeStream.Flush();
