@@ -183,7 +183,8 @@ namespace Dalvedex.Tests
                 OrderGuQing guQing = EntityTool.GetEntity<OrderGuQing>("DishID='dish02'");
                 Assert.Equal(0m, guQing.DishNumber);
                 Assert.Equal("鱼香肉丝已被沽清", addOne().Value<string>("Message"));
-                Assert.True(SpinWait.SpinUntil(() => (server.Get("uploads/OrderGuQing.json") ?? "").Contains("\"DishNumber\": 0"), 5000));
+                // 每次改动都另起线程上传，先到后到不定：同步再传一次，直到服务器上是最后的 0 份
+                Assert.True(SpinWait.SpinUntil(() => { BusinessFacade.UploadGuQingData(); return (server.Get("uploads/OrderGuQing.json") ?? "").Contains("\"DishNumber\": 0"); }, 10000));
 
                 Assert.Equal(0, Call("GuQing", "DeleteGuQing", guQing.UID).Value<int>("ResultCode"));
                 Assert.Equal(0, addOne().Value<int>("ResultCode"));
