@@ -98,6 +98,31 @@ namespace UpgradeServer
         }
 
         /// <summary>
+        /// 预订下载（推送 PreOrderChanaged 后）：preorder 下各表（HisPreordain、PreorderDish 等）里该门店（StoreID）的行
+        /// </summary>
+        public static string DownloadPreorderDataHandler(Call call)
+        {
+            return Call.Result(0, "", StoreRows(Store.Tables("preorder"), call["StoreID"]));
+        }
+
+        /// <summary>
+        /// 线上预订下载（推送 HisPreordainChanaged 后）：preorder\HisPreordain.json 里该门店（StoreID）的行
+        /// </summary>
+        public static string DownloadHisPreordainHandler(Call call)
+        {
+            return Call.Result(0, "", StoreRows(Store.Tables("preorder", new[] { "HisPreordain" }), call["StoreID"]));
+        }
+
+        private static JObject StoreRows(JObject tables, string storeID)
+        {
+            foreach (JProperty table in tables.Properties())
+            {
+                table.Value = new JArray(table.Value.Where(r => (string)r["StoreID"] == storeID));
+            }
+            return tables;
+        }
+
+        /// <summary>
         /// 客户端日志：表单 StoreID、GroupID、ClientID、LogDate、Content 记入 uploads\ClientLog.json
         /// </summary>
         public static string UploadClientLog(Call call)

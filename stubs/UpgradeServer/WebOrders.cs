@@ -101,5 +101,18 @@ namespace UpgradeServer
         {
             return Call.Result(0, "", Store.Read(ListenerFile).Count > 0 ? "1" : "0");
         }
+
+        /// <summary>
+        /// 推送（MQTT）的账号：mqtt.json 第一项的 UserName、Password（请求不带门店）；没有账号时拒绝
+        /// </summary>
+        public static string GetMQTTAccount(Call call)
+        {
+            JToken account = Store.Read("mqtt.json").FirstOrDefault();
+            if (account == null)
+            {
+                return Call.Result(1, "没有 MQTT 账号", null);
+            }
+            return Call.Result(0, "", new JObject { ["UserName"] = account["UserName"], ["Password"] = account["Password"] });
+        }
     }
 }
