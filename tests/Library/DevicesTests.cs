@@ -210,6 +210,64 @@ namespace Dalvedex.Tests
         }
 
         /// <summary>
+        /// 手持机送单（Flow 的 PadSongDan）：厨打按打印机设的菜品类型分单，热菜到 80 毫米厨房（总单和制作单），凉菜到 58 毫米凉菜间和网络标签打印机；
+        /// 手持机催菜、退菜的通知单到列了通知单（3）且管这道菜的打印机
+        /// </summary>
+        [Fact]
+        public void HandheldOrderPrintsKitchenTicketsByDishType_AndNoticesForRushAndVoid()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new SysGroupUser { UID = "mgr05", GroupID = 1, StoreID = 1, UserID = "0005", TrueName = "领班", Password = "", Telephone = "", PasswordBak = "", LastCheckTime = now, AddTime = now, AddUser = "", UpdateTime = now, UpdateUser = "", IsEnable = true, IsManager = true }.Insert());
+            Assert.True(new BaseZhuoTai { UID = "zt05", ZTCode = "zt05", ZTName = "A5", TMLCID = "", DisplayID = 1, StoreID = 1, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Assert.True(new BaseDishType { UID = "type05", TypeName = "凉菜", IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Assert.True(new BaseDish { UID = "dish05", TypeID = "type05", DishCode = "05", DishName = "拍黄瓜", UnitName = "份", SalePrice = 8m, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            // 通知单印当前餐别
+            Assert.True(new BaseCanBie { UID = "cb05", SeqID = 5, StoreID = 1, CBName = "全天", StartTime = DateTime.Today, EndTime = DateTime.Today.AddSeconds(86399), AddUser = "", UpdateUser = "", Memo = "", IsEnable = true, CanPreordain = true, AddTime = now, UpdateTime = now }.Insert());
+            var printers = new[] { new { UID = "hot", Name = "热菜厨房", Type = E_PRINTER_TYPE.网络打印机, Paper = E_PAPER_TYPE.八十毫米, DanJu = "1,2,3", DishType = "type01" },
+                new { UID = "cold", Name = "凉菜间", Type = E_PRINTER_TYPE.网络打印机, Paper = E_PAPER_TYPE.五十八毫米, DanJu = "2", DishType = "type05" },
+                new { UID = "label", Name = "标签", Type = E_PRINTER_TYPE.网络标签打印机, Paper = E_PAPER_TYPE.标签40乘30, DanJu = "2", DishType = "type05" } };
+            var listeners = printers.ToDictionary(p => p.UID, p => new TcpListener(IPAddress.Loopback, 0));
+            try
+            {
+                foreach (var p in printers)
+                {
+                    listeners[p.UID].Start();
+                    Assert.True(new BasePrinter { UID = p.UID, StoreID = 1, Name = p.Name, PrinterType = (int)p.Type, PaperType = (int)p.Paper, IPAddress = "127.0.0.1", ComPort = ((IPEndPoint)listeners[p.UID].LocalEndpoint).Port.ToString(), IsEnable = true, DanJuList = p.DanJu, CaipinTypeIds = p.DishType, CaipinIds = "", LouCengIds = "", ZuoFaIds = "", RelatedPrinter = "", AddTime = now, UpdateTime = now }.Insert());
+                }
+                Cache.ClearAll();
+                JavaScriptInterop.Instance.clearCache("BasePrinter");
+                Func<string, string> printed = uid => Encoding.GetEncoding("GB2312").GetString(FakePrinter(listeners[uid]));
+
+                LibraryTests.Flow("PadKaiTai", "zt05", "2", "mgr05");
+                Func<string, string, string, string, decimal, object> dish = (uid, id, name, type, price) => new { UID = uid, DishID = id, DishName = name, DishTypeID = type, DishTypeName = "", UnitID = "", UnitName = "份", DishNum = 1, DishNumOK = true,
+                    DishPrice = price, DishVIPPrice = price, DishWebPrice = price, DishZuoFaMoney = 0, DishTotalMoney = price, DishZheKouMoney = 0, DishPaidMoney = price, DishCostMoney = 0, DishStatusDesc = "", IsPackage = false };
+                LibraryTests.Flow("PadSongDan", "lsh05", "zt05", "mgr05", JsonTool.Serialize(new[] { dish("ozd05a", Lib.DishID, "宫保鸡丁", "type01", 12.5m), dish("ozd05b", "dish05", "拍黄瓜", "type05", 8m) }), "[]");
+                string hot = printed("hot"), cold = printed("cold"), label = printed("label");
+                Assert.Contains("制作总单(热菜厨房)", hot);
+                Assert.Contains("制作单(热菜厨房)", hot);
+                Assert.DoesNotContain("拍黄瓜", hot);
+                Assert.Contains("拍黄瓜", cold);
+                Assert.DoesNotContain("宫保鸡丁", cold);
+                Assert.All(Regex.Matches(hot, "-{10,}").Cast<Match>(), line => Assert.Equal(42, line.Length));
+                Assert.All(Regex.Matches(cold, "-{10,}").Cast<Match>(), line => Assert.Equal(32, line.Length));
+                Assert.Contains("SIZE 40 mm,30 mm", label);
+                Assert.Contains("PRINT 1,1", label);
+
+                LibraryTests.Flow("CuiCai", "ozd05a", "0");
+                Assert.Contains("通知：【宫保鸡丁】催菜", printed("hot"));
+                LibraryTests.Flow("tuiCai", "ozd05a", "1", "不要了", "mgr05");
+                Assert.Contains("通知：(退)宫保鸡丁-1份 不要了", printed("hot"));
+                Assert.Equal(1m, EntityTool.GetEntity<OrderZhuoTaiDish>("UID='ozd05a'").DishTuiCaiNum);
+            }
+            finally
+            {
+                DataManager.Instance.ExecuteNonQuery("DELETE FROM BasePrinter WHERE UID IN ('hot','cold','label')");
+                JavaScriptInterop.Instance.clearCache("BasePrinter");
+                foreach (TcpListener l in listeners.Values) { l.Stop(); }
+            }
+        }
+
+        /// <summary>
         /// 扮作辅助程序（计时费 TimeFeeTool、摄像头 CameraAPI）：连上登录时开启的管道 AlsaTec，写一条 UTF-8 JSON，读回答
         /// </summary>
         private static string SendToPipe(string json)
