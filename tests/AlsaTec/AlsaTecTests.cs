@@ -157,6 +157,63 @@ namespace Dalvedex.Tests
             Assert.True(SpinWait.SpinUntil(() => Convert.ToInt32(DataManager.Instance.ExecuteScalar("SELECT count(*) FROM SysLocalLog WHERE Content = '" + message + "'")) == 1, 5000));
         }
 
+        /// <summary>
+        /// 页面经本地服务打开、切换、关闭选项卡和弹出消息框，主窗口处理 DesktopInterop 的事件
+        /// </summary>
+        [Fact]
+        public void MainWindow_OpensSwitchesAndClosesTabs_AndShowsMessageBoxes()
+        {
+            StartServer();
+            MainForm form = null;
+            var shown = new ManualResetEventSlim();
+            var thread = new Thread(() =>
+            {
+                using (form = new MainForm())
+                {
+                    form.Shown += (s, e) => shown.Set();
+                    Application.Run(form);
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(shown.Wait(30000));
+            var tabs = Ui.Field<TabControl>(form, "tabMain");
+            // 事件转到界面线程执行，之后的 Invoke 排在它们后面
+            Func<string> pages = () => (string)form.Invoke(new Func<string>(() => string.Join(",", tabs.TabPages.Cast<TabPage>().Select(p => p.Text + (p == tabs.SelectedTab ? "*" : "")))));
+            // 按文字找消息框（null 为最后弹出的一个，先关它）：其他测试留下的后台工作也可能经 ShowMessage 弹出消息框
+            Func<string, Form> box = text => (Form)form.Invoke(new Func<Form>(() => Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == "MessageBoxForm" && (text == null || Ui.Field<string>(f, "msgbox_text") == text))));
+            try
+            {
+                WinRemote("addTab", (int)E_TAB_TYPE.MEMBER, "会员", "about:blank");
+                WinRemote("addTab", (int)E_TAB_TYPE.KAITAI, "开台", "about:blank");
+                Assert.Equal("主页,会员,开台*", pages());
+                WinRemote("switchTab", (int)E_TAB_TYPE.MEMBER);
+                Assert.Equal("主页,会员*,开台", pages());
+                WinRemote("closeTab", (int)E_TAB_TYPE.KAITAI);
+                Assert.Equal("主页,会员*", pages());
+                WinRemote("closeAllTab");
+                Assert.Equal("主页*", pages());
+                foreach (var call in new[] { new[] { "showMsg", "会员卡已挂失" }, new[] { "showMessageBox", "打印失败", "提示" } })
+                {
+                    WinRemote(call[0], call.Skip(1).ToArray<object>());
+                    Form message = null;
+                    Assert.True(SpinWait.SpinUntil(() => (message = box(call[1])) != null, 5000));
+                    Assert.Equal(call.Length == 3 ? call[2] : form.Text, (string)message.Invoke(new Func<string>(() => message.Text)));
+                }
+            }
+            finally
+            {
+                for (Form message; (message = box(null)) != null; Thread.Sleep(100))
+                {
+                    message.Invoke((Action)message.Close);
+                }
+                form.Invoke((Action)form.Close);
+                Assert.True(thread.Join(10000));
+                // 主窗口关闭时停止了本地服务；其他测试还要用
+                HttpServer.Instance.Start();
+            }
+        }
+
         [Fact]
         public void Start_ShowsInitSettingForm_ThenTheMainWindow()
         {

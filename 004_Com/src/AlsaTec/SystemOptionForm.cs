@@ -67,7 +67,8 @@ namespace AlsaTec
             for (int i = 0; i < interval; i++)
             {
                 System.Threading.Thread.Sleep(1000);
-                if (this.InvokeRequired == true)
+                // 窗口关闭后句柄已销毁：Mono 下 InvokeRequired 仍为 true，BeginInvoke 会抛出异常使程序崩溃
+                if (this.IsHandleCreated)
                 {
                     this.BeginInvoke(new MethodInvoker(() =>
                     {
