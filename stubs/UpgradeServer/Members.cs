@@ -134,11 +134,11 @@ namespace UpgradeServer
         }
 
         /// <summary>
-        /// 按 UID（客户端传账单的 MemberID，即卡号）取会员，Data 为 [{UID, MemberName, MobilePhone}] 的 JSON 文本
+        /// 按 UID（手机叫号传账单的 BAK2，即会员ID mcardmemberid；也认卡号）取会员，Data 为 [{UID, MemberName, MobilePhone}] 的 JSON 文本
         /// </summary>
         public static string GetMemberByMemberUID(Call call)
         {
-            JObject card = RowOf(Store.Read(Cards), "mcardno", call["UID"]);
+            JObject card = RowOf(Store.Read(Cards), "mcardmemberid", call["UID"]) ?? RowOf(Store.Read(Cards), "mcardno", call["UID"]);
             return card == null ? Call.Result(1, "会员【" + call["UID"] + "】不存在", null)
                 : Call.Result(0, "", new JArray(new JObject { ["UID"] = card["mcardmemberid"], ["MemberName"] = card["mcardmemtruename"], ["MobilePhone"] = card["mcardphone"] }).ToString(Formatting.None));
         }

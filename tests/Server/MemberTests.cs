@@ -16,7 +16,7 @@ namespace Dalvedex.Tests
     /// </summary>
     public class MemberTests
     {
-        private const string Card = "[{\"mcardno\":\"8001\",\"mcardmemberid\":\"m01\",\"mcardmemtruename\":\"张三\",\"mcardphone\":\"13800000001\",\"mcardmembirth\":\"1990-01-01\",\"mcardzhekoutemid\":\"-1\",\"memberDeskTagLevel\":0,\"Password\":\"123456\",\"Balance\":100,\"JiFen\":0}]";
+        internal const string Card = "[{\"mcardno\":\"8001\",\"mcardmemberid\":\"m01\",\"mcardmemtruename\":\"张三\",\"mcardphone\":\"13800000001\",\"mcardmembirth\":\"1990-01-01\",\"mcardzhekoutemid\":\"-1\",\"memberDeskTagLevel\":0,\"Password\":\"123456\",\"Balance\":100,\"JiFen\":0}]";
 
         public MemberTests()
         {
@@ -152,6 +152,25 @@ namespace Dalvedex.Tests
                 JObject used = JObject.Parse(JavaScriptInterop.Instance.useTimeCard("{\"TimeCardNo\":\"T001\"}"));
                 Assert.True(used.Value<int>("ResultCode") == 0, used.ToString());
                 Assert.Equal(2, JArray.Parse(server.Get("members/timecards.json"))[0].Value<int>("LeftTimes"));
+            }
+        }
+
+        /// <summary>
+        /// 页面的发短信（sendSms）到 SendSms；发券（sendCouponImmediately）把待发的活动券推给微信（CouponForQianTai）并标为已发
+        /// </summary>
+        [Fact]
+        public void PageSendsSmsAndPushesWaitingCoupons()
+        {
+            using (var server = new ProductServer())
+            {
+                JavaScriptInterop.Instance.sendSms("13800000001", "取餐提醒");
+                Assert.True(SpinWait.SpinUntil(() => (server.Get("sms/sent.json") ?? "").Contains("13800000001"), 10000));
+
+                string now = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+                Assert.True(DataManager.Instance.ExecuteNonQuery("INSERT INTO ActivityQuanList VALUES ('aq01',1,1,'o1','a1','满100送券','m01','quan01',2,0,?,?,?,'',?,'')", new object[] { now, now, now, now }));
+                JavaScriptInterop.Instance.sendCouponImmediately();
+                Assert.True(SpinWait.SpinUntil(() => DataManager.Instance.ExecuteQuery("SELECT Status FROM ActivityQuanList WHERE UID = 'aq01'", null) == "[{\"Status\":2}]", 10000));
+                Assert.Equal("quan01", JArray.Parse(server.Get("uploads/ActivityQuanList.json"))[0].Value<string>("QuanID"));
             }
         }
 
