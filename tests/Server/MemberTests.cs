@@ -16,7 +16,7 @@ namespace Dalvedex.Tests
     /// </summary>
     public class MemberTests
     {
-        internal const string Card = "[{\"mcardno\":\"8001\",\"mcardmemberid\":\"m01\",\"mcardmemtruename\":\"张三\",\"mcardphone\":\"13800000001\",\"mcardmembirth\":\"1990-01-01\",\"mcardzhekoutemid\":\"-1\",\"memberDeskTagLevel\":0,\"Password\":\"123456\",\"Balance\":100,\"JiFen\":0}]";
+        private const string Card = "[{\"mcardno\":\"8001\",\"mcardmemberid\":\"m01\",\"mcardmemtruename\":\"张三\",\"mcardphone\":\"13800000001\",\"mcardmembirth\":\"1990-01-01\",\"mcardzhekoutemid\":\"-1\",\"memberDeskTagLevel\":0,\"Password\":\"123456\",\"Balance\":100,\"JiFen\":0}]";
 
         public MemberTests()
         {
