@@ -151,6 +151,7 @@ namespace Com.Dalvedex.Business
                 // uploads, coupons and image syncs are skipped for this run.
                 if(!this.CheckTime())
                 {
+                    isOperating = false;
                     return ;
                 }
                 // Upload must come before SendCoupon, because sending coupons queries orders that

@@ -524,6 +524,8 @@ namespace Com.Dalvedex.Service
                     });
                 }
             }
+            /*请求队列：每次上传完成后补发排队的请求（包括以前登录时排下的）*/
+            RequestQueue.GetInstance.Init();
             /*只要是登录账号就调用一次时间事件*/
             TimerEvent.Instance.StartFlushTimer();
 
