@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Windows.Forms;
@@ -49,6 +51,27 @@ namespace Dalvedex.Tests
             type.CreateType();
             builder.SetEntryPoint(main);
             builder.Save("Driver.exe");
+        }
+
+        /// <summary>
+        /// 在 folder 里运行 SaveDriver 生成的 Driver.exe（参数 args；程序目录、工作目录和 TMPDIR 都是 folder，程序集从测试的输出目录取），
+        /// 至多等 milliseconds 毫秒：回答退出码，超时则结束它并回答 null
+        /// </summary>
+        public static int? RunDriver(string folder, string args, int milliseconds)
+        {
+            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(folder, "Driver.exe") + "\" " + args) { UseShellExecute = false, WorkingDirectory = folder };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            info.EnvironmentVariables["MONO_PATH"] = Path.GetDirectoryName(new Uri(typeof(Ui).Assembly.CodeBase).LocalPath);
+            info.EnvironmentVariables["TMPDIR"] = folder;
+            using (Process driver = Process.Start(info))
+            {
+                if (!driver.WaitForExit(milliseconds))
+                {
+                    driver.Kill();
+                    return null;
+                }
+                return driver.ExitCode;
+            }
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -14,8 +13,6 @@ namespace Dalvedex.Tests
     /// </summary>
     public class SystemOptionFormTests
     {
-        static readonly string OutDir = Path.GetDirectoryName(new Uri(typeof(SystemOptionFormTests).Assembly.CodeBase).LocalPath);
-
         /// <summary>
         /// 一键优化网络失败（云端域名在这里解析不了）后关掉窗口，进度线程的 10 秒结束时程序还在运行
         /// </summary>
@@ -25,17 +22,7 @@ namespace Dalvedex.Tests
             string app = Path.Combine(Path.GetTempPath(), "sysopt" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(app);
             Ui.SaveDriver(app, typeof(SystemOptionFormTests).GetMethod("Drive"));
-            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(app, "Driver.exe") + "\"") { UseShellExecute = false, WorkingDirectory = app };
-            info.EnvironmentVariables["MONO_IOMAP"] = "all";
-            info.EnvironmentVariables["MONO_PATH"] = OutDir;
-            using (Process driver = Process.Start(info))
-            {
-                if (!driver.WaitForExit(60000))
-                {
-                    driver.Kill();
-                }
-                Assert.Equal(0, driver.ExitCode);
-            }
+            Assert.Equal(0, Ui.RunDriver(app, "", 60000));
             Assert.Equal("网络优化失败！", File.ReadAllText(Path.Combine(app, "result.txt")));
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Data.SQLite;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -96,16 +95,7 @@ namespace Dalvedex.Tests
 
             try
             {
-                var info = new ProcessStartInfo("mono", "\"" + Path.Combine(app, "Driver.exe") + "\" " + job) { UseShellExecute = false, WorkingDirectory = app };
-                info.EnvironmentVariables["MONO_IOMAP"] = "all";
-                info.EnvironmentVariables["MONO_PATH"] = OutDir;
-                Process tool = Process.Start(info);
-                bool ended = tool.WaitForExit(120000);
-                if (!ended)
-                {
-                    tool.Kill();
-                }
-                Assert.True(ended, "HelpTools did not end");
+                Assert.True(Ui.RunDriver(app, job, 120000).HasValue, "HelpTools did not end");
             }
             finally
             {

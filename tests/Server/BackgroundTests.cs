@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Threading;
@@ -73,21 +72,12 @@ namespace Dalvedex.Tests
                 File.WriteAllText(Path.Combine(app, "Config.ini"), "[Setting]\r\ndefaulturl=" + server.Url + "\r\nIsUseHttps=0\r\nnoupload=0\r\njiaohaoport=" + Lib.FreePort() + "\r\n");
                 foreach (string step in new[] { "queue", "login" })
                 {
-                    var info = new ProcessStartInfo("mono", "\"" + Path.Combine(app, "Driver.exe") + "\" " + step) { UseShellExecute = false, WorkingDirectory = app };
-                    info.EnvironmentVariables["MONO_IOMAP"] = "all";
-                    info.EnvironmentVariables["MONO_PATH"] = OutDir;
-                    info.EnvironmentVariables["TMPDIR"] = app;
-                    using (Process driver = Process.Start(info))
-                    {
-                        if (!driver.WaitForExit(90000)) { driver.Kill(); }
-                    }
+                    Ui.RunDriver(app, step, 90000);
                 }
                 Assert.Contains("o1", server.Get("uploads/1/HisOrderInfo.json"));
                 Assert.Contains("q1", server.Get("uploads/ActivityQuanList.json") ?? "");
             }
         }
-
-        static readonly string OutDir = Path.GetDirectoryName(new Uri(typeof(BackgroundTests).Assembly.CodeBase).LocalPath);
 
         /// <summary>
         /// 由测试生成的 Driver.exe 调用：queue 排一个请求；login 写一张待上传的账单、离线登录，等到请求发出（至多 40 秒）

@@ -1,6 +1,5 @@
 using System;
 using System.Data.SQLite;
-using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -138,17 +137,7 @@ namespace Dalvedex.Tests
                         "CREATE TABLE HisOrderInfo(UID TEXT, AddTime DATETIME); INSERT INTO HisOrderInfo VALUES('a1','2024-03-01 10:00:00');", conn).ExecuteNonQuery();
                 }
                 Ui.SaveDriver(app, typeof(HelpToolsDriver).GetMethod("Drive"));
-                var info = new ProcessStartInfo("mono", "\"" + Path.Combine(app, "Driver.exe") + "\" baobiao") { UseShellExecute = false, WorkingDirectory = app };
-                info.EnvironmentVariables["MONO_IOMAP"] = "all";
-                info.EnvironmentVariables["MONO_PATH"] = OutDir;
-                using (Process tool = Process.Start(info))
-                {
-                    if (!tool.WaitForExit(120000))
-                    {
-                        tool.Kill();
-                        Assert.True(false, "HelpTools did not end");
-                    }
-                }
+                Assert.True(Ui.RunDriver(app, "baobiao", 120000).HasValue, "HelpTools did not end");
             }
             Assert.Equal("A001", File.ReadAllText(Path.Combine(app, "result.txt")));
         }
