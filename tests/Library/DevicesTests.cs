@@ -86,9 +86,7 @@ namespace Dalvedex.Tests
         public void ShiftReportOfTheClosedShiftPrintsOnTheFrontDeskNetworkPrinter()
         {
             string orderID = LibraryTests.QuickMeal(2);
-            Assert.Equal(0, LibraryTests.Call("PayHandler", "AddPay", orderID, Lib.CashID, 25, 25).Value<int>("ResultCode"));
-            Assert.True(QianTai.CheckJieSuan(orderID, out string message), message);
-            Assert.True(BusinessFacade.FinishOrderAndContinuation(orderID));
+            LibraryTests.PayCashAndClose(orderID, 25m);
             string banCiID = EntityTool.GetEntity<HisOrderInfo>("UID='" + orderID + "'").BanCiHaoID;
             Assert.True(new BanCiHandler().JieBanExtra(EntityTool.GetEntity<OrderBanCi>("UID='" + banCiID + "'"), 25).CompleteSuccess);
 
@@ -153,9 +151,7 @@ namespace Dalvedex.Tests
             Assert.True(Settings.SetSystemConfig("UseHuaCaiNum", "1"));
             string orderID = LibraryTests.QuickMeal(1);
             Assert.True(Settings.SetSystemConfig("UseHuaCaiNum", "0"));
-            Assert.Equal(0, LibraryTests.Call("PayHandler", "AddPay", orderID, Lib.CashID, 12.5, 12.5).Value<int>("ResultCode"));
-            Assert.True(QianTai.CheckJieSuan(orderID, out string message), message);
-            Assert.True(BusinessFacade.FinishOrderAndContinuation(orderID));
+            LibraryTests.PayCashAndClose(orderID, 12.5m);
             string huaCaiNum = EntityTool.GetEntity<HisOrderZhuoTaiDish>("OrderID='" + orderID + "'").HuaCaiNum;
             DateTime time = DateTime.Now;
             Assert.True(new BaseZhuoTai { UID = "card" + huaCaiNum, ZTCode = huaCaiNum, ZTName = huaCaiNum, ZTQuickCode = "card" + huaCaiNum, TMLCID = "", DisplayID = 1, StoreID = 1, IsEnable = true, AddTime = time, UpdateTime = time }.Insert());

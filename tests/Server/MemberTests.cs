@@ -49,9 +49,7 @@ namespace Dalvedex.Tests
                 Assert.Equal("8001", EntityTool.GetEntity<OrderInfo>("UID='" + orderID + "'").MemberID);
 
                 // 结账时积分；页面的 postJiFenAsync 再提交同一张单时不重复积分
-                Assert.Equal(0, LibraryTests.Call("PayHandler", "AddPay", orderID, Lib.CashID, 12.5, 12.5).Value<int>("ResultCode"));
-                Assert.True(QianTai.CheckJieSuan(orderID, out string message), message);
-                Assert.True(BusinessFacade.FinishOrderAndContinuation(orderID));
+                LibraryTests.PayCashAndClose(orderID, 12.5m);
                 Assert.Equal("0.00,12.00,12.00", EntityTool.GetEntity<HisOrderInfo>("UID='" + orderID + "'").BAK1);
                 Assert.True(DataManager.Instance.ExecuteNonQuery("UPDATE HisOrderInfo SET BAK1 = '' WHERE UID = ?", new object[] { orderID }));
                 JavaScriptInterop.Instance.postJiFenAsync(orderID, "");

@@ -95,9 +95,7 @@ namespace Dalvedex.Tests
                 using (var server = new ProductServer())
                 {
                     string orderID = LibraryTests.QuickMeal(1);
-                    Assert.Equal(0, LibraryTests.Call("PayHandler", "AddPay", orderID, Lib.CashID, 12.5, 12.5).Value<int>("ResultCode"));
-                    Assert.True(QianTai.CheckJieSuan(orderID, out string message), message);
-                    Assert.True(BusinessFacade.FinishOrderAndContinuation(orderID));
+                    LibraryTests.PayCashAndClose(orderID, 12.5m);
                     string banCiID = EntityTool.GetEntity<HisOrderInfo>("UID='" + orderID + "'").BanCiHaoID;
 
                     JavaScriptInterop.Instance.uploadBusinessData(banCiID);

@@ -20,6 +20,27 @@ namespace Dalvedex.Tests
             Lib.Seed();
         }
 
+        /// <summary>
+        /// 在线登录成功后（loginSuccess）：useweixin=1 时锁定侦听，再开始轮询线上账单（首次立即查询）；之后停下轮询，恢复设置
+        /// </summary>
+        private static void PollAfterOnlineLogin()
+        {
+            string loginMode = Settings.GetLocalSetting<string>("LoginMode", "-1"), useWeiXin = Settings.GetLocalSetting<string>("useweixin", "0");
+            Settings.SetLocalSettings("LoginMode", "0");
+            Settings.SetLocalSettings("useweixin", "1");
+            try
+            {
+                Assert.True(OperationHandler.Instance.LockWeiXinListener(1, 1).CompleteSuccess);
+                TimerEvent.Instance.StartWeiXinTimer();
+            }
+            finally
+            {
+                TimerEvent.Instance.StopWeiXinTimer();
+                Settings.SetLocalSettings("LoginMode", loginMode);
+                Settings.SetLocalSettings("useweixin", useWeiXin);
+            }
+        }
+
         [Fact]
         public void PollAfterOnlineLoginTakesTheServersOrderIntoTheClient()
         {
@@ -30,24 +51,10 @@ namespace Dalvedex.Tests
                 ["OrderZhuoTai"] = new JArray(new JObject { ["UID"] = orderID + "zt", ["StoreID"] = 1, ["OrderID"] = orderID, ["ZhuoTaiID"] = zhuoTaiID, ["ZhuoTaiName"] = "微信桌", ["AddTime"] = now }),
                 ["OrderZhuoTaiDish"] = new JArray(new JObject { ["UID"] = orderID + "d1", ["StoreID"] = 1, ["OrderID"] = orderID, ["OrderZhuoTaiID"] = orderID + "zt", ["DishID"] = Lib.DishID, ["DishName"] = "宫保鸡丁", ["UnitName"] = "份", ["DishNum"] = 2, ["DishPrice"] = 12.5, ["IsPackage"] = 0, ["DishStatusID"] = 0, ["DishStatusDesc"] = "", ["OriginPrice"] = 12.5, ["BatchID"] = 1, ["AddTime"] = now })
             };
-            string loginMode = Settings.GetLocalSetting<string>("LoginMode", "-1"), useWeiXin = Settings.GetLocalSetting<string>("useweixin", "0");
             using (var server = new ProductServer())
             {
                 server.Put("weborders.json", new JArray(new JObject { ["OrderID"] = orderID, ["Handled"] = false, ["Tables"] = tables }).ToString());
-                // 在线登录成功后（loginSuccess）：useweixin=1 时锁定侦听，再开始轮询线上账单（首次立即查询）
-                Settings.SetLocalSettings("LoginMode", "0");
-                Settings.SetLocalSettings("useweixin", "1");
-                try
-                {
-                    Assert.True(OperationHandler.Instance.LockWeiXinListener(1, 1).CompleteSuccess);
-                    TimerEvent.Instance.StartWeiXinTimer();
-                }
-                finally
-                {
-                    TimerEvent.Instance.StopWeiXinTimer();
-                    Settings.SetLocalSettings("LoginMode", loginMode);
-                    Settings.SetLocalSettings("useweixin", useWeiXin);
-                }
+                PollAfterOnlineLogin();
 
                 DataTable dishes = DataManager.Instance.ExecuteQueryReturnTable("SELECT d.DishNum, o.OrderCode FROM OrderZhuoTaiDish d JOIN OrderInfo o ON o.UID = d.OrderID WHERE d.OrderID = ?", new object[] { orderID });
                 Assert.Equal(1, dishes.Rows.Count);
@@ -75,7 +82,6 @@ namespace Dalvedex.Tests
                 ["OrderZhuoTai"] = new JArray(new JObject { ["UID"] = orderID + "zt", ["StoreID"] = 1, ["OrderID"] = orderID, ["ZhuoTaiID"] = zhuoTaiID, ["ZhuoTaiName"] = "A9", ["AddTime"] = now })
             };
             string pushed = null, center;
-            string loginMode = Settings.GetLocalSetting<string>("LoginMode", "-1"), useWeiXin = Settings.GetLocalSetting<string>("useweixin", "0");
             using (var server = new ProductServer())
             using (Lib.Serve(c => { pushed = c.Request.Url.PathAndQuery + " " + new System.IO.StreamReader(c.Request.InputStream).ReadToEnd(); c.Response.Close(); }, out center))
             {
@@ -84,20 +90,14 @@ namespace Dalvedex.Tests
                 // 新配置行的编号取当时的时分秒毫秒：同一毫秒里第二行插不进，稍后再写
                 Assert.True(SpinWait.SpinUntil(() => Settings.SetSystemConfig("IsConfirmNoCashedWXOrder", "1"), 1000));
                 Assert.True(SpinWait.SpinUntil(() => Settings.SetSystemConfig("IsPushToAppWhenReceivedNoConfirmedOrder", "1"), 1000));
-                Settings.SetLocalSettings("LoginMode", "0");
-                Settings.SetLocalSettings("useweixin", "1");
                 try
                 {
-                    Assert.True(OperationHandler.Instance.LockWeiXinListener(1, 1).CompleteSuccess);
-                    TimerEvent.Instance.StartWeiXinTimer();
+                    PollAfterOnlineLogin();
                 }
                 finally
                 {
-                    TimerEvent.Instance.StopWeiXinTimer();
                     Settings.SetSystemConfig("IsConfirmNoCashedWXOrder", "0");
                     Settings.SetSystemConfig("IsPushToAppWhenReceivedNoConfirmedOrder", "0");
-                    Settings.SetLocalSettings("LoginMode", loginMode);
-                    Settings.SetLocalSettings("useweixin", useWeiXin);
                 }
             }
             Assert.Equal("/?methodName=SendMessage&userID=0001 {\"Item1\":\"neworder \",\"Item2\":\"" + orderID + "\"}", pushed);
