@@ -26,6 +26,7 @@ namespace Dalvedex.Tests
         {
             string noUpload = Settings.GetLocalSetting<string>("noupload", "1");
             Settings.SetLocalSettings("noupload", "0");
+            Settings.SetLocalSettings("useFPKeXian", "1");
             string skewed;
             // 时钟差两天的服务器：校准不了本机时间，这一次不上传
             using (Lib.Serve(c => { c.Response.Headers[HttpResponseHeader.Date] = DateTime.UtcNow.AddDays(2).ToString("r"); c.Response.Close(); }, out skewed))
@@ -42,9 +43,19 @@ namespace Dalvedex.Tests
                     AsynchronousOP.getInstance.operate();
                     Assert.Null(server.Get("uploads/1/HisOrderInfo.json"));
 
+                    // 服务器有两张广告图片和一张启动图片：这一次下载它们，之后的请求仍立即得到回答
+                    server.Put("adpictures.json", "[{\"UID\":\"a1\",\"FilePath\":\"/ad/a1.jpg\",\"Memo\":\"1\",\"FileName\":\"a1.jpg\"},{\"UID\":\"a2\",\"FilePath\":\"/ad/a2.jpg\",\"Memo\":\"2\",\"FileName\":\"a2.jpg\"}]");
+                    server.Put("startpictures.json", "[{\"FilePath\":\"/ad/start.png\",\"ButtonColor\":\"#fff\",\"TextColor\":\"#000\"}]");
+                    foreach (string picture in new[] { "QiantaiWeb/ad/a1.jpg", "QiantaiWeb/ad/a2.jpg", "BaseDataWeb/ad/start.png" })
+                    {
+                        server.Put(picture, new string('x', 100000));
+                    }
                     Settings.SetLocalSettings("defaulturl", server.Url);
                     Settings.InitUrl();
                     AsynchronousOP.getInstance.operate();
+                    Assert.Equal(2, Directory.GetFiles(Settings.ApplicationRootPath + "PlayPic").Length);
+                    Assert.Equal(100000, new FileInfo(Path.Combine(Directory.GetCurrentDirectory(), "image", "startBG.png")).Length);
+                    Assert.True(WebTool.GetHttpResult<string>(Settings.ServerUrl + "/AjaxHandler.ashx?methodName=GetClientStartPictureURL", true, 5000).CompleteSuccess);
                     Assert.Contains(orderID, server.Get("uploads/1/HisOrderInfo.json"));
                     Assert.Equal(1, Convert.ToInt32(DataManager.Instance.ExecuteScalar("SELECT count(*) FROM UploadedData WHERE UID = '" + orderID + "'")));
                     // 上传完成后排队的请求在后台发出
@@ -54,6 +65,8 @@ namespace Dalvedex.Tests
                 finally
                 {
                     Settings.SetLocalSettings("noupload", noUpload);
+                    Settings.SetLocalSettings("useFPKeXian", "0");
+                    File.Delete(Path.Combine(Directory.GetCurrentDirectory(), "image", "startBG.png"));
                 }
             }
         }

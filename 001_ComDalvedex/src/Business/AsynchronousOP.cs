@@ -795,6 +795,7 @@ namespace Com.Dalvedex.Business
                     count -= n;
                     offset += n;
                 }
+                response.Close();
                 System.IO.FileStream fs = new System.IO.FileStream(targetPath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                 fs.Write(buf, 0, buf.Length);
                 fs.Flush();
@@ -981,6 +982,7 @@ namespace Com.Dalvedex.Business
                     count -= n;
                     offset += n;
                 }
+                response.Close();
 
 
                 // Always overwrites the same file, startBG.png, whatever the format of the source
