@@ -701,12 +701,19 @@ namespace UpgradeTool
             Process[] Proccess = Process.GetProcesses();
             foreach (Process p in Proccess)
             {
-                if (p.ProcessName.Equals("AlsaTec") ||
-                    p.ProcessName.Equals("FastExt") ||
-                    p.ProcessName.Equals("HuaDan") ||
-                    p.ProcessName.Equals("Preordain"))
+                try
                 {
-                    p.Kill();
+                    if (p.ProcessName.Equals("AlsaTec") ||
+                        p.ProcessName.Equals("FastExt") ||
+                        p.ProcessName.Equals("HuaDan") ||
+                        p.ProcessName.Equals("Preordain"))
+                    {
+                        p.Kill();
+                    }
+                }
+                catch (InvalidOperationException)
+                {
+                    //列出之后已经退出的进程
                 }
             }
         }

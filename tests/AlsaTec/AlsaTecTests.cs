@@ -212,6 +212,9 @@ namespace Dalvedex.Tests
                 // 主窗口关闭时停止了本地服务；其他测试还要用
                 HttpServer.Instance.Start();
             }
+            // 停下的本地服务的监听线程已结束，不在空转中写日志
+            Thread.Sleep(500);
+            Assert.DoesNotContain("HttpServer Listen()", File.ReadAllText(Log.GetLogFile(DateTime.Now)));
         }
 
         [Fact]

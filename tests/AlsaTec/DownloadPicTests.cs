@@ -34,7 +34,8 @@ namespace Dalvedex.Tests
             string folder = Path.Combine(Path.GetTempPath(), "pic" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             string current = Directory.GetCurrentDirectory();
-            string[] uids = Enumerable.Range(1, 3).Select(i => "pic" + byDishName + "dish" + i).ToArray();
+            // 三百张：每张都更新一次进度（不在窗体线程上更新时，Mono 下常在中途抛出，只下载了一部分）
+            string[] uids = Enumerable.Range(1, 300).Select(i => "pic" + byDishName + "dish" + i).ToArray();
             using (var server = new ProductServer())
             {
                 try
@@ -52,7 +53,7 @@ namespace Dalvedex.Tests
                     thread.SetApartmentState(ApartmentState.STA);
                     thread.Start();
                     // 下载结束时的提示框关掉后窗口关闭
-                    while (!thread.Join(200))
+                    for (DateTime end = DateTime.Now.AddSeconds(60); !thread.Join(200); Assert.True(DateTime.Now < end, "下载窗口 60 秒内没有关闭"))
                     {
                         foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
                         {

@@ -273,7 +273,9 @@ namespace Dalvedex.Tests
                 pipe.Connect(5000);
                 byte[] bytes = Encoding.UTF8.GetBytes(json);
                 pipe.Write(bytes, 0, bytes.Length);
-                return new StreamReader(pipe, Encoding.UTF8).ReadToEnd();
+                var answer = System.Threading.Tasks.Task.Run(() => new StreamReader(pipe, Encoding.UTF8).ReadToEnd());
+                Assert.True(answer.Wait(10000), "管道 10 秒内没有回答");
+                return answer.Result;
             }
         }
 

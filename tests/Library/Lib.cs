@@ -71,9 +71,12 @@ namespace Dalvedex.Tests
             listener.Start();
             new Thread(() =>
             {
+                // 关闭（Dispose）后 Mono 的 IsListening 仍为 true：GetContext 失败即结束，不空转
                 while (listener.IsListening)
                 {
-                    try { handle(listener.GetContext()); } catch (Exception) { }
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (Exception) { return; }
+                    try { handle(context); } catch (Exception) { }
                 }
             }) { IsBackground = true }.Start();
             return listener;

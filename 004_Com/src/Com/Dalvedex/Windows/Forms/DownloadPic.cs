@@ -18,9 +18,6 @@ namespace Com.Dalvedex.Windows.Forms
         {
             try
             {
-                // ThreadFuntion sets progressBar1 and lblmsg from its own thread. This switch
-                // turns off the cross-thread check that would otherwise throw there.
-                CheckForIllegalCrossThreadCalls = false;
                 //线程
                 System.Threading.Thread thread = new System.Threading.Thread(new System.Threading.ThreadStart(ThreadFuntion));
                 // As a background thread, it does not keep the process alive if the application
@@ -36,11 +33,8 @@ namespace Com.Dalvedex.Windows.Forms
 
         private void ThreadFuntion()
         {
-            //默认最小值为0
-            progressBar1.Minimum = 0;
-
-            //默认最大值为1000
-            progressBar1.Maximum = 1000;
+            //默认最小值为0，最大值为1000（控件只在窗体线程上改）
+            Invoke((Action)(() => { progressBar1.Minimum = 0; progressBar1.Maximum = 1000; }));
 
             try
             {
@@ -54,7 +48,7 @@ namespace Com.Dalvedex.Windows.Forms
                 {
                     // Closing here also keeps the division below from ever seeing zero.
                     MessageBox.Show("当前没有图片可下载");
-                    base.Close();
+                    Invoke((Action)base.Close);
                     return;
                 }
                 int val = 0;
@@ -66,16 +60,18 @@ namespace Com.Dalvedex.Windows.Forms
 
 
                 //设置滚动条当前所处的位置
-                progressBar1.Value = 0;
+                Invoke((Action)(() => progressBar1.Value = 0));
                 int errorCount = 0;
 
                 //操作的事件
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     //滚动条当前所处的位置增加
-                    progressBar1.Value += val;
-
-                    lblmsg.Text = "当前正在下载第" + (i + 1).ToString() + "张,共" + dt.Rows.Count.ToString() + "张";
+                    Invoke((Action)(() =>
+                    {
+                        progressBar1.Value += val;
+                        lblmsg.Text = "当前正在下载第" + (i + 1).ToString() + "张,共" + dt.Rows.Count.ToString() + "张";
+                    }));
                     string picDownUrl = (Com.Dalvedex.Common.Settings.ServerUrl + '/' + dt.Rows[i]["FilePath"].ToString());
                     WebResponse webresponse = null;
                     try
@@ -135,7 +131,7 @@ namespace Com.Dalvedex.Windows.Forms
                     }
                 }
 
-                progressBar1.Value = 1000;
+                Invoke((Action)(() => progressBar1.Value = 1000));
                 // Three outcomes are reported: all succeeded, all failed (which the message
                 // attributes to the image server address), or a partial failure count.
                 if (errorCount == 0)
@@ -150,7 +146,7 @@ namespace Com.Dalvedex.Windows.Forms
                 {
                     MessageBox.Show("下载成功! 其中" + errorCount.ToString() + "张图片下载失败！");
                 }
-                base.Close();
+                Invoke((Action)base.Close);
             }
             catch (Exception ex)
             {
@@ -158,7 +154,7 @@ namespace Com.Dalvedex.Windows.Forms
                 // message and close the window.
                 Log.WriteLog("下载图片失败：" + ex.ToString());
                 MessageBox.Show("下载失败");
-                base.Close();
+                Invoke((Action)base.Close);
             }
         }
     }

@@ -59,6 +59,8 @@ namespace Com.Dalvedex.Windows.Modle
             }
             try
             {
+                // Mono 的 Close 不把 IsListening 置为 false，监听线程会不停地重试并写日志：先 Stop
+                listener.Stop();
                 listener.Close();
             }
             catch (Exception ex)
