@@ -89,6 +89,7 @@ namespace Com.Dalvedex.API.KouBei
             _orderStates.Add("REJECT", new List<string>());
             _orderStates.Add("PREPARE", new List<string>() { "DELIVER", "FINISH" });
             _orderStates.Add("DELIVER", new List<string>() { "FINISH" });
+            _orderStates.Add("FINISH", new List<string>());
 
             // Transition table for payment status. REFUND and REFUNDED are terminal. The other
             // refund states may move again, including back to themselves, so a repeated
@@ -1185,8 +1186,8 @@ namespace Com.Dalvedex.API.KouBei
                     // not count as payment.
                     bool isValid = true;
                     //退款的时候不添加结算方式，只修改单头的退款金额
-                    if (object.Equals(kouBeiOrder["OrderState"], "REFUND")
-                        || object.Equals(kouBeiOrder["OrderState"], "REFUNDED"))
+                    if (object.Equals(kouBeiOrder["PayState"], "REFUND")
+                        || object.Equals(kouBeiOrder["PayState"], "REFUNDED"))
                     {
                         isValid = false;
                     }
