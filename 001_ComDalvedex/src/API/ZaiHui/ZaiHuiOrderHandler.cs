@@ -319,7 +319,7 @@ namespace Com.Dalvedex.API.ZaiHui
                                 // holds a pay number, the order amounts are left as they are.
                                 if (Equals(null, orderInfo["BAK6"]) || string.IsNullOrWhiteSpace(orderInfo["BAK6"].ToString()))
                                 {
-                                    huiPayNum = payRecord["HuiPayNum"].ToString();
+                                    huiPayNum = payRecord.ContainsKey("HuiPayNum") && !Equals(null, payRecord["HuiPayNum"]) ? payRecord["HuiPayNum"].ToString() : "";
                                     strSql = "UPDATE OrderInfo SET OrderYuanShiMoney = " + totalMoney + ",OrderShiJiMoney=" + totalMoney + ",OrderYouMianMoney=0,BAK6='" + SqlText(huiPayNum) + "' WHERE UID = '" + SqlText(orderInfo["UID"]) + "'";
                                     lastSqls.Add(strSql);
                                 }
