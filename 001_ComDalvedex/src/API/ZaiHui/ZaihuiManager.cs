@@ -332,7 +332,7 @@ namespace Com.Dalvedex.API.ZaiHui
                     return new HandleResult()
                     {
                         ResultCode = 1,
-                        Message = responseContent["data"].ToString(),
+                        Message = Convert.ToString(responseContent["message"]),
                         Data = ""
                     };
                 }
