@@ -211,7 +211,7 @@ namespace Com.Dalvedex.Business.API
             {
                 return new HandleResult()
                 {
-                    ResultCode = 1,
+                    ResultCode = -1,
                     Message = "金桥会员消费失败 " + exp.Message,
                     Data = ""
                 };
