@@ -104,7 +104,7 @@ namespace Com.Dalvedex.Common
     {
         午餐未下单 = 0,
         HaveCooked = 1,
-        晚餐退菜 = 2
+        晚餐未下单 = 0
     }
 
     /// <summary>
