@@ -212,9 +212,10 @@ namespace Com.Dalvedex.Business.Activity
         /// <returns></returns>
         protected OrderZhuoTaiDish UpdatedZengSongDishObj(OrderZhuoTaiDish zengSongDish, int times)
         {
-            // Only the quantity and money fields are recomputed; prices and discount stay as they
-            // were when the row was created.
+            // Only the quantity, application count and money fields are recomputed; prices and
+            // discount stay as they were when the row was created.
             zengSongDish.DishNum = times * this.ActivityDish.ActivityNum2;
+            zengSongDish.ActivityTimes = times;
             zengSongDish.DishTotalMoney = Formatter.GetMoneyFormatter(zengSongDish.DishPrice * zengSongDish.DishNum + zengSongDish.DishZuoFaMoney);
             zengSongDish.DishZheKouMoney = Formatter.GetMoneyFormatter((zengSongDish.DishPrice - zengSongDish.DishVIPPrice) * zengSongDish.DishNum);
             zengSongDish.DishPaidMoney = Formatter.GetMoneyFormatter(zengSongDish.DishTotalMoney - zengSongDish.DishZheKouMoney);
