@@ -225,6 +225,8 @@ namespace Com.Dalvedex.Business.Activity
 
                     orderZhuoTaiDish.UpdateTime = DateTime.Now;
                     orderZhuoTaiDish.UpdateUser = UserManager.CurrentUserID;
+
+                    sqls.Add(orderZhuoTaiDish.UpdateSql);
                 }
             }
 
