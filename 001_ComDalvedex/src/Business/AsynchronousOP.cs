@@ -110,6 +110,8 @@ namespace Com.Dalvedex.Business
                 }
                 isOperating = true;
             }
+            try
+            {
             //还有逻辑性操作
             if (UserManager.IsLogin==false)
             {
@@ -164,6 +166,11 @@ namespace Com.Dalvedex.Business
                 this.DownloadKXPic();
                 //下载启动图片
                 this.DownloadStartPic();
+            }
+            }
+            finally
+            {
+                isOperating = false;
             }
             
             isOperating = false;          
@@ -778,8 +785,9 @@ namespace Com.Dalvedex.Business
                 System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(file.DownloadUrl);
                 request.UserAgent = "Mozilla/5.0 (Windows NT 6.2; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/31.0.1650.57 Safari/537.36";
                 request.Headers.Add("Accept-Encoding", "gzip");
-                System.Net.WebResponse response = request.GetResponse();
-                Stream resultStream = response.GetResponseStream();
+                using (System.Net.WebResponse response = request.GetResponse())
+                using (Stream resultStream = response.GetResponseStream())
+                {
                 // The whole body is buffered at the size given by Content-Length; if the stream
                 // ends early, the unread tail of the buffer stays zero-filled and is still
                 // written.
@@ -800,6 +808,7 @@ namespace Com.Dalvedex.Business
                 fs.Write(buf, 0, buf.Length);
                 fs.Flush();
                 fs.Close();
+                }
             }
             catch (Exception ex)
             {
@@ -968,8 +977,9 @@ namespace Com.Dalvedex.Business
                 request.Headers.Add("Accept-Encoding", "gzip");
 
 
-                System.Net.WebResponse response = request.GetResponse();
-                Stream resultStream = response.GetResponseStream();
+                using (System.Net.WebResponse response = request.GetResponse())
+                using (Stream resultStream = response.GetResponseStream())
+                {
                 int count = (int)response.ContentLength;
 
                 int offset = 0;
@@ -991,6 +1001,7 @@ namespace Com.Dalvedex.Business
                 fs.Write(buf, 0, buf.Length);
                 fs.Flush();
                 fs.Close();
+                }
             }
             catch (Exception ex)
             {
