@@ -124,6 +124,7 @@ namespace Com.Dalvedex.Business.Comparison
         public string DataComparisonByTable(bool isShowMes = false)
         {
             string mes = "";
+            isShowMes = isShowMes && OnParseProgress != null;
             try
             {
                 string filePath = Settings.ApplicationRootPath + "\\patches\\StandardData.xml";
@@ -283,6 +284,7 @@ namespace Com.Dalvedex.Business.Comparison
                             {
                                 dbTransaction.Rollback();
                             }
+                            mes = mes + $"升级数据库出错：{ex.Message}" + "\r\n";
                             if (isShowMes)
                             {
                                 OnParseProgress(total, 0, false, $"升级数据库出错：{ex.Message}");
