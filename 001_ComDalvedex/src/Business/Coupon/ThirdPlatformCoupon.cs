@@ -253,7 +253,14 @@ namespace Com.Dalvedex.Business.Coupon
                 errorShowMsg = "本次验券成功" + successNum.ToString() + "张,失败" + (convertedCoupon.useNum - successNum).ToString() + "张,失败原因:" + errorMsg;
             }
             string jieSuanUID = string.IsNullOrEmpty(result.Data.ToString())?CommonTool.GetGuid():result.Data.ToString();
-            ConfirmCoupon(orderID, successNum, jieSuanUID, convertedCoupon);  // 验券成功，扣减库存数量  
+            try
+            {
+                ConfirmCoupon(orderID, successNum, jieSuanUID, convertedCoupon);  // 验券成功，扣减库存数量  
+            }
+            catch (Exception e)
+            {
+                return new HandleResult() { ResultCode = 1, Data = successNum, Message = "券已核销" + successNum.ToString() + "张，本地结算写入失败：" + e.Message };
+            }
             return new HandleResult() { ResultCode = 0, Data = successNum, Message = errorShowMsg };
         }
 
@@ -470,7 +477,14 @@ namespace Com.Dalvedex.Business.Coupon
                     {
                         return result = new HandleResult() { ResultCode = 1, Data = null, Message = "已点菜品中未找到可使用券【'" + convertedCoupon.couponTitle + "】的品项" };
                     }
-                    ConfirmCoupon(orderID, 1, jieSuanID, convertedCoupon);  // 确认补单扣减库存
+                    try
+                    {
+                        ConfirmCoupon(orderID, 1, jieSuanID, convertedCoupon);  // 确认补单扣减库存
+                    }
+                    catch (Exception e)
+                    {
+                        return new HandleResult() { ResultCode = 1, Data = null, Message = "券【" + convertedCoupon.couponTitle + "】补单本地结算写入失败：" + e.Message };
+                    }
                 }
             }
             return new HandleResult() { ResultCode = 0, Data = null, Message = "补单成功" };
@@ -722,6 +736,7 @@ namespace Com.Dalvedex.Business.Coupon
             catch (Exception e)
             {
                Log.WriteLog("ThirdPlatformCoupon ConfirmCoupon():" + "\r\nl" + e.ToString());
+               throw;
             }
         }
 
@@ -1181,7 +1196,7 @@ namespace Com.Dalvedex.Business.Coupon
 
             //  核销记录表
             decimal creditMoney = shiShouMoney + youHuiMoney;
-            List<string> couponVerifyRecordSQL = GenCouponVerifyRecordSQL(creditMoney, jieSuanUID, couponData.ValidateCodes, verifyCount, orderID, couponData);
+            List<string> couponVerifyRecordSQL = GenCouponVerifyRecordSQL(creditMoney, jieSuanUID, (couponData.ValidateCodes ?? "").Replace("'", "''"), verifyCount, orderID, couponData);
             DataManager.Instance.ExecuteBatch(finalSqlList.Concat(couponVerifyRecordSQL).ToArray());
         }
 
@@ -1210,7 +1225,7 @@ namespace Com.Dalvedex.Business.Coupon
                                             + "(" + "'" + uid + "',"
                                             + "'" + orderDish.OrderID + "','"
                                             + "" + jieSuanUID + "','"
-                                            + coupon.ValidateCodes + "',"
+                                            + (coupon.ValidateCodes ?? "").Replace("'", "''") + "',"
                                             + orderDish.DishNum + "," + orderDish.DishTotalMoney + ","
                                             + "1,1," + "'" + orderDish.DishID + "'" + ",'')";
                 finalSql.Add(dishVerifyRecordSQL);
@@ -1318,7 +1333,7 @@ namespace Com.Dalvedex.Business.Coupon
                                   + "(" + "'" + uid + "',"
                                   + "'" + newOrderDish.OrderID + "','"
                                   + "" + jieSuanUID + "','"
-                                  + coupon.ValidateCodes + "',"
+                                  + (coupon.ValidateCodes ?? "").Replace("'", "''") + "',"
                                   + newOrderDish.DishNum + "," + newOrderDish.DishTotalMoney + ","
                                   + "1,1," + "'" + newOrderDish.DishID + "'" + ",'')";
             finalSql.Add(couponVerifyRecordSQL);
