@@ -313,9 +313,13 @@ namespace Com.Dalvedex.Business
                 foreach (OrderDishesInput input in tmpJieSuanOrderDishes)
                 {
                     input.Order_Type = "online_pay";
-                    OrderDishes(input);
+                    AlipayOfflineProviderUseractionRecordResponse payResponse = OrderDishes(input);
                     input.Order_Type = "order_dish";
-                    OrderDishes(input);
+                    AlipayOfflineProviderUseractionRecordResponse dishResponse = OrderDishes(input);
+                    if (payResponse == null || payResponse.IsError || dishResponse == null || dishResponse.IsError)
+                    {
+                        continue;
+                    }
                     // Only settled bills are logged as sent, so open orders from GetOrderInfo are
                     // uploaded again on every run. The log insert is queued in the same batch as
                     // the purge, so nothing is recorded unless every upload before it completes
@@ -385,11 +389,9 @@ namespace Com.Dalvedex.Business
                             orderDishes.TableNum = object.Equals(tmpOrderInfo[0]["ZhuoTaiName"], null) ? "" : tmpOrderInfo[0]["ZhuoTaiName"].ToString();
                             orderDishes.TableId = object.Equals(tmpOrderInfo[0]["ZhuoTaiID"], null) ? "" : tmpOrderInfo[0]["ZhuoTaiID"].ToString();
                             // Money columns are in yuan and converted to fen, for example 88.80
-                            // becomes 8880. A DBNull value is not equal to null and makes
-                            // Convert.ToDecimal throw, which the outer catch turns into a partial
-                            // list.
-                            orderDishes.TotalPrice = tmpOrderInfo[0]["OrderYuanShiMoney"] == null ? 0 : Convert.ToInt32(Convert.ToDecimal(tmpOrderInfo[0]["OrderYuanShiMoney"].ToString()) * 100);
-                            orderDishes.RealPrice = tmpOrderInfo[0]["OrderShiJiMoney"] == null ? 0 : Convert.ToInt32(Convert.ToDecimal(tmpOrderInfo[0]["OrderShiJiMoney"].ToString()) * 100);
+                            // becomes 8880. A DBNull value is taken as 0.
+                            orderDishes.TotalPrice = tmpOrderInfo[0]["OrderYuanShiMoney"] == DBNull.Value ? 0 : Convert.ToInt32(Convert.ToDecimal(tmpOrderInfo[0]["OrderYuanShiMoney"].ToString()) * 100);
+                            orderDishes.RealPrice = tmpOrderInfo[0]["OrderShiJiMoney"] == DBNull.Value ? 0 : Convert.ToInt32(Convert.ToDecimal(tmpOrderInfo[0]["OrderShiJiMoney"].ToString()) * 100);
                             orderDishes.PeopleNum = object.Equals(tmpOrderInfo[0]["TotalPeopleNum"], null) ? "" : tmpOrderInfo[0]["TotalPeopleNum"].ToString();
                             orderDishes.OutOrderId = object.Equals(tmpOrderInfo[0]["OrderCode"], null) ? "" : tmpOrderInfo[0]["OrderCode"].ToString();
                         }
@@ -468,7 +470,7 @@ namespace Com.Dalvedex.Business
                     List<string> orderCodeList = new List<string>();
                     foreach (DataRow itemRow in tmpOrderInfoData.Rows)
                     {
-                        if (!object.Equals(itemRow["OrderID"], null))
+                        if (!object.Equals(itemRow["OrderID"], null) && !orderCodeList.Contains(itemRow["OrderID"].ToString()))
                         {
                             orderCodeList.Add(itemRow["OrderID"].ToString());
                         }
@@ -491,20 +493,18 @@ namespace Com.Dalvedex.Business
                     {
                         List<DishDetail> tmpdishDetailList = tmpDishDetailExtendList.Where(p => p.OrderID.Equals(orderCodeList[i])).ToList<DishDetail>();
                         DataRow[] tmpOrderInfo = tmpOrderInfoData.Select("OrderID= '" + orderCodeList[i] + "' ", "");
-                        // One upload record is built per joined row, not per order, so an order
-                        // with several tables or settlement lines produces several records sharing
-                        // the same OutOrderId. orderCodeList is not de-duplicated here, unlike in
-                        // GetOrderInfo, so the same row set can also be walked once for each time
-                        // its OrderID appears.
-                        for (int j = 0; j < tmpOrderInfo.Count(); j++)
+                        // One upload record is built per order from its first joined row, so an
+                        // order with several tables or settlement lines produces one record.
+                        // orderCodeList is de-duplicated here, as in GetOrderInfo.
+                        for (int j = 0; j < tmpOrderInfo.Count() && j < 1; j++)
                         {
                             OrderDishesInput orderDishes = new OrderDishesInput { Type = 1, KoBeiShopId = kbStoreID, GroupId = UserManager.CurrentGroupID.ToString(), StoreId = UserManager.CurrentStoreID.ToString() };
                             if (tmpOrderInfo.Count() > 0)
                             {
                                 orderDishes.TableNum = object.Equals(tmpOrderInfo[j]["ZhuoTaiName"], null) ? "" : tmpOrderInfo[j]["ZhuoTaiName"].ToString();
                                 orderDishes.TableId = object.Equals(tmpOrderInfo[j]["ZhuoTaiID"], null) ? "" : tmpOrderInfo[j]["ZhuoTaiID"].ToString();
-                                orderDishes.TotalPrice = tmpOrderInfo[j]["OrderYuanShiMoney"] == null ? 0 : Convert.ToInt32(Convert.ToDecimal(tmpOrderInfo[j]["OrderYuanShiMoney"].ToString()) * 100);
-                                orderDishes.RealPrice = tmpOrderInfo[j]["OrderShiJiMoney"] == null ? 0 : Convert.ToInt32(Convert.ToDecimal(tmpOrderInfo[j]["OrderShiJiMoney"].ToString()) * 100);
+                                orderDishes.TotalPrice = tmpOrderInfo[j]["OrderYuanShiMoney"] == DBNull.Value ? 0 : Convert.ToInt32(Convert.ToDecimal(tmpOrderInfo[j]["OrderYuanShiMoney"].ToString()) * 100);
+                                orderDishes.RealPrice = tmpOrderInfo[j]["OrderShiJiMoney"] == DBNull.Value ? 0 : Convert.ToInt32(Convert.ToDecimal(tmpOrderInfo[j]["OrderShiJiMoney"].ToString()) * 100);
                                 orderDishes.PeopleNum = object.Equals(tmpOrderInfo[j]["TotalPeopleNum"], null) ? "" : tmpOrderInfo[j]["TotalPeopleNum"].ToString();
                                 orderDishes.OutOrderId = object.Equals(tmpOrderInfo[j]["OrderCode"], null) ? "" : tmpOrderInfo[j]["OrderCode"].ToString();
                             }
