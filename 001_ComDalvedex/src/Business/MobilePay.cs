@@ -291,7 +291,7 @@ namespace Com.Dalvedex.Business
       {
         if (mobilePayList.ContainsKey(payObj.Key))
         {
-          payObj.StopQuery();
+          mobilePayList[payObj.Key].StopQuery();
           mobilePayList.Remove(payObj.Key);
         }
         mobilePayList.Add(payObj.Key, payObj);
@@ -480,7 +480,7 @@ namespace Com.Dalvedex.Business
                   if (mobileCwkm == null)
                   {
                     OnPayMannerChanged(payContent["OrderID"].ToString(), E_MOBILE_PAY_MANNER_ADD_RESULT.FAIL, "未找到指定结算方式");
-                    return;
+                    continue;
                   }
                   if (AddMobileCWKM(payContent, mobileCwkm, backPayType))//添加结算方式
                   {
