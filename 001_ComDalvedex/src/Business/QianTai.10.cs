@@ -108,24 +108,6 @@ namespace Com.Dalvedex.Business
             var userName = UserManager.CurrentUserName;
             var time = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
 
-            if (CommonTool.ConvertToBool(hisOrderInfo["IsMember"]))
-            {
-                var backMemberData = new
-                {
-                    MemberId = hisOrderInfo["MemberID"].ToString(),
-                    Money = Convert.ToDecimal(hisOrderInfo["OrderShiJiMoney"]),
-                    BackOrderID = hisOrderInfo["UID"].ToString(),
-                    MemberStoreID = hisOrderInfo["BAK2"].ToString()
-                };
-
-                var httpResult = WebTool.GetHttpResult<string>(Settings.MemberUrl + "/AjaxHandler.ashx?methodName=FanJieSuanReturn&params=" + EncryptorManager.RSAEncrypt(JsonTool.Serialize(backMemberData)), true, 20000);
-                if (!httpResult.CompleteSuccess)
-                {
-                    errorMsg = httpResult.Message;
-                    return false;
-                }
-
-            }
             var sqlList = new List<string>(){
                 //插入账单
                 "INSERT INTO OrderInfo SELECT * FROM HisOrderInfo WHERE UID='"+orderID+"'",
@@ -205,13 +187,31 @@ namespace Com.Dalvedex.Business
                 sqlList.Add(sql_upd_hisztgx);
             }
 
-            sqlList.Add("INSERT INTO OrderFanJieSuan VALUES('" + CommonTool.GetGuid() + "'," + UserManager.CurrentStoreID + ",'" + orderID + "','" + SqlText(hisOrderInfo["OrderCode"]) + "','" + orderID + "'," + hisOrderInfo["OrderShiJiMoney"]?.ToString() + "," + fanJieSuanNum + ",'" + reason?.Replace("'", "''") + "','" + GenerateJieSuanText(hisOrderInfo["UID"].ToString()) + " ',' ','" + userID + "','" + time + "','" + userID + "','" + time + "')");
+            sqlList.Add("INSERT INTO OrderFanJieSuan VALUES('" + CommonTool.GetGuid() + "'," + UserManager.CurrentStoreID + ",'" + orderID + "','" + SqlText(hisOrderInfo["OrderCode"]) + "','" + orderID + "'," + hisOrderInfo["OrderShiJiMoney"]?.ToString() + "," + fanJieSuanNum + ",'" + reason?.Replace("'", "''") + "','" + SqlText(GenerateJieSuanText(hisOrderInfo["UID"].ToString())) + " ',' ','" + userID + "','" + time + "','" + userID + "','" + time + "')");
 
             sql = $"DELETE FROM UploadedData  WHERE UID in (select UID FROM HisOrderInfo WHERE UID = '{orderID}' UNION select UID FROM HisOrderJieSuan WHERE OrderID = '{orderID}' UNION SELECT UID FROM HisOrderFanJieSuan WHERE OrderID = '{orderID}' UNION SELECT UID FROM HisOrderWaiMaiAddress WHERE OrderID = '{orderID}' UNION SELECT UID FROM HisOrderPackageDishDetail WHERE OrderID = '{orderID}' UNION SELECT UID FROM HisOrderTuiCaiDish WHERE OrderID = '{orderID}' UNION SELECT UID FROM HisOrderZengSongDish WHERE OrderID = '{orderID}' UNION SELECT UID FROM HisOrderZheKou WHERE OrderID = '{orderID}' UNION SELECT UID FROM HisOrderZhuoTai WHERE OrderID = '{orderID}' UNION SELECT UID FROM HisOrderZhuoTaiDish WHERE OrderID = '{orderID}')";
             sqlList.Insert(0, sql);
 
             if (DataManager.Instance.ExecuteBatch(cmd, sqlList.ToList()))
             {
+                if (CommonTool.ConvertToBool(hisOrderInfo["IsMember"]))
+                {
+                    var backMemberData = new
+                    {
+                        MemberId = hisOrderInfo["MemberID"].ToString(),
+                        Money = Convert.ToDecimal(hisOrderInfo["OrderShiJiMoney"]),
+                        BackOrderID = hisOrderInfo["UID"].ToString(),
+                        MemberStoreID = hisOrderInfo["BAK2"].ToString()
+                    };
+
+                    var httpResult = WebTool.GetHttpResult<string>(Settings.MemberUrl + "/AjaxHandler.ashx?methodName=FanJieSuanReturn&params=" + EncryptorManager.RSAEncrypt(JsonTool.Serialize(backMemberData)), true, 20000);
+                    if (!httpResult.CompleteSuccess)
+                    {
+                        errorMsg = httpResult.Message;
+                        return false;
+                    }
+
+                }
                 return true;
             }
             else
