@@ -144,9 +144,12 @@ namespace Com.Dalvedex.Business
                 {
                     sqls.Add("DELETE FROM OrderZhuoTaiDish WHERE UID = '" + SqlValue(zhuotaiDish.UID) + "'");
                 }
-                // Returns early without the order-total updates, so after a delete the order
-                // totals are not recalculated by this batch.
-                return sqls;
+                // Returns early without the order-total updates only when there is no fee row to
+                // delete; after a delete the order totals are recalculated below.
+                if (object.Equals(zhuotaiDish, null))
+                {
+                    return sqls;
+                }
             }
             // These two UPDATEs must run in this order. The second one reads OrderYuanShiMoney and
             // OrderZheKouMoney as rebuilt by the first, and OrderMoLingMoney as reset to 0.
@@ -197,6 +200,11 @@ namespace Com.Dalvedex.Business
                 // Numbers below 10 are padded to two digits so string MAX keeps ordering them
                 // after the shorter marks.
                 int temp = Convert.ToInt32(curMark.Substring(1));
+                DataTable zMarks = DataManager.Instance.ExecuteQueryReturnTable("SELECT DISTINCT LianTaiMark FROM OrderInfo with(nolock) WHERE LianTaiMark LIKE 'Z_%'", null);
+                foreach (DataRow zRow in zMarks.Rows)
+                {
+                    temp = Math.Max(temp, Convert.ToInt32(zRow["LianTaiMark"].ToString().Substring(1)));
+                }
                 temp++;
                 if (temp < 10)
                 {
@@ -267,13 +275,10 @@ namespace Com.Dalvedex.Business
                     }
                     if (!string.IsNullOrWhiteSpace(order.PreordainID))
                     {
-                        // This update runs at once on its own, not as part of the batch below, and
-                        // it runs again for every table in the list.
-                        if (!DataManager.Instance.ExecuteNonQuery("Update HisPreordain SET Status = 3,UpdateTime='" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") +
-                                "',UpdateUser='" + SqlValue(order.AddUser) + "' WHERE UID = '" + SqlValue(order.PreordainID) + "'"))
-                        {
-                            throw new Exception("更新预定信息失败。");
-                        }
+                        // This update is part of the batch below, and it is added again for every
+                        // table in the list.
+                        sqlList.Add("Update HisPreordain SET Status = 3,UpdateTime='" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") +
+                                "',UpdateUser='" + SqlValue(order.AddUser) + "' WHERE UID = '" + SqlValue(order.PreordainID) + "'");
 
                         if (!AddPreordainDishSql(orderZhurTai, order.PreordainID, user, sqlList))
                         {
@@ -376,7 +381,7 @@ namespace Com.Dalvedex.Business
                     orderZhuoTaiDish.DishZheKouMoney = decimal.Zero;
                     orderZhuoTaiDish.DishPaidMoney = orderZhuoTaiDish.DishTotalMoney;
                     orderZhuoTaiDish.DishCostMoney = decimal.Parse(dr["CostMoney"].ToString());
-                    orderZhuoTaiDish.DishTiChengMoney = object.Equals(dr["TiChengPrice"], null) ? 0 : Convert.ToDecimal(dr["TiChengPrice"]);
+                    orderZhuoTaiDish.DishTiChengMoney = object.Equals(dr["TiChengPrice"], DBNull.Value) ? 0 : Convert.ToDecimal(dr["TiChengPrice"]);
                     orderZhuoTaiDish.DishStatusDesc = "";
                     orderZhuoTaiDish.DishStatusID = 0;
                     orderZhuoTaiDish.WaiterID = currentUser.UID;
