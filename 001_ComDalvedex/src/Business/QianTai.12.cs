@@ -123,7 +123,7 @@ namespace Com.Dalvedex.Business
                 // No discount is applied, so the paid amount starts equal to the booked total.
                 oDish.DishPaidMoney = oDish.DishTotalMoney; //实付
                 oDish.DishCostMoney = Convert.ToDecimal(drp["CostMoney"].ToString());
-                oDish.DishTiChengMoney = !object.Equals(null, drp["TiChengPrice"]) ? Convert.ToDecimal(drp["TiChengPrice"].ToString()) : 0m;
+                oDish.DishTiChengMoney = !object.Equals(null, drp["TiChengPrice"]) && !Convert.IsDBNull(drp["TiChengPrice"]) ? Convert.ToDecimal(drp["TiChengPrice"].ToString()) : 0m;
                 sqls.Add(oDish.InsertSql);
 
                 #endregion
@@ -178,7 +178,7 @@ namespace Com.Dalvedex.Business
                         opdd.DishZheKouMoney = 0;
                         opdd.DishPaidMoney = opdd.DishTotalMoney; //实付
                         opdd.DishCostMoney = Convert.ToDecimal(packageDish["CostMoney"].ToString());
-                        opdd.DishTiChengMoney = !object.Equals(null, packageDish["TiChengPrice"]) ? Convert.ToDecimal(packageDish["TiChengPrice"].ToString()) : 0m;
+                        opdd.DishTiChengMoney = !object.Equals(null, packageDish["TiChengPrice"]) && !Convert.IsDBNull(packageDish["TiChengPrice"]) ? Convert.ToDecimal(packageDish["TiChengPrice"].ToString()) : 0m;
 
                         //售卖状态
                         opdd.DishStatusDesc = packageDish["DishStatusDesc"].ToString();
