@@ -264,7 +264,7 @@ namespace Com.Dalvedex.Business
                 // A minimum of zero or less means the table has no minimum-spend rule.
                 if (minMoney > 0)
                 {
-                    var calcMoney=0m;
+                    var calcMoney=singleZhuoTaiMoney;
 
                     if (object.Equals(Settings.GetSystemConfig("IsDesktopMinConsumeSelectDish", "0"), "1"))
                     {
@@ -274,7 +274,7 @@ namespace Com.Dalvedex.Business
                         if (!object.Equals(typeCondition, "-1") || !object.Equals(dishCondition, "-1")){
                             // The qualifying-dish rule is the same one used in
                             // GetCurrentDishMoneyForMinConsume. If both lists are "-1", calcMoney
-                            // stays 0, so the whole minimum is treated as unmet.
+                            // stays the whole table spend.
                             calcMoney = xiaofeiRange.Where(o => (typeCondition.Contains(o.DishTypeID) && !dishCondition.Contains(o.DishID)) || (!typeCondition.Contains(o.DishTypeID) && dishCondition.Contains(o.DishID)))
                                  .Sum(o => o.DishPaidMoney)
                                  ;
@@ -333,7 +333,7 @@ namespace Com.Dalvedex.Business
                 }
                 if (minMoney > 0)
                 {
-                    var calcMoney = 0m;
+                    var calcMoney = singleZhuoTaiMoney;
                     if (object.Equals(Settings.GetSystemConfig("IsDesktopMinConsumeSelectDish", "0"), "1"))
                     {
                         var typeCondition = r["CaipinTypeIds"].ToString();
