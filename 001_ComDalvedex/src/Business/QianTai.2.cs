@@ -199,8 +199,10 @@ namespace Com.Dalvedex.Business
 				return sumZheKouMoney;
 			}
 
+			List<Dictionary<string, object>> backup = null;
 			try
 			{
+				backup = zheKouDishes.Select(d => new Dictionary<string, object>(d)).ToList();
 				decimal dishTotalZKMoney = 0;
 				for (int i = 0; i < zheKouDishes.Count; i++)
 				{
@@ -230,6 +232,17 @@ namespace Com.Dalvedex.Business
 			catch (Exception ex)
 			{
 				Log.WriteLog("QianTai HandleZheKouLimit():" + ex.ToString());
+				if (backup != null)
+				{
+					for (int i = 0; i < backup.Count; i++)
+					{
+						zheKouDishes[i].Clear();
+						foreach (KeyValuePair<string, object> kv in backup[i])
+						{
+							zheKouDishes[i][kv.Key] = kv.Value;
+						}
+					}
+				}
 				return sumZheKouMoney;
 			}
 
