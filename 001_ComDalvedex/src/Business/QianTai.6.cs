@@ -332,7 +332,7 @@ namespace Com.Dalvedex.Business
         /// <param name="parentDish"></param>
         public static decimal GetPackagePeiCaiMoney(OrderPackageDishDetail parentDish)
         {
-            return GetPeiCaiMoney(parentDish.ToDictionary());
+            return GetPackagePeiCaiMoney(parentDish.ToDictionary());
         }
         /// <summary>
         /// 获取配菜总金额
@@ -340,9 +340,9 @@ namespace Com.Dalvedex.Business
         /// <param name="parentDish"></param>
         public static decimal GetPackagePeiCaiMoney(Dictionary<string, object> parentDish)
         {
-            // The query reads OrderZhuoTaiDish rows; "OrderPackageDishDetail" here is only a table
-            // alias. The result matches what GetPeiCaiMoney gives for the same UID.
-            string sql = "SELECT * FROM OrderZhuoTaiDish OrderPackageDishDetail WHERE IFNULL(ParentID,'') = '"
+            // The query reads the OrderPackageDishDetail rows whose ParentID equals the parent's
+            // UID, using the same Memo3 rule as GetPeiCaiMoney.
+            string sql = "SELECT * FROM OrderPackageDishDetail WHERE IFNULL(ParentID,'') = '"
                + EscapeSqlValue(parentDish["UID"].ToString()) + "'";
             DataTable temp = DataManager.Instance.ExecuteQueryReturnTable(sql, null);
             decimal ret = 0m;
