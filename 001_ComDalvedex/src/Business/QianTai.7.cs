@@ -77,7 +77,7 @@ namespace Com.Dalvedex.Business
                         zhuoTaiDish.DishVIPPrice = price;
 
 
-                        zhuoTaiDish.DishZheKouMoney = Formatter.GetMoneyFormatter((price - zhuoTaiDish.DishPrice) * zhuoTaiDish.DishNum);
+                        zhuoTaiDish.DishZheKouMoney = Formatter.GetMoneyFormatter((zhuoTaiDish.DishPrice - price) * zhuoTaiDish.DishNum);
                     }
                     else
                     {
