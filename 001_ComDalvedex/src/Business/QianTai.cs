@@ -364,8 +364,11 @@ namespace Com.Dalvedex.Business
                 // The attached template is applied first as a plain pass, with its ZKID
                 // substituted and ZheKouType set to 1. The main record then runs with isAttach
                 // set, which stacks onto the discount and DishVIPPrice left by that first pass.
-                // Only the second call's result is returned.
-                ApplySpecialZheKou(orderID, false, cmd, EntityTool.ToEntity<OrderZheKou>(newOrderZheKouDict), hasSongDan);
+                // If the first pass fails, false is returned and the second pass does not run.
+                if (!ApplySpecialZheKou(orderID, false, cmd, EntityTool.ToEntity<OrderZheKou>(newOrderZheKouDict), hasSongDan))
+                {
+                    return false;
+                }
 
                 return ApplySpecialZheKou(orderID, true, cmd, EntityTool.ToEntity<OrderZheKou>(drOrderZheKou), hasSongDan);
             }
@@ -768,7 +771,7 @@ namespace Com.Dalvedex.Business
             }
             //更新订单折扣总金额
             //修改SQL查询影响订单折扣：IsDaPen=1 改成DishStatusID <> 0 ，修改原因：下单后退菜  （退掉所有菜品）  ，折扣没有变成为0
-            sqlList.Add("UPDATE OrderInfo SET OrderZheKouMoney = (SELECT SUM(DishZheKouMoney) FROM OrderZhuoTaiDish WHERE OrderZhuoTaiDish.OrderID=OrderInfo.UID " + daPenStatusConstion + " AND IFNULL(OrderZhuoTaiDish.ParentID,'') = '') WHERE UID='" + orderID + "'");
+            sqlList.Add("UPDATE OrderInfo SET OrderZheKouMoney = IFNULL((SELECT SUM(DishZheKouMoney) FROM OrderZhuoTaiDish WHERE OrderZhuoTaiDish.OrderID=OrderInfo.UID " + daPenStatusConstion + " AND IFNULL(OrderZhuoTaiDish.ParentID,'') = ''), 0) WHERE UID='" + orderID + "'");
             //更新订单实际金额
             sqlList.Add("UPDATE OrderInfo SET OrderShiJiMoney = OrderYuanShiMoney - OrderYouMianMoney - OrderZheKouMoney - OrderMoLingMoney - OrderMemberMoney,UpdateUser='" + currUserID + "',UpdateTime='" + currDateStr + "' WHERE UID='" + orderID + "'");
 
