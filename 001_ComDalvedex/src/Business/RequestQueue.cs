@@ -15,6 +15,8 @@ namespace Com.Dalvedex.Business
         /// </summary>
         private bool isHandling = false;
 
+        private readonly object handlingLock = new object();
+
         public static RequestQueue GetInstance
         {
             get
@@ -99,14 +101,16 @@ namespace Com.Dalvedex.Business
         /// </summary>
         public void CallInterface()
         {
-            // This is a plain bool check-and-set, so it only keeps out callers that arrive after
-            // isHandling is already true. The upload-completed event and other callers can start a
-            // pass at any time.
-            if (isHandling == true)
+            // The check-and-set is done under a lock, so only one pass runs at a time even when
+            // the upload-completed event and other callers start passes concurrently.
+            lock (handlingLock)
             {
-                return;
+                if (isHandling == true)
+                {
+                    return;
+                }
+                isHandling = true;
             }
-            isHandling = true;
             try
             {
                 int interval = 10;//最小调用间隔时间10分钟
@@ -203,9 +207,8 @@ namespace Com.Dalvedex.Business
             string interfaceAddress = interfaceRow["InterfaceAddress"] == null ? "" : interfaceRow["InterfaceAddress"].ToString();
             string interfaceType = interfaceRow["InterfaceType"] == null ? "" : interfaceRow["InterfaceType"].ToString().ToUpper();
             string paramString = interfaceRow["Params"] == null ? "" : interfaceRow["Params"].ToString();
-            // The form-urlencoded default applies only when the column value is null. An empty
-            // stored ContentType is passed through as an empty string.
-            string contentType = interfaceRow["ContentType"] == null ? "application/x-www-form-urlencoded" : interfaceRow["ContentType"].ToString();
+            // The form-urlencoded default applies when the column value is null or empty.
+            string contentType = string.IsNullOrEmpty(Convert.ToString(interfaceRow["ContentType"])) ? "application/x-www-form-urlencoded" : interfaceRow["ContentType"].ToString();
 
             // The default proxy is used only for addresses containing this host name; PUT and
             // DELETE take no proxy argument.
