@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Net.WebSockets;
+using System.IO;
 using System.Text;
 using System.Threading;
 
@@ -119,15 +120,21 @@ namespace Com.Dalvedex.Business.Service.AI
             {
                 while (_clientWebSocket.State == System.Net.WebSockets.WebSocketState.Open)
                 {
-                    // Each read returns at most 1024 bytes and EndOfMessage is not checked, so a
-                    // longer text message arrives as several OnMessageReceived calls. A multi-byte
-                    // UTF-8 character split at the boundary decodes wrongly.
+                    // Each read returns at most 1024 bytes; reads are gathered until EndOfMessage,
+                    // so a longer text message is delivered whole and decoded in one piece.
                     var buffer = new byte[1024];
                     var result = _clientWebSocket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None).Result;
+                    var stream = new MemoryStream();
+                    stream.Write(buffer, 0, result.Count);
+                    while (!result.EndOfMessage)
+                    {
+                        result = _clientWebSocket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None).Result;
+                        stream.Write(buffer, 0, result.Count);
+                    }
 
                     if (result.MessageType == System.Net.WebSockets.WebSocketMessageType.Text)
                     {
-                        var receivedMessage = Encoding.UTF8.GetString(buffer, 0, result.Count);
+                        var receivedMessage = Encoding.UTF8.GetString(stream.ToArray());
                         OnMessageReceived?.Invoke(receivedMessage);
                     }
                     else if (result.MessageType == System.Net.WebSockets.WebSocketMessageType.Close)
