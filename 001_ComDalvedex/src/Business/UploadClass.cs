@@ -331,11 +331,11 @@ namespace Com.Dalvedex.Business
             tmpTable = DataManager.Instance.ExecuteQuery(cmd, sql,null);
             noPayMoney = decimal.Parse(tmpTable.Rows[0]["OrderYuanShiMoney"].ToString());
 
-            sql = "SELECT IFNULL(SUM(TuiCaiPrice),0) TuiCaiPrice FROM (SELECT IFNULL(SUM(DishPrice * DishTuiCaiNum),0) TuiCaiPrice FROM HisOrderZhuoTaiDish with(nolock) JOIN HisOrderInfo with(nolock) ON HisOrderZhuoTaiDish.OrderID = HisOrderInfo.UID WHERE  HisOrderInfo.JieSuanTime BETWEEN '" + beginStr + "' AND '" + endStr + "' UNION  SELECT IFNULL(SUM(DishPrice * DishTuiCaiNum),0) TuiCaiPrice FROM OrderZhuoTaiDish with(nolock) join OrderInfo with(nolock) on OrderZhuoTaiDish.OrderID = OrderInfo.UID where OrderInfo.Source<>1 and OrderInfo.Source<>404) as t";
+            sql = "SELECT IFNULL(SUM(TuiCaiPrice),0) TuiCaiPrice FROM (SELECT IFNULL(SUM(DishPrice * DishTuiCaiNum),0) TuiCaiPrice FROM HisOrderZhuoTaiDish with(nolock) JOIN HisOrderInfo with(nolock) ON HisOrderZhuoTaiDish.OrderID = HisOrderInfo.UID WHERE  HisOrderInfo.JieSuanTime BETWEEN '" + beginStr + "' AND '" + endStr + "' UNION ALL SELECT IFNULL(SUM(DishPrice * DishTuiCaiNum),0) TuiCaiPrice FROM OrderZhuoTaiDish with(nolock) join OrderInfo with(nolock) on OrderZhuoTaiDish.OrderID = OrderInfo.UID where OrderInfo.Source<>1 and OrderInfo.Source<>404) as t";
             tmpTable = DataManager.Instance.ExecuteQuery(cmd, sql,null);
             tdMoney = decimal.Parse(tmpTable.Rows[0]["TuiCaiPrice"].ToString());
 
-            sql = "SELECT IFNULL(SUM(ZengSongPrice),0) ZengSongPrice FROM (SELECT IFNULL(SUM(DishPrice * DishZengSongNum),0) ZengSongPrice FROM HisOrderZhuoTaiDish with(nolock) JOIN HisOrderInfo with(nolock) ON HisOrderZhuoTaiDish.OrderID = HisOrderInfo.UID WHERE  HisOrderInfo.JieSuanTime BETWEEN '" + beginStr + "' AND '" + endStr + "' UNION  SELECT IFNULL(SUM(DishPrice * DishZengSongNum),0) ZengSongPrice FROM OrderZhuoTaiDish with(nolock) join OrderInfo with(nolock) on OrderZhuoTaiDish.OrderID = OrderInfo.UID where OrderInfo.Source<>1 and OrderInfo.Source<>404) as t";
+            sql = "SELECT IFNULL(SUM(ZengSongPrice),0) ZengSongPrice FROM (SELECT IFNULL(SUM(DishPrice * DishZengSongNum),0) ZengSongPrice FROM HisOrderZhuoTaiDish with(nolock) JOIN HisOrderInfo with(nolock) ON HisOrderZhuoTaiDish.OrderID = HisOrderInfo.UID WHERE  HisOrderInfo.JieSuanTime BETWEEN '" + beginStr + "' AND '" + endStr + "' UNION ALL SELECT IFNULL(SUM(DishPrice * DishZengSongNum),0) ZengSongPrice FROM OrderZhuoTaiDish with(nolock) join OrderInfo with(nolock) on OrderZhuoTaiDish.OrderID = OrderInfo.UID where OrderInfo.Source<>1 and OrderInfo.Source<>404) as t";
             tmpTable = DataManager.Instance.ExecuteQuery(cmd, sql,null);
             zdMoney = decimal.Parse(tmpTable.Rows[0]["ZengSongPrice"].ToString());
 
@@ -422,12 +422,12 @@ namespace Com.Dalvedex.Business
                         "SELECT IFNULL(SUM (OrderFanJieSuan.FanJieSuanMoney),0) FanJieSuanMoney " +
                         "FROM OrderFanJieSuan with(nolock), OrderInfo with(nolock), SysGroupUser with(nolock) " +
                         "WHERE OrderInfo.UID = OrderFanJieSuan.OrderID AND OrderFanJieSuan.AddUser = SysGroupUser.UID " +
-                        "UNION " +
+                        "UNION ALL " +
                         "SELECT IFNULL(SUM (HisOrderFanJieSuan.FanJieSuanMoney),0) FanJieSuanMoney " +
                         "FROM HisOrderFanJieSuan with(nolock), HisOrderInfo with(nolock), SysGroupUser with(nolock) " +
                         "WHERE HisOrderInfo.UID = HisOrderFanJieSuan.OrderID AND HisOrderFanJieSuan.AddUser = SysGroupUser.UID AND HisOrderInfo.JieSuanTime BETWEEN '" +
                     beginStr + "' AND '" + endStr + "' " +
-                        "UNION " +
+                        "UNION ALL " +
                         "SELECT IFNULL(SUM (HisOrderFanJieSuan.FanJieSuanMoney),0) FanJieSuanMoney " +
                         "FROM HisOrderFanJieSuan with(nolock), OrderInfo with(nolock), SysGroupUser with(nolock) " +
                         "WHERE OrderInfo.UID = HisOrderFanJieSuan.OrderID AND HisOrderFanJieSuan.AddUser = SysGroupUser.UID) t";
@@ -1225,7 +1225,7 @@ namespace Com.Dalvedex.Business
             int storeID = UserManager.CurrentStoreID;
             int groupID = UserManager.CurrentGroupID;
 
-            bool isPelritro = object.Equals(groupID, "1828") || object.Equals(groupID, "1570") || object.Equals(groupID, "1571") || object.Equals(groupID, "9659") || object.Equals(groupID, "12891") || object.Equals(groupID, "32318") || object.Equals(groupID, "29260") || object.Equals(storeID, "2997601");
+            bool isPelritro = object.Equals(groupID.ToString(), "1828") || object.Equals(groupID.ToString(), "1570") || object.Equals(groupID.ToString(), "1571") || object.Equals(groupID.ToString(), "9659") || object.Equals(groupID.ToString(), "12891") || object.Equals(groupID.ToString(), "32318") || object.Equals(groupID.ToString(), "29260") || object.Equals(storeID.ToString(), "2997601");
 
             bool isNeedDuiZhang = string.Equals(Settings.GetSystemConfig("IsDuiZhangForMemberPay", "0"), "1");
 
@@ -1613,6 +1613,7 @@ namespace Com.Dalvedex.Business
                 else
                 {
                     reState = E_UPLOAD_STATE.FAILED;
+                    hasUploadedEmptyGuQingData = false;
                 }
                 // Listeners are notified after every upload attempt, whether it succeeded or
                 // failed.
@@ -1634,6 +1635,7 @@ namespace Com.Dalvedex.Business
             catch (Exception ex)
             {
                 Log.WriteLog("UploadClass uploadGuQingData():" + ex.ToString());
+                hasUploadedEmptyGuQingData = false;
                 return E_UPLOAD_STATE.FAILED;
             }
             return reState;
@@ -1695,6 +1697,8 @@ namespace Com.Dalvedex.Business
         {
             foreach (string tableName in tableList)
             {
+                if (string.IsNullOrEmpty(GetRelatedTableName(tableName)))
+                    continue;
                 string sql = "SELECT * FROM " + tableName + " WHERE UID IN (SELECT UID FROM UploadedData WHERE AddTime<'" + tarDayStr + "')";
                 cmd.CommandText = sql;
                 List<Dictionary<string, object>> data = (List<Dictionary<string, object>>)EntityTool.ToDictionaryList( DataManager.Instance.ExecuteQuery(cmd, sql,null));
