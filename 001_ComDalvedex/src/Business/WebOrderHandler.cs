@@ -693,7 +693,7 @@ namespace Com.Dalvedex.Business
                             {
                                 Log.WriteLog("WebOrderHandler handleAllServerOrders():口碑账单(" + mOrderKey + ")接单失败，\r\n原因：与已存在账单关联的口碑账单不一致，不能再加菜" + zhuotaiName);
                                 DesktopInterop.ShowMessage("口碑账单(" + mOrderKey + ")接单失败，\r\n原因：与已存在账单关联的口碑账单不一致，不能再加菜");
-                                return;
+                                continue;
                             }
 
                             var batchNo = GetOrderBatchNo(nodeOrder.ChildNodes);
@@ -716,7 +716,7 @@ namespace Com.Dalvedex.Business
                                     KouBei.KouBeiAfterPayHandler.Instance.UpdateOrderFromServer(orderKey);
                                 }
 
-                                return;
+                                continue;
                             }
 
                             string acceptMsg;
