@@ -71,7 +71,7 @@ namespace Com.Dalvedex.Business
                 {
                     // Only the first matching parameter row is read. Its value is a
                     // comma-separated list of dish type UIDs.
-                    callNumberDishTypeList = dt.Rows[0]["value"].ToString().Split(',').ToList();
+                    callNumberDishTypeList = dt.Rows[0]["value"].ToString().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                 }
                 //获得获得后厨打印机打印内容
                 sqlText = "select UID,IFNULL(value,'') as value from LocalParams where Name='CallNumberDish'";
@@ -80,13 +80,13 @@ namespace Com.Dalvedex.Business
                 {
                     // Holds dish UIDs. How a UID here is treated depends on whether its type is in
                     // the type list (see the loop below).
-                    callNumberDishList = dt.Rows[0]["value"].ToString().Split(',').ToList();
+                    callNumberDishList = dt.Rows[0]["value"].ToString().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                 }
                 if (callNumberDishTypeList.Count <= 0
                     && callNumberDishList.Count <= 0)
                 {
-                    // A stored empty value still splits into one empty entry, giving a count of 1.
-                    // So this early return only happens when neither parameter row exists, and
+                    // Empty entries are dropped when splitting, so a stored empty value gives a count of 0.
+                    // So this early return happens when both parameters are missing or empty, and
                     // then no extra filter is added and every enabled dish is reported.
                     return "";
                 }
