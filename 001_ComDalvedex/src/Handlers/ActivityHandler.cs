@@ -252,7 +252,7 @@ namespace Com.Dalvedex.Handlers
 
             List<OrderActivity> listActivities = GetOrderManZengActivityList(orderZhuoTai.UID);
 
-            bool refreshResult = false;
+            bool refreshResult = true;
 
             foreach (var orderActivity in listActivities)
             {
@@ -265,11 +265,11 @@ namespace Com.Dalvedex.Handlers
                 string errorMsg = "";
                 if (activity.CanCancelActivity())
                 {
-                    refreshResult = activity.CancelActivity();
+                    refreshResult &= activity.CancelActivity();
                 }
                 else if (activity.CanRefreshActivity(out errorMsg))
                 {
-                    refreshResult = activity.ApplyActivity(out errorMsg);
+                    refreshResult &= activity.ApplyActivity(out errorMsg);
                 }
             }
             
