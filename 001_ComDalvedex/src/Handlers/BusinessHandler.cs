@@ -568,7 +568,7 @@ namespace  Com.Dalvedex.Handlers
             // count is per joined table row, so a multi-table order counts more than once. For
             // dinner, only rows with a real table are counted; otherwise hanging orders are left
             // out.
-            string sql = "SELECT COUNT(OrderInfo.UID) C FROM OrderInfo with(nolock) INNER JOIN OrderZhuoTai with(nolock) ON OrderZhuoTai.OrderID = OrderInfo.UID WHERE OrderInfo.IsWaiMai = 0 AND (OrderInfo.FanJieSuanNum = 0 || JieSuanUserID = '" + UserManager.CurrentUserID + "')";
+            string sql = "SELECT COUNT(OrderInfo.UID) C FROM OrderInfo with(nolock) INNER JOIN OrderZhuoTai with(nolock) ON OrderZhuoTai.OrderID = OrderInfo.UID WHERE OrderInfo.IsWaiMai = 0 AND (OrderInfo.FanJieSuanNum = 0 OR JieSuanUserID = '" + UserManager.CurrentUserID + "')";
             if (isDinner)
             {
                 sql = sql + " AND OrderZhuoTai.ZhuoTaiID <> '' ";
