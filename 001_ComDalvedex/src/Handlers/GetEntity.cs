@@ -14,6 +14,8 @@ namespace Com.Dalvedex.Handlers
     public class GetEntity : IAjaxHandler
     {
         private static readonly Regex EntityNamePattern = new Regex("^[A-Za-z_][A-Za-z0-9_]*$");
+        private static readonly Regex FieldListPattern = new Regex("^\\s*(\\*|[A-Za-z_][A-Za-z0-9_.]*)(\\s*,\\s*(\\*|[A-Za-z_][A-Za-z0-9_.]*))*\\s*$");
+        private static readonly Regex OrderPattern = new Regex("^\\s*[A-Za-z_][A-Za-z0-9_.]*(\\s+(ASC|DESC))?(\\s*,\\s*[A-Za-z_][A-Za-z0-9_.]*(\\s+(ASC|DESC))?)*\\s*$", RegexOptions.IgnoreCase);
 
         public HandleResult HandleRequest(HttpListenerContext context, NameValueCollection queryString, string postContent)
         {
@@ -28,6 +30,15 @@ namespace Com.Dalvedex.Handlers
                     ResultCode = -1,
                     Data = null,
                     Message = "Invalid entity name"
+                };
+            }
+            if ((!string.IsNullOrEmpty(fields) && !FieldListPattern.IsMatch(fields)) || (!string.IsNullOrEmpty(order) && !OrderPattern.IsMatch(order)))
+            {
+                return new HandleResult()
+                {
+                    ResultCode = -1,
+                    Data = null,
+                    Message = "Invalid fields or order"
                 };
             }
             string sql = string.IsNullOrEmpty(fields) ? "SELECT * FROM " + entityName : "SELECT " + fields + " FROM " + entityName;
