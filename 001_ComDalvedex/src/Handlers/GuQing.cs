@@ -81,7 +81,7 @@ namespace Com.Dalvedex.Handlers
                             + " ( "
                             + " SELECT IFNULL(SUM(DishNum + DishZengSongNum),0) As SumNum,DishID FROM OrderZhuoTaiDish WHERE OrderZhuoTaiID = '" + EscapeSql(orderZhuoTaiID) + "' AND DishStatusID <> 1 "
                             + " GROUP BY DishID "
-                            + " UNION "
+                            + " UNION ALL "
                             + " SELECT SUM(tmp.SumNum) as SumNum,tmp.DishID from ( SELECT IFNULL ( "
                             + " ( d.DishNum + d.DishZengSongNum ) * o.DishNum, 0 ) AS SumNum ,d.DishID FROM OrderPackageDishDetail d "
                             + " join OrderZhuoTaiDish o on d.OrderZhuoTaiDishID = o.UID "
@@ -97,12 +97,12 @@ namespace Com.Dalvedex.Handlers
                             + " ( "
                             + " SELECT IFNULL(SUM(DishNum + DishZengSongNum),0) As SumNum,DishID FROM OrderZhuoTaiDish WHERE OrderZhuoTaiID = '" + EscapeSql(orderZhuoTaiID) + "' AND DishStatusID <> 1 AND AddUser = '" + UserManager.CurrentUserID + "' "
                             + " GROUP BY DishID "
-                            + " UNION "
+                            + " UNION ALL "
                             + " SELECT SUM(tmp.SumNum) as SumNum,tmp.DishID from "
                             + "( SELECT IFNULL (  "
                             + " ( d.DishNum + d.DishZengSongNum ) * o.DishNum, 0 ) AS SumNum ,d.DishID FROM OrderPackageDishDetail d "
                             + " join OrderZhuoTaiDish o on d.OrderZhuoTaiDishID = o.UID "
-                            + " WHERE d.OrderZhuoTaiID = '" + EscapeSql(orderZhuoTaiID) + "' AND d.DishStatusID <> 1 AND AddUser = '" + UserManager.CurrentUserID + "') tmp GROUP BY DishID ) As t GROUP BY DishID";
+                            + " WHERE d.OrderZhuoTaiID = '" + EscapeSql(orderZhuoTaiID) + "' AND d.DishStatusID <> 1 AND d.AddUser = '" + UserManager.CurrentUserID + "') tmp GROUP BY DishID ) As t GROUP BY DishID";
             }
 
 
