@@ -17,9 +17,8 @@ namespace Com.Dalvedex.Handlers
         public static OperationHandler Instance = new OperationHandler();
 
         /// <summary>
-        /// baseDishString is the JSON of a BaseDish; its fields go into the query string as they
-        /// are, with no URL encoding, so a name or memo holding '&amp;', '#' or '=' would change
-        /// the request.
+        /// baseDishString is the JSON of a BaseDish; its fields go into the query string, with the
+        /// names and memo URL-encoded.
         /// </summary>
         public HandleResult QuickAddDish(string baseDishString)
         {
@@ -36,8 +35,8 @@ namespace Com.Dalvedex.Handlers
                         "&StatisticsTypeID=" + baseDish.StatisticsTypeID +
                         "&DishCode=" + baseDish.DishCode +
                         "&UnitID=" + baseDish.UnitID +
-                        "&UnitName=" + baseDish.UnitName +
-                        "&DishName=" + baseDish.DishName +
+                        "&UnitName=" + EncodeQueryValue(baseDish.UnitName) +
+                        "&DishName=" + EncodeQueryValue(baseDish.DishName) +
                         "&QuickCode1=" + baseDish.QuickCode1 +
                         "&SalePrice=" + baseDish.SalePrice +
                         "&MemberPrice=" + baseDish.MemberPrice +
@@ -45,7 +44,7 @@ namespace Com.Dalvedex.Handlers
                         "&IsPackage=" + baseDish.IsPackage +
                         "&IsCommodity=" + baseDish.IsCommodity +
                         "&ChangeZuofa=" + baseDish.ChangeZuofa +
-                        "&Memo=" + baseDish.Memo +
+                        "&Memo=" + EncodeQueryValue(baseDish.Memo) +
                         "&DisplayOrder=" + baseDish.DisplayOrder +
                         "&TiChengPrice=" + baseDish.TiChengPrice +
                         "&BAK1=" + baseDish.BAK1 +
@@ -181,11 +180,11 @@ namespace Com.Dalvedex.Handlers
                 // Package and self-help flags are always sent as false, whatever the deserialized
                 // object holds.
                 HandleResult<string> result = WebTool.GetHttpResult<string>(Settings.BaseDataUrl + "/AjaxHandler.ashx?methodName=QuickAddDishType" +
-                        "&dishTypeName=" + baseDishType.TypeName +
+                        "&dishTypeName=" + EncodeQueryValue(baseDishType.TypeName) +
                         "&dishTypeCode=" + baseDishType.TypeCode +
                         "&dishTypePrintOrder=" + baseDishType.PrintOrder +
-                        "&dishTypeMemo=" + baseDishType.Memo +
-                        "&description=" + baseDishType.Description +
+                        "&dishTypeMemo=" + EncodeQueryValue(baseDishType.Memo) +
+                        "&description=" + EncodeQueryValue(baseDishType.Description) +
                         "&dishTypeIsPackage=false" +
                         "&dishTypeIsEnable=" + baseDishType.IsEnable +
                         "&IsSelfHelp=false" +
@@ -339,6 +338,11 @@ namespace Com.Dalvedex.Handlers
             }
 
             return handleResult;
+        }
+
+        private static string EncodeQueryValue(object value)
+        {
+            return value == null ? "" : Uri.EscapeDataString(value.ToString());
         }
 
         /// <summary>
