@@ -623,8 +623,7 @@ namespace Com.Dalvedex.Handlers
                 string startTimeWhere = "";
                 string endTimeWhere = "";
                 // Deposit filters use the deposit and refund AddTime, not the order times. When a
-                // meal period is chosen, only the time of day is filtered here and the date range
-                // is not applied.
+                // meal period is chosen, the time of day is filtered together with the date range.
                 if (canBieInfo != null)
                 {
                     // sqlserver 与mysql的语法区别
@@ -665,6 +664,10 @@ namespace Com.Dalvedex.Handlers
                                            "' OR convert(char(10),sdb.AddTime,108) <= '" + end + "')";
                         }
                     }
+                    startTimeWhere += " AND sd.AddTime >= '" + beginQueryDate.ToString("yyyy-MM-ddTHH:mm:ss") +
+                                      "' AND sd.AddTime <= '" + endQueryDate.ToString("yyyy-MM-ddTHH:mm:ss") + "'";
+                    endTimeWhere += " AND sdb.AddTime >= '" + beginQueryDate.ToString("yyyy-MM-ddTHH:mm:ss") +
+                                    "' AND sdb.AddTime <= '" + endQueryDate.ToString("yyyy-MM-ddTHH:mm:ss") + "'";
                    
                 }
                 else
