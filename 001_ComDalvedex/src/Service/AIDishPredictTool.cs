@@ -205,8 +205,20 @@ where b.StoreID=" + UserManager.CurrentStoreID + @" and b.IsEnable=1 and c.IsEna
         public List<FoodItemModel> listAllClasses()
         {
             string postUrl = requestUrl + "authFood/listAllClasses";
-            string result = HttpHelper.GetHttp(postUrl, null, token, "application/json");
-            return JsonConvert.DeserializeObject<ListAllResult>(result).foodItems;
+            try
+            {
+                string result = HttpHelper.GetHttp(postUrl, null, token, "application/json");
+                if (string.IsNullOrEmpty(result))
+                {
+                    return null;
+                }
+                ListAllResult all = JsonConvert.DeserializeObject<ListAllResult>(result);
+                return all == null ? null : all.foodItems;
+            }
+            catch
+            {
+                return null;
+            }
         }
 
         /// <summary>
