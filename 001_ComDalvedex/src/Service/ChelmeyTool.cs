@@ -329,9 +329,11 @@ where UID in ('{id_str}')", null);
             }
             PredictFoodResult result = new PredictFoodResult();
             dynamic responseModel = null;
+            dynamic locationArray = null;
             try
             {
                 responseModel = JsonConvert.DeserializeObject(resultJSON);
+                locationArray = responseModel.result.location_array;
             }
             catch(Exception ex)
             {
@@ -339,7 +341,7 @@ where UID in ('{id_str}')", null);
                 return JsonConvert.SerializeObject(new ResponsedResult() { Result = false, ErrorInfo = "没有识别出菜品" });
             }
             
-            return JsonConvert.SerializeObject(new ResponsedResult() { Result = true, Value = responseModel.result.location_array });
+            return JsonConvert.SerializeObject(new ResponsedResult() { Result = true, Value = locationArray });
 
 
         }
