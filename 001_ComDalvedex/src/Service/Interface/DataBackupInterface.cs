@@ -85,6 +85,18 @@ namespace Com.Dalvedex.Service.Interface
 				sqlDict.Add("HisOrderWaiMaiAddress", "select * from HisOrderWaiMaiAddress");
 				sqlDict.Add("HisOrderShouQuanRecords", "select * from HisOrderShouQuanRecords");
 				sqlDict.Add("HisOrderFanJieSuan", "select * from HisOrderFanJieSuan");
+				sqlDict.Add("OrderBanCi", "select * from OrderBanCi");
+				sqlDict.Add("OrderInfo", "select * from OrderInfo");
+				sqlDict.Add("OrderJieSuan", "select * from OrderJieSuan");
+				sqlDict.Add("OrderPackageDishDetail", "select * from OrderPackageDishDetail");
+				sqlDict.Add("OrderTuiCaiDish", "select * from OrderTuiCaiDish");
+				sqlDict.Add("OrderZengSongDish", "select * from OrderZengSongDish");
+				sqlDict.Add("OrderZheKou", "select * from OrderZheKou");
+				sqlDict.Add("OrderZhuoTai", "select * from OrderZhuoTai");
+				sqlDict.Add("OrderZhuoTaiDish", "select * from OrderZhuoTaiDish");
+				sqlDict.Add("OrderWaiMaiAddress", "select * from OrderWaiMaiAddress");
+				sqlDict.Add("OrderShouQuanRecords", "select * from OrderShouQuanRecords");
+				sqlDict.Add("OrderFanJieSuan", "select * from OrderFanJieSuan");
 			}
 			else
 			{
