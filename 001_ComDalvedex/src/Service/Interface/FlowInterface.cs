@@ -16,6 +16,7 @@ namespace Com.Dalvedex.Service.Interface
         #region  界面和内存操作
 
         public static FlowInterface Instance = new FlowInterface();
+        private static readonly object lshLock = new object();
 
 
         public string clientConnectionID { get; set; }
@@ -91,6 +92,8 @@ namespace Com.Dalvedex.Service.Interface
         /// <returns></returns>
         public string OrderWithLSH(string lsh, string jsonStr)
         {
+            lock (lshLock)
+            {
             //检查重复下单
             string existsLSHResult;
             if (!string.IsNullOrEmpty(lsh) && DataTool.ContainsLSH(lsh, out existsLSHResult))
@@ -114,6 +117,7 @@ namespace Com.Dalvedex.Service.Interface
                 DataTool.InsertLSH(lsh, orderResult);
             }
             return orderResult;
+            }
         }
 
         /// <summary>
@@ -434,7 +438,7 @@ namespace Com.Dalvedex.Service.Interface
                     }
                     #endregion
 
-                    if (sqlList.Count > 0)
+                    if (sqlList.Count > 0 && !string.IsNullOrEmpty(ZhuoTaiDishOrder))
                     {
                         if (DataManager.Instance.ExecuteBatch(sqlList))
                         {
@@ -470,7 +474,7 @@ namespace Com.Dalvedex.Service.Interface
                     }
                     else
                     {
-                        if (failOrder.Count != 0)
+                        if (failOrder.Count != 0 && !isNewTable)
                         {
                             return JsonTool.Serialize(new CaiPuResultDate()
                             {
@@ -635,7 +639,7 @@ namespace Com.Dalvedex.Service.Interface
                 if (tbaseSystemConfig.Rows.Count == 0)
                 {
                     sqlAll = "select * from BaseSystemConfigDefault where SystemConfigName='IsApplyZheKouToZuoFa'";
-                    DataManager.Instance.ExecuteQueryReturnTable(sqlAll, null);
+                    tbaseSystemConfig = DataManager.Instance.ExecuteQueryReturnTable(sqlAll, null);
                     return JsonTool.Serialize(new ResultDate()
                     {
                         ResultType = "1",
