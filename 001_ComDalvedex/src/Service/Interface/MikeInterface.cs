@@ -534,7 +534,7 @@ namespace Com.Dalvedex.Service.Interface
                             hisDishDR["SetMealDishes"]="";
                             if (Boolean.Parse(hisDishDR["IsSetMeal"].ToString()))
                             {
-                                str = " select UID as BillDishID,UID as DishID, DishName ,UnitName as Unit,DishPrice as Price,DishNum as Amount,DishZengSongNum,DishTuiCaiNum,'' as Comment, ";
+                                str = " select UID as BillDishID,DishID as DishID, DishName ,UnitName as Unit,DishPrice as Price,DishNum as Amount,DishZengSongNum,DishTuiCaiNum,'' as Comment, ";
                                 str += " ZuoFaIDs,ZuoFaNames,KouWeiIDs,KouWeiNames as DishZuoFaMoney ";
                                 str += " from HisOrderPackageDishDetail where OrderID='" + SqlText(BillID) + "' and OrderZhuoTaiDishID ='" + hisDishDR["BillDishID"]?.ToString() + "' ";
                                 DataTable hisPkgDishDT = DataManager.Instance.ExecuteQueryReturnTable(str);
@@ -554,7 +554,7 @@ namespace Com.Dalvedex.Service.Interface
                         dishDR["SetMealDishes"] = "";
                         if (Boolean.Parse(dishDR["IsSetMeal"].ToString()))
                         {
-                            str = " select UID as BillDishID,UID as DishID, DishName ,UnitName as Unit,DishPrice as Price,DishNum as Amount,DishZengSongNum,DishTuiCaiNum,'' as Comment, ";
+                            str = " select UID as BillDishID,DishID as DishID, DishName ,UnitName as Unit,DishPrice as Price,DishNum as Amount,DishZengSongNum,DishTuiCaiNum,'' as Comment, ";
                             str += " ZuoFaIDs,ZuoFaNames,KouWeiIDs,KouWeiNames as DishZuoFaMoney ";
                             str += " from OrderPackageDishDetail where OrderID='" + SqlText(BillID) + "' and OrderZhuoTaiDishID ='" + dishDR["BillDishID"]?.ToString() + "' ";
                             DataTable pkgDishDT = DataManager.Instance.ExecuteQueryReturnTable(str);
