@@ -103,7 +103,7 @@ namespace Com.Dalvedex.Service.Interface
                         else if (object.Equals(cwkmType, "2"))
                         {
                             if (DataManager.UsingSqlServer) {
-                                sql = " if not exists(SELECT * FROM OrderJieSuan WHERE Memo2 = '" + SqlText(tradeNo.Trim()) + "') ";
+                                sql = " if not exists(SELECT * FROM OrderJieSuan WHERE JieSuanDesc = '" + SqlText(tradeNo.Trim()) + "') ";
                                 sql += " begin ";
                                 sql += "INSERT INTO OrderJieSuan"
                                 + "(UID, StoreID, OrderID, OrderCode, CWKMID, CWKMName, ShouDaoMoney, ZhaoLingMoney, ShiShouMoney, JieSuanType, JieSuanDesc, JieSuanOrder, IsValid, Memo1,Memo2, Memo3, AddUser, AddTime, UpdateUser, UpdateTime) "
@@ -119,7 +119,7 @@ namespace Com.Dalvedex.Service.Interface
                                 +" select '" + Guid.NewGuid().ToString("N") + "'," + (int.Parse(cwData["StoreID"].ToString())).ToString() + ",'" + SqlText(orderID) + "','" + dic["OrderCode"] + "','" + cwData["UID"] + "','" + cwData["CWKMName"] + "'," + Formatter.GetMoneyFormatter(decimal.Parse(payMoney)).ToString()
                                 + ",0," + Formatter.GetMoneyFormatter(decimal.Parse(payMoney)).ToString() + ",0,'" + SqlText(tradeNo.Trim()) + "',1,1,'" + SqlText(cardNum) + "','FromAPP','" + SqlText(memberInfo) + "','" + SqlText(userID)
                                 + "','" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "','" + SqlText(userID) + "','" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "' "
-                               + " where not exists (SELECT * FROM OrderJieSuan WHERE Memo2 = '" + SqlText(tradeNo.Trim()) + "')";
+                               + " where not exists (SELECT * FROM OrderJieSuan WHERE JieSuanDesc = '" + SqlText(tradeNo.Trim()) + "')";
                             
                             }
 
@@ -343,7 +343,7 @@ namespace Com.Dalvedex.Service.Interface
                         {
                             if (DataManager.UsingSqlServer)
                             {
-                                sql = " if not exists(SELECT * FROM OrderJieSuan WHERE Memo2 = '" + SqlText(tradeNo.Trim()) + "') ";
+                                sql = " if not exists(SELECT * FROM OrderJieSuan WHERE JieSuanDesc = '" + SqlText(tradeNo.Trim()) + "') ";
                                 sql += " begin ";
                                 sql += "INSERT INTO OrderJieSuan"
                                 + "(UID, StoreID, OrderID, OrderCode, CWKMID, CWKMName, ShouDaoMoney, ZhaoLingMoney, ShiShouMoney, JieSuanType, JieSuanDesc, JieSuanOrder, IsValid, Memo1,Memo2, Memo3, AddUser, AddTime, UpdateUser, UpdateTime) "
@@ -360,7 +360,7 @@ namespace Com.Dalvedex.Service.Interface
                                 + " select '" + Guid.NewGuid().ToString("N") + "'," + (int.Parse(cwData["StoreID"].ToString())).ToString() + ",'" + SqlText(orderID) + "','" + dic["OrderCode"] + "','" + cwData["UID"] + "','" + cwData["CWKMName"] + "'," + Formatter.GetMoneyFormatter(decimal.Parse(payMoney)).ToString()
                                 + ",0," + Formatter.GetMoneyFormatter(decimal.Parse(payMoney)).ToString() + ",0,'" + SqlText(tradeNo.Trim()) + "',1,1,'" + SqlText(cardNum) + "','FromAPP','" + SqlText(memberInfo) + "','" + SqlText(userID)
                                 + "','" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "','" + SqlText(userID) + "','" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "' "
-                               + " where not exists (SELECT * FROM OrderJieSuan WHERE Memo2 = '" + SqlText(tradeNo.Trim()) + "')";
+                               + " where not exists (SELECT * FROM OrderJieSuan WHERE JieSuanDesc = '" + SqlText(tradeNo.Trim()) + "')";
 
                             }
 
