@@ -260,6 +260,11 @@ namespace Com.Dalvedex.Service.Interface
                 handleResult.Data = orderZhuoTaiInfo["OrderID"].ToString();
                 return JsonTool.Serialize(handleResult);
             }
+            if (!handlePreordain)
+            {
+                handleResult.Message = "指定的预定信息不准确";
+                return JsonTool.Serialize(handleResult);
+            }
             BaseZhuoTai? baseZhuoTai = QianTai.GetBaseZhuoTai(zhuoTaiID);
             if (object.Equals(null, baseZhuoTai))
             {
