@@ -25,6 +25,7 @@ namespace Com.Dalvedex.Service.Interface
         public string SongDan(string lsh, string contentJsonStr, string operatorID, string printOption)
         {
             string successMsg = "";
+            bool lshAdded = false;
             try
             {
                 //防止订单重复发送
@@ -38,6 +39,7 @@ namespace Com.Dalvedex.Service.Interface
                     return "{success:false, error:\"该订单已在处理本次送单！\"}";
                 }
                 lshList.Add(lsh);
+                lshAdded = true;
 
                 if (QianTai.IsFinishDailyBalance())
                 {
@@ -186,7 +188,7 @@ namespace Com.Dalvedex.Service.Interface
                     //检查估清
                     foreach (KeyValuePair<string, decimal> kv in QianTai.GetDishNumList(
                             EntityTool.ToDictionaryList<OrderZhuoTaiDish>(zTDishListForBeau),
-                            EntityTool.ToDictionaryList<Dictionary<string, object>>(orderPackageDishList)))
+                            EntityTool.ToDictionaryList<OrderPackageDishDetail>(packageDetailListForBeau)))
                     {
                         string warn = "";
                         if (QianTai.HasGuQingDish(kv.Key, kv.Value, out warn))
@@ -350,6 +352,13 @@ namespace Com.Dalvedex.Service.Interface
             {
                 Log.WriteLog("MobileInterface SongDan() : \r\n" + ex.ToString());
                 return "{success:false, msg:\"" + ex.Message + "\"}";
+            }
+            finally
+            {
+                if (lshAdded)
+                {
+                    lshList.Remove(lsh);
+                }
             }
         }
 
