@@ -347,6 +347,7 @@ namespace Com.Dalvedex.Service.Interface
                 try
                 {
                     conn = DataManager.Instance.GetConnection();
+                    trans = conn.BeginTransaction();
                     IDbCommand cmd = conn.CreateCommand();
                     cmd.Transaction = trans;
                     if (!QianTai.FanJieSuan(cmd, order.ToDictionary(), "手机一键退单", out errormessage))
