@@ -593,7 +593,12 @@ namespace Com.Dalvedex.Service.Interface
                     catch (Exception e)
                     {
                         Log.WriteLog("QianTai tuiDan():\r\n" + e.ToString());
+                        try { transaction.Rollback(); } catch { }
                         return false;
+                    }
+                    finally
+                    {
+                        transaction.Dispose();
                     }
                 }
 
