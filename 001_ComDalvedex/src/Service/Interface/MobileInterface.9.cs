@@ -95,7 +95,7 @@ cardNum：会员卡卡号
                 {
                     if (DataManager.UsingSqlServer)
                     {
-                        SQL = " if not exists(SELECT * FROM OrderJieSuan WHERE Memo2 = '" + EscapeSqlText(tradeNo.Trim()) + "') ";
+                        SQL = " if not exists(SELECT * FROM OrderJieSuan WHERE JieSuanDesc = '" + EscapeSqlText(tradeNo.Trim()) + "') ";
                         SQL += " begin ";
                         SQL += "INSERT INTO OrderJieSuan(UID, StoreID, OrderID, OrderCode, CWKMID, CWKMName, ShouDaoMoney, ZhaoLingMoney, ShiShouMoney, JieSuanType, JieSuanDesc, JieSuanOrder, IsValid, Memo1,Memo2, Memo3, AddUser, AddTime, UpdateUser, UpdateTime) " +
                         " VALUES ('" + Guid.NewGuid().ToString("N") + "'," + cwkm.StoreID.ToString() + ",'" + safeOrderID + "','" + orderInfo["OrderCode"]?.ToString() + "','" + cwkm.UID + "','" + cwkm.CWKMName + "'" +
@@ -111,7 +111,7 @@ cardNum：会员卡卡号
       "," + Formatter.GetMoneyFormatter(decimal.Parse(payMoney)).ToString() + ",0," + Formatter.GetMoneyFormatter(decimal.Parse(payMoney)).ToString() + ",0" +
       ",'" + EscapeSqlText(tradeNo.Trim()) + "',1,1,'" + safeCardNum + "','FromAPP','" + safeMemberInfo + "','" + UserManager.CurrentUserID + "'" +
       ",'" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "','" + UserManager.CurrentUserID + "','" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "' ";
-                        SQL += " where not exists (SELECT * FROM OrderJieSuan WHERE Memo2 = '" + EscapeSqlText(tradeNo.Trim()) + "')";
+                        SQL += " where not exists (SELECT * FROM OrderJieSuan WHERE JieSuanDesc = '" + EscapeSqlText(tradeNo.Trim()) + "')";
                     }
                 }
                 else if (object.Equals(cwkmType, "3"))
@@ -224,6 +224,7 @@ cardNum：会员卡卡号
                 bool checkBanCi = false;   // 默认没结束班
                 foreach (DataRow item in banciData.Rows)
                 {
+                    if (checkBanCi) break;
                     // 如果单据开始时间在这个【班次时间+24小时范围内】
                     if (DateTime.Parse(banCiRefEnd) < Convert.ToDateTime(item["StartTime"]) && Convert.ToDateTime(item["StartTime"]) < DateTime.Parse(banCiRefEndNext))
                     {
@@ -359,7 +360,7 @@ cardNum：会员卡卡号
                         string sql11 = "INSERT INTO OrderJieSuan(UID, StoreID, OrderID, OrderCode, CWKMID, CWKMName, ShouDaoMoney, ZhaoLingMoney, ShiShouMoney, JieSuanType, JieSuanDesc, JieSuanOrder, IsValid, Memo1,Memo2, Memo3, AddUser, AddTime, UpdateUser, UpdateTime,Related,Memo4) " +
       " select '" + memo42 + "'," + int.Parse(drCWKM["StoreID"].ToString()).ToString() + ",'" + safeOrderID + "','" + orderInfo["OrderCode"]?.ToString() + "','" + drCWKM["UID"]?.ToString() + "','" + drCWKM["CWKMName"]?.ToString() + "'" +
       "," + Formatter.GetMoneyFormatter(decimal.Parse(czMoney)).ToString() + ",0," + Formatter.GetMoneyFormatter(decimal.Parse(czMoney)).ToString() + ",0,'" + EscapeSqlText(avoidRepeatNum.Trim()) + "',1,1,'" + cardNum + "','FromAPP','" + safeMemberInfo + "','" + safeUserID + "'" +
-      ",'" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "','" + safeUserID + "','" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "' ,'" + memo42 + "','" + Formatter.GetMoneyFormatter(decimal.Parse(payMoney)).ToString() + "'";
+      ",'" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "','" + safeUserID + "','" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "' ,'" + memo4 + "','" + Formatter.GetMoneyFormatter(decimal.Parse(payMoney)).ToString() + "'";
                         sql11 += " where not exists (SELECT * FROM OrderJieSuan WHERE JieSuanDesc = '" + EscapeSqlText(avoidRepeatNum.Trim()) + "')";
                         string sql12 = "INSERT INTO OrderJieSuan(UID, StoreID, OrderID, OrderCode, CWKMID, CWKMName, ShouDaoMoney, ZhaoLingMoney, ShiShouMoney, JieSuanType, JieSuanDesc, JieSuanOrder, IsValid, Memo1,Memo2, Memo3, AddUser, AddTime, UpdateUser, UpdateTime,Related,Memo4) " +
       " select '" + memo4 + "'," + int.Parse(drCWKM["StoreID"].ToString()).ToString() + ",'" + safeOrderID + "','" + orderInfo["OrderCode"]?.ToString() + "','" + cztd.UID + "','" + cztd.CWKMName + "'" +
