@@ -136,12 +136,12 @@ namespace Com.Dalvedex.Service.Interface
                 {
                     if (isPackageDish == "1")
                     {
-                        strsql = "select * from OrderPackageDishDetail where OrderID='" + EscapeSqlText(OrderID) + "' and IfHuaCai=0 ";
+                        strsql = "select * from OrderPackageDishDetail where OrderID='" + EscapeSqlText(OrderID) + "' and OrderZhuoTaiDishID='" + EscapeSqlText(OrderZhuoTaiDishUID) + "' and IfHuaCai=0 ";
                         if (DataManager.Instance.ExecuteQueryReturnTable(strsql, null).Rows.Count > 0)
                         {
                             return "true";
                         }
-                        strsql = "update OrderZhuoTaiDish set IsHuaCai=1,HuaCaiNum=" + DishNum + " where UID='" + EscapeSqlText(OrderZhuoTaiDishUID) + "' and  OrderID='" + EscapeSqlText(OrderID) + "' and DishZengSongNum+DishNum=" + DishNum + " and IsHuaCai=0";
+                        strsql = "update OrderZhuoTaiDish set IsHuaCai=1,HuaCaiNum=DishZengSongNum+DishNum where UID='" + EscapeSqlText(OrderZhuoTaiDishUID) + "' and  OrderID='" + EscapeSqlText(OrderID) + "' and IsHuaCai=0";
                         sqlList.Add(strsql);
                         if (DataManager.Instance.ExecuteBatch(sqlList))
                         {
@@ -169,7 +169,7 @@ namespace Com.Dalvedex.Service.Interface
                               " where o.UID='" + EscapeSqlText(orderId) + "' and zt.UID = '" + EscapeSqlText(zhuotaiId) + "' and dish.IsHuaCai = 0 and dish.DishStatusID = 1 " +
                               " and dish.IsPackage=0 " +
                               " union all " +
-                              " select zt.OrderID,o.OrderCode,zt.UID as ZTUID,zt.ZhuoTaiName,detail.UID as DishUID,detail.DishID,detail.DishName,detail.UnitName,(dish.DishNum+dish.DishZengSongNum) as DishNum,CAST(0 AS BIT) as IsPackage " +
+                              " select zt.OrderID,o.OrderCode,zt.UID as ZTUID,zt.ZhuoTaiName,detail.UID as DishUID,detail.DishID,detail.DishName,detail.UnitName,((dish.DishNum+dish.DishZengSongNum)*(detail.DishNum+detail.DishZengSongNum)) as DishNum,CAST(1 AS BIT) as IsPackage " +
                               " from OrderInfo o " +
                               " inner join OrderZhuoTai zt on o.UID = zt.OrderID " +
                               " inner join OrderZhuoTaiDish dish on zt.UID = dish.OrderZhuoTaiID " +
