@@ -38,9 +38,12 @@ namespace Com.Dalvedex.Service
 					{
 						callBack = "javascript:" + callbackFunc + "(" + WebTool.PostHttp(url, postData).ToWebResult() + ")";
 					}
+					DesktopInterop.LoadUrlSpecialType(E_TAB_TYPE.E_TABLE_NEW_WINDOW, callBack);
 				}
-
-				DesktopInterop.LoadUrlSpecialType(E_TAB_TYPE.E_TABLE_NEW_WINDOW, callBack);
+				else
+				{
+					WebTool.PostHttp(url, postData);
+				}
 			});
 		}
 
