@@ -488,10 +488,9 @@ namespace Com.Dalvedex.Service
             Settings.SetLocalSettings<string>("LoginMode", isOnLine ? "0" : "1");
             Log.WriteLog("【" + UserManager.CurrentUserName + "】" + (isOnLine ? "在线登录" : "离线登录"));
             MessageListenerFactory.InitMessageHandler();
-            if (isOnLine)
+            var storeInfo = isOnLine ? BaseDataHandler.Instance.GetSysStoreInfo() : null;
+            if (storeInfo != null)
             {
-                var storeInfo = BaseDataHandler.Instance.GetSysStoreInfo();
-                if (storeInfo == null) return;
                 var storeID = storeInfo.UID;
                 var groupID = storeInfo.GroupID;
                 if (!string.Equals(Settings.GetLocalSetting<string>("runmode", ""), "2") && Settings.GetLocalSetting<string>("useweixin", "0").Equals("1"))
