@@ -71,6 +71,7 @@ namespace Com.Dalvedex.Service
 
                 //获取结算单的订单id和关联结算单
                 Dictionary<string, object> dicRelateJieSuan = QianTai.GetOrderJieSuan(jieSuanID);
+                if (object.Equals(null, dicRelateJieSuan)) return;
 
                 if (bResult)
                 {
@@ -136,6 +137,7 @@ namespace Com.Dalvedex.Service
 
                 //获取结算单的订单id和关联结算单
                 Dictionary<string, object> dicRelateJieSuan = QianTai.GetOrderJieSuan(jieSuanID);
+                if (object.Equals(null, dicRelateJieSuan)) return;
 
                 if (bResult)
                 {
@@ -194,6 +196,7 @@ namespace Com.Dalvedex.Service
 
                 //获取结算单的订单id和关联结算单
                 Dictionary<string, object> dicRelateJieSuan = QianTai.GetOrderJieSuan(jieSuanID);
+                if (object.Equals(null, dicRelateJieSuan)) return;
 
                 if (bResult)
                 {
