@@ -167,7 +167,7 @@ namespace Com.Dalvedex.Service
           // ResultCode "0" is the only success value. A transport failure reports ErrorInfo, and a
           // business failure reports the server's Message.
           if (responsedResult.Result && jobject["ResultCode"].ToString().Equals("0"))
-            flag = true;
+            continue;
           else if (!responsedResult.Result)
           {
             flag = false;
@@ -213,7 +213,7 @@ namespace Com.Dalvedex.Service
           ResponsedResult responsedResult = WebTool.PostHttp(Settings.WeChatApiUrl + "/AjaxHandler.ashx?methodName=KwaiCouponCancel", obj.ToString());
           JObject jobject = JObject.Parse(responsedResult.Value.ToString());
           if (responsedResult.Result && jobject["ResultCode"].ToString().Equals("0"))
-            flag = true;
+            continue;
           else if (!responsedResult.Result)
           {
             flag = false;
