@@ -338,7 +338,7 @@ namespace Com.Dalvedex.Service
             input.order_id = orderID;
             input.coupon_id = couponID;
             List<GoodsInfo> goodsInfos = new List<GoodsInfo>();
-            string orderDishSql = "SELECT OrderZhuoTaiDish.*,BaseDish.DishCode FROM OrderZhuoTaiDish INNER JOIN BaseDish ON BaseDish.UID = OrderZhuoTaiDish.DishID WHERE OrderZhuoTaiDish.OrderID ='" + (orderID ?? "").Replace("'", "''") + "'";
+            string orderDishSql = "SELECT OrderZhuoTaiDish.*,BaseDish.DishCode FROM OrderZhuoTaiDish INNER JOIN BaseDish ON BaseDish.UID = OrderZhuoTaiDish.DishID WHERE OrderZhuoTaiDish.OrderID ='" + (orderID ?? "").Replace("'", "''") + "' AND IFNULL(ParentID,'') = ''";
             // This query runs through JavaScriptInterop.Instance, while the listing query calls
             // DataManager directly.
             DataTable orderDishTable = JavaScriptInterop.Instance.executeQueryReturnTable(orderDishSql, null);
