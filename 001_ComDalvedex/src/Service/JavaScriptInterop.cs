@@ -324,6 +324,7 @@ namespace Com.Dalvedex.Service
 					if (!string.IsNullOrEmpty(jsonData))
 					{
 						parameterVals = JsonTool.Deserialize<object[]>(jsonData);
+						parameterVals = this.ConvertParams(paramDefines, parameterVals);
 					}
 
 					if (Equals(null, parameterVals) || parameterVals.Count() <= 0)
@@ -540,7 +541,7 @@ namespace Com.Dalvedex.Service
 
 		protected void UploadBusiness(string banCiID)
 		{
-			if (!string.IsNullOrEmpty(banCiID.ToString()))
+			if (!string.IsNullOrEmpty(banCiID))
 			{
 				new Business.UploadClass().UploadData(banCiID.ToString(), true);
 			}
