@@ -126,7 +126,15 @@ namespace Com.Dalvedex.Service.NamePipe
         {
             // A zero length means the client closed. The event is then never set, and the wait
             // above times out.
-            int length = PipeStream.EndRead(reciveResult);
+            int length;
+            try
+            {
+                length = PipeStream.EndRead(reciveResult);
+            }
+            catch (Exception)
+            {
+                return;
+            }
 
             if (length > 0)
             {
