@@ -72,6 +72,7 @@ namespace Com.Dalvedex.Service.NamePipe
         public static void Stop()
         {
             NamedPipeServerFactory.Stop();
+            isRunning = false;
         }
         class OperatorResult
         {
@@ -108,6 +109,8 @@ namespace Com.Dalvedex.Service.NamePipe
                 case "TimeFee":
                     ThreadPool.QueueUserWorkItem(o =>
                     {
+                        try
+                        {
                         var timeFeeResult = result.Data as TimeFeeResult;
                         switch (timeFeeResult.MsgType)
                         {
@@ -123,6 +126,11 @@ namespace Com.Dalvedex.Service.NamePipe
                             case 3:
                                 Printer.PrintContents(new PrintMethod().GetLocalPrinterID(), new string[] { timeFeeResult.PrintText }, "");
                                 break;
+                        }
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.WriteLog("NamePiperServer TimeFee:\r\n" + ex.ToString());
                         }
                     });
                     return new HandleResult
