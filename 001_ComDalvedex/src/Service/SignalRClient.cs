@@ -534,6 +534,10 @@ namespace Com.Dalvedex.Service
             }
 
             isReConnect = false;
+            if (_connectStop)
+            {
+                return;
+            }
             ThreadPool.QueueUserWorkItem(o =>
             {
                 // The reconnect is always forced, and it runs on the thread pool so this
