@@ -211,7 +211,7 @@ namespace Com.Dalvedex.Common
                     {
                         // A PlayCount of zero or less plays nothing, but a TTS file is still
                         // deleted after it.
-                        for (var i = file.PlayCount; i > 0; i--)
+                        for (var i = file.PlayCount; i > 0 && _isPlaying && !cancellationToken.IsCancellationRequested; i--)
                         {
                             _player.PlayAudio(file.FilePath);
                             // Polls every 100 ms until the current playback ends, so repeats of a
