@@ -77,7 +77,8 @@ namespace Com.Dalvedex.Common
                 }
                 if (strSql.IndexOf("substr") > -1 || strSql.IndexOf("SUBSTR") > -1)
                 {
-                    strSql = strSql.Replace("substr", "SUBSTRING");
+                    strSql = strSql.Replace("substring", "SUBSTR").Replace("SUBSTRING", "SUBSTR");
+                    strSql = strSql.Replace("substr", "SUBSTR");
                     strSql = strSql.Replace("SUBSTR", "SUBSTRING");
                 }
                 // lentth
@@ -437,6 +438,10 @@ dbcc shrinkfile(" + dbLogName + ",0)";
                     _isHandlingError = false;
                 }
             }
+            else
+            {
+                _isHandlingError = false;
+            }
         }
         public static HandleResult SendSms(string content)
         {
@@ -765,7 +770,7 @@ dbcc shrinkfile(" + dbLogName + ",0)";
                 }
                 catch (Exception ex)
                 {
-                    transaction.Rollback();
+                    RollbackTrans(transaction);
                     Log.WriteLog("DataManager executeBatch(dynamic strSqls):" + ex.ToString());
                     HandleError(ex);
                     return 0;
@@ -1208,7 +1213,7 @@ dbcc shrinkfile(" + dbLogName + ",0)";
                 }
                 catch (Exception ex)
                 {
-                    transaction.Rollback();
+                    RollbackTrans(transaction);
                     Log.WriteLog("DataManager insertEntities(dynamic JsonData):JsonData:" + jsonDatas + "\r\n" + ex.ToString());
                     HandleError(ex);
                     return false;
@@ -1249,7 +1254,7 @@ dbcc shrinkfile(" + dbLogName + ",0)";
                 }
                 catch (Exception ex)
                 {
-                    transaction.Rollback();
+                    RollbackTrans(transaction);
                     Log.WriteLog("DataManager insert(string tableName1, dynamic JsonData1, string tableName2, dynamic JsonData2):tableName1:" + tableName1 + " JsonData1:" + JsonData1 + " tableName2:" + tableName2 + " JsonData2:" + JsonData2 + "\r\n" + ex.ToString());
                     HandleError(ex);
                     return false;
