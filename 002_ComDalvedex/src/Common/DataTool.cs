@@ -870,8 +870,15 @@ namespace Com.Dalvedex.Common
                 {
                     Settings.SetSystemConfig(key, kvDic[key].ToString());
                 }
-                result.Data = kvDic[configKey].ToString();
-                result.CompleteSuccess = true;
+                if (kvDic.TryGetValue(configKey, out object configValue))
+                {
+                    result.Data = configValue.ToString();
+                    result.CompleteSuccess = true;
+                }
+                else
+                {
+                    result.SetFail("未获取到配置");
+                }
             }
             return result;
         }
