@@ -173,7 +173,12 @@ namespace Com.Dalvedex.Common
                     Type unboxingType = Nullable.GetUnderlyingType(info.PropertyType);
                     if (unboxingType == null)
                         unboxingType = info.PropertyType;
-                    info.SetValue(result, Convert.ChangeType(row[i], unboxingType), null);
+                    if (unboxingType.IsEnum)
+                        info.SetValue(result, Enum.ToObject(unboxingType, row[i]), null);
+                    else if (unboxingType == typeof(Guid))
+                        info.SetValue(result, new Guid(row[i].ToString()), null);
+                    else
+                        info.SetValue(result, Convert.ChangeType(row[i], unboxingType), null);
                 }
                 else
                 {
@@ -307,7 +312,7 @@ namespace Com.Dalvedex.Common
             for (int i = 0; i < properties.Length; i++)
             {
                 PropertyInfo prop = properties[i];
-                table.Columns.Add(prop.Name, prop.PropertyType);
+                table.Columns.Add(prop.Name, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
             }
             object[] values = new object[properties.Length];
             foreach (T item in data)
@@ -643,7 +648,11 @@ namespace Com.Dalvedex.Common
             {
                 orderStr = " ORDER BY " + orderStr;
             }
-            string sql = "SELECT " + fields + " FROM " + typeof(T).Name + " with(nolock) WHERE " + condition + orderStr;
+            if (!string.IsNullOrWhiteSpace(condition))
+            {
+                condition = " WHERE " + condition;
+            }
+            string sql = "SELECT " + fields + " FROM " + typeof(T).Name + " with(nolock) " + condition + orderStr;
             return ToEntityList<T>(DataManager.Instance.ExecuteQuery(cmd, sql, null));
         }
 
