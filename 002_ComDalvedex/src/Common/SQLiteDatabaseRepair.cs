@@ -250,6 +250,11 @@ namespace Com.Dalvedex.Common
                 return "'" + _dt.ToString("yyyy-MM-ddTHH:mm:ss.fff") + "'";
             }
         }
+        else if (value is byte[])
+        {
+            // Binary data is written as a hex blob literal, e.g. X'0A1B'.
+            return "X'" + BitConverter.ToString((byte[])value).Replace("-", "") + "'";
+        }
         else
         {
             // Other types are written with their own ToString text and no quotes, so numbers come
