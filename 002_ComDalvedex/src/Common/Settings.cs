@@ -899,7 +899,7 @@ namespace Com.Dalvedex.Common
             {
                 if (!ExcludeParam(key) && !IsWriteTaiKaFile(key))
                 {
-                    string value = settingList[key].ToString();
+                    string value = !object.Equals(null, settingList[key]) ? settingList[key].ToString() : "";
                     string sql = "";
                     if (!itemList.ContainsKey(key))
                     {
