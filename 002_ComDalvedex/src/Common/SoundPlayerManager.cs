@@ -20,7 +20,7 @@ namespace Com.Dalvedex.Common
                     Log.WriteLog("SoundManager play():\r\n未找到文件" + path);
                     return;
                 }
-                using (FileStream fs = new FileStream(path, FileMode.Open))
+                using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     // The player is disposed and the stream closed as soon as Play returns, while
                     // sp still holds that player for Stop.
