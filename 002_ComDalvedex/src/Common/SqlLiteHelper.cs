@@ -2956,7 +2956,7 @@ namespace Com.Dalvedex.Common
                     //如果该实体属性不等于空
                     if (!Equals(pi, null))
                         //设置实体属性
-                        pi.SetValue(ent, Convert.ChangeType(dr[str], pi.PropertyType), null);
+                        pi.SetValue(ent, dr[str] == DBNull.Value && pi.PropertyType.IsValueType ? null : Convert.ChangeType(dr[str], Nullable.GetUnderlyingType(pi.PropertyType) ?? pi.PropertyType), null);
                 }
                 //添加数据实体
                 lst.Add(ent);
@@ -2996,7 +2996,7 @@ namespace Com.Dalvedex.Common
                     //如果该实体属性不等于空
                     if (!Equals(pi, null))
                         //设置实体属性
-                        pi.SetValue(ent, Convert.ChangeType(dr[str], pi.PropertyType), null);
+                        pi.SetValue(ent, dr[str] == DBNull.Value && pi.PropertyType.IsValueType ? null : Convert.ChangeType(dr[str], Nullable.GetUnderlyingType(pi.PropertyType) ?? pi.PropertyType), null);
                 }
                 //添加数据实体
                 lst.Add(ent);
