@@ -243,6 +243,7 @@ namespace Com.Dalvedex.Common
             catch (Exception ex)
             {
                 Log.WriteLog("UserManager GenEncryptedCookie():\r\n" + ex.ToString());
+                return "";
             }
             // The result always starts with the prefix, except on the early "" returns, so callers
             // can use it directly as a name=value cookie.
@@ -282,6 +283,7 @@ namespace Com.Dalvedex.Common
             catch (Exception ex)
             {
                 Log.WriteLog("UserManager CookieToShareWebView():\r\n" + ex.ToString());
+                return "";
             }
             return "EasyTimeStudio_CurrentUser=" + json;
         }
