@@ -509,6 +509,7 @@ namespace Com.Dalvedex.Data
                 return baseDish;
             }
             //设置新价格
+            baseDish = CommonTool.Clone(baseDish);
             baseDish.SalePrice = tmlcDishList.First().DishPrice;
             // A special price already in VipPrice is kept; only a normal dish follows the plan
             // price.
@@ -2567,7 +2568,7 @@ namespace Com.Dalvedex.Data
         public bool HasRightBaseType(E_RIGHT_TYPE type, E_SYSTEM_RIGHT right, object param1, object param2)
         {
 
-            // The current user may be null. Only the 优免 branch checks it; HasRight and
+            // The current user may be null. The 优免 and 折扣权限 branches check it; HasRight and
             // HasFreeZheKouRight return false for null.
             var user = UserManager.CurrentUser;
             switch (type)
@@ -2579,7 +2580,7 @@ namespace Com.Dalvedex.Data
                     {
                         return false;
                     }
-                    return HasZheKouRight(user.UID, param1.ToString());
+                    return user != null && HasZheKouRight(user.UID, param1.ToString());
                 case E_RIGHT_TYPE.优免:
 
                     if (object.Equals(null, param1) || object.Equals(null, param2))
