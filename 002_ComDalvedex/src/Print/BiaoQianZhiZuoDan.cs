@@ -394,9 +394,9 @@ namespace Com.Dalvedex.Print
                         // Work on a clone, so scaling the child's counts for this set does not
                         // change orderPackageDishList, which is read again for the next set.
                         Dictionary<string, object> desc2 = CommonTool.CloneObject(desc) as Dictionary<string, object>;
-                        // A DishNum of "0" is treated as 1 so the per-unit price below does not
+                        // A DishNum of zero is treated as 1 so the per-unit price below does not
                         // divide by zero.
-                        decimal DishNum1 = "0".Equals(desc2["DishNum"].ToString()) ? 1 : System.Convert.ToDecimal(desc2["DishNum"].ToString());
+                        decimal DishNum1 = System.Convert.ToDecimal(desc2["DishNum"].ToString()) == 0 ? 1 : System.Convert.ToDecimal(desc2["DishNum"].ToString());
                         // This is the per-unit price of the child, taken before DishNum is scaled
                         // up by the set count.
                         string tcSkuPrice = param.showDishYuanPrice ? Formatter.DecimalFormatter(decimal.Parse(desc2["DishTotalMoney"].ToString()) / (DishNum1)) : Formatter.DecimalFormatter(decimal.Parse(desc2["DishPaidMoney"].ToString()) / (DishNum1));
