@@ -1229,14 +1229,12 @@ namespace Com.Dalvedex.Print
                 DataRow dr = dtOrderDishes.Rows[i];
 
 
-                // The stored member price is kept for any dish without its own entry in the
-                // template.
                 decimal vipPrice = Convert.ToDecimal(dr["DishVIPPrice"].ToString());
 
                 //如果存在当前菜品的会员价，取当前菜品的 Parameters
-                if (dictXX.ContainsKey(dr["DishID"].ToString()))
+                DataRow parameters;
+                dictXX.TryGetValue(dr["DishID"].ToString(), out parameters);
                 {
-                    DataRow parameters = dictXX[dr["DishID"].ToString()];
                     if (!Equals(parameters, null) && parameters["XXType"].ToString().Equals("0"))
                     {
                         // With IsRefParameters, Parameters is a percentage of the dish price. For
@@ -1254,10 +1252,10 @@ namespace Com.Dalvedex.Print
                     }
                     else
                     {
-                        // Reached only when the dish ID has an entry that is not type 0. The type
-                        // lookup uses the indexer, which throws KeyNotFoundException if the dish
-                        // type has no entry.
-                        parameters = dictXX[dr["DishTypeID"].ToString()];
+                        // Reached when the dish ID has no entry or one that is not type 0. The type
+                        // lookup yields null if the dish type has no entry.
+                        DataRow typeParameters;
+                        parameters = dictXX.TryGetValue(dr["DishTypeID"].ToString(), out typeParameters) ? typeParameters : null;
                         //如果存在当前菜品类型的会员价，取当前菜品类型的 Parameters
                         if (!Equals(parameters, null) && parameters["XXType"].ToString().Equals("3"))
                         {
