@@ -639,11 +639,11 @@ namespace Com.Dalvedex.Print
                     {
                         duiZhangDanText.Append(DanJu.GetPrintLine("优免:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(dr["OrderYouMianMoney"].ToString())), 10, 0), 2, 0));
                     }
-                    // Index 1 of this result is appended as ready-made text.
+                    // Index 0 of this result is appended as ready-made text.
                     List<string> yhinfo = DanXiangZheKou(orderid, 58);
                     if (yhinfo.Count > 0)
                     {
-                        duiZhangDanText.Append(yhinfo[1]);
+                        duiZhangDanText.Append(yhinfo[0]);
                     }
                     // A positive rounding amount is a cut-off (抹零). A negative one is rounding up
                     // and prints as a positive 四舍五入 amount. The subtotal includes rounding only
