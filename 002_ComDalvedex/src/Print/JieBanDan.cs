@@ -469,7 +469,7 @@ namespace Com.Dalvedex.Print
 
             // By default the final "s" column is OrderShiJiMoney. It is swapped for the
             // apportioned received money below, but only when the statistics-type section is
-            // printed.
+            // printed and apportioned non-received mode is on.
             string sql3 = "select IFNULL(sum(OrderZheKouMoney),0) as z,IFNULL(sum(OrderYouMianMoney),0) as y,IFNULL(sum(OrderMoLingMoney),0) as ml,IFNULL(sum(OrderYuanShiMoney),0) as ys,IFNULL(sum(OrderShiJiMoney),0) as s from HisOrderInfo " +
                         " where  bancihaoid = '" + EscapeSql(banci.UID) + "'";
 
@@ -501,8 +501,11 @@ namespace Com.Dalvedex.Print
                 }
                 strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(totalMoney), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
 
-                sql3 = "select IFNULL(sum(OrderZheKouMoney),0) as z,IFNULL(sum(OrderYouMianMoney),0) as y,IFNULL(sum(OrderMoLingMoney),0) as ml,IFNULL(sum(OrderYuanShiMoney),0) as ys,IFNULL(sum(OrderFenTanShiShouMoney),0) as s from HisOrderInfo " +
-                         " where  bancihaoid = '" + EscapeSql(banci.UID) + "'";
+                if (param.showFenTanFeiShiShou == true)
+                {
+                    sql3 = "select IFNULL(sum(OrderZheKouMoney),0) as z,IFNULL(sum(OrderYouMianMoney),0) as y,IFNULL(sum(OrderMoLingMoney),0) as ml,IFNULL(sum(OrderYuanShiMoney),0) as ys,IFNULL(sum(OrderFenTanShiShouMoney),0) as s from HisOrderInfo " +
+                             " where  bancihaoid = '" + EscapeSql(banci.UID) + "'";
+                }
             }
 
             // The z, y, ml, ys and s fields are read from row 0 of this single aggregate row in
@@ -1002,9 +1005,12 @@ namespace Com.Dalvedex.Print
                                     E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                                 chongzhimoney = Formatter.GetMoneyFormatter(chongzhimoney + Convert.ToDecimal(item["chongzhimoney"]));
 
-                                // TkAmount adds up every refund account, not only cash, and is
+                                // TkAmount adds up only cash refund accounts, and is
                                 // later subtracted from the cash to hand in.
-                                TkAmount = Formatter.GetMoneyFormatter(TkAmount + Convert.ToDecimal(item["chongzhimoney"]) + Convert.ToDecimal(item["kafei"]));
+                                if (item["cwkmname"].ToString().Contains("现金") || (item.ContainsKey("cwkmuid") && IsSpecialPayMannerInclude(item["cwkmuid"].ToString(), "现金")))
+                                {
+                                    TkAmount = Formatter.GetMoneyFormatter(TkAmount + Convert.ToDecimal(item["chongzhimoney"]) + Convert.ToDecimal(item["kafei"]));
+                                }
 
                                 if (!item.ContainsKey("IfShiShou") || CommonTool.ConvertToBool(item["IfShiShou"]))
                                 {
@@ -1196,7 +1202,7 @@ namespace Com.Dalvedex.Print
                         }
 
                         //退卡金额
-                        List<Dictionary<string, object>> member_cardcancel_cmkms = JsonTool.Deserialize<List<Dictionary<string, object>>>(sumInfo["cwkmtuika"].ToString());
+                        List<Dictionary<string, object>> member_cardcancel_cmkms = sumInfo.ContainsKey("cwkmtuika") ? JsonTool.Deserialize<List<Dictionary<string, object>>>(sumInfo["cwkmtuika"].ToString()) : new List<Dictionary<string, object>>();
                         foreach (var cwkmDic in member_cardcancel_cmkms)
                         {
                             var cwkm = cwkmDic["cwkmname"].ToString();
@@ -1226,7 +1232,7 @@ namespace Com.Dalvedex.Print
                         }
 
                         //开卡金额
-                        List<Dictionary<string, object>> member_openT_cmkms = JsonTool.Deserialize<List<Dictionary<string, object>>>(sumInfo["OpenTCardHis"].ToString());
+                        List<Dictionary<string, object>> member_openT_cmkms = sumInfo.ContainsKey("OpenTCardHis") ? JsonTool.Deserialize<List<Dictionary<string, object>>>(sumInfo["OpenTCardHis"].ToString()) : new List<Dictionary<string, object>>();
                         foreach (var cwkmDic in member_openT_cmkms)
                         {
                             var cwkm = cwkmDic["CWKMName"].ToString();
@@ -1241,7 +1247,7 @@ namespace Com.Dalvedex.Print
                         }
 
                         //续卡金额
-                        List<Dictionary<string, object>> member_renewalT_cmkms = JsonTool.Deserialize<List<Dictionary<string, object>>>(sumInfo["RenewalTCardHis"].ToString());
+                        List<Dictionary<string, object>> member_renewalT_cmkms = sumInfo.ContainsKey("RenewalTCardHis") ? JsonTool.Deserialize<List<Dictionary<string, object>>>(sumInfo["RenewalTCardHis"].ToString()) : new List<Dictionary<string, object>>();
                         foreach (var cwkmDic in member_renewalT_cmkms)
                         {
                             var cwkm = cwkmDic["CWKMName"].ToString();
