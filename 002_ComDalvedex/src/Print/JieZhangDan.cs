@@ -1616,9 +1616,9 @@ namespace Com.Dalvedex.Print
                 Dictionary<string, object> odd = orderDishesList[i];
                 //获取菜品的会员原价;目前所有的会员菜品价格都通过此方法计算所得
                 decimal huiYuanPrice = Convert.ToDecimal(odd["DishVIPPrice"].ToString());
-                if (dicDetail.ContainsKey(odd["DishID"].ToString()))
+                DataRow drDiscount;
+                dicDetail.TryGetValue(odd["DishID"].ToString(), out drDiscount);
                 {
-                    DataRow drDiscount = dicDetail[odd["DishID"].ToString()];
                     if (!Equals(drDiscount, null) && drDiscount["XXType"].ToString().Equals("0")) //菜品价格模式
                     {
                         // In ratio mode Parameters is a percentage of DishPrice. Example: 90 on a
@@ -1636,11 +1636,11 @@ namespace Com.Dalvedex.Print
                     }
                     else //菜品类别
                     {
-                        // Reached only when the dish has a detail entry whose XXType is not "0".
+                        // Reached when the dish has no detail entry or one whose XXType is not "0".
                         // The category entry is then looked up by DishTypeID, and it applies only
                         // when its XXType is "3". Otherwise the template-wide Parameters
                         // percentage is used. Example: Parameters 85 on a 40.00 dish gives 34.00.
-                        drDiscount = dicDetail[odd["DishTypeID"].ToString()];
+                        dicDetail.TryGetValue(odd["DishTypeID"].ToString(), out drDiscount);
                         if (!Equals(drDiscount, null) && drDiscount["XXType"].ToString().Equals("3")) //菜品类别模式
                         {
                             huiYuanPrice = Convert.ToDecimal(drDiscount["Parameters"].ToString()) *
