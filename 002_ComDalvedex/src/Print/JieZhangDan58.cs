@@ -619,7 +619,7 @@ namespace Com.Dalvedex.Print
 
                             // A row prints only in the section matching its label, and only if
                             // DishNum is above zero.
-                            if (Memo8.Equals(listMemo8[i]) && decimal.Parse(orderZhuoTaiDish["DishNum"].ToString()) > 0m)
+                            if ((Memo8.Equals(listMemo8[i]) || (string.IsNullOrEmpty(listMemo8[i]) && @"('')".Equals(Memo8))) && decimal.Parse(orderZhuoTaiDish["DishNum"].ToString()) > 0m)
                             {
 
                                 // showZheHouJia selects the discounted amount, DishPaidMoney.
@@ -826,7 +826,7 @@ namespace Com.Dalvedex.Print
                             Dictionary<string, object> orderZhuoTaiDish = orderZhuoTaiDishList[j];
                             string Memo8 = orderZhuoTaiDish.ContainsKey("Memo8") && !orderZhuoTaiDish["Memo8"].Equals(null) ? orderZhuoTaiDish["Memo8"].ToString() : "";
 
-                            if (Memo8.Equals(listMemo8[i]) && decimal.Parse(orderZhuoTaiDish["DishNum"].ToString()) > 0m)
+                            if ((Memo8.Equals(listMemo8[i]) || (string.IsNullOrEmpty(listMemo8[i]) && @"('')".Equals(Memo8))) && decimal.Parse(orderZhuoTaiDish["DishNum"].ToString()) > 0m)
                             {
 
                                 String DishPaidMoney = param.showZheHouJia ? orderZhuoTaiDish["DishPaidMoney"].ToString() : orderZhuoTaiDish["DishTotalMoney"].ToString();//打印时折后价格和折前价格选择
@@ -1708,7 +1708,7 @@ namespace Com.Dalvedex.Print
                         string sqlGroup = "SELECT HisOrderPackageDishDetail.*,BaseDish.Memo FROM HisOrderPackageDishDetail with(nolock) INNER JOIN BaseDish with(nolock) ON BaseDish.UID = HisOrderPackageDishDetail.DishID  inner join BaseDishType with(nolock) on BaseDishType.UID=BaseDish.TypeID   WHERE HisOrderPackageDishDetail.OrderZhuoTaiDishID = '" + EscapeSqlValue(orderZhuoTaiDish["UID"].ToString()) + "' AND HisOrderPackageDishDetail.DishStatusID = 1  " + paixu + "";
 
                         /*是否合并套餐下相同的菜品打印的方法*/
-                        if (param.showMergeSameTaoCan)
+                        if (param.showMergeSameTaoCan && this.param.showMergeSameDishPrint)
                         {
                             if (param.showTaoCanDishNum)
                             {
@@ -1744,7 +1744,7 @@ namespace Com.Dalvedex.Print
                         {
                             DataRow drGroup = dtGroup.Rows[y];
                             decimal DishNum = decimal.Parse(drGroup["DishNum"].ToString());
-                            if (param.showTaoCanDishNum && !this.param.showMergeSameTaoCan)
+                            if (param.showTaoCanDishNum && !(this.param.showMergeSameTaoCan && this.param.showMergeSameDishPrint))
                             {
                                 decimal tuiCaiNum = (drGroup["TuiCaiSum"].Equals(null) || Convert.IsDBNull(drGroup["TuiCaiSum"])) ? 0m : Convert.ToDecimal(drGroup["TuiCaiSum"].ToString());
                                 DishNum = (decimal.Parse(orderZhuoTaiDish["DishNum"].ToString()) * (decimal.Parse(drGroup["DishZengSongNum"].ToString()) + DishNum))==0m ? tuiCaiNum : (decimal.Parse(orderZhuoTaiDish["DishNum"].ToString()) * (decimal.Parse(drGroup["DishZengSongNum"].ToString()) + DishNum)) - tuiCaiNum;//增送*数量 + 点的数量
@@ -1972,7 +1972,7 @@ namespace Com.Dalvedex.Print
                         string sqlGroup = "SELECT HisOrderPackageDishDetail.*,BaseDish.Memo FROM HisOrderPackageDishDetail with(nolock) INNER JOIN BaseDish with(nolock) ON BaseDish.UID = HisOrderPackageDishDetail.DishID  inner join BaseDishType with(nolock) on BaseDishType.UID=BaseDish.TypeID  WHERE HisOrderPackageDishDetail.OrderZhuoTaiDishID = '" + EscapeSqlValue(orderZhuoTaiDish["UID"].ToString()) + "' AND HisOrderPackageDishDetail.DishStatusID = 1  " + paixu + "";
 
                         /*是否合并套餐下相同的菜品打印的方法*/
-                        if (param.showMergeSameTaoCan)
+                        if (param.showMergeSameTaoCan && this.param.showMergeSameDishPrint)
                         {
                             if (param.showTaoCanDishNum)
                             {
@@ -2008,7 +2008,7 @@ namespace Com.Dalvedex.Print
                         {
                             DataRow drGroup = dtGroup.Rows[y];
                             decimal DishNum = decimal.Parse(drGroup["DishNum"].ToString());
-                            if (param.showTaoCanDishNum && !this.param.showMergeSameTaoCan)
+                            if (param.showTaoCanDishNum && !(this.param.showMergeSameTaoCan && this.param.showMergeSameDishPrint))
                             {
                                 decimal tuiCaiNum = (drGroup["TuiCaiSum"].Equals(null) || Convert.IsDBNull(drGroup["TuiCaiSum"])) ? 0m : Convert.ToDecimal(drGroup["TuiCaiSum"].ToString());
                                 DishNum = (decimal.Parse(orderZhuoTaiDish["DishNum"].ToString()) * (decimal.Parse(drGroup["DishZengSongNum"].ToString()) + DishNum))==0m ? tuiCaiNum : (decimal.Parse(orderZhuoTaiDish["DishNum"].ToString()) * (decimal.Parse(drGroup["DishZengSongNum"].ToString()) + DishNum)) - tuiCaiNum;//增送*数量 + 点的数量
