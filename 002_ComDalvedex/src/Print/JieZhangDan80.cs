@@ -347,10 +347,10 @@ namespace Com.Dalvedex.Print
                     jieZhangDanText.Append(DanJu.GetPrintLine("开台时间：" + Convert.ToDateTime(drOrder["AddTime"]).ToString("yyyy-MM-dd HH:mm:ss"), 0, 0));
                 }
                 //结算时间
-                if (param.showJieSuanTime && drOrder["JieSuanTime"] != null)
+                if (param.showJieSuanTime && drOrder["JieSuanTime"] != null && !Convert.IsDBNull(drOrder["JieSuanTime"]))
                 {
-                    // DataRow returns DBNull rather than null, so a missing JieSuanTime passes the
-                    // null check and the cast to DateTime throws.
+                    // DataRow returns DBNull rather than null, so a missing JieSuanTime is skipped
+                    // by the DBNull check.
                     jieZhangDanText.Append(DanJu.GetPrintLine("结算时间："+ ((DateTime)drOrder["JieSuanTime"]).ToString("yyyy-MM-dd HH:mm:ss"), 0, 0));
                 }
             }
@@ -1640,7 +1640,7 @@ namespace Com.Dalvedex.Print
 
                     string TaoCanDishSql = @"SELECT HisOrderPackageDishDetail.*,BaseDish.Memo FROM HisOrderPackageDishDetail with(nolock) INNER JOIN BaseDish with(nolock) ON BaseDish.UID = HisOrderPackageDishDetail.DishID inner join BaseDishType with(nolock) on BaseDishType.UID=BaseDish.TypeID   WHERE HisOrderPackageDishDetail.OrderZhuoTaiDishID = '" + EscapeSql(drv["UID"]?.ToString()) + "' AND HisOrderPackageDishDetail.DishStatusID = 1  " + orderBy;
 
-                    if (param.showMergeSameTaoCan)
+                    if (param.showMergeSameTaoCan && param.showMergeSameDishPrint)
                     {
                         if (param.showTaoCanDishNum)
                         {
@@ -1669,7 +1669,7 @@ namespace Com.Dalvedex.Print
                         decimal UI_Deposit_Num = decimal.Parse(taocanDishDr["DishNum"].ToString());
                         // Merged queries already hold final quantities and have no TuiCaiSum
                         // column, so the recalculation runs only when sets are not merged.
-                        if (param.showTaoCanDishNum&&!param.showMergeSameTaoCan)
+                        if (param.showTaoCanDishNum&&!(param.showMergeSameTaoCan && param.showMergeSameDishPrint))
                         {
                             decimal TuiCaiSum = (taocanDishDr["TuiCaiSum"] == null || Convert.IsDBNull(taocanDishDr["TuiCaiSum"]) ? 0 : Convert.ToDecimal(taocanDishDr["TuiCaiSum"].ToString()));
                             UI_Deposit_Num = decimal.Parse(drv["DishNum"].ToString()) * (decimal.Parse(taocanDishDr["DishZengSongNum"].ToString()) + UI_Deposit_Num);
