@@ -66,8 +66,14 @@ namespace Com.Dalvedex.Print
         /// </summary>
         public bool PrintIt()
         {
-            if (!_printer.Open() || !_printer.BeginPrint())
+            if (!_printer.Open())
             {
+                _printer.PrintState = E_PRINT_STATE.打印异常;
+                return false;
+            }
+            if (!_printer.BeginPrint())
+            {
+                _printer.Close();
                 _printer.PrintState = E_PRINT_STATE.打印异常;
                 return false;
             }
