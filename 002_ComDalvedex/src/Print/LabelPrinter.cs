@@ -103,8 +103,8 @@ namespace Com.Dalvedex.Print
 
         public override void Reset()
         {
-            // Each label starts again at the top offset.
-            this.y = offsetY;
+            // Each label starts again at the top.
+            this.y = 0;
             TSCLIB_DLL.clearbuffer();
         }
 
@@ -173,7 +173,7 @@ namespace Com.Dalvedex.Print
             // Quotes in the value are escaped so they cannot end the quoted string in the command.
             string safeValue = (codeValue ?? "").Replace("\"", "\\[\"]");
             // Sends error correction H, auto mode, rotation 0 and model 2.
-            TSCLIB_DLL.sendcommand("QRCODE " + x.ToString() + "," + y.ToString() + ",H," + width.ToString() + ",A,0,M2,S7,\"" + safeValue + "\"");                       
+            TSCLIB_DLL.sendcommand("QRCODE " + (x + this.offsetX).ToString() + "," + (y + this.offsetY).ToString() + ",H," + width.ToString() + ",A,0,M2,S7,\"" + safeValue + "\"");                       
         }
 
     }
