@@ -133,13 +133,13 @@ namespace Com.Dalvedex.Print
             // The query returns -1 both when SongDanNum is NULL and as the marker for "check the
             // history table", so the current order table is tried first.
             string sql = "SELECT IFNULL(SongDanNum,-1) FROM OrderInfo with(nolock) WHERE UID ='" + EscapeSqlValue(orderID) + "'";
-            int num = int.Parse(ExecuteScalar(sql).ToString());
+            int num = int.Parse(ExecuteScalar(sql)?.ToString() ?? "-1");
             if (num == -1)
             {
                 // Checks the archived orders, for orders that have already been moved out of
                 // OrderInfo.
                 sql = "SELECT IFNULL(SongDanNum,-1) FROM HisOrderInfo with(nolock) WHERE UID ='" + EscapeSqlValue(orderID) + "'";
-                num = int.Parse(ExecuteScalar(sql).ToString());
+                num = int.Parse(ExecuteScalar(sql)?.ToString() ?? "-1");
             }
             // If neither table gave a count, the order is treated as having no sends. Only more
             // than one send counts as multi-stage; e.g. 2 gives true and 1 gives false.
