@@ -268,7 +268,18 @@ namespace Com.Dalvedex.Print
             }
             finally
             {
-                this.isPrinting = false;
+                lock (myLock)
+                {
+                    this.isPrinting = false;
+                }
+                // A job queued while the flag was still set is picked up by a new drain.
+                if (!printQueue.IsEmpty && Printer.Running)
+                {
+                    ThreadPool.QueueUserWorkItem(o =>
+                    {
+                        this.BeginPrint();
+                    });
+                }
             }
         }
 
@@ -508,7 +519,7 @@ namespace Com.Dalvedex.Print
 
                
                 // 如果需要打印去重码，那么记录本次去重码
-                if (object.Equals(Settings.GetSystemConfig("IsEnablePrintLeakProofCode", "0"), "1") && !data.IsQianXiang)
+                if (object.Equals(Settings.GetSystemConfig("IsEnablePrintLeakProofCode", "0"), "1") && !data.IsQianXiang && !data.IsBuDa)
                 {
                     // Remembered as the first number in the next ticket's header.
                     this.lastPrintDataNum = data.DataNum;
