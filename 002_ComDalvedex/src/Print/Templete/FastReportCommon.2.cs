@@ -108,7 +108,7 @@ namespace Com.Dalvedex.Print.Templete
                 DataTable dtForJieZhang = DataManager.Instance.ExecuteQueryReturnTable(sqlForJieZhang, null);
 
                 //菜品折扣
-                string sqlForItemDishCount = " select DishName+'(-'+cast((100-ZheKouParam) as varchar(10) )+')' as 单品折扣名称,DishZheKouMoney as 单品折扣金额 from ( select DishName,ZheKouParam,IFNULL(DishZheKouMoney,0) as DishZheKouMoney,AddTime  "
+                string sqlForItemDishCount = " select DishName||'(-'||cast((100-ZheKouParam) as varchar(10) )||')' as 单品折扣名称,DishZheKouMoney as 单品折扣金额 from ( select DishName,ZheKouParam,IFNULL(DishZheKouMoney,0) as DishZheKouMoney,AddTime  "
                                    + " from OrderZhuoTaiDish with(nolock)  where OrderID='" + sqlOrderId + "' and ZheKouParam<100    UNION "
                                    + " select DishName,ZheKouParam,IFNULL(DishZheKouMoney,0) as DishZheKouMoney,AddTime from OrderZhuoTaiDish with(nolock)  where OrderID='" + sqlOrderId + "' and ZheKouParam<100 )  "
                                    + " as t order by t.AddTime asc ";
@@ -247,7 +247,7 @@ namespace Com.Dalvedex.Print.Templete
 
                 //有积分信息
                 string tmpJiFenInfo = string.Empty;
-                // BAK1 holds "earned,previous,total" points. Any other number of parts, including
+                // BAK1 holds "previous,earned,total" points. Any other number of parts, including
                 // an empty value, prints no points block.
                 string[] tmpMembAccInfoArray = dtForMainItem.Rows[0]["BAK1"].ToString().Split(',');
                 if (tmpMembAccInfoArray.Length == 3)
@@ -608,7 +608,7 @@ namespace Com.Dalvedex.Print.Templete
 
                             DataRow addRowqiandan = tableForSign.NewRow();
                             addRowqiandan[0] = tmpPayDetails[0];
-                            addRowqiandan[1] = tmpPayDetails[1];
+                            addRowqiandan[1] = tmpPayDetails.Length > 1 ? tmpPayDetails[1] : "";
                             addRowqiandan[2] = Com.Dalvedex.Common.Formatter.DecimalMoneyFormatter(decimal.Parse(row["ShiShouMoney"].ToString()));
                             tableForSign.Rows.Add(addRowqiandan);
 
