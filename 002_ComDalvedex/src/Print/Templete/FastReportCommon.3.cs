@@ -250,7 +250,7 @@ namespace Com.Dalvedex.Print.Templete
 
                 // 单品折扣数据源
                 string queryItemDiscount =
-                        " select DishName+'(-'+cast((100-ZheKouParam) as varchar(10) )+')' as 单品折扣名称,DishZheKouMoney as 单品折扣金额 from ( "
+                        " select DishName||'(-'||cast((100-ZheKouParam) as varchar(10) )||')' as 单品折扣名称,DishZheKouMoney as 单品折扣金额 from ( "
                         + " select DishName,ZheKouParam,IFNULL(DishZheKouMoney,0) as DishZheKouMoney,AddTime "
                         + " from OrderZhuoTaiDish with(nolock)  where OrderID='" + orderId + "' and ZheKouParam<100 "
                         + " UNION "
@@ -261,7 +261,7 @@ namespace Com.Dalvedex.Print.Templete
                 if (readFromHis)
                 {
                     queryItemDiscount =
-                        " select DishName+'(-'+cast((100-ZheKouParam) as varchar(10) )+')' as 单品折扣名称,DishZheKouMoney as 单品折扣金额 from ( "
+                        " select DishName||'(-'||cast((100-ZheKouParam) as varchar(10) )||')' as 单品折扣名称,DishZheKouMoney as 单品折扣金额 from ( "
                         + " select DishName,ZheKouParam,IFNULL(DishZheKouMoney,0) as DishZheKouMoney,AddTime "
                         + " from HisOrderZhuoTaiDish with(nolock)  where OrderID='" + orderId + "' and ZheKouParam<100 "
                         + " UNION "
@@ -870,9 +870,9 @@ namespace Com.Dalvedex.Print.Templete
                 drbase["计时费"] = Com.Dalvedex.Common.Formatter.DecimalMoneyFormatter(timeFee);
                 decimal payMoney = 0;
                 //统计已经付的金额
-                for (int i = 0; i < cwkmDataTable.Rows.Count; i++)
+                for (int i = 0; i < orderJieSuan.Rows.Count; i++)
                 {
-                    payMoney += Convert.ToDecimal(cwkmDataTable.Rows[i]["支付方式金额"]);
+                    payMoney += Convert.ToDecimal(orderJieSuan.Rows[i]["ShiShouMoney"]);
                 }
                 drbase["还需支付"] = (Convert.ToDecimal(orderInfo.Rows[0]["OrderShiJiMoney"]) - payMoney).ToString("#0.00");
                 drbase["客户经理"] = orderInfo.Rows[0]["ManagerName"].ToString();
