@@ -188,7 +188,7 @@ namespace Com.Dalvedex.Print.Templete
                 // duplicate rows between them. The label adds the discount off 100. For example,
                 // ZheKouParam 85 with DishName "Soup" gives "Soup(-15)". Only dishes with
                 // ZheKouParam below 100 appear.
-                string itemDiscountSql = " select DishName+'(-'+cast((100-ZheKouParam) as varchar(10) )+')' as 单品折扣名称,DishZheKouMoney as 单品折扣金额 from ( select DishName,ZheKouParam,IFNULL(DishZheKouMoney,0) as DishZheKouMoney,AddTime from HisOrderZhuoTaiDish with(nolock)  where OrderID='" + safeOrderId + "' and ZheKouParam<100   UNION  select DishName,ZheKouParam,IFNULL(DishZheKouMoney,0) as DishZheKouMoney,AddTime from OrderZhuoTaiDish with(nolock)  where OrderID='" + safeOrderId + "' and ZheKouParam<100 ) as t order by t.AddTime asc ";
+                string itemDiscountSql = " select DishName||'(-'||cast((100-ZheKouParam) as varchar(10) )||')' as 单品折扣名称,DishZheKouMoney as 单品折扣金额 from ( select DishName,ZheKouParam,IFNULL(DishZheKouMoney,0) as DishZheKouMoney,AddTime from HisOrderZhuoTaiDish with(nolock)  where OrderID='" + safeOrderId + "' and ZheKouParam<100   UNION  select DishName,ZheKouParam,IFNULL(DishZheKouMoney,0) as DishZheKouMoney,AddTime from OrderZhuoTaiDish with(nolock)  where OrderID='" + safeOrderId + "' and ZheKouParam<100 ) as t order by t.AddTime asc ";
                 DataTable itemDiscountTable = DataManager.Instance.ExecuteQueryReturnTable(itemDiscountSql, null);
                 itemDiscountTable.TableName = "itemDiscountTable";
                 #endregion
@@ -711,7 +711,7 @@ namespace Com.Dalvedex.Print.Templete
                             var signInfo = cwkmRow["Memo3"].ToString().Split(',');
                             DataRow tmpSignRow = recordTableForSign.NewRow();
                             tmpSignRow[0] = signInfo[0];
-                            tmpSignRow[1] = signInfo[1];
+                            tmpSignRow[1] = signInfo.Length > 1 ? signInfo[1] : "";
                             tmpSignRow[2] = Formatter.DecimalMoneyFormatter(decimal.Parse(cwkmRow["ShiShouMoney"].ToString()));
                             recordTableForSign.Rows.Add(tmpSignRow);
 
