@@ -74,7 +74,7 @@ namespace Com.Dalvedex.Print.Templete
                 DataTable tableJieSuan = DataManager.Instance.ExecuteQueryReturnTable(sqlJieSuan, null);
 
                 //新增数据源  查询折扣单品明细
-                var sql11 = " select DishName+'(-'+cast((100-ZheKouParam) as varchar(10) )+')' as 单品折扣名称,DishZheKouMoney as 单品折扣金额 from ( select DishName,ZheKouParam,IFNULL(DishZheKouMoney,0) as DishZheKouMoney,AddTime from HisOrderZhuoTaiDish with(nolock)  where OrderID='" + safeOrderId + "' and ZheKouParam<100 "+
+                var sql11 = " select DishName||'(-'||cast((100-ZheKouParam) as varchar(10) )||')' as 单品折扣名称,DishZheKouMoney as 单品折扣金额 from ( select DishName,ZheKouParam,IFNULL(DishZheKouMoney,0) as DishZheKouMoney,AddTime from HisOrderZhuoTaiDish with(nolock)  where OrderID='" + safeOrderId + "' and ZheKouParam<100 "+
                             " UNION "+
                             " select DishName,ZheKouParam,IFNULL(DishZheKouMoney,0) as DishZheKouMoney,AddTime from OrderZhuoTaiDish with(nolock)  where OrderID='" + safeOrderId + "' and ZheKouParam<100 ) as t order by t.AddTime asc ";
                 DataTable tableItemDiscount = DataManager.Instance.ExecuteQueryReturnTable(sql11, null);
@@ -321,9 +321,9 @@ namespace Com.Dalvedex.Print.Templete
                     {
                         DataRow zsRow = zsTable.NewRow();
                         zsRow[0] = tableDish.Rows[i]["DishName"].ToString();    //菜品名称
-                        // The quantity column takes DishNum, the total line quantity, not
-                        // DishZengSongNum.
-                        zsRow[1] = RemovePoit(tableDish.Rows[i]["DishNum"].ToString()); //赠菜菜品数量
+                        // The quantity column takes DishZengSongNum, the free quantity of the
+                        // line.
+                        zsRow[1] = RemovePoit(tableDish.Rows[i]["DishZengSongNum"].ToString()); //赠菜菜品数量
                         zsRow[2] = tableDish.Rows[i]["UnitName"].ToString();    //菜品单位
                         zsRow[3] = "赠送";
                         zsTable.Rows.Add(zsRow);
@@ -342,7 +342,7 @@ namespace Com.Dalvedex.Print.Templete
                     {
                         DataRow zsRow = tcTable.NewRow();
                         zsRow[0] = tableDish.Rows[i]["DishName"].ToString();    //菜品名称
-                        zsRow[1] = RemovePoit(tableDish.Rows[i]["DishNum"].ToString()); //退菜菜品数量
+                        zsRow[1] = RemovePoit(tableDish.Rows[i]["DishTuiCaiNum"].ToString()); //退菜菜品数量
                         zsRow[2] = tableDish.Rows[i]["UnitName"].ToString();    //菜品单位
                         zsRow[3] = "退菜";
                         tcTable.Rows.Add(zsRow);
@@ -371,8 +371,8 @@ namespace Com.Dalvedex.Print.Templete
                                 Dictionary<string, object> obj = JsonTool.ToDictionary(EncryptorManager.DecodeBase64(row["Memo3"].ToString().Trim()));
                                 if (!Object.Equals(obj, null))
                                 {
-                                    // The card number here comes straight from the decoded Memo3.
-                                    cwkmRow[0] = row["CWKMName"]?.ToString() + "(" + obj["cardNo"].ToString() + ")";
+                                    // The card number here comes from the decoded Memo3 and is masked.
+                                    cwkmRow[0] = row["CWKMName"]?.ToString() + "(" + HYCardIsEncryptForRMReport(obj["cardNo"].ToString()) + ")";
                                     cwkmRow[1] = Formatter.DecimalMoneyFormatter(decimal.Parse(row["ShiShouMoney"].ToString()));
                                     cwkmTable.Rows.Add(cwkmRow);
                                 }
