@@ -13,13 +13,13 @@ namespace Com.Dalvedex.Print
     {
         public TuiDanZengSongReport58()
         {
-            paperType = E_PAPER_TYPE.八十毫米;
+            paperType = E_PAPER_TYPE.五十八毫米;
         }
 
         public TuiDanZengSongReport58(IDbCommand cmd)
            : base(cmd)
         {
-            paperType = E_PAPER_TYPE.八十毫米;
+            paperType = E_PAPER_TYPE.五十八毫米;
         }
 
         /// <summary>
@@ -140,20 +140,20 @@ namespace Com.Dalvedex.Print
                 canBieCondition = " AND HisOrderInfo.JieSuanTime >= '" + beginQueryDate.ToString("yyyy-MM-ddTHH:mm:ss") + "' AND HisOrderInfo.JieSuanTime <= '" + endQueryDate.ToString("yyyy-MM-ddTHH:mm:ss") + "' ";
                 if (cb != null)
                 { 
-                    // Values whose text form is 19 characters long are treated as full date-times
-                    // and reduced to a time of day. Any other value is prefixed with today's date.
-                    string stime = (cb.StartTime.ToString().Trim().Length == 19 ? cb.StartTime.ToString("hh:mm:ss") : DateTime.Now.ToString("yyyy-MM-dd") + " " + cb.StartTime.ToString());
-                    string etime = (cb.EndTime.ToString().Trim().Length == 19 ? cb.EndTime.ToString("hh:mm:ss") : DateTime.Now.ToString("yyyy-MM-dd") + " " + cb.EndTime.ToString());
+                    // The meal period's start and end are reduced to a 24-hour time of day and
+                    // compared with the time part of the settlement time.
+                    string stime = cb.StartTime.ToString("HH:mm:ss");
+                    string etime = cb.EndTime.ToString("HH:mm:ss");
                     // A meal period whose start is after its end, such as 22:00 to 02:00, crosses
                     // midnight. Its window is then expressed with OR so that both sides of
                     // midnight match.
                     if (cb.StartTime <= cb.EndTime)
                     {
-                        canBieCondition = canBieCondition + " AND HisOrderInfo.JieSuanTime >= '" + stime + "' AND HisOrderInfo.JieSuanTime<= '" + etime + "'";
+                        canBieCondition = canBieCondition + " AND time(HisOrderInfo.JieSuanTime) >= '" + stime + "' AND time(HisOrderInfo.JieSuanTime)<= '" + etime + "'";
                     }
                     else
                     {
-                        canBieCondition = canBieCondition + " AND (HisOrderInfo.JieSuanTime >= '" + stime + "' OR HisOrderInfo.JieSuanTime<= '" + etime + "')";
+                        canBieCondition = canBieCondition + " AND (time(HisOrderInfo.JieSuanTime) >= '" + stime + "' OR time(HisOrderInfo.JieSuanTime)<= '" + etime + "')";
                     }
                 }
             }
@@ -162,15 +162,15 @@ namespace Com.Dalvedex.Print
                 canBieCondition = " AND HisOrderInfo.AddTime >= '" + beginQueryDate.ToString("yyyy-MM-ddTHH:mm:ss") + "' AND HisOrderInfo.AddTime <= '" + endQueryDate.ToString("yyyy-MM-ddTHH:mm:ss") + "' ";
                 if (cb != null)
                 {
-                    string stime = (cb.StartTime.ToString("hh:mm:ss"));
-                    string etime = (cb.EndTime.ToString("hh:mm:ss"));
+                    string stime = (cb.StartTime.ToString("HH:mm:ss"));
+                    string etime = (cb.EndTime.ToString("HH:mm:ss"));
                     if (cb.StartTime <= cb.EndTime)
                     {
-                        canBieCondition = canBieCondition + " AND HisOrderInfo.AddTime >= '" + stime + "' AND HisOrderInfo.AddTime <= '" + etime + "'";
+                        canBieCondition = canBieCondition + " AND time(HisOrderInfo.AddTime) >= '" + stime + "' AND time(HisOrderInfo.AddTime) <= '" + etime + "'";
                     }
                     else
                     {
-                        canBieCondition = canBieCondition + " AND (HisOrderInfo.AddTime >= '" + stime + "' OR HisOrderInfo.AddTime <= '" + etime + "')";
+                        canBieCondition = canBieCondition + " AND (time(HisOrderInfo.AddTime) >= '" + stime + "' OR time(HisOrderInfo.AddTime) <= '" + etime + "')";
                     }
                 }
             }
