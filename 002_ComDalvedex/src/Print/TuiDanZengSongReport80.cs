@@ -151,21 +151,20 @@ namespace Com.Dalvedex.Print
                 cbCondition = " AND HisOrderInfo.JieSuanTime >= '" + beginQueryDate.ToString("yyyy-MM-ddTHH:mm:ss") + "' AND HisOrderInfo.JieSuanTime <= '" + endQueryDate.ToString("yyyy-MM-ddTHH:mm:ss") + "' ";
                 if (cb != null)
                 {
-                    // When the stored start time renders to 19 characters only its clock part is
-                    // used; otherwise today's date is prefixed to the raw text. The comparison in
-                    // the SQL is then a string comparison against the stored column.
-                    string cbstart = cb.StartTime.ToString().Trim().Length == 19 ? cb.StartTime.ToString("HH:mm:ss") : DateTime.Now.ToString("yyyy-MM-dd") + " " + cb.StartTime.ToString();
-                    string cbend = cb.EndTime.ToString().Trim().Length == 19 ? cb.EndTime.ToString("HH:mm:ss") : DateTime.Now.ToString("yyyy-MM-dd") + " " + cb.EndTime.ToString();
+                    // Only the clock part of the stored start and end times is used, and it is
+                    // compared in the SQL against the clock part of the stored column.
+                    string cbstart = cb.StartTime.ToString("HH:mm:ss");
+                    string cbend = cb.EndTime.ToString("HH:mm:ss");
                     // A meal period whose start is later than its end is treated as crossing
                     // midnight, so the two bounds are joined with OR instead of AND. For example
                     // 22:00 to 02:00 keeps times at or after 22:00 and times at or before 02:00.
                     if (cb.StartTime <= cb.EndTime)
                     {
-                        cbCondition += " AND HisOrderInfo.JieSuanTime >= '" + cbstart + "' AND HisOrderInfo.JieSuanTime<= '" + cbend + "'";
+                        cbCondition += " AND TIME(HisOrderInfo.JieSuanTime) >= '" + cbstart + "' AND TIME(HisOrderInfo.JieSuanTime) <= '" + cbend + "'";
                     }
                     else
                     {
-                        cbCondition += " AND (HisOrderInfo.JieSuanTime >= '" + cbstart + "' OR HisOrderInfo.JieSuanTime<= '" + cbend + "')";
+                        cbCondition += " AND (TIME(HisOrderInfo.JieSuanTime) >= '" + cbstart + "' OR TIME(HisOrderInfo.JieSuanTime) <= '" + cbend + "')";
                     }
                 }
             }
@@ -178,11 +177,11 @@ namespace Com.Dalvedex.Print
                     string cbend = cb.EndTime.ToString("HH:mm:ss");
                     if (cb.StartTime <= cb.EndTime)
                     {
-                        cbCondition += " AND HisOrderInfo.AddTime >= '" + cbstart + "' AND HisOrderInfo.AddTime <= '" + cbend + "'";
+                        cbCondition += " AND TIME(HisOrderInfo.AddTime) >= '" + cbstart + "' AND TIME(HisOrderInfo.AddTime) <= '" + cbend + "'";
                     }
                     else
                     {
-                        cbCondition += " AND (HisOrderInfo.AddTime >= '" + cbstart + "' OR HisOrderInfo.AddTime <= '" + cbend + "')";
+                        cbCondition += " AND (TIME(HisOrderInfo.AddTime) >= '" + cbstart + "' OR TIME(HisOrderInfo.AddTime) <= '" + cbend + "')";
                     }
                 }
             }
