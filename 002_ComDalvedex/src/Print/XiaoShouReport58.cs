@@ -107,10 +107,10 @@ namespace Com.Dalvedex.Print
                 sqlCondition = " AND HisOrderInfo.JieSuanTime >= '" + beginQueryDate.ToString("yyyy-MM-ddTHH:mm:ss") + "' AND HisOrderInfo.JieSuanTime <= '" + endQueryDate.ToString("yyyy-MM-ddTHH:mm:ss") + "' ";
                 if (cb != null)
                 {
-                    // "hh" is the 12-hour hour in .NET, so a 14:30 start would be written as
-                    // 02:30:00 in this time-of-day comparison.
-                    string beginTime = cb.StartTime.ToString("hh:mm:ss");
-                    string endTime = cb.EndTime.ToString("hh:mm:ss");
+                    // "HH" is the 24-hour hour in .NET, so a 14:30 start is written as
+                    // 14:30:00 in this time-of-day comparison.
+                    string beginTime = cb.StartTime.ToString("HH:mm:ss");
+                    string endTime = cb.EndTime.ToString("HH:mm:ss");
                     // When start is later than end, the meal period wraps past midnight. For 22:00
                     // to 02:00 the filter must match either side of midnight, so it uses OR
                     // instead of AND.
@@ -135,9 +135,9 @@ namespace Com.Dalvedex.Print
                         }
                         else
                         {
-                            // On SQL Server this wrapping branch compares the full JieSuanTime
-                            // value, not just the time part as the non-wrapping branch does.
-                            sqlCondition += " AND (HisOrderInfo.JieSuanTime >= '" + beginTime + "' OR HisOrderInfo.JieSuanTime<= '" + endTime + "')";
+                            // On SQL Server this wrapping branch compares just the time part of
+                            // JieSuanTime, as the non-wrapping branch does.
+                            sqlCondition += " AND (convert(char(10),HisOrderInfo.JieSuanTime,108) >= '" + beginTime + "' OR convert(char(10),HisOrderInfo.JieSuanTime,108) <= '" + endTime + "')";
                         }
                     }
                 }
@@ -149,17 +149,18 @@ namespace Com.Dalvedex.Print
                 sqlCondition = " AND HisOrderInfo.AddTime >= '" + beginQueryDate.ToString("yyyy-MM-ddTHH:mm:ss") + "' AND HisOrderInfo.AddTime <= '" + endQueryDate.ToString("yyyy-MM-ddTHH:mm:ss") + "' ";
                 if (cb != null)
                 {
-                    string beginTime = cb.StartTime.ToString("hh:mm:ss");
-                    string endTime = cb.EndTime.ToString("hh:mm:ss");
+                    string beginTime = cb.StartTime.ToString("HH:mm:ss");
+                    string endTime = cb.EndTime.ToString("HH:mm:ss");
+                    // Like the settlement branch, this compares only the time part of AddTime,
+                    // with a per-database variant.
+                    string addTimeOfDay = usingsqlserverdb ? "convert(char(10),HisOrderInfo.AddTime,108)" : "time(HisOrderInfo.AddTime)";
                     if (cb.StartTime <= cb.EndTime)
                     {
-                        // Unlike the settlement branch, this compares AddTime directly with the
-                        // time strings and has no per-database variant.
-                        sqlCondition += " AND HisOrderInfo.AddTime >= '" + beginTime + "' AND HisOrderInfo.AddTime <= '" + endTime + "'";
+                        sqlCondition += " AND " + addTimeOfDay + " >= '" + beginTime + "' AND " + addTimeOfDay + " <= '" + endTime + "'";
                     }
                     else
                     {
-                        sqlCondition += " AND (HisOrderInfo.AddTime >= '" + beginTime + "' OR HisOrderInfo.AddTime <= '" + endTime + "')";
+                        sqlCondition += " AND (" + addTimeOfDay + " >= '" + beginTime + "' OR " + addTimeOfDay + " <= '" + endTime + "')";
                     }
                 }
             }
