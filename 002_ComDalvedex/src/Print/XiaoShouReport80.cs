@@ -103,10 +103,8 @@ namespace Com.Dalvedex.Print
                 }
                 else
                 {
-                    // sqlserver用字符串保存开始时间的时候格式为 yyyy-MM-dd HH:mm:ss ； sqlite格式为 HH：mm:ss
-                    string cbBeginTime = (cb.StartTime.ToString().Trim().Length==19) ? cb.StartTime.ToString("HH:mm:ss") : DateTime.Now.ToString("yyyy-MM-dd") + " " + cb.StartTime.ToString();
-                    // The end time follows the same storage-length rule as the start time above.
-                    string cbEndTime = (cb.EndTime.ToString().Trim().Length==19) ? cb.EndTime.ToString("HH:mm:ss") : DateTime.Now.ToString("yyyy-MM-dd") + " " + cb.EndTime.ToString();
+                    string cbBeginTime = cb.StartTime.ToString("HH:mm:ss");
+                    string cbEndTime = cb.EndTime.ToString("HH:mm:ss");
                     // When the meal period does not cross midnight, the time-of-day window is
                     // ANDed onto the date range. For example, 11:00 to 14:00 keeps only rows
                     // between those times.
@@ -114,12 +112,12 @@ namespace Com.Dalvedex.Print
                     {
                         canBieCondition = string.Format(" AND HisOrderInfo.JieSuanTime >= '{0}' AND HisOrderInfo.JieSuanTime <= '{1}' ", beginQueryDate.ToString("yyyy-MM-ddTHH:mm:ss"), endQueryDate.ToString("yyyy-MM-ddTHH:mm:ss"));
                         // 加时间段判断，由于之前不少页面这样写，这儿暂时先统一起来
-                        canBieCondition = canBieCondition + string.Format(" AND HisOrderInfo.JieSuanTime >= '{0}' AND HisOrderInfo.JieSuanTime<= '{1}'", cbBeginTime, cbEndTime);
+                        canBieCondition = canBieCondition + string.Format(" AND time(HisOrderInfo.JieSuanTime) >= '{0}' AND time(HisOrderInfo.JieSuanTime)<= '{1}'", cbBeginTime, cbEndTime);
                     }
                     else
                     {
                         canBieCondition = string.Format(" AND HisOrderInfo.JieSuanTime >= '{0}' AND HisOrderInfo.JieSuanTime <= '{1}' ", beginQueryDate.ToString("yyyy-MM-ddTHH:mm:ss"), endQueryDate.ToString("yyyy-MM-ddTHH:mm:ss"));
-                        canBieCondition = canBieCondition + string.Format(" AND (HisOrderInfo.JieSuanTime >= '{0}' OR HisOrderInfo.JieSuanTime<= '{1}')", cbBeginTime, cbEndTime);
+                        canBieCondition = canBieCondition + string.Format(" AND (time(HisOrderInfo.JieSuanTime) >= '{0}' OR time(HisOrderInfo.JieSuanTime)<= '{1}')", cbBeginTime, cbEndTime);
                     }
                 }
             }
@@ -138,12 +136,12 @@ namespace Com.Dalvedex.Print
                     if (cb.StartTime <= cb.EndTime)
                     {
                         canBieCondition = string.Format(" AND HisOrderInfo.AddTime >= '{0}' AND HisOrderInfo.AddTime <= '{1}' ", beginQueryDate.ToString("yyyy-MM-ddTHH:mm:ss"), endQueryDate.ToString("yyyy-MM-ddTHH:mm:ss"));
-                        canBieCondition = canBieCondition + string.Format(" AND HisOrderInfo.AddTime >= '{0}' AND HisOrderInfo.AddTime <= '{1}'", cbBeginTime, cbEndTime);
+                        canBieCondition = canBieCondition + string.Format(" AND time(HisOrderInfo.AddTime) >= '{0}' AND time(HisOrderInfo.AddTime) <= '{1}'", cbBeginTime, cbEndTime);
                     }
                     else
                     {
                         canBieCondition = string.Format(" AND HisOrderInfo.AddTime >= '{0}' AND HisOrderInfo.AddTime <= '{1}' ", beginQueryDate.ToString("yyyy-MM-ddTHH:mm:ss"), endQueryDate.ToString("yyyy-MM-ddTHH:mm:ss"));
-                        canBieCondition = canBieCondition + string.Format(" AND (HisOrderInfo.AddTime >= '{0}' OR HisOrderInfo.AddTime <= '{1}')", cbBeginTime, cbEndTime);
+                        canBieCondition = canBieCondition + string.Format(" AND (time(HisOrderInfo.AddTime) >= '{0}' OR time(HisOrderInfo.AddTime) <= '{1}')", cbBeginTime, cbEndTime);
                     }
                 }
             }
