@@ -80,20 +80,19 @@ namespace Com.Dalvedex.Print
                     "' AND HisOrderInfo.JieSuanTime <= '" + endQueryDate.ToString("yyyy-MM-ddTHH:mm:ss") + "' ";
                 if (cb != null)
                 {
-                    // Seven-character times such as "9:00:00" become today's date plus the time. A
-                    // 19-character value is cut down to a 12-hour "hh" time, so afternoon bounds
-                    // print as morning hours.
-                    string startTime = cb.StartTime.ToString().Trim().Length == 19 ? cb.StartTime.ToString("hh:mm:ss") : DateTime.Now.ToString("yyyy-MM-dd") + " " + cb.StartTime.ToString();
-                    string endTime = cb.EndTime.ToString().Trim().Length == 19 ? cb.EndTime.ToString("hh:mm:ss") : DateTime.Now.ToString("yyyy-MM-dd") + " " + cb.EndTime.ToString();
+                    // Only the 24-hour time of day of each bound is used, and it is compared with
+                    // the time part of JieSuanTime, so the period applies on every queried day.
+                    string startTime = cb.StartTime.ToString("HH:mm:ss");
+                    string endTime = cb.EndTime.ToString("HH:mm:ss");
                     // A start later than the end is read as a meal period that runs past midnight,
                     // so the two bounds are joined with OR instead of AND.
                     if (cb.StartTime <= cb.EndTime)
                     {
-                        conditionString += " AND HisOrderInfo.JieSuanTime >= '" + startTime + "' AND HisOrderInfo.JieSuanTime<= '" + endTime + "'";
+                        conditionString += " AND time(HisOrderInfo.JieSuanTime) >= '" + startTime + "' AND time(HisOrderInfo.JieSuanTime) <= '" + endTime + "'";
                     }
                     else
                     {
-                        conditionString += " AND (HisOrderInfo.JieSuanTime >= '" + startTime + "' OR HisOrderInfo.JieSuanTime<= '" + endTime + "')";
+                        conditionString += " AND (time(HisOrderInfo.JieSuanTime) >= '" + startTime + "' OR time(HisOrderInfo.JieSuanTime) <= '" + endTime + "')";
                     }
                 }
             }
@@ -103,15 +102,15 @@ namespace Com.Dalvedex.Print
                     "' AND HisOrderInfo.AddTime <= '" + endQueryDate.ToString("yyyy-MM-ddTHH:mm:ss") + "' ";
                 if (cb != null)
                 {
-                    string startTime = cb.StartTime.ToString("hh:mm:ss");
-                    string endTime = cb.EndTime.ToString("hh:mm:ss");
+                    string startTime = cb.StartTime.ToString("HH:mm:ss");
+                    string endTime = cb.EndTime.ToString("HH:mm:ss");
                     if (cb.StartTime <= cb.EndTime)
                     {
-                        conditionString += " AND HisOrderInfo.AddTime >= '" + startTime + "' AND HisOrderInfo.AddTime <= '" + endTime + "'";
+                        conditionString += " AND time(HisOrderInfo.AddTime) >= '" + startTime + "' AND time(HisOrderInfo.AddTime) <= '" + endTime + "'";
                     }
                     else
                     {
-                        conditionString += " AND (HisOrderInfo.AddTime >= '" + startTime + "' OR HisOrderInfo.AddTime <= '" + endTime + "')";
+                        conditionString += " AND (time(HisOrderInfo.AddTime) >= '" + startTime + "' OR time(HisOrderInfo.AddTime) <= '" + endTime + "')";
                     }
                 }
             }
@@ -160,10 +159,10 @@ namespace Com.Dalvedex.Print
             {
                 return null;
             }
-            // A single dish keeps its own original amount and is not scaled to the paid total.
+            // A single dish takes the whole paid total.
             if (sourceTmp.Count == 1)
             {
-                sourceTmp[0].TotalMoney = sourceTmp[0].DishTotalMoney;
+                sourceTmp[0].TotalMoney = OrderShiJiMoney;
                 return sourceTmp;
             }
             decimal fenTanSum = 0.0M;
@@ -266,10 +265,31 @@ namespace Com.Dalvedex.Print
 
             billText.Append(PrintSeparatedLine());
 
+            string tmlcNameString = "";
+            // Stops at "全选", so that entry, or an empty list, adds no dining-area filter.
+            if (tmlcList != null)
+            {
+                for (int i = 0; i < tmlcList.Count; i++)
+                {
+                    if (tmlcList[i] == "全选")
+                    {
+                        break;
+                    }
+                    string tmlcID = (tmlcList[i] ?? "").Replace("'", "''");
+                    tmlcNameString += (tmlcNameString == "") ? "'" + tmlcID + "'" : ",'" + tmlcID + "'";
+                }
+                if (tmlcList.Count > 0 && tmlcNameString != "")
+                {
+                    // Tables with no dining area are matched against '' and so are left out by
+                    // this filter.
+                    tmlcNameString = " AND IFNULL(BaseZhuoTai.TMLCID,'') IN (" + tmlcNameString + ") ";
+                }
+            }
             string condition1 = GetXiaoShouCanBieCondition(cbID, beginQueryDate, endQueryDate, condition);
             // The outer IFNULL makes the sums come out as 0 rather than NULL when no order
             // matches.
-            string sql1 = " SELECT IFNULL(SUM(IFNULL(OrderYuanShiMoney,0)),0) as OrderYuanShiMoney,IFNULL(SUM(IFNULL(OrderShiJiMoney,0)),0)  as OrderShiJiMoney  FROM HisOrderInfo WHERE 1=1 " + condition1;
+            string sql1 = " SELECT IFNULL(SUM(IFNULL(OrderYuanShiMoney,0)),0) as OrderYuanShiMoney,IFNULL(SUM(IFNULL(OrderShiJiMoney,0)),0)  as OrderShiJiMoney  FROM HisOrderInfo WHERE 1=1 " + condition1
+                + (tmlcNameString == "" ? "" : " AND HisOrderInfo.UID IN (SELECT HisOrderZhuoTaiDish.OrderID FROM HisOrderZhuoTaiDish INNER JOIN HisOrderZhuoTai ON HisOrderZhuoTai.UID = HisOrderZhuoTaiDish.OrderZhuoTaiID LEFT JOIN BaseZhuoTai ON HisOrderZhuoTai.ZhuoTaiID = BaseZhuoTai.UID WHERE 1=1 " + tmlcNameString + ") ");
             List<Order> orderQueryResult = JsonConvert.DeserializeObject<List<Order>>
                 (JsonConvert.SerializeObject(ExecuteQuery(sql1, null)));
             string userName = UserManager.CurrentUser.TrueName;
@@ -291,26 +311,6 @@ namespace Com.Dalvedex.Print
             // IsPackage = 1 are swapped for their component dishes from HisOrderPackageDishDetail,
             // and both sets are merged by type and name.
             string chaiFenTaoCan = Com.Dalvedex.Common.Settings.GetSystemConfig("XiaoShouDanChaiFenTaoCan", "1");
-            string tmlcNameString = "";
-            // Stops at "全选", so that entry, or an empty list, adds no dining-area filter.
-            if (tmlcList != null)
-            {
-                for (int i = 0; i < tmlcList.Count; i++)
-                {
-                    if (tmlcList[i] == "全选")
-                    {
-                        break;
-                    }
-                    string tmlcID = (tmlcList[i] ?? "").Replace("'", "''");
-                    tmlcNameString += (tmlcNameString == "") ? "'" + tmlcID + "'" : ",'" + tmlcID + "'";
-                }
-                if (tmlcList.Count > 0 && tmlcNameString != "")
-                {
-                    // Tables with no dining area are matched against '' and so are left out by
-                    // this filter.
-                    tmlcNameString = " AND IFNULL(BaseZhuoTai.TMLCID,'') IN (" + tmlcNameString + ") ";
-                }
-            }
             string sql2 = "";
             // Mode "0" groups by dish type; other modes group by statistics type, and dishes with
             // no statistics type go under '无菜品统计类型'.
