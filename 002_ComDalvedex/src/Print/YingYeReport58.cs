@@ -213,7 +213,7 @@ namespace Com.Dalvedex.Print
                         }
 
                         /// 开卡金额
-                        for (int i = 0; i < chognZhiData.OpenTCardHis.Count; i++)
+                        for (int i = 0; chognZhiData.OpenTCardHis != null && i < chognZhiData.OpenTCardHis.Count; i++)
                         {
                             TimerCardHis item = chognZhiData.OpenTCardHis[i];
                             if (JudgeCWKMIsShiShou(cwkmList, item.CWKMName))
@@ -235,7 +235,7 @@ namespace Com.Dalvedex.Print
                         }
 
 
-                        for (int i = 0; i < chognZhiData.RenewalTCardHis.Count; i++)
+                        for (int i = 0; chognZhiData.RenewalTCardHis != null && i < chognZhiData.RenewalTCardHis.Count; i++)
                         {
                             TimerCardHis item = chognZhiData.RenewalTCardHis[i];
                             if (JudgeCWKMIsShiShou(cwkmList, item.CWKMName))
@@ -303,7 +303,7 @@ namespace Com.Dalvedex.Print
                             // carry that method: bill settlements, top-ups, sign-bill repayments,
                             // and card openings and renewals. The per-source loops below must all
                             // match on the same method name.
-                            foreach (caiwukemu item in chognZhiData.cwkm)
+                            foreach (caiwukemu item in chognZhiData.cwkmtuika ?? Enumerable.Empty<caiwukemu>())
                             {
                                 if (item.cwkmname == cwkm && shiShuCWKM.Contains(item.cwkmname))
                                 {
@@ -325,7 +325,7 @@ namespace Com.Dalvedex.Print
                                     notShiShouItemMoney += item.RepayMoney;
                                 }
                             }
-                            foreach (TimerCardHis item in chognZhiData.OpenTCardHis)
+                            foreach (TimerCardHis item in chognZhiData.OpenTCardHis ?? Enumerable.Empty<TimerCardHis>())
                             {
                                 if (item.CWKMName == cwkm && shiShuCWKM.Contains(item.CWKMName))
                                 {
@@ -336,7 +336,7 @@ namespace Com.Dalvedex.Print
                                     notShiShouItemMoney += item.HisMoney;
                                 }
                             }
-                            foreach (TimerCardHis item in chognZhiData.RenewalTCardHis)
+                            foreach (TimerCardHis item in chognZhiData.RenewalTCardHis ?? Enumerable.Empty<TimerCardHis>())
                             {
                                 if (item.CWKMName == cwkm && shiShuCWKM.Contains(item.CWKMName))
                                 {
@@ -347,6 +347,7 @@ namespace Com.Dalvedex.Print
                                     notShiShouItemMoney += item.HisMoney;
                                 }
                             }
+                        }
                             // A method whose amount is zero is left off its section, but it still
                             // adds zero to the subtotal. For example, a method with 0 real and 30
                             // non-real income prints only under the non-real heading.
@@ -362,7 +363,6 @@ namespace Com.Dalvedex.Print
                             }
                             notShiShouTotalMoney += notShiShouItemMoney;
 
-                        }
                     }
                     strBuilder.Append(GetPrintLine("小计:" + DecimalFormatterFixLeftString(shiShouTotalMoney), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
 
