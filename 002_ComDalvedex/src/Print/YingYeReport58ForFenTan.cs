@@ -313,9 +313,8 @@ left join BaseCaiWuKeMuType ct on c.CWKMTypeID=ct.UID";
                                 addShiShouMoney += Convert.ToDecimal(js["totalMoney"]);
                             }
                         }
-                        // Per-category amounts are added only inside this block, so when
-                        // chongZhiInfo is null every category line and the 实收 subtotal stay out,
-                        // even the ones built from showAllPaymentTotalJson.
+                        // Member amounts are added only inside this block, so when chongZhiInfo
+                        // is null only the amounts from showAllPaymentTotalJson are printed.
                         if (yingyeData.chongZhiInfo != null)
                         {
                             foreach (var cwk in chongZhiInfo.cwkm)
@@ -384,6 +383,8 @@ left join BaseCaiWuKeMuType ct on c.CWKMTypeID=ct.UID";
                                 }
                             }
 
+                        }
+
                             // A category whose net is zero is not printed. Its amount still goes
                             // into the subtotal, so the subtotal is unchanged.
                             if (money != 0)
@@ -395,14 +396,12 @@ left join BaseCaiWuKeMuType ct on c.CWKMTypeID=ct.UID";
 
                             if (addShiShouMoney != 0)
                             {
-                                 // 非实收 lines are appended right after the 实收 lines, so on paper
-                                 // they print under the 实收 heading and before the 实收 小计. The 非实收
-                                 // heading further down is followed only by s, and s stays empty.
-                                 result.Append(DanJu.GetPrintLine(name + ":" + DecimalFormatterFixLeftString(addShiShouMoney), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                                 // 非实收 lines are collected in s and printed under the 非实收
+                                 // heading further down.
+                                 s += DanJu.GetPrintLine(name + ":" + DecimalFormatterFixLeftString(addShiShouMoney), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小);
                             }
                             totalNotShiShouMoney += addShiShouMoney;
 
-                        }
                     }
                     result.Append(DanJu.GetPrintLine("小计:" + DecimalFormatterFixLeftString(totalShiShouMoney), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
                     result.Append(DanJu.GetPrintLine("非实收", E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
