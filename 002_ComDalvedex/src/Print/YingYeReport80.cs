@@ -69,7 +69,7 @@ namespace Com.Dalvedex.Print
                 // still prints. Mode "2" uses IsNullOrWhiteSpace instead.
                 if (UserManager.StoreName != "")
                 {
-                    sBuilder.Append(DanJu.GetPrintLine("storeName", E_DANJU_ALIGN.居中, E_DANJU_FONT_SIZE.两倍宽));
+                    sBuilder.Append(DanJu.GetPrintLine(UserManager.StoreName, E_DANJU_ALIGN.居中, E_DANJU_FONT_SIZE.两倍宽));
                     sBuilder.Append(DanJu.GetPrintLine("营业报表", E_DANJU_ALIGN.居中, E_DANJU_FONT_SIZE.两倍宽));
                     sBuilder.Append(PrintBlank());
                 }
@@ -78,7 +78,7 @@ namespace Com.Dalvedex.Print
             {//两倍大小包含门店名
                 if (!string.IsNullOrWhiteSpace(UserManager.StoreName))
                 {
-                    sBuilder.Append(DanJu.GetPrintLine("storeName", E_DANJU_ALIGN.居中, E_DANJU_FONT_SIZE.两倍大小));
+                    sBuilder.Append(DanJu.GetPrintLine(UserManager.StoreName, E_DANJU_ALIGN.居中, E_DANJU_FONT_SIZE.两倍大小));
                     sBuilder.Append(PrintBlank());
                 }
             }
@@ -726,7 +726,7 @@ namespace Com.Dalvedex.Print
                                 }
                             }
                         }
-                        for (int i = 0; i < czInfo.OpenTCardHis.Count; i++)
+                        for (int i = 0; czInfo.OpenTCardHis != null && i < czInfo.OpenTCardHis.Count; i++)
                         {
                             TimerCardHis km = czInfo.OpenTCardHis[i];
                             if (JudgeCWKMIsShiShou(cwkmSource, km.CWKMName))
@@ -746,7 +746,7 @@ namespace Com.Dalvedex.Print
                                 }
                             }
                         }
-                        for (int i = 0; i < czInfo.RenewalTCardHis.Count; i++)
+                        for (int i = 0; czInfo.RenewalTCardHis != null && i < czInfo.RenewalTCardHis.Count; i++)
                         {
                             TimerCardHis km = czInfo.RenewalTCardHis[i];
                             if (JudgeCWKMIsShiShou(cwkmSource, km.CWKMName))
@@ -794,10 +794,8 @@ namespace Com.Dalvedex.Print
                                 NotShiShouMoneyTotal += Convert.ToDecimal(dic["totalMoney"]);
                             }
                         }
-                        // Amounts are printed and summed only inside this check. When chongZhiInfo
-                        // is null, no row is printed and both subtotals stay 0, even though the
-                        // bill loop above has already added up ShiShouMoneyTotal and
-                        // NotShiShouMoneyTotal.
+                        // Member amounts are added only inside this check. Rows are printed and
+                        // summed after it, so bill totals still show when chongZhiInfo is null.
                         if (yingyeData.chongZhiInfo != null)
                         {
                             ChongZhiData czInfo = yingyeData.chongZhiInfo; ;
@@ -847,7 +845,7 @@ namespace Com.Dalvedex.Print
                                     NotShiShouMoneyTotal = NotShiShouMoneyTotal + km.RepayMoney;
                                 }
                             }
-                            for (int i = 0; i < czInfo.OpenTCardHis.Count; i++)
+                            for (int i = 0; czInfo.OpenTCardHis != null && i < czInfo.OpenTCardHis.Count; i++)
                             {
                                 TimerCardHis km = czInfo.OpenTCardHis[i];
                                 if ((km.CWKMName == tempcwkmName) && ShiShouList.Contains(km.CWKMName))
@@ -859,7 +857,7 @@ namespace Com.Dalvedex.Print
                                     NotShiShouMoneyTotal = NotShiShouMoneyTotal + km.HisMoney;
                                 }
                             }
-                            for (int i = 0; i < czInfo.RenewalTCardHis.Count; i++)
+                            for (int i = 0; czInfo.RenewalTCardHis != null && i < czInfo.RenewalTCardHis.Count; i++)
                             {
                                 TimerCardHis km = czInfo.RenewalTCardHis[i];
                                 if ((km.CWKMName == tempcwkmName) && ShiShouList.Contains(km.CWKMName))
@@ -871,6 +869,7 @@ namespace Com.Dalvedex.Print
                                     NotShiShouMoneyTotal = NotShiShouMoneyTotal + km.HisMoney;
                                 }
                             }
+                        }
                             // Rows that net to zero are left out, for example a 100 recharge
                             // cancelled by a 100 refund on the same method. They still count
                             // toward the subtotal, which adds 0.
@@ -887,7 +886,6 @@ namespace Com.Dalvedex.Print
                                 NotShiShouMoneyText += DanJu.GetPrintLine(tempcwkmName + ":" + DecimalFormatterFixLeftString(NotShiShouMoneyTotal), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小);
                             }
                             NotShiShouAllPaymentTotal += NotShiShouMoneyTotal;
-                        }
                     }
                     sBuilder.Append(DanJu.GetPrintLine("小计:" + DecimalFormatterFixLeftString(ShiShouAllPaymentTotal), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
                     sBuilder.Append(DanJu.GetPrintLine(("非实收"), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
