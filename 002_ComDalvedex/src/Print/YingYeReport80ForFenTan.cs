@@ -202,7 +202,7 @@ namespace Com.Dalvedex.Print
                         // even if cwkmtuika has entries.
                         if (chongZhiInfo.cardcancelmoney != null)
                         {
-                            for (int i = 0; i < chongZhiInfo.cwkmtuika.Count; i++)//会员卡退卡
+                            for (int i = 0; chongZhiInfo.cwkmtuika != null && i < chongZhiInfo.cwkmtuika.Count; i++)//会员卡退卡
                             {
                                 caiwukemu item = chongZhiInfo.cwkmtuika[i];
                                 if (JudgeCWKMIsShiShou(allCWKM, item.cwkmname))
@@ -245,7 +245,7 @@ namespace Com.Dalvedex.Print
                             }
                         }
 
-                        for (int i = 0; i < chongZhiInfo.OpenTCardHis.Count; i++)//开卡金额
+                        for (int i = 0; chongZhiInfo.OpenTCardHis != null && i < chongZhiInfo.OpenTCardHis.Count; i++)//开卡金额
                         {
                             TimerCardHis item = chongZhiInfo.OpenTCardHis[i];
                             if (JudgeCWKMIsShiShou(allCWKM, item.CWKMName))
@@ -266,7 +266,7 @@ namespace Com.Dalvedex.Print
                             }
                         }
 
-                        for (int i = 0; i < chongZhiInfo.RenewalTCardHis.Count; i++)//续卡金额
+                        for (int i = 0; chongZhiInfo.RenewalTCardHis != null && i < chongZhiInfo.RenewalTCardHis.Count; i++)//续卡金额
                         {
                             TimerCardHis item = chongZhiInfo.RenewalTCardHis[i];
                             if (JudgeCWKMIsShiShou(allCWKM, item.CWKMName))
@@ -313,9 +313,8 @@ namespace Com.Dalvedex.Print
                             }
 
                         }
-                        // Per-subject lines are printed, and added to the subtotals, only inside
-                        // this branch. With no member data, only headers and zero subtotals
-                        // appear.
+                        // Member sources add to the per-subject totals only when member data
+                        // exists.
                         if (yingyeData.chongZhiInfo != null)
                         {
                             ChongZhiData chongZhiInfo = yingyeData.chongZhiInfo;
@@ -332,10 +331,9 @@ namespace Com.Dalvedex.Print
                                 }
                             }
 
-                            // This loop walks the same cwkm list as the recharge loop above and
-                            // subtracts the same amounts, so for each subject the two loops net to
-                            // zero.
-                            foreach (var streamline in chongZhiInfo.cwkm)//负充值统计
+                            // Negative recharges are subtracted from their subjects.
+                            if (chongZhiInfo.cwkm_fuchongzhi != null)
+                            foreach (var streamline in chongZhiInfo.cwkm_fuchongzhi)//负充值统计
                             {
                                 if (streamline.cwkmname == item && shiShouCWKM.Contains(streamline.cwkmname))
                                 {
@@ -359,6 +357,7 @@ namespace Com.Dalvedex.Print
                                 }
                             }
 
+                            if (chongZhiInfo.OpenTCardHis != null)
                             foreach (var streamline in chongZhiInfo.OpenTCardHis)//开卡金额
                             {
                                 if (streamline.CWKMName == item && shiShouCWKM.Contains(streamline.CWKMName))
@@ -371,6 +370,7 @@ namespace Com.Dalvedex.Print
                                 }
                             }
 
+                            if (chongZhiInfo.RenewalTCardHis != null)
                             foreach (var streamline in chongZhiInfo.RenewalTCardHis)//续卡金额
                             {
                                 if (streamline.CWKMName == item && shiShouCWKM.Contains(streamline.CWKMName))
@@ -383,26 +383,39 @@ namespace Com.Dalvedex.Print
                                 }
                             }
 
-                            // Subjects whose net total is zero are left off the receipt, but they
-                            // still count toward the subtotal.
-                            if (totalMoneyShiShou != 0)
+                            if (chongZhiInfo.cardcancelmoney != null && chongZhiInfo.cwkmtuika != null)
+                            foreach (var streamline in chongZhiInfo.cwkmtuika)//会员卡退卡
                             {
-                                printer.Append(DanJu.GetPrintLine(item + ":" + DecimalFormatterFixLeftString(totalMoneyShiShou), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                                if (streamline.cwkmname == item && shiShouCWKM.Contains(streamline.cwkmname))
+                                {
+                                    totalMoneyShiShou -= (streamline.chongzhimoney + streamline.kafei);
+                                }
+                                else if (streamline.cwkmname == item && fuShiShouCWKM.Contains(streamline.cwkmname))
+                                {
+                                    totalMoneyFeiShiShou -= (streamline.chongzhimoney + streamline.kafei);
+                                }
                             }
-                            totalZongHeShiShou += totalMoneyShiShou;
-
-                            if (totalMoneyFeiShiShou != 0)
-                            {
-                                printer.Append(DanJu.GetPrintLine(item + ":" + DecimalFormatterFixLeftString(totalMoneyFeiShiShou), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
-                            }
-                            totalZongHeFeiShiShou += totalMoneyFeiShiShou;
                         }
+
+                        // Subjects whose net total is zero are left off the receipt, but they
+                        // still count toward the subtotal.
+                        if (totalMoneyShiShou != 0)
+                        {
+                            printer.Append(DanJu.GetPrintLine(item + ":" + DecimalFormatterFixLeftString(totalMoneyShiShou), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                        }
+                        totalZongHeShiShou += totalMoneyShiShou;
+
+                        if (totalMoneyFeiShiShou != 0)
+                        {
+                            fuShiShouCWKMBuilder.Append(DanJu.GetPrintLine(item + ":" + DecimalFormatterFixLeftString(totalMoneyFeiShiShou), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                        }
+                        totalZongHeFeiShiShou += totalMoneyFeiShiShou;
                     }
                     printer.Append(DanJu.GetPrintLine("小计:" + DecimalFormatterFixLeftString(totalZongHeShiShou), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
 
                     printer.Append(DanJu.GetPrintLine("非实收", E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
-                    // This builder is never appended to, so nothing is printed between the 非实收
-                    // header and its subtotal.
+                    // The 非实收 subject lines collected above are printed between the 非实收 header
+                    // and its subtotal.
                     printer.Append(fuShiShouCWKMBuilder.ToString());
                     printer.Append(DanJu.GetPrintLine("小计:" + DecimalFormatterFixLeftString(totalZongHeFeiShiShou), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
 
