@@ -713,9 +713,16 @@ namespace Com.Dalvedex.Print
                 }
 
                 this.generateDanJuTitleName(zhiZuoDanText);
-                // This branch always prints the separator line. The web-order index option is not
-                // consulted here.
-                zhiZuoDanText.Append(this.PrintSeparatedLine());
+                // When the web-order code option is "1", the order index takes the place of the
+                // separator line.
+                if (string.Equals(Settings.GetSystemConfig("IsGenerateOrderCodeForWebOrder", "0"), "1"))
+                {
+                    zhiZuoDanText.Append(this.GetOrderIndex(ordercode));
+                }
+                else
+                {
+                    zhiZuoDanText.Append(this.PrintSeparatedLine());
+                }
                 if (param.showZhangDanHao) zhiZuoDanText.Append(DanJu.GetPrintLine("单号：" + ordercode, 0, 0));
 
                 zhiZuoDanText.Append(DanJu.GetPrintLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + GetAnotherPrintCmd(" 送单人：" + orderPackageDishRow["SongDanUserName"].ToString().Trim() + (param.showPeople ? (param.showPeopleNumBigFont == false ? "  人数：" + peopleNum + "人" : "") : ""), 0, 0), 0, Convert.ToInt32(param.showTimeFont)));
