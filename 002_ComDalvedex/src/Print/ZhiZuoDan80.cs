@@ -1221,7 +1221,7 @@ namespace Com.Dalvedex.Print
                     dishMemo5 = "(" + dishMemo5 + ")";
                 }
                 //数量
-                string dishPriceRow = GetUnitFormatter(paramDishNum, orderPackageDishRow["UnitName"].ToString().Trim()) + orderPackageDishRow["UnitName"].ToString().Trim();
+                string dishPriceRow = GetUnitFormatter(paramDishNum, orderPackageDishRow["UnitName"].ToString().Trim()) + orderPackageDishRow["UnitName"].ToString().Trim() + (LianTaiNum <= 1 ? "" : "×" + LianTaiNum + "席");
                 //条打印,原始代码虽然判断了是否套餐，但是打印的条数dishTZS来自订菜明细，不存在问题，可以在这里就判断是或套餐，则dishTZS为空，如果订菜明细存在该条则打印多行“(0条/只)”，影响美观
                 string dishTZS = "";
                 if (!Object.Equals(null, orderPackageDishRow["DishTZS"]) && decimal.Parse(orderPackageDishRow["DishTZS"].ToString()) != 0)
