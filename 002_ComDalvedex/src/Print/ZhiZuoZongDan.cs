@@ -115,7 +115,7 @@ namespace Com.Dalvedex.Print
                     string storename = UserManager.StoreName.Trim();
                     if (!string.IsNullOrEmpty(storename))
                     {
-                        zongDanText.Append(GetPrintLine(storename + GeneratePrinterName(), 1, Convert.ToInt32(param.titleFont)));
+                        zongDanText.Append(GetPrintLine(storename + jiabiao + GeneratePrinterName(), 1, Convert.ToInt32(param.titleFont)));
                        
                     }
                     else
