@@ -309,7 +309,7 @@ namespace Com.Dalvedex.Print
                         {
                             delList.Add(cpDesc);
                         }
-                        if (string.IsNullOrEmpty(cpDesc) || "('')".Equals(cpDesc))
+                        if (string.IsNullOrEmpty(cpDesc.Trim()) || "('')".Equals(cpDesc))
                         {
                             isHaveOtherCaiPinList = true;
                         }
@@ -341,7 +341,7 @@ namespace Com.Dalvedex.Print
                     {
                         delList.Add(cpDesc);
                     }
-                    if (string.IsNullOrEmpty(cpDesc) || "('')".Equals(cpDesc))
+                    if (string.IsNullOrEmpty(cpDesc.Trim()) || "('')".Equals(cpDesc))
                     {
                         isHaveOtherCaiPinList = true;
                     }
@@ -511,7 +511,7 @@ namespace Com.Dalvedex.Print
                             // built.
                             cpDesc = row.ContainsKey("Memo3") && !object.Equals(row["Memo3"], null) ? row["Memo3"].ToString() : "";
                         }
-                        if (delList[idelIndex].Equals(cpDesc))
+                        if (delList[idelIndex].Equals(string.IsNullOrEmpty(cpDesc.Trim()) || "('')".Equals(cpDesc) ? "" : cpDesc))
                         {
                             childDishNumSum = childDishNumSum + decimal.Parse(row["DishNum"].ToString()) + decimal.Parse(row["DishZengSongNum"].ToString());
                             if (CommonTool.ConvertToBool(row["IsPackage"]))
