@@ -278,10 +278,9 @@ namespace Com.Dalvedex.Print
                         {
                             groupName.Add(temp);
                         }
-                        // A whitespace-only value is neither a group nor "other" here, because
-                        // this test does not trim. A dish with such a value matches no group below
-                        // and is not printed.
-                        if (string.IsNullOrEmpty(temp) || "('')".Equals(temp))
+                        // A whitespace-only value counts as "other" as well, so a dish with such a
+                        // value lands in the catch-all section below.
+                        if (string.IsNullOrEmpty(temp.Trim()) || "('')".Equals(temp))
                         {
                             isOtherGroupName = true;
                         }
@@ -312,7 +311,7 @@ namespace Com.Dalvedex.Print
                         {
                             groupName.Add(temp);
                         }
-                        if (string.IsNullOrEmpty(temp) || "('')".Equals(temp))
+                        if (string.IsNullOrEmpty(temp.Trim()) || "('')".Equals(temp))
                         {
                             isOtherGroupName = true;
                         }
@@ -334,7 +333,7 @@ namespace Com.Dalvedex.Print
                     {
                         groupName.Add(temp);
                     }
-                    if (string.IsNullOrEmpty(temp) || "('')".Equals(temp))
+                    if (string.IsNullOrEmpty(temp.Trim()) || "('')".Equals(temp))
                     {
                         isOtherGroupName = true;
                     }
@@ -525,10 +524,13 @@ namespace Com.Dalvedex.Print
                         {
                             dishZhuoTaiGroupName = dRow.ContainsKey("Memo3") && !object.Equals(dRow["Memo3"], null) ? dRow["Memo3"].ToString() : "";
                         }
-                        // A dish prints under exactly one group, the one equal to its raw field
-                        // value. A dish whose value is null, empty or "('')" reads as "" and lands
-                        // in the catch-all entry. A "('')" value stays "('')" here and matches no
-                        // group.
+                        if (string.IsNullOrEmpty(dishZhuoTaiGroupName.Trim()) || "('')".Equals(dishZhuoTaiGroupName))
+                        {
+                            dishZhuoTaiGroupName = "";
+                        }
+                        // A dish prints under exactly one group, the one equal to its field
+                        // value. A dish whose value is null, blank or "('')" reads as "" and lands
+                        // in the catch-all entry.
                         if (groupName[i].Equals(dishZhuoTaiGroupName))
                         {
                             totalMoney += decimal.Parse(dRow["DishPaidMoney"].ToString());
