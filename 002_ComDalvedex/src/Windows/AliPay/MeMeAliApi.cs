@@ -57,8 +57,8 @@ namespace Com.Dalvedex.Windows.AliPay
         }
 
         /// <summary>
-        /// Does nothing until initialisation has succeeded. decimal.ToString() follows the current
-        /// culture, so 12.5m becomes "12,5" under a comma-decimal culture.
+        /// Does nothing until initialisation has succeeded. The amount is formatted with the
+        /// invariant culture, so 12.5m is always sent as "12.5".
         /// </summary>
         public static void StartPay(decimal amount)
         {
@@ -72,7 +72,7 @@ namespace Com.Dalvedex.Windows.AliPay
             dic["page"] = "cashier";
             dic["operateType"] = E_ALI_OPERATE_TYPE.show.ToString();
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
-            dictionary["amount"] = amount.ToString();
+            dictionary["amount"] = amount.ToString(System.Globalization.CultureInfo.InvariantCulture);
             dictionary["enableSendHid"] = true;
             // params is serialised on its own and embedded as a JSON string, not as a nested
             // object.
