@@ -348,9 +348,10 @@ namespace Com.Dalvedex.Windows.Card
                 }
                 catch (Exception e)
                 {
-                    // Parse errors are only logged. Whatever was packed so far is returned, so the
-                    // length check in consume catches a partial result.
+                    // Parse errors are logged and an empty string is returned, so consume rejects
+                    // the sale instead of sending a partial ticket list.
                     Log.WriteLog("YaZuoPayHandler getTicketStr():\r\n" + e.ToString());
+                    pszTicketStr = "";
                 }
             }
             return pszTicketStr;
@@ -590,6 +591,7 @@ namespace Com.Dalvedex.Windows.Card
                 req.Headers.Add("cookie", UserManager.EncryptedUserCookie);
                 var resp = req.GetResponse() as HttpWebResponse;
                 result = resp.StatusCode == HttpStatusCode.OK;
+                resp.Close();
             }
             catch (Exception)
             {
@@ -608,6 +610,7 @@ namespace Com.Dalvedex.Windows.Card
                 req.Headers.Add("cookie", UserManager.EncryptedUserCookie);
                 var resp = req.GetResponse() as HttpWebResponse;
                 result = resp.StatusCode == HttpStatusCode.OK;
+                resp.Close();
             }
             catch (Exception)
             {
