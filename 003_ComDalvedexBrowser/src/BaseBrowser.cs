@@ -135,7 +135,7 @@ namespace Com.Dalvedex.Browser
             if (Equals(null, browser))
             {
                 browser = NewBrowser(url, objectToBind, tabType, initHandler, beginLoadhandler, completeLoadhandler);
-                CachedBrowser.Add(tabType, browser);
+                CachedBrowser[tabType] = browser;
             }
             return browser;
         }
