@@ -12,6 +12,7 @@ namespace Com.Dalvedex.Browser
     {
         #region 属性
         public CustomWebView2 WebBrowser { get; set; }
+        private object nativeObj;
         public override bool IsDisposed { get { return Equals(null, WebBrowser) || WebBrowser.IsDisposed; } }
         #endregion
 
@@ -97,6 +98,7 @@ namespace Com.Dalvedex.Browser
             this.WebBrowser.CoreWebView2.WebMessageReceived += CoreWebView2_WebMessageReceived;
 
             OnInitComplete(WebBrowser);
+            nativeObj = objectToBind;
             this.WebBrowser.CoreWebView2.Navigate(defaultUrl);
             this.WebBrowser.CoreWebView2.AddHostObjectToScript("native", objectToBind);
 
@@ -173,7 +175,44 @@ namespace Com.Dalvedex.Browser
         public override bool IsLoading { get { return !CompleteLoad; } }
         private void CoreWebView2_NavigationStarting(object sender, CoreWebView2NavigationStartingEventArgs e)
         {
+            if (IsTrustedUrl(e.Uri))
+            {
+                if (!Equals(null, nativeObj))
+                {
+                    this.WebBrowser.CoreWebView2.AddHostObjectToScript("native", nativeObj);
+                }
+            }
+            else
+            {
+                this.WebBrowser.CoreWebView2.RemoveHostObjectFromScript("native");
+            }
             OnBeginLoad(sender, new LoadEventArgs(false));
+        }
+        private bool IsTrustedUrl(string url)
+        {
+            Uri uri;
+            if (!Uri.TryCreate(url, UriKind.Absolute, out uri))
+            {
+                return false;
+            }
+            var host = uri.Authority.ToLower();
+            foreach (var item in new[] { this.DefaultUrl, Common.Settings.LocalPath, Common.Settings.PayCenterUrl, Common.Settings.ApiUrl, Common.Settings.ImageUrl, Common.Settings.Domain })
+            {
+                if (string.IsNullOrEmpty(item))
+                {
+                    continue;
+                }
+                var tmp = item.ToLower().Replace("http://", "").Replace("https://", "");
+                if (tmp.IndexOf('/') >= 0)
+                {
+                    tmp = tmp.Substring(0, tmp.IndexOf('/'));
+                }
+                if (host == tmp)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
         private void CoreWebView2_NavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)
         {
