@@ -312,6 +312,7 @@ namespace Com.Dalvedex.Windows.Forms
                 }
                 catch (Exception ex)
                 {
+                    isConnectedSuccess = false;
                     if (isConnectTimeOut)
                     {
                         return;
