@@ -173,8 +173,8 @@ namespace Com.Dalvedex.Windows.Forms
                 foreach (var o in others)
                 {
                     // With arguments the title is empty, which every title contains, so every
-                    // same-named process counts, this one included.
-                    if (o.MainWindowTitle.Contains(processWindowTitle) || o.Id == originMainProcessID)
+                    // other same-named process counts; this one is skipped.
+                    if (o.Id != Process.GetCurrentProcess().Id && (o.MainWindowTitle.Contains(processWindowTitle) || o.Id == originMainProcessID))
                     {
                         ProcessCount++;
                     }
