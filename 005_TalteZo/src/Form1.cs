@@ -178,7 +178,7 @@ namespace TalteZo
                     {
                         int releaseKey = (int)key.GetValue("Release");
 
-                        if (releaseKey >= 461808)
+                        if (releaseKey >= 528040)
                             return true;
                     }
                 }
