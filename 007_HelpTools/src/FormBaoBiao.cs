@@ -61,7 +61,8 @@ namespace HelpTools
             string path = Application.StartupPath + "\\CanYin.db";
             SQLiteConnection conn = new SQLiteConnection("Data Source=" + path + ";Version=3;");
             conn.Open();
-            SQLiteDataReader sqlitereader = new SQLiteCommand(sql, conn).ExecuteReader();
+            SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+            SQLiteDataReader sqlitereader = cmd.ExecuteReader();
             string groupid = "";
             string storeid = "";
             // Only the first store row is used.
@@ -71,6 +72,9 @@ namespace HelpTools
                 storeid = sqlitereader["UID"].ToString();
                 break;
             }
+            sqlitereader.Dispose();
+            cmd.Dispose();
+            conn.Dispose();
             // storeid stays empty when SysStoreInfo has no rows, so nothing is queried.
             if(storeid.Equals(""))
             {
@@ -93,6 +97,9 @@ namespace HelpTools
             {
                 uids=uids+sqlitereader["UID"].ToString()+",";
             }
+            sqlitereader.Dispose();
+            cmd1.Dispose();
+            conn.Dispose();
            
             Bind(defaulturl, uids, groupid, storeid);
         }
