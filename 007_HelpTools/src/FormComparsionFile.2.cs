@@ -111,7 +111,7 @@ namespace HelpTools
                     {
                         var itemInfo = item.Split(',');
                         dc.DownLoad(itemInfo[0], itemInfo[1]);
-                        progressBar1.Value += 1;
+                        this.Invoke(new MethodInvoker(delegate () { progressBar1.Value += 1; }));
                     }
                 }
 
