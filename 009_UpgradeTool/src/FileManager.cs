@@ -12,12 +12,14 @@ namespace UpgradeTool
             errorMsg = "";
             try
             {
-                System.Net.WebResponse response = System.Net.WebRequest.Create(serverUrl).GetResponse();
+                using (System.Net.WebResponse response = System.Net.WebRequest.Create(serverUrl).GetResponse())
+                {
                 long contentLength = response.ContentLength;
-                System.IO.Stream sourceStream = response.GetResponseStream();
+                using (System.IO.Stream sourceStream = response.GetResponseStream())
 
 
-                System.IO.FileStream DesFileStream = new System.IO.FileStream(FilePath, System.IO.FileMode.Create);
+                using (System.IO.FileStream DesFileStream = new System.IO.FileStream(FilePath, System.IO.FileMode.Create))
+                {
 
                 int count = 0, progressPosition = 0;
                 byte[] buffer = new byte[1024];
@@ -40,6 +42,8 @@ namespace UpgradeTool
 
                 sourceStream.Close();
                 DesFileStream.Close();
+                }
+                }
 
                 bReturn = true;
             }
