@@ -182,7 +182,9 @@ namespace UpgradeTool
                     Invoke(new MethodInvoker(() =>
                     {
                         MessageBox.Show("升级过程中发生错误，请重启程序！\r\n原因：" + reason, "错误", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
+                        this.Close();
                     }));
+                    return;
                 }
 
                 //5.升级数据库
@@ -215,6 +217,18 @@ namespace UpgradeTool
             catch (Exception ex)
             {
                 Log.WriteLog("upgradeTool BeginUpdate():\r\n" + ex.ToString());
+                try
+                {
+                    Invoke(new MethodInvoker(() =>
+                    {
+                        MessageBox.Show("升级过程中发生错误，请重启程序！\r\n原因：" + ex.Message, "错误", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
+                        this.Close();
+                    }));
+                }
+                catch (Exception exClose)
+                {
+                    Log.WriteLog("upgradeTool BeginUpdate():\r\n" + exClose.ToString());
+                }
             }
         }
 
@@ -409,6 +423,10 @@ namespace UpgradeTool
                     //1.0.1.1lite  (要在1.0.1.1的基础上升级的sqlite数据库)
 
                     curVersion = getNextVersionFile(curVersion);
+                    if (string.IsNullOrEmpty(curVersion) || new Version(curVersion) > new Version(ServerVersion))
+                    {
+                        break;
+                    }
                     string curVerScript = Application.StartupPath + @"\patches\" + curVersion + ".sql";
                     if (!upgradeScriptFile(Common.usingSqlServer, curVerScript, curVersion, conn))
                     {
