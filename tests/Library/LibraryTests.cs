@@ -256,6 +256,25 @@ namespace Dalvedex.Tests
         }
 
         /// <summary>
+        /// 手机送单（SongDan）在未开台时失败；开台后用同一流水号重发，菜照常点上
+        /// </summary>
+        [Fact]
+        public void SongDanRetriedWithTheSameLshAfterAFailureIsSent()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new BaseZhuoTai { UID = "zt11", ZTCode = "zt11", ZTName = "zt11", TMLCID = "", DisplayID = 1, StoreID = 1, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Cache.ClearAll();
+            string content = JsonTool.Serialize(new { deskId = "zt11", items = new[] { new { ID = Lib.DishID, isTaoCan = "0", name = "宫保鸡丁", num = "1", numOK = "1", tzs = "0", price = "12.5", zzkouweiid = "", kouweiname = "", zuofaid = "", zuofaname = "", ccfsID = "", operatorID = Lib.UserID, ifadddish = "0" } } });
+            var mobile = Com.Dalvedex.Service.Interface.FlowInterface.Instance;
+            Assert.Contains("尚未开台", mobile.SongDan("lsh11", content, Lib.UserID, "0"));
+            Flow("PadKaiTai", "zt11", "2", Lib.UserID);
+            string sent = mobile.SongDan("lsh11", content, Lib.UserID, "0");
+            Assert.Contains("success:true", sent);
+            string orderID = EntityTool.GetEntity<OrderZhuoTai>("ZhuoTaiID='zt11'").OrderID;
+            Assert.Equal(1m, EntityTool.GetEntityList<OrderZhuoTaiDish>("OrderID='" + orderID + "'").Single().DishNum);
+        }
+
+        /// <summary>
         /// 整单退（手持机的 Flow 调用 setOrderRefund）：已结账的快餐单反结算、作废付款、退掉全部菜品，以 0 元重新结账
         /// </summary>
         [Fact]

@@ -108,6 +108,19 @@ namespace Dalvedex.Tests
         }
 
         /// <summary>
+        /// 小程序的会员卡付款（Flow addJieSuan）带同一交易号重发：只记一笔
+        /// </summary>
+        [Fact]
+        public void MobileMemberPayResentWithTheSameTradeNoIsBookedOnce()
+        {
+            Subject("member01", "会员卡");
+            string orderID = LibraryTests.QuickMeal(1);
+            LibraryTests.Flow("addJieSuan", orderID, "2", "trade07", "5", "8001", "", "5");
+            LibraryTests.Flow("addJieSuan", orderID, "2", "trade07", "5", "8001", "", "5");
+            Assert.Single(EntityTool.GetEntityList<OrderJieSuan>("OrderID='" + orderID + "' AND CWKMID='member01'"));
+        }
+
+        /// <summary>
         /// 自助称重：点菜、称重、改数量、删称重项后，账单合计与付款金额跟着变；扫会员码付款不带密码，从卡上扣款后结账
         /// </summary>
         [Fact]
