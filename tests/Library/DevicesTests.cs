@@ -374,6 +374,38 @@ namespace Dalvedex.Tests
             }
         }
 
+        /// <summary>
+        /// 防漏单号开着时，补打不改上一张的号：补打后的下一张单头先印补打前那张的号
+        /// </summary>
+        [Fact]
+        public void ReprintDoesNotChangeTheLeakProofNumberOfTheNextTicket()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Assert.True(Settings.SetSystemConfig("IsEnablePrintLeakProofCode", "1"));
+            try
+            {
+                DateTime now = DateTime.Now;
+                Assert.True(new BasePrinter { UID = "prnlp", StoreID = 1, Name = "前台", PrinterType = (int)E_PRINTER_TYPE.网络打印机, IPAddress = "127.0.0.1", ComPort = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(), IsEnable = true, DanJuList = "", RelatedPrinter = "", AddTime = now, UpdateTime = now }.Insert());
+                JavaScriptInterop.Instance.clearCache("BasePrinter");
+                // 单头两行号：上一张的号、这一张的号
+                Func<string, string, string[]> print = (content, buDa) =>
+                {
+                    Assert.True(Printer.AddToPrintThread("prnlp", DanJu.GetPrintLine(content, 0, 0), buDa));
+                    return Regex.Matches(Encoding.GetEncoding("GB2312").GetString(FakePrinter(listener)), "\u001BE\0(\\d+)\n").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+                };
+
+                string[] first = print("第一张", "");
+                print("补打那张", "buda01");
+                Assert.Equal(new[] { first[1], (int.Parse(first[1]) + 1).ToString() }, print("下一张", "").Take(2));
+            }
+            finally
+            {
+                Settings.SetSystemConfig("IsEnablePrintLeakProofCode", "0");
+                listener.Stop();
+            }
+        }
+
         [Fact]
         public void InvoiceQrCodeOfABillDecodesToItsUrl()
         {
