@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -9,6 +10,7 @@ using Com.Dalvedex.Business;
 using Com.Dalvedex.Common;
 using Com.Dalvedex.Data;
 using Com.Dalvedex.Handlers;
+using Com.Dalvedex.Print;
 using Com.Dalvedex.Service;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -289,6 +291,51 @@ namespace Dalvedex.Tests
             Assert.Equal(1, his.FanJieSuanNum);
             Assert.False(EntityTool.GetEntity<HisOrderJieSuan>("OrderID='" + orderID + "'").IsValid);
             Assert.Equal(2m, EntityTool.GetEntity<HisOrderZhuoTaiDish>("OrderID='" + orderID + "'").DishTuiCaiNum);
+        }
+
+        /// <summary>
+        /// 销售单选了餐别（下午的时段也行）：按结算时间、按开台时间都只比时刻，当天这个时段结的单都在
+        /// </summary>
+        [Fact]
+        public void SalesReportOfAMealPeriodListsTheDishesSoldInIt()
+        {
+            PayCashAndClose(QuickMeal(1), 12.5m);
+            DateTime now = DateTime.Now;
+            Assert.True(new BaseCanBie { UID = "cb90", SeqID = 90, StoreID = 1, CBName = "本时段", StartTime = DateTime.Today + now.AddHours(-1).TimeOfDay, EndTime = DateTime.Today + now.AddHours(1).TimeOfDay, AddUser = "", UpdateUser = "", Memo = "", IsEnable = false, CanPreordain = false, AddTime = now, UpdateTime = now }.Insert());
+            foreach (XiaoShouReport report in new XiaoShouReport[] { new XiaoShouReport58(), new XiaoShouReport80(), new XiaoShouTextFenTan(E_PAPER_TYPE.八十毫米) })
+            {
+                foreach (string condition in new[] { "0", "1" })
+                {
+                    string text = report.Generate(DateTime.Today, DateTime.Today.AddDays(1).AddSeconds(-1), "cb90", "0", condition, new List<string> { "type01" }, null, out bool hasData);
+                    Assert.True(hasData, report.GetType().Name + " " + condition);
+                    Assert.Contains("宫保鸡丁", text);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 营业报表的“所有付款方式合计”在没有会员数据时（会员接口不通）照样印出账单的结算方式：实收的在实收下，非实收的在非实收下
+        /// </summary>
+        [Fact]
+        public void AllPaymentTotalOfTheDailyReportListsBillPaymentsWithoutMemberData()
+        {
+            Assert.True(Settings.SetSystemConfig("showAllPaymentTotal", "1"));
+            try
+            {
+                var data = new YingYeData { showAllPaymentTotalJson = EncryptorManager.EncodeBase64("[{\"CWKMName\":\"现金\",\"totalMoney\":25},{\"CWKMName\":\"挂账\",\"totalMoney\":5}]") };
+                var reports = new Func<YingYeData, string>[] { new YingYeReport58().GetYingYeDataForAllPaymentTotalText, new YingYeReport58ForFenTan().GetYingYeDataForAllPaymentTotalText,
+                    new YingYeReport80().GetYingYeDataForAllPaymentTotalText, new YingYeReport80ForFenTan().GetYingYeDataForAllPaymentTotalText };
+                foreach (var report in reports)
+                {
+                    string text = report(data);
+                    int shiShou = text.IndexOf("现金:"), feiShiShou = text.IndexOf("非实收");
+                    Assert.True(shiShou >= 0 && shiShou < feiShiShou && text.IndexOf("挂账:") > feiShiShou, report.Target.GetType().Name + "\n" + text);
+                }
+            }
+            finally
+            {
+                Settings.SetSystemConfig("showAllPaymentTotal", "0");
+            }
         }
 
         [Fact]
