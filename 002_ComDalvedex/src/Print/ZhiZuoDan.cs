@@ -78,8 +78,8 @@ namespace Com.Dalvedex.Print
 
         /// <summary>
         /// Writes the title. titleShowMode "2" prints the store name on one line and the title on
-        /// the next. "1" prints the store name only. Any other mode, or a blank store name, prints
-        /// the title with the printer name.
+        /// the next. "1" prints the store name and the added-dish mark. Any other mode, or a blank
+        /// store name, prints the title with the printer name.
         /// </summary>
         protected void generateDanJuTitleName(StringBuilder zhiZuoDanText)
         {
@@ -142,7 +142,7 @@ namespace Com.Dalvedex.Print
                     string storeName = UserManager.StoreName.Trim();
                     if (!string.IsNullOrEmpty(storeName))
                     {
-                        zhiZuoDanText.Append(GetPrintLine(storeName + GeneratePrinterName(), 1, Convert.ToInt32(param.titleFont)));
+                        zhiZuoDanText.Append(GetPrintLine(storeName + jiacai + GeneratePrinterName(), 1, Convert.ToInt32(param.titleFont)));
                     }
                     else
                     {
