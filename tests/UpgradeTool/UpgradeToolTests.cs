@@ -42,6 +42,13 @@ namespace Dalvedex.Tests
             }
         }
 
+        [Fact]
+        public void FourPartServerVersion_UpgradesAndEnds()
+        {
+            string app = Run("1.0.0.1;update.zip;1.0.0;UpgradeTool.exe", zip => File.WriteAllText(Path.Combine(zip, "new.txt"), "new"));
+            Assert.Equal("1.0.0.1", File.ReadAllText(Path.Combine(app, "version.ini")));
+        }
+
         /// <summary>
         /// 准备程序目录（Config.ini、version.ini、CanYin.db）和服务器目录（版本回答、升级包），运行升级工具后返回程序目录
         /// </summary>
