@@ -264,6 +264,32 @@ namespace Dalvedex.Tests
         }
 
         /// <summary>
+        /// 制作总单按菜品备注（Memo8）分组：备注只有空格或为 "('')" 的菜印在“其他费用”组里，80 与 58 毫米都不漏菜
+        /// </summary>
+        [Fact]
+        public void KitchenTotalTicketPrintsDishesWithBlankRemarksUnderOther()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new BaseZhuoTai { UID = "zt08", ZTCode = "zt08", ZTName = "A8", TMLCID = "", DisplayID = 1, StoreID = 1, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Cache.ClearAll();
+            LibraryTests.Flow("PadKaiTai", "zt08", "2", Lib.UserID);
+            Func<string, object> dish = uid => new { UID = uid, DishID = Lib.DishID, DishName = "宫保鸡丁", DishTypeID = "type01", DishTypeName = "热菜", UnitID = "", UnitName = "份", DishNum = 1, DishNumOK = true,
+                DishPrice = 12.5, DishVIPPrice = 12.5, DishWebPrice = 12.5, DishZuoFaMoney = 0, DishTotalMoney = 12.5, DishZheKouMoney = 0, DishPaidMoney = 12.5, DishCostMoney = 0, DishStatusDesc = "", IsPackage = false };
+            LibraryTests.Flow("PadSongDan", "lsh08", "zt08", Lib.UserID, JsonTool.Serialize(new[] { dish("ozd08a"), dish("ozd08b"), dish("ozd08c") }), "[]");
+            OrderZhuoTai ozt = EntityTool.GetEntity<OrderZhuoTai>("ZhuoTaiID='zt08'");
+            var dishes = EntityTool.ToDictionaryList("SELECT * FROM OrderZhuoTaiDish WHERE OrderID='" + ozt.OrderID + "' ORDER BY UID");
+            dishes[0]["Memo8"] = "少辣";
+            dishes[1]["Memo8"] = " ";
+            dishes[2]["Memo8"] = "('')";
+            foreach (ZhiZuoZongDan danJu in new ZhiZuoZongDan[] { new ZhiZuoZongDan80(), new ZhiZuoZongDan58() })
+            {
+                string text = danJu.Generate(ozt.UID, dishes, new List<Dictionary<string, object>>(), "");
+                Assert.Contains("--其他费用--", text);
+                Assert.Equal(3, Regex.Matches(text, "宫保鸡丁").Count);
+            }
+        }
+
+        /// <summary>
         /// 扮作辅助程序（计时费 TimeFeeTool、摄像头 CameraAPI）：连上登录时开启的管道 AlsaTec，写一条 UTF-8 JSON，读回答
         /// </summary>
         private static string SendToPipe(string json)
