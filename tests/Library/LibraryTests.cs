@@ -194,6 +194,23 @@ namespace Dalvedex.Tests
         }
 
         /// <summary>
+        /// 沽清 3 份：单上直接点 2 份、套餐里又有 2 份，送单前的检查合计 4 份，不放行
+        /// </summary>
+        [Fact]
+        public void SoldOutCheckCountsDishesInPackagesToo()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new BaseDish { UID = "dish07", TypeID = "type01", DishCode = "07", DishName = "回锅肉", UnitName = "份", SalePrice = 10m, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Cache.ClearAll();
+            OrderZhuoTaiDish dish = Call("OperationHandler", "AddOrderDishForQuickMealAuotKaiTai", "dish07", 2, Lib.UserID, 1)["Data"]["Dish"].ToObject<OrderZhuoTaiDish>();
+            // 两行都还没送单（状态 0）
+            Assert.True(DataManager.Instance.ExecuteNonQuery("UPDATE OrderZhuoTaiDish SET DishStatusID = 0 WHERE UID = ?", new object[] { dish.UID }));
+            Assert.True(DataManager.Instance.ExecuteNonQuery("INSERT INTO OrderPackageDishDetail (UID, OrderID, OrderZhuoTaiDishID, OrderZhuoTaiID, DishID, UnitName, DishNum, DishStatusID) VALUES (?, ?, ?, ?, 'dish07', '份', 1, 0)", new object[] { Guid.NewGuid().ToString("N"), dish.OrderID, dish.UID, dish.OrderZhuoTaiID }));
+            Assert.Equal(0, Call("GuQing", "SetGuQing", JsonTool.Serialize(new[] { new { DishID = "dish07", DishName = "回锅肉", DishNum = 3, GuQingType = 1 } })).Value<int>("ResultCode"));
+            Assert.Equal("回锅肉数量不够，仅剩3份", Call("GuQing", "JudgeGuQingBeforeSongDan", dish.OrderZhuoTaiID, true).Value<string>("Message"));
+        }
+
+        /// <summary>
         /// 满额赠菜（活动类型 2）：满 20 元送一份，快餐单 25 元时列出并应用；点到 50 元再应用，赠菜换成两份，账单上只留一条活动记录
         /// </summary>
         [Fact]
