@@ -245,6 +245,20 @@ namespace Dalvedex.Tests
             MessageListenerFactory.HandleMessage(new ReceivedMessage { MessageType = 1, Data = "Flow:" + JsonTool.Serialize(new SendContent { Content = invoke.ToJSON() }) }, E_MESSAGE_LISTENER_TYPE.SiganlR);
         }
 
+        /// <summary>
+        /// 菜谱下单到空桌台，所点的菜基础数据里都没有：下单失败，桌台不被空账单占用
+        /// </summary>
+        [Fact]
+        public void CaiPuOrderWithOnlyUnknownDishesLeavesTheTableFree()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new BaseZhuoTai { UID = "zt10", ZTCode = "zt10", ZTName = "zt10", TMLCID = "", DisplayID = 1, StoreID = 1, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            string dishes = JsonTool.Serialize(new[] { new { BillDishID = "nodish", DishID = "nodish", Name = "无此菜", Unit = "份", Price = "10", Amount = "1" } });
+            string answer = Com.Dalvedex.Service.Interface.FlowInterface.Instance.OrderWithLSH("lsh10", JsonTool.Serialize(new { TableID = "zt10", Person = "2", Comment = "", OrderPerson = Lib.UserID, Dishes = dishes }));
+            Assert.Equal("0", JObject.Parse(answer).Value<string>("ResultType"));
+            Assert.Empty(EntityTool.GetEntityList<OrderZhuoTai>("ZhuoTaiID='zt10'"));
+        }
+
         [Fact]
         public void DineInTableIsOpenedOrderedMovedAndSettledIntoHistory()
         {
