@@ -375,5 +375,22 @@ namespace Dalvedex.Tests
             Assert.False(KouBeiAfterPayManager.Instance.AcceptOrder("kb0001", "1", "order01", out string error));
             Assert.Contains("koubei.catering.order.info.sync", error);
         }
+
+        [Fact]
+        public void FloorPlanPriceDoesNotLeakIntoTheCachedDish()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new BaseTMLCDish { TMLCID = "plan01", DishID = Lib.DishID, StoreID = 1, DishPrice = 9m, AddTime = now, AddUser = "", UpdateTime = now, UpdateUser = "" }.Insert());
+            Cache.ClearAll();
+            Assert.Equal(9m, BaseDataHandler.Instance.GetBaseDishRelatedTingMian("plan01", Lib.DishID).SalePrice);
+            Assert.Equal(12.5m, BaseDataHandler.Instance.GetBaseDishList().First(d => d.UID == Lib.DishID).SalePrice);
+        }
+
+        [Fact]
+        public void CallBaseDataHandlerTakesNumbersForIntParameters()
+        {
+            JObject result = JObject.Parse(JavaScriptInterop.Instance.callBaseDataHandler("HasUserRight", JsonTool.Serialize(new object[] { Lib.UserID, 1 })));
+            Assert.True(result.Value<int>("ResultCode") == 0, result.ToString());
+        }
     }
 }
