@@ -1038,9 +1038,15 @@ namespace Com.Dalvedex.Common
                     // configKey, so one call refreshes all returned settings.
                     SetSystemConfig(key, d[key].ToString());
                 }
-                // configKey must be in the response, or the dictionary lookup throws.
-                result.Data = d[configKey].ToString();
-                result.ResultCode = 0;
+                if (d.TryGetValue(configKey, out dynamic configValue))
+                {
+                    result.Data = configValue.ToString();
+                    result.ResultCode = 0;
+                }
+                else
+                {
+                    result.Message = "未获取到配置";
+                }
             }
             return result;
         }
