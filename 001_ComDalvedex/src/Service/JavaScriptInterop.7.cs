@@ -47,7 +47,7 @@ namespace Com.Dalvedex.Service
           if (null != orderJieSuan)
             DesktopInterop.LoadUrl("javascript:setJieSuanForTuiKuan('" + EncodeJsString(jieSuanID) + "','" + EncodeJsString(!string.IsNullOrWhiteSpace(orderJieSuan["Related"].ToString()) ? orderJieSuan["Related"].ToString().Trim() : "") + "','" + EncodeJsString(orderJieSuan["CWKMName"].ToString().Trim()) + "')");
         }
-        else
+        else if (null != orderJieSuan)
         {
           string ZhuoTaiID = "";
           // The table ID is taken from the first table of the order. It stays empty when the order
