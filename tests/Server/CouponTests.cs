@@ -55,6 +55,32 @@ namespace Dalvedex.Tests
         }
 
         [Fact]
+        public void DouyinRefundReportsAnEarlierCodesFailureAfterALaterSuccess()
+        {
+            using (var server = new ProductServer())
+            {
+                server.Put("coupons.json", "[{\"Code\":\"dy009\",\"Platform\":\"douyin\",\"Left\":0,\"State\":\"used\",\"Verifies\":[{\"OrderID\":\"order-dy9\",\"Num\":1}]}]");
+                string shown = null, called = null;
+                DesktopInterop.MethodCallOneParamStringDelegate onMessage = m => { if (m != null && m.Contains("dy-none")) { shown = m; } };
+                DesktopInterop.LoadUrlSpecialTypeDelegate onUrl = (t, u) => { if (u.Contains("js-dy9")) { called = u; } };
+                DesktopInterop.OnShowMessage += onMessage;
+                DesktopInterop.OnLoadUrlSpecialType += onUrl;
+                try
+                {
+                    JavaScriptInterop.Instance.refundDyCoupon("1", "1", "js-dy9", new[] { "dy-none", "dy009" }, "order-dy9", "refunded");
+                    Assert.True(SpinWait.SpinUntil(() => shown != null || called != null, 5000));
+                    Assert.Null(called);
+                    Assert.Equal(1, Coupon(server, 0).Value<int>("Left"));
+                }
+                finally
+                {
+                    DesktopInterop.OnShowMessage -= onMessage;
+                    DesktopInterop.OnLoadUrlSpecialType -= onUrl;
+                }
+            }
+        }
+
+        [Fact]
         public void ThirdPlatformCouponIsBookedOnTheBillAndRefundGivesItBack()
         {
             MemberTests.Subject("mtss01", "美团团购实收");
