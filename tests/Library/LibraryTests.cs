@@ -163,6 +163,21 @@ namespace Dalvedex.Tests
         }
 
         /// <summary>
+        /// 套菜明细设配菜：配菜行在套菜明细表，明细金额含配菜金额（10 + 3）
+        /// </summary>
+        [Fact]
+        public void PackageItemTotalIncludesItsSideDishes()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new BaseDish { UID = "pei01", TypeID = "type01", DishCode = "pei01", DishName = "加蛋", UnitName = "份", SalePrice = 3m, VipPrice = 3m, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Cache.ClearAll();
+            Assert.True(new OrderPackageDishDetail { UID = "pkd01", OrderID = "pkorder01", DishID = Lib.DishID, DishName = "宫保鸡丁", UnitName = "份", DishNum = 1, DishPrice = 10m, DishStatusID = 2, AddTime = now, UpdateTime = now }.Insert());
+            JObject set = Call("OperationHandler", "SetPackageMultiPeiCai", "pkd01", JsonTool.Serialize(new[] { new { PeiDishID = "pei01", DishNum = 1 } }));
+            Assert.True(set.Value<int>("ResultCode") == 0, set.ToString());
+            Assert.Equal(13m, set["Data"].Value<decimal>("DishTotalMoney"));
+        }
+
+        /// <summary>
         /// 沽清：按天限量 2 份，快餐单点到第 3 份被拒；退菜原因“沽清”把余量设成 0；删除沽清后又能点；沽清上传到产品服务器
         /// </summary>
         [Fact]
