@@ -384,6 +384,22 @@ namespace Dalvedex.Tests
             }
         }
 
+        /// <summary>
+        /// 反结算：菜名带单引号的已结账单也能反结算回到在开账单
+        /// </summary>
+        [Fact]
+        public void PaidOrderWithAnApostropheInADishNameIsReversed()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new BaseDish { UID = "dish03", TypeID = "type01", DishCode = "03", DishName = "Chef's 炒饭", UnitName = "份", SalePrice = 8m, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Cache.ClearAll();
+            string orderID = Call("OperationHandler", "AddOrderDishForQuickMealAuotKaiTai", "dish03", 1, Lib.UserID, 1)["Data"]["Dish"].Value<string>("OrderID");
+            Assert.Equal(0, Call("OperationHandler", "UpdateOrderReturnOrderInfo", orderID).Value<int>("ResultCode"));
+            PayCashAndClose(orderID, 8);
+            Assert.True(QianTai.FanJieSuan(orderID, "重新结账", out string error), error);
+            Assert.Equal(0, Order(orderID).OrderStatus);
+        }
+
         [Fact]
         public void RefusedKoubeiSyncReturnsThePlatformError()
         {
