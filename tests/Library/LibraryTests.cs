@@ -400,6 +400,28 @@ namespace Dalvedex.Tests
             Assert.Equal(0, Order(orderID).OrderStatus);
         }
 
+        /// <summary>
+        /// 最低消费（按低消菜品范围算、餐台没有消费类型）：消费 25 元已过 20 元低消，不再加收
+        /// </summary>
+        [Fact]
+        public void SpendAboveTheMinimumIsNotChargedExtraWithTheDishFilterOn()
+        {
+            string orderID = QuickMeal(2);
+            DateTime now = DateTime.Now;
+            Assert.True(DataManager.Instance.ExecuteNonQuery("UPDATE OrderZhuoTai SET ZhuoTaiID = 'zt09' WHERE OrderID = '" + orderID + "'"));
+            Assert.True(new BaseZhuoTai { UID = "zt09", ZTCode = "zt09", ZTName = "zt09", TMLCID = "", MinMoney = 20, DisplayID = 1, StoreID = 1, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Assert.True(Settings.SetSystemConfig("IsDesktopMinConsumeSelectDish", "1"));
+            try
+            {
+                Assert.Equal(0d, JavaScriptInterop.Instance.getRemainMinConsume(orderID));
+                Assert.Equal(25d, JavaScriptInterop.Instance.getOrderMoneyRelatedMinConsume(orderID));
+            }
+            finally
+            {
+                Settings.SetSystemConfig("IsDesktopMinConsumeSelectDish", "0");
+            }
+        }
+
         [Fact]
         public void RefusedKoubeiSyncReturnsThePlatformError()
         {
