@@ -422,6 +422,21 @@ namespace Dalvedex.Tests
             }
         }
 
+        /// <summary>
+        /// 页面排队的 POST 请求不带内容类型：按默认的表单类型发出
+        /// </summary>
+        [Fact]
+        public void QueuedPostWithoutContentTypeIsSentAsAForm()
+        {
+            string contentType = null;
+            using (Lib.Serve(context => { contentType = context.Request.ContentType; context.Response.Close(); }, out string url))
+            {
+                JavaScriptInterop.Instance.addRequestToQueue(url + "/queue", "POST", "", "a=1");
+                RequestQueue.GetInstance.CallInterface();
+            }
+            Assert.Equal("application/x-www-form-urlencoded", contentType);
+        }
+
         [Fact]
         public void RefusedKoubeiSyncReturnsThePlatformError()
         {
