@@ -186,6 +186,28 @@ namespace Dalvedex.Tests
         }
 
         [Fact]
+        public void ClosingAZaiHuiBillTheServiceRefusesGivesItsMessage()
+        {
+            string group = Settings.GetLocalParamValue("ZaiHuiGroupID", ""), store = Settings.GetLocalParamValue("ZaiHuiStoreID", "");
+            Settings.SetLocalParam("ZaiHuiGroupID", "g01");
+            Settings.SetLocalParam("ZaiHuiStoreID", "s01");
+            try
+            {
+                using (new ProductServer())
+                {
+                    JObject closed = JObject.Parse(JavaScriptInterop.Instance.closeHuiPayOrder("o01"));
+                    Assert.Equal(1, closed.Value<int>("ResultCode"));
+                    Assert.StartsWith("未开通再惠服务", closed.Value<string>("Message"));
+                }
+            }
+            finally
+            {
+                Settings.SetLocalParam("ZaiHuiGroupID", group);
+                Settings.SetLocalParam("ZaiHuiStoreID", store);
+            }
+        }
+
+        [Fact]
         public void MobilePayAnswersUnpaid()
         {
             string orderID = LibraryTests.QuickMeal(1);
