@@ -1,6 +1,9 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Threading;
+using System.Xml;
+using Com.Dalvedex.API.KouBei;
 using Com.Dalvedex.Common;
 using Com.Dalvedex.Data;
 using Com.Dalvedex.Handlers;
@@ -18,6 +21,23 @@ namespace Dalvedex.Tests
         public WebOrderTests()
         {
             Lib.Seed();
+        }
+
+        /// <summary>
+        /// 口碑订单已完成（FINISH）后又来一条状态通知：照常处理，订单仍为已完成
+        /// </summary>
+        [Fact]
+        public void KoubeiNotifyForAFinishedOrderIsHandled()
+        {
+            string[] columns = "UID OrderCode StoreID BusinessType DinnerType OrderStyle PayStyle Channel PeopleNum TakeStyle TakeNo BillAmount ReceiptAmount TradeAmount PayAmount ServiceAmount PackingAmount OtherAmount TableTime OrderTime UserMobile Memo DishDetail MemberFlag PayChannels ExtInfo ActionRemark OrderState PayState NeedSupplement RelatedOrderID Bak1 Bak2 AddUser AddTime UpdateUser UpdateTime".Split(' ');
+            Assert.True(DataManager.Instance.ExecuteNonQuery("INSERT INTO KouBeiOrder(" + string.Join(",", columns) + ") VALUES (" + string.Join(",", columns.Select(c => c == "UID" ? "'kbf01'" : c == "OrderState" ? "'FINISH'" : c.EndsWith("Time") ? "'2026-01-01 00:00:00'" : "'0'")) + ")"));
+            var notify = new XmlDocument();
+            notify.LoadXml("<N><Notify_id>{\"Notify_id\":\"nf01\"}</Notify_id><KouBei_Status>{\"KouBei_Status\":\"FINISH\"}</KouBei_Status><OrderInfo>{\"OrderId\":\"kbf01\"}</OrderInfo></N>");
+            using (new ProductServer())
+            {
+                KouBeiOrderHandler.Instance.HandleOrderNow(notify.DocumentElement);
+            }
+            Assert.Equal("FINISH", DataManager.Instance.ExecuteScalar("SELECT OrderState FROM KouBeiOrder WHERE UID = 'kbf01'"));
         }
 
         /// <summary>
