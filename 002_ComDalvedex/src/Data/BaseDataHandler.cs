@@ -257,11 +257,8 @@ namespace Com.Dalvedex.Data
             List<BaseDish> baseDishList = null;
 
             string cacheKeyName = "BaseDish_EntityList";
-            if (Com.Dalvedex.Common.Cache.ContainsData(cacheKeyName))
-            {
-                baseDishList = Com.Dalvedex.Common.Cache.GetData<List<BaseDish>>(cacheKeyName);
-            }
-            else
+            baseDishList = Com.Dalvedex.Common.Cache.GetData<List<BaseDish>>(cacheKeyName);
+            if (baseDishList == null)
             {
                 // The OR clause keeps dishes of the store's system type (StoreID + "11111") even
                 // when they or their type are disabled. Those rows are filtered out again by the
