@@ -510,7 +510,7 @@ namespace Com.Dalvedex.Print
 
             // The z, y, ml, ys and s fields are read from row 0 of this single aggregate row in
             // the financial section.
-            List<Dictionary<string, object>> yhDic0Siped = EntityTool.ToDictionaryList(sql3);
+            List<Dictionary<string, object>> youHuiTotals = EntityTool.ToDictionaryList(sql3);
 
             if (param.showFinancialStatistics == true)
             {
@@ -530,7 +530,7 @@ namespace Com.Dalvedex.Print
                 }
                 else
                 {
-                    strBuilder.Append(GetPrintLine("应收：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(yhDic0Siped[0]["ys"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                    strBuilder.Append(GetPrintLine("应收：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(youHuiTotals[0]["ys"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                 }
                 if(param.showFenTanFeiShiShou == true)
                 {
@@ -539,22 +539,22 @@ namespace Com.Dalvedex.Print
                     strBuilder.Append(this.WriteJieSuanInfoForJieBan(false, banci.UID, param.showYHQType, paperType,true));//此时的非实收为分摊非实收
 
                 }
-                if (Convert.ToDecimal(yhDic0Siped[0]["y"]) != 0)
+                if (Convert.ToDecimal(youHuiTotals[0]["y"]) != 0)
                 {
-                    strBuilder.Append(GetPrintLine("优免：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(yhDic0Siped[0]["y"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                    strBuilder.Append(GetPrintLine("优免：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(youHuiTotals[0]["y"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                 }
 
                 // A positive rounding amount prints as 抹零 and a negative one as 四舍五入. Both are
                 // printed negated, so 0.30 shows as -0.30 and -0.20 shows as 0.20.
-                if (Convert.ToDecimal(yhDic0Siped[0]["ml"]) > 0)
+                if (Convert.ToDecimal(youHuiTotals[0]["ml"]) > 0)
                 {
-                    strBuilder.Append(GetPrintLine("抹零：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(yhDic0Siped[0]["ml"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                    strBuilder.Append(GetPrintLine("抹零：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(youHuiTotals[0]["ml"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                 }
-                else if (Convert.ToDecimal(yhDic0Siped[0]["ml"]) < 0)
+                else if (Convert.ToDecimal(youHuiTotals[0]["ml"]) < 0)
                 {
-                    strBuilder.Append(GetPrintLine("四舍五入：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(yhDic0Siped[0]["ml"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                    strBuilder.Append(GetPrintLine("四舍五入：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(youHuiTotals[0]["ml"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                 }
-                strBuilder.Append(GetPrintLine("折扣：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(yhDic0Siped[0]["z"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                strBuilder.Append(GetPrintLine("折扣：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(youHuiTotals[0]["z"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
 
                 if (ifDiffAsYouHui == true)
                 {
@@ -573,13 +573,13 @@ namespace Com.Dalvedex.Print
                 {
                     // Total = receivable - 优免 - 抹零 - 折扣 + package difference - gifts. For example,
                     // 500 - 10 - 0.5 - 20 + (-6) - 38 = 425.5.
-                    strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(yingShou - Convert.ToDecimal(yhDic0Siped[0]["y"]) - Convert.ToDecimal(yhDic0Siped[0]["ml"]) - Convert.ToDecimal(yhDic0Siped[0]["z"]) + packageDisAmount2 - zsAmount), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
+                    strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(yingShou - Convert.ToDecimal(youHuiTotals[0]["y"]) - Convert.ToDecimal(youHuiTotals[0]["ml"]) - Convert.ToDecimal(youHuiTotals[0]["z"]) + packageDisAmount2 - zsAmount), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
                 }
                 else
                 {
                     // Without ifDiffAsYouHui, the total is the stored actual money, or the
                     // apportioned received money if sql3 was swapped above.
-                    strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(yhDic0Siped[0]["s"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
+                    strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(youHuiTotals[0]["s"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
                 }
 
                 
@@ -713,7 +713,7 @@ namespace Com.Dalvedex.Print
                 strBuilder.Append(GetPrintLine("赠送合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(zsAmount), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
             }
 
-            List<Dictionary<string, object>> dic010Siped = EntityTool.ToDictionaryList("SELECT TuiCaiDesc,sum(DishNum) as sumTuiCaiNum,DishName,DishPrice,UnitName,(sum(DishNum) * DishPrice) as DishTotalMoney FROM " +
+            List<Dictionary<string, object>> tuiCaiDishList = EntityTool.ToDictionaryList("SELECT TuiCaiDesc,sum(DishNum) as sumTuiCaiNum,DishName,DishPrice,UnitName,(sum(DishNum) * DishPrice) as DishTotalMoney FROM " +
                                                                                        "(SELECT HisOrderTuiCaiDish.UID UID,HisOrderTuiCaiDish.TuiCaiDesc TuiCaiDesc,HisOrderTuiCaiDish.DishNum DishNum,HisOrderZhuoTaiDish.DishName DishName,HisOrderZhuoTaiDish.DishPrice DishPrice,HisOrderZhuoTaiDish.UnitName UnitName " +
                                                                                        "FROM HisOrderTuiCaiDish " +
                                                                                        " INNER JOIN HisOrderInfo ON HisOrderTuiCaiDish.OrderID = HisOrderInfo.UID " +
@@ -727,13 +727,13 @@ namespace Com.Dalvedex.Print
                                                                                        " WHERE HisOrderInfo.BanCiHaoID ='" + EscapeSql(banci.UID) + "' " +
                                                                                        " )t " +
                                                                                        " GROUP BY TuiCaiDesc,DishName,DishPrice,UnitName");
-            for (int i = 0; i < dic010Siped.Count; i++)
+            for (int i = 0; i < tuiCaiDishList.Count; i++)
             {
                 // Quantities are rounded to 3 decimals first, so a net zero or tiny remainder adds
                 // nothing.
-                if (Formatter.GetFormattedNum(Convert.ToDecimal(dic010Siped[i]["sumTuiCaiNum"]), 3) > 0)
+                if (Formatter.GetFormattedNum(Convert.ToDecimal(tuiCaiDishList[i]["sumTuiCaiNum"]), 3) > 0)
                 {
-                    tuiCaiAmount = Formatter.GetMoneyFormatter(tuiCaiAmount + Convert.ToDecimal(dic010Siped[i]["DishTotalMoney"]));
+                    tuiCaiAmount = Formatter.GetMoneyFormatter(tuiCaiAmount + Convert.ToDecimal(tuiCaiDishList[i]["DishTotalMoney"]));
                 }
             }
             if (param.showTuiZengInfo == true)
@@ -742,12 +742,12 @@ namespace Com.Dalvedex.Print
                 strBuilder.Append(PrintBlank());
             }
 
-            string sql011Siped = " select IFNULL(SUM(IFNULL(FanJieSuanNum,0)),0) AS FanJieSuanTotalNum from HisOrderInfo where  BanCiHaoID = '" + EscapeSql(banci.UID) + "' ";
+            string fanJieSuanSql = " select IFNULL(SUM(IFNULL(FanJieSuanNum,0)),0) AS FanJieSuanTotalNum from HisOrderInfo where  BanCiHaoID = '" + EscapeSql(banci.UID) + "' ";
 
             strBuilder.Append(GetPrintLine("反结算统计：", E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
 
             // Each order's reverse-settlement count is summed, with NULL treated as 0.
-            int fanjiesuanCount = Convert.ToInt32(DataManager.Instance.ExecuteScalar(sql011Siped));
+            int fanjiesuanCount = Convert.ToInt32(DataManager.Instance.ExecuteScalar(fanJieSuanSql));
             strBuilder.Append(GetPrintLine("次数：" + this.FixLeftStringLength(fanjiesuanCount.ToString(), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
 
             //渠道订单明细统计
@@ -1064,7 +1064,7 @@ namespace Com.Dalvedex.Print
             // adds the valid received settlements to the member amounts gathered above.
             if (Settings.GetSystemConfig("IsShowAllMoneyDetailForYYBB", "0") == "1")
             {
-                List<Dictionary<string, object>> dic014Siped = EntityTool.ToDictionaryList(" SELECT t.*,BaseCaiWuKeMu.IfShiShou  FROM " +
+                List<Dictionary<string, object>> shiShouJieSuanList = EntityTool.ToDictionaryList(" SELECT t.*,BaseCaiWuKeMu.IfShiShou  FROM " +
                                                                                            " (SELECT SUM(HisOrderJieSuan.ShiShouMoney) AS totalMoney, HisOrderJieSuan.CWKMID, HisOrderJieSuan.CWKMName,Count(HisOrderJieSuan.CWKMID) AS JSCount " +
                                                                                            " FROM  " +
                                                                                            "  HisOrderJieSuan INNER JOIN HisOrderInfo ON HisOrderJieSuan.OrderID = HisOrderInfo.UID  " +
@@ -1074,12 +1074,12 @@ namespace Com.Dalvedex.Print
                                                                                            " ) AS t " +
                                                                                            " INNER JOIN BaseCaiWuKeMu AS BaseCaiWuKeMu ON t.CWKMID = BaseCaiWuKeMu.UID  " +
                                                                                            " ORDER BY BaseCaiWuKeMu.IfShiShou,BaseCaiWuKeMu.DisplayOrder ");
-                for (int i = 0; i < dic014Siped.Count; i++)
+                for (int i = 0; i < shiShouJieSuanList.Count; i++)
                 {
-                    if (CommonTool.ConvertToBool(dic014Siped[i]["IfShiShou"]))
+                    if (CommonTool.ConvertToBool(shiShouJieSuanList[i]["IfShiShou"]))
                     {
-                        AddTongJiJieSuanList(addJieSuanList, dic014Siped[i]["CWKMName"].ToString(),
-                            Formatter.GetMoneyFormatter(Convert.ToDecimal(dic014Siped[i]["totalMoney"])));
+                        AddTongJiJieSuanList(addJieSuanList, shiShouJieSuanList[i]["CWKMName"].ToString(),
+                            Formatter.GetMoneyFormatter(Convert.ToDecimal(shiShouJieSuanList[i]["totalMoney"])));
                     }
                 }
                 strBuilder.Append(PrintBlank());
