@@ -375,7 +375,7 @@ namespace Com.Dalvedex.Print
                     totalMoney = totalMoney + Convert.ToDecimal(dictionary["totalMoney"]);
                 }
                 // This total is the sum of the printed rows, not a separate query.
-                strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(totalMoney), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
+                strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(totalMoney), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
             }
            
 
@@ -499,7 +499,7 @@ namespace Com.Dalvedex.Print
 
                     totalMoney = totalMoney + Convert.ToDecimal(dictionary["totalMoney"]);
                 }
-                strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(totalMoney), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
+                strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(totalMoney), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
 
                 if (param.showFenTanFeiShiShou == true)
                 {
@@ -526,11 +526,11 @@ namespace Com.Dalvedex.Print
                         Dictionary<string, object> dictionary = dishTypeStatisticsList[i];
                         yingShou += Convert.ToDecimal(dictionary["totalMoney"]);
                     }
-                    strBuilder.Append(GetPrintLine("应收：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(yingShou), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                    strBuilder.Append(GetPrintLine("应收：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(yingShou), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                 }
                 else
                 {
-                    strBuilder.Append(GetPrintLine("应收：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(youHuiTotals[0]["ys"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                    strBuilder.Append(GetPrintLine("应收：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(youHuiTotals[0]["ys"])), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                 }
                 if(param.showFenTanFeiShiShou == true)
                 {
@@ -541,20 +541,20 @@ namespace Com.Dalvedex.Print
                 }
                 if (Convert.ToDecimal(youHuiTotals[0]["y"]) != 0)
                 {
-                    strBuilder.Append(GetPrintLine("优免：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(youHuiTotals[0]["y"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                    strBuilder.Append(GetPrintLine("优免：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(youHuiTotals[0]["y"])), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                 }
 
                 // A positive rounding amount prints as 抹零 and a negative one as 四舍五入. Both are
                 // printed negated, so 0.30 shows as -0.30 and -0.20 shows as 0.20.
                 if (Convert.ToDecimal(youHuiTotals[0]["ml"]) > 0)
                 {
-                    strBuilder.Append(GetPrintLine("抹零：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(youHuiTotals[0]["ml"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                    strBuilder.Append(GetPrintLine("抹零：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(youHuiTotals[0]["ml"])), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                 }
                 else if (Convert.ToDecimal(youHuiTotals[0]["ml"]) < 0)
                 {
-                    strBuilder.Append(GetPrintLine("四舍五入：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(youHuiTotals[0]["ml"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                    strBuilder.Append(GetPrintLine("四舍五入：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(youHuiTotals[0]["ml"])), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                 }
-                strBuilder.Append(GetPrintLine("折扣：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(youHuiTotals[0]["z"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                strBuilder.Append(GetPrintLine("折扣：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(youHuiTotals[0]["z"])), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
 
                 if (ifDiffAsYouHui == true)
                 {
@@ -562,24 +562,24 @@ namespace Com.Dalvedex.Print
                     // The gift amount is printed negated.
                     if (packageDisAmount2 != 0)
                     {
-                        strBuilder.Append(GetPrintLine("套餐优惠：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(packageDisAmount2), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                        strBuilder.Append(GetPrintLine("套餐优惠：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(packageDisAmount2), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                     }
                     if (zsAmount != 0)
                     {
-                        strBuilder.Append(GetPrintLine("赠送：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-zsAmount), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                        strBuilder.Append(GetPrintLine("赠送：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(-zsAmount), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                     }
                 }
                 if (ifDiffAsYouHui == true)
                 {
                     // Total = receivable - 优免 - 抹零 - 折扣 + package difference - gifts. For example,
                     // 500 - 10 - 0.5 - 20 + (-6) - 38 = 425.5.
-                    strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(yingShou - Convert.ToDecimal(youHuiTotals[0]["y"]) - Convert.ToDecimal(youHuiTotals[0]["ml"]) - Convert.ToDecimal(youHuiTotals[0]["z"]) + packageDisAmount2 - zsAmount), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
+                    strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(yingShou - Convert.ToDecimal(youHuiTotals[0]["y"]) - Convert.ToDecimal(youHuiTotals[0]["ml"]) - Convert.ToDecimal(youHuiTotals[0]["z"]) + packageDisAmount2 - zsAmount), 10, E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
                 }
                 else
                 {
                     // Without ifDiffAsYouHui, the total is the stored actual money, or the
                     // apportioned received money if sql3 was swapped above.
-                    strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(youHuiTotals[0]["s"])), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
+                    strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(youHuiTotals[0]["s"])), 10, E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
                 }
 
                 
@@ -613,7 +613,7 @@ namespace Com.Dalvedex.Print
                 }
                 
                 decimal sumMoney = Convert.ToDecimal(DataManager.Instance.ExecuteScalar(goodSql));
-                strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(sumMoney), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
+                strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(sumMoney), 10, E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
                 strBuilder.Append(PrintBlank());
             }
 
@@ -710,7 +710,7 @@ namespace Com.Dalvedex.Print
             if (param.showTuiZengInfo == true)
             {
                 strBuilder.Append(GetPrintLine("退赠统计：", E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
-                strBuilder.Append(GetPrintLine("赠送合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(zsAmount), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
+                strBuilder.Append(GetPrintLine("赠送合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(zsAmount), 10, E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
             }
 
             List<Dictionary<string, object>> tuiCaiDishList = EntityTool.ToDictionaryList("SELECT TuiCaiDesc,sum(DishNum) as sumTuiCaiNum,DishName,DishPrice,UnitName,(sum(DishNum) * DishPrice) as DishTotalMoney FROM " +
@@ -738,7 +738,7 @@ namespace Com.Dalvedex.Print
             }
             if (param.showTuiZengInfo == true)
             {
-                strBuilder.Append(GetPrintLine("退菜合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(tuiCaiAmount), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
+                strBuilder.Append(GetPrintLine("退菜合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(tuiCaiAmount), 10, E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
                 strBuilder.Append(PrintBlank());
             }
 
@@ -748,7 +748,7 @@ namespace Com.Dalvedex.Print
 
             // Each order's reverse-settlement count is summed, with NULL treated as 0.
             int fanjiesuanCount = Convert.ToInt32(DataManager.Instance.ExecuteScalar(fanJieSuanSql));
-            strBuilder.Append(GetPrintLine("次数：" + this.FixLeftStringLength(fanjiesuanCount.ToString(), 10, (E_DANJU_FONT_SIZE?)E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
+            strBuilder.Append(GetPrintLine("次数：" + this.FixLeftStringLength(fanjiesuanCount.ToString(), 10, E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
 
             //渠道订单明细统计
             if (param.showChannelOrderStatistics == true)
