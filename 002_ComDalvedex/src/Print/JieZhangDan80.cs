@@ -334,7 +334,7 @@ namespace Com.Dalvedex.Print
                     // than 4 characters makes Substring throw.
                     if (param.showOrderCodeBigger)
                     {
-                        jieZhangDanText.Append(DanJu.GetPrintLine("账单号："+ drOrder["OrderCode"].ToString().Substring(0, drOrder["OrderCode"].ToString().Length - 4) + GetAnotherPrintCmd(drOrder["OrderCode"].ToString().Substring(drOrder["OrderCode"].ToString().Length - 4, 4), 0, (int)DanJu.SIZE_NORMAL_BIG), 0, 0));
+                        jieZhangDanText.Append(DanJu.GetPrintLine("账单号："+ drOrder["OrderCode"].ToString().Substring(0, drOrder["OrderCode"].ToString().Length - 4) + GetAnotherPrintCmd(drOrder["OrderCode"].ToString().Substring(drOrder["OrderCode"].ToString().Length - 4, 4), 0, DanJu.SIZE_NORMAL_BIG), 0, 0));
                     }
                     else
                     {
@@ -366,7 +366,7 @@ namespace Com.Dalvedex.Print
                     DataRow drOrderWaiMaiAddress = orderWaiMaiAddressDataTable.Rows[0];
                     if (param.showOrderCodeBigger)
                     {
-                        jieZhangDanText.Append(DanJu.GetPrintLine("账单号："+ drOrder["OrderCode"].ToString().Substring(0, drOrder["OrderCode"].ToString().Length - 4) + GetAnotherPrintCmd(drOrder["OrderCode"].ToString().Substring(drOrder["OrderCode"].ToString().Length - 4, 4), 0, (int)DanJu.SIZE_NORMAL_BIG), 0, 0));
+                        jieZhangDanText.Append(DanJu.GetPrintLine("账单号："+ drOrder["OrderCode"].ToString().Substring(0, drOrder["OrderCode"].ToString().Length - 4) + GetAnotherPrintCmd(drOrder["OrderCode"].ToString().Substring(drOrder["OrderCode"].ToString().Length - 4, 4), 0, DanJu.SIZE_NORMAL_BIG), 0, 0));
                     }
                     else
                     {
@@ -572,7 +572,7 @@ namespace Com.Dalvedex.Print
                                     DishTotalMoney = listTmpDishType.Sum(p => Convert.ToDecimal(p["DishTotalMoney"].ToString()));
                                 }
 
-                                jieZhangDanText.Append(DanJu.GetPrintLine(DishTypePrintToZhangDanText(typeName, (int)DanJu.WORD_WIDTH, int.Parse(param.selDishFont), Formatter.DecimalFormatter(DishTotalMoney)), 0, int.Parse(param.selDishFont)));
+                                jieZhangDanText.Append(DanJu.GetPrintLine(DishTypePrintToZhangDanText(typeName, DanJu.WORD_WIDTH, int.Parse(param.selDishFont), Formatter.DecimalFormatter(DishTotalMoney)), 0, int.Parse(param.selDishFont)));
 
                             }
                             catch (Exception e)

@@ -558,7 +558,7 @@ namespace Com.Dalvedex.Print
                 {
                     // The total is scaled once here for joined tables, because the per-dish
                     // additions above were not.
-                    childDishNumSum = childDishNumSum * (decimal)LianTaiNum;
+                    childDishNumSum = childDishNumSum * LianTaiNum;
                 }
                 bool showDishBig = param.showBigFontPrint;
                 // The label is padded to 20 columns and the count is right-aligned in 12, filling
@@ -704,8 +704,8 @@ namespace Com.Dalvedex.Print
             decimal dishZengSongNu = decimal.Parse(orderZhuoTaiDishRow["DishZengSongNum"].ToString());
             if (param.showDishTotalNumForLianTai)
             {
-                dishNumAddZengSongNum = dishNumAddZengSongNum * (decimal)LianTaiNum;
-                dishZengSongNu = dishZengSongNu * (decimal)LianTaiNum;
+                dishNumAddZengSongNum = dishNumAddZengSongNum * LianTaiNum;
+                dishZengSongNu = dishZengSongNu * LianTaiNum;
             }
 
             // The gift note appears only when the row's own gift quantity is above zero. For
@@ -822,7 +822,7 @@ namespace Com.Dalvedex.Print
             // never on its own.
             if (param.showTaoCanDishTotalNum && param.showDishTotalNumForLianTai)
             {
-                dishNumAddZengSongNum = dishNumAddZengSongNum * (decimal)LianTaiNum;
+                dishNumAddZengSongNum = dishNumAddZengSongNum * LianTaiNum;
             }
             var showDishBig = param.showBigFontPrint ? 3 : 1;
             //菜品名加数量很可能超长，放到第二行
