@@ -53,8 +53,7 @@ namespace Com.Dalvedex.Common
         /// </summary>
         public static string DecimalFormatter(double value)
         {
-            string dec = DecimalFormatter(value, 2);
-            return dec;
+            return DecimalFormatter(value, 2);
         }
 
         /// <summary>
@@ -62,8 +61,7 @@ namespace Com.Dalvedex.Common
         /// </summary>
         public static string DecimalFormatter(decimal value)
         {
-            string dec = DecimalFormatter(value, 2);
-            return dec;
+            return DecimalFormatter(value, 2);
         }
 
         public static string DecimalMoneyFormatter(decimal value)

@@ -489,8 +489,7 @@ public class SortOrderDishComparer : IComparer<Dictionary<string, object>>
         int totalLength = lastParam.Length;
         string strPre = preParam.PadLeft(totalLength, '0');
         string strLast = lastParam.PadLeft(totalLength, '0');
-        string returnStr = strPre + "/" + strLast;
-        return returnStr;
+        return strPre + "/" + strLast;
     }
 
     /// <summary>
