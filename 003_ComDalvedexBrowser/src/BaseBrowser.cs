@@ -434,8 +434,8 @@ namespace Com.Dalvedex.Browser
         /// <summary>
         /// 异步执行JS代码
         /// </summary>
-        /// <param name="url"></param>
-        public abstract void ExecuteScriptAsync(string url);
+        /// <param name="js"></param>
+        public abstract void ExecuteScriptAsync(string js);
         /// <summary>
         /// 获取WebCore的Ctrl实例
         /// </summary>

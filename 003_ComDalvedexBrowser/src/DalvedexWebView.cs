@@ -285,11 +285,11 @@ namespace Com.Dalvedex.Browser
                 await this.WebBrowser.CoreWebView2.ExecuteScriptAsync(js);
             }
         }
-        public override void ExecuteScriptAsync(string url)
+        public override void ExecuteScriptAsync(string js)
         {
             if (!Equals(null, this.WebBrowser))
             {
-                this.WebBrowser.CoreWebView2.ExecuteScriptAsync(url);
+                this.WebBrowser.CoreWebView2.ExecuteScriptAsync(js);
             }
         }
         public override System.Windows.Forms.Control GetControl()
