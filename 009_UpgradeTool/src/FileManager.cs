@@ -24,7 +24,7 @@ namespace UpgradeTool
                 int count = 0, progressPosition = 0;
                 byte[] buffer = new byte[1024];
                 count = sourceStream.Read(buffer, 0, buffer.Length);
-                long totalCount = (long)count;
+                long totalCount = count;
 
                 while(count > 0)
                 {
