@@ -29,9 +29,7 @@ namespace HelpTools
 
             comparsionCnt = Convert.ToInt32(HelpTools.Manage.Common.getLocalSettings("comparsionCnt", "10") );
 
-            string cpost = HttpPost(url);
-
-            cstandard = cpost;
+            cstandard = HttpPost(url);
 
             if (string.IsNullOrWhiteSpace(cstandard))
 

@@ -551,8 +551,7 @@ namespace Com.Dalvedex.Windows.Forms
                     url += "?groupid=" + groupIdStr + "&storeid=" + storeidStr;
                 }
 
-                var lastrr = WebTool.GetHttp(url, false, "");
-                return lastrr;
+                return WebTool.GetHttp(url, false, "");
             }
             catch (Exception ex)
             {
