@@ -160,7 +160,7 @@ namespace Com.Dalvedex.Business
             if (!CommonTool.ConvertToBool(irow["IsFromWeb"]))
                 return;
 
-            var data = new cm<int, string, decimal, string, string, int>(type, irow["OrderCode"].ToString(),
+            var data = new WeiXinNotice<int, string, decimal, string, string, int>(type, irow["OrderCode"].ToString(),
                 decimal.Parse(irow["OrderShiJiMoney"].ToString()), irow["BAK2"].ToString(), "", int.Parse(irow["StoreID"].ToString()));
 
             var sData = data.Serialize();
@@ -664,10 +664,10 @@ namespace Com.Dalvedex.Business
                                     var safeTmlcID = tmlcID?.Replace("'", "''");
                                     var bUserZhuoTai = DataManager.Instance.ExecuteQueryReturnTable("SELECT BaseZhuoTaiRelatedUser.UID, SysGroupUser.UserID FROM BaseZhuoTaiRelatedUser JOIN SysGroupUser ON SysGroupUser.UID = BaseZhuoTaiRelatedUser.UserID WHERE(BaseZhuoTaiRelatedUser.ZhuoTaiIDs LIKE '%" + safeID + "%') AND(BaseZhuoTaiRelatedUser.TMLCIDs NOT LIKE '%" + safeTmlcID + "%') OR(BaseZhuoTaiRelatedUser.ZhuoTaiIDs NOT LIKE '%" + safeID + "%') AND(BaseZhuoTaiRelatedUser.TMLCIDs LIKE '%" + safeTmlcID + "%')", null);
 
-                                    var cn = new cn<string, string>("neworder ", mOrderKey);
+                                    var notice = new MessageCenterNotice<string, string>("neworder ", mOrderKey);
                                     foreach (DataRow row in bUserZhuoTai.Rows)
                                     {
-                                        Com.Dalvedex.Common.WebTool.PostHttp("http://" + Com.Dalvedex.Common.Settings.GetLocalSetting<string>("LocalMessageCenterUrl", "127.0.0.1:8088") + "/?methodName=SendMessage&userID=" + row["UserID"]?.ToString(), cn.Serialize());
+                                        Com.Dalvedex.Common.WebTool.PostHttp("http://" + Com.Dalvedex.Common.Settings.GetLocalSetting<string>("LocalMessageCenterUrl", "127.0.0.1:8088") + "/?methodName=SendMessage&userID=" + row["UserID"]?.ToString(), notice.Serialize());
                                     }
                                 }
                             }
