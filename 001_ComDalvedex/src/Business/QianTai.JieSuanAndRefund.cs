@@ -712,8 +712,8 @@ namespace Com.Dalvedex.Business
             foreach (var item in dishes)
             {
                 //去除促销标记
-                string field13 = item.Memo7.Replace("," + jieSuan.UID, "").Replace(jieSuan.UID + ",", "").Replace(jieSuan.UID, "");
-                string sql = $"UPDATE OrderZhuoTaiDish SET IsTeJia = {(field13 == ""?0:1)}, Memo7 = '{EscapeSqlValue(field13)}' WHERE UID='{EscapeSqlValue(item.UID)}' ";
+                string memo7 = item.Memo7.Replace("," + jieSuan.UID, "").Replace(jieSuan.UID + ",", "").Replace(jieSuan.UID, "");
+                string sql = $"UPDATE OrderZhuoTaiDish SET IsTeJia = {(memo7 == ""?0:1)}, Memo7 = '{EscapeSqlValue(memo7)}' WHERE UID='{EscapeSqlValue(item.UID)}' ";
                 sqls.Add(sql);
             }
 
