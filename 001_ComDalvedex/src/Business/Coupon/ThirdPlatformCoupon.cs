@@ -586,7 +586,7 @@ namespace Com.Dalvedex.Business.Coupon
             {
                 return new  HandleResult() { ResultCode = 0, Data = coupon, Message = "" };
             }
-            HandleResult calcOffsetMoneyResult = CalcOffsetMoney(orderID, (decimal)1, coupon);
+            HandleResult calcOffsetMoneyResult = CalcOffsetMoney(orderID, 1, coupon);
             if (calcOffsetMoneyResult.ResultCode == 1)
             {
                 return calcOffsetMoneyResult;
@@ -708,11 +708,11 @@ namespace Com.Dalvedex.Business.Coupon
             {
 
                 // 计算可抵金额
-                HandleResult calcOffsetMoneyResult = this.CalcOffsetMoney(orderID, (decimal)verifyCount, couponData);
+                HandleResult calcOffsetMoneyResult = this.CalcOffsetMoney(orderID, verifyCount, couponData);
                 decimal offSetMoney = Convert.ToDecimal(calcOffsetMoneyResult.Data);
 
                 // 计算应收，优惠
-                decimal shiShouMoney = Formatter.GetMoneyFormatter(couponData.couponBuyPrice * (decimal)verifyCount);
+                decimal shiShouMoney = Formatter.GetMoneyFormatter(couponData.couponBuyPrice * verifyCount);
                 decimal youHuiMoney = Formatter.GetMoneyFormatter(offSetMoney - shiShouMoney);
                 //   可抵金额小于券购买金额，即 优惠大于0 
                 if (offSetMoney < shiShouMoney)
