@@ -111,13 +111,13 @@ namespace Com.Dalvedex.Handlers
                     }
                     else
                     {
-                        orderZhuoTaiDish.DishPrice = (decimal)baseDish.SalePrice;
+                        orderZhuoTaiDish.DishPrice = baseDish.SalePrice;
                         orderZhuoTaiDish.IsTeJia = false;
                     }
                     // For a special, the member price equals the promotional price, so members get
                     // no extra reduction on top of it.
-                    orderZhuoTaiDish.DishVIPPrice = (decimal)(orderZhuoTaiDish.IsTeJia ? orderZhuoTaiDish.DishPrice : baseDish.MemberPrice);
-                    orderZhuoTaiDish.DishWebPrice = (decimal)baseDish.WebPrice;
+                    orderZhuoTaiDish.DishVIPPrice = orderZhuoTaiDish.IsTeJia ? orderZhuoTaiDish.DishPrice : baseDish.MemberPrice;
+                    orderZhuoTaiDish.DishWebPrice = baseDish.WebPrice;
                     orderZhuoTaiDish.DishZuoFaMoney = 0;
                     orderZhuoTaiDish.DishTotalMoney = 0;
                     orderZhuoTaiDish.DishZheKouMoney = 0;
@@ -346,9 +346,9 @@ namespace Com.Dalvedex.Handlers
                                     orderPackageDishDetail.DishNumOK = true;
                                 }
                                 orderPackageDishDetail.DishTZS = 0;
-                                orderPackageDishDetail.DishPrice = (decimal)packageBaseDish.SalePrice;
-                                orderPackageDishDetail.DishVIPPrice = (decimal)packageBaseDish.MemberPrice;
-                                orderPackageDishDetail.DishWebPrice = (decimal)packageBaseDish.WebPrice;
+                                orderPackageDishDetail.DishPrice = packageBaseDish.SalePrice;
+                                orderPackageDishDetail.DishVIPPrice = packageBaseDish.MemberPrice;
+                                orderPackageDishDetail.DishWebPrice = packageBaseDish.WebPrice;
                                 orderPackageDishDetail.DishTotalMoney = Formatter.GetMoneyBaseUnit(orderZhuoTaiDish.DishPrice * Math.Abs(orderZhuoTaiDish.DishNum), baseDish.UnitName);
                                 orderPackageDishDetail.DishZheKouMoney = 0;
                                 // Package details carry no discount, so the amount paid equals the

@@ -729,9 +729,9 @@ namespace Com.Dalvedex.Handlers
                 OrderZhuoTaiDish orderZhuoTaiDish =
                     QianTai.GetOrderZhuoTaiDish(replacedPackageDishes[0].OrderZhuoTaiDishID);
                 orderZhuoTaiDish.DishPrice = orderZhuoTaiDish.DishPrice + Formatter.GetMoneyFormatter(sumAddPrice);
-                orderZhuoTaiDish.DishTotalMoney = Formatter.GetMoneyFormatter((decimal)(orderZhuoTaiDish.DishPrice *
+                orderZhuoTaiDish.DishTotalMoney = Formatter.GetMoneyFormatter(orderZhuoTaiDish.DishPrice *
                                                                                         orderZhuoTaiDish.DishNum +
-                                                                                        orderZhuoTaiDish.DishZuoFaMoney));
+                                                                                        orderZhuoTaiDish.DishZuoFaMoney);
                 orderZhuoTaiDish.DishPaidMoney = orderZhuoTaiDish.DishTotalMoney;
                 orderZhuoTaiDish.DishVIPPrice = orderZhuoTaiDish.DishPrice;
                 if (!object.Equals(null, orderZhuoTaiDish))

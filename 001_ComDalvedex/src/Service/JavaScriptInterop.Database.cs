@@ -46,7 +46,7 @@ namespace Com.Dalvedex.Service
         }
         public string getDataForLocalSetting(bool isUsingSqlServer, string sql)
         {
-            return Common.DataManager.Instance.GetDataForLocalSetting((bool)isUsingSqlServer, sql);
+            return Common.DataManager.Instance.GetDataForLocalSetting(isUsingSqlServer, sql);
         }
         public bool testSqlConnection()
         {
