@@ -465,8 +465,7 @@ where a.GQStartTime <= '" + now + "' AND a.GQEndTime >= '" + now + "'";
 LEFT JOIN OrderGuQing ON (OrderGuQing.DishID = BaseDish.UID AND OrderGuQing.GQStartTime <= '" + now + "' AND OrderGuQing.GQEndTime >= '" + now + @"' ) 
 Where BaseDishType.IsEnable = 1 AND BaseDish.IsEnable = 1  AND IFNULL(BaseDish.IsSelfHelp,0) <> 1 " + wh + @" ORDER BY BaseDish.QuickCode1";
 
-            var dt = JsonTool.Deserialize<List<Dictionary<string, Object>>>(DataManager.Instance.ExecuteQuery(sql, null));
-            return dt;
+            return JsonTool.Deserialize<List<Dictionary<string, Object>>>(DataManager.Instance.ExecuteQuery(sql, null));
         }
 
         /// <summary>

@@ -235,8 +235,7 @@ namespace Com.Dalvedex.Handlers
             {
                 ResumeOrder(orderID);
                 //返回与此订单最新的信息
-                HandleResult resultForOrderInfo = BusinessHandler.Instance.GetOrderRelatedInfo(orderID);
-                return resultForOrderInfo;
+                return BusinessHandler.Instance.GetOrderRelatedInfo(orderID);
             }
             else
             {

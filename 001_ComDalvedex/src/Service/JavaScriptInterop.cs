@@ -352,8 +352,7 @@ namespace Com.Dalvedex.Service
 				Common.Log.WriteLog("JavaScriptInterop callBaseDataHandler():\r\nmethodName:" + methodName + " params:" + jsonData + "\r\n" + ex.ToString());
 			}
 
-			string str = JsonTool.Serialize(result);
-			return str;
+			return JsonTool.Serialize(result);
 		}
 
 		public static object getLockedObject()
@@ -553,8 +552,7 @@ namespace Com.Dalvedex.Service
 
 		public int getJiaoZhangState()
 		{
-			int outParam = (int)Business.UploadClass.jzState;
-			return outParam;
+			return (int)Business.UploadClass.jzState;
 		}
 		public void loadUrl(string url)
 		{
@@ -624,8 +622,7 @@ namespace Com.Dalvedex.Service
 		/// <param name="strSql">待执行SQL</param>
 		public bool executeSpecial(IDbCommand cmd, string strSql)
 		{
-			bool result = DataManager.Instance.ExecuteNonQuery(cmd,strSql);
-			return result;
+			return DataManager.Instance.ExecuteNonQuery(cmd,strSql);
 		}
 
 		/// <summary>
@@ -634,8 +631,7 @@ namespace Com.Dalvedex.Service
 		/// <param name="strSql">待执行SQL</param>
 		public int executeWithRowNumber(string strSql)
 		{
-			int result = DataManager.Instance.ExecuteNonQueryWithInfluenceNumber(strSql);
-			return result;
+			return DataManager.Instance.ExecuteNonQueryWithInfluenceNumber(strSql);
 		}
 
 		public bool executeBatch(dynamic strSqls)

@@ -540,8 +540,7 @@ namespace Com.Dalvedex.API.KouBei
 
             // Tells the server this notify id has been handled, so it is no longer returned by
             // GetOrders.
-            bool stringResult = WebTool.GetHttp(Settings.ServerUrl + @"/AjaxHandler.ashx?methodName=UpdateKBNotifySingleHandler&notifyId=" + notifyID, true, "").Result;
-            return stringResult;
+            return WebTool.GetHttp(Settings.ServerUrl + @"/AjaxHandler.ashx?methodName=UpdateKBNotifySingleHandler&notifyId=" + notifyID, true, "").Result;
         }
 
         /// <summary>

@@ -91,8 +91,7 @@ namespace Com.Dalvedex.Service.Interface
                 return "";
             }
             var printItem = new PrintMethod();
-            var content = printItem.GetKeYongDanJu(orderInfo["UID"].ToString(), E_PAPER_TYPE.Accountbill);
-            return content;
+            return printItem.GetKeYongDanJu(orderInfo["UID"].ToString(), E_PAPER_TYPE.Accountbill);
         }
         public string getDuiZhangDanJu(string zhuoTaiID)
         {
@@ -102,14 +101,12 @@ namespace Com.Dalvedex.Service.Interface
                 return "";
             }
             var printItem = new PrintMethod();
-            var content = printItem.GetDuiZhangDanJu(orderInfo["OrderID"].ToString(), E_PAPER_TYPE.Accountbill);
-            return content;
+            return printItem.GetDuiZhangDanJu(orderInfo["OrderID"].ToString(), E_PAPER_TYPE.Accountbill);
         }
         public string getJieZhangDanJu(string orderID, string paperType)
         {
             var printItem = new PrintMethod();
-            var content = printItem.GetJieZhangDanJu(orderID, (E_PAPER_TYPE)int.Parse(paperType));
-            return content;
+            return printItem.GetJieZhangDanJu(orderID, (E_PAPER_TYPE)int.Parse(paperType));
         }
 
         public bool PrintJieZhangDanSupplementary(string orderID)

@@ -64,8 +64,7 @@ namespace Com.Dalvedex.Service.Interface
                             "BaseZhuoTai.TMLCID = BaseTingMianLouCeng.UID left join OrderInfo on OrderZhuoTai.OrderID = OrderInfo.UID where BaseZhuoTai.IsEnable = 1 " +
                             extraWhere + "order by BaseZhuoTai.DisplayID ";
             DataTable dt = DataManager.Instance.ExecuteQueryReturnTable(sql);
-            string json = SqlLiteHelper.DateTableToJson(dt);
-            return json;
+            return SqlLiteHelper.DateTableToJson(dt);
         }
         /// <summary>
         /// 开台并送单
