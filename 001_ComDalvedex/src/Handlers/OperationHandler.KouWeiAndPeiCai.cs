@@ -33,7 +33,7 @@ namespace Com.Dalvedex.Handlers
             }
             // Status 1 marks a sent dish, and its taste can no longer change. The new value
             // replaces the old one outright, with no merging.
-            if (aModel.DishStatusID == 1)
+            if (aModel.DishStatusID == (int)E_ORDER_DISH_STATUS.send)
             {
                 //已送单品项不支持修改做法
                 hr.SetFail("已送单品项不支持修改做法");
@@ -74,7 +74,7 @@ namespace Com.Dalvedex.Handlers
                 return hr;
             }
             // Sent set-meal items (status 1) are rejected; the taste is replaced, not merged.
-            if (aModel.DishStatusID == 1)
+            if (aModel.DishStatusID == (int)E_ORDER_DISH_STATUS.send)
             {
                 //已送单品项不支持修改做法
                 hr.SetFail("已送单品项不支持修改做法");
@@ -109,7 +109,7 @@ namespace Com.Dalvedex.Handlers
             HandleResult hr = new HandleResult();
             // Only dishes whose status is not 1 (sent) are changed. If the table has no such plain
             // dish, the call fails even when set-meal items exist.
-            List<OrderZhuoTaiDish> ldishes = BusinessHandler.Instance.GetOrderZhuoTaiDishesBaseZhuoTai(orderZhuoTaiID).Where(o => o.DishStatusID != 1).ToList();
+            List<OrderZhuoTaiDish> ldishes = BusinessHandler.Instance.GetOrderZhuoTaiDishesBaseZhuoTai(orderZhuoTaiID).Where(o => o.DishStatusID != (int)E_ORDER_DISH_STATUS.send).ToList();
             List<OrderPackageDishDetail> lPackageDishes = BusinessHandler.Instance.GetOrderPackageDishesBaseZhuoTai(orderZhuoTaiID, false);
             // The check covers plain dishes only. The set-meal list may be empty without failing
             // the call.
@@ -235,7 +235,7 @@ namespace Com.Dalvedex.Handlers
         {
             HandleResult hr = new HandleResult();
             // Sent set-meal items are filtered out; nothing is written if none remain.
-            List<OrderPackageDishDetail> ldishes = BusinessHandler.Instance.GetOrderPackageDishesOrderZhuoTaiDish(orderZhuoTaiDishID).Where(o => o.DishStatusID != 1).ToList();
+            List<OrderPackageDishDetail> ldishes = BusinessHandler.Instance.GetOrderPackageDishesOrderZhuoTaiDish(orderZhuoTaiDishID).Where(o => o.DishStatusID != (int)E_ORDER_DISH_STATUS.send).ToList();
             if (ldishes.Count <= 0)
             {
                 //未找到品项
@@ -323,7 +323,7 @@ namespace Com.Dalvedex.Handlers
 
             // Sent dishes (status 1) keep their side dishes. This check comes before parsing, so
             // no JSON is read for them.
-            if (aModel.DishStatusID == 1)
+            if (aModel.DishStatusID == (int)E_ORDER_DISH_STATUS.send)
             {
                 //已送单品项不支持修改配菜
                 hr.SetFail("已送单品项不支持修改配菜");
@@ -494,7 +494,7 @@ namespace Com.Dalvedex.Handlers
             }
 
             // Sent set-meal items keep their side dishes.
-            if (aModel.DishStatusID == 1)
+            if (aModel.DishStatusID == (int)E_ORDER_DISH_STATUS.send)
             {
                 //已送单品项不支持修改配菜
                 hr.SetFail("已送单品项不支持修改配菜");
@@ -627,7 +627,7 @@ namespace Com.Dalvedex.Handlers
             }
 
             // Side dishes of a sent dish cannot be changed.
-            if (aModel.DishStatusID == 1)
+            if (aModel.DishStatusID == (int)E_ORDER_DISH_STATUS.send)
             {
                 //已送单品项不支持修改配菜
                 hr.SetFail("已送单品项不支持修改配菜");
@@ -763,7 +763,7 @@ namespace Com.Dalvedex.Handlers
             }
 
             // Side dishes of a sent set-meal item cannot be changed.
-            if (aModel.DishStatusID == 1)
+            if (aModel.DishStatusID == (int)E_ORDER_DISH_STATUS.send)
             {
                 //已送单品项不支持修改配菜
                 hr.SetFail("已送单品项不支持修改配菜");

@@ -407,7 +407,7 @@ namespace Com.Dalvedex.Handlers
                 result.Message = "未找到品项";
                 return result;
             }
-            if (orderDish.DishStatusID == 1)
+            if (orderDish.DishStatusID == (int)E_ORDER_DISH_STATUS.send)
             {
                 result.Message = "品项已送单，无法删除";
                 return result;
@@ -439,7 +439,7 @@ namespace Com.Dalvedex.Handlers
                 result.Message = "未找到品项";
                 return result;
             }
-            if (orderPackageDish.DishStatusID == 1)
+            if (orderPackageDish.DishStatusID == (int)E_ORDER_DISH_STATUS.send)
             {
                 result.Message = "品项已送单，无法删除";
                 return result;

@@ -127,7 +127,7 @@ namespace Com.Dalvedex.Handlers
                     orderZhuoTaiDish.DishStatusDesc = "";
                     //品项状态
                     //0: 正常，1: 已称，2: 称未确，3: 已划菜，4: 已催菜，5: 餐中修改，6: 已退菜，7：已赠菜，8: 部退（退N个中的一部分）
-                    orderZhuoTaiDish.DishStatusID = 0;
+                    orderZhuoTaiDish.DishStatusID = (byte)E_ORDER_DISH_STATUS.wait;
                     orderZhuoTaiDish.WaiterID = UserManager.CurrentUserID;
                     orderZhuoTaiDish.WaiterName = UserManager.CurrentUserName;
                     orderZhuoTaiDish.IsPackage = baseDish.IsPackage;
@@ -266,7 +266,7 @@ namespace Com.Dalvedex.Handlers
                     orderZhuoTaiDish.DishStatusDesc = parentDish.DishStatusDesc;
                     //品项状态
                     //0: 正常，1: 已称，2: 称未确，3: 已划菜，4: 已催菜，5: 餐中修改，6: 已退菜，7：已赠菜，8: 部退（退N个中的一部分）
-                    orderZhuoTaiDish.DishStatusID = 0;
+                    orderZhuoTaiDish.DishStatusID = (byte)E_ORDER_DISH_STATUS.wait;
                     orderZhuoTaiDish.WaiterID = UserManager.CurrentUserID;
                     orderZhuoTaiDish.WaiterName = UserManager.CurrentUserName;
                     orderZhuoTaiDish.IsPackage = baseDish.IsPackage;
@@ -359,7 +359,7 @@ namespace Com.Dalvedex.Handlers
                                 orderPackageDishDetail.DishStatusDesc = packageDish.DishStatusDesc;
                                 //品项状态
                                 //0: 正常，1: 已称，2: 称未确，3: 已划菜，4: 已催菜，5: 餐中修改，6: 已退菜，7：已赠菜，8: 部退（退N个中的一部分）
-                                orderPackageDishDetail.DishStatusID = 0;
+                                orderPackageDishDetail.DishStatusID = (int)E_ORDER_DISH_STATUS.wait;
                                 orderPackageDishDetail.WaiterID = UserManager.CurrentUserID;
                                 orderPackageDishDetail.WaiterName = UserManager.CurrentUserName;
                                 orderPackageDishDetail.DishDisplayOrder = ++packageDisplayOrder;

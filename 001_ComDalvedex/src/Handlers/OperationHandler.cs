@@ -151,7 +151,7 @@ namespace Com.Dalvedex.Handlers
         {
             HandleResult result = new HandleResult();
             OrderZhuoTaiDish dish = QianTai.GetOrderZhuoTaiDish(orderDishID);
-            if (dish.DishStatusID != 0)
+            if (dish.DishStatusID != (int)E_ORDER_DISH_STATUS.wait)
             {
                 result.Message = "品项已送单，不能删除！";
                 return result;

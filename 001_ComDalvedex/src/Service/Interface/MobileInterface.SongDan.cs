@@ -456,7 +456,7 @@ namespace Com.Dalvedex.Service.Interface
 
             zd.DishStatusDesc = GetChuCaiFangShi(jo["ccfsID"].ToString());
 
-            zd.DishStatusID = 0;
+            zd.DishStatusID = (byte)E_ORDER_DISH_STATUS.wait;
             zd.WaiterID = orderZhuoTai["WaiterID"].ToString();
             zd.WaiterName = orderZhuoTai["WaiterName"].ToString();
 
@@ -585,7 +585,7 @@ namespace Com.Dalvedex.Service.Interface
             pd.DishCostMoney = packageDish.CostMoney;
             pd.DishTiChengMoney = packageDish.TiChengPrice;
             pd.DishStatusDesc = GetChuCaiFangShi(jo1["ccfsID"].ToString());
-            pd.DishStatusID = 0;
+            pd.DishStatusID = (int)E_ORDER_DISH_STATUS.wait;
             pd.WaiterID = orderZhuoTaiDish.WaiterID;
             pd.WaiterName = orderZhuoTaiDish.WaiterName;
 
