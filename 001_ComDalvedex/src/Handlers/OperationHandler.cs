@@ -45,7 +45,7 @@ namespace Com.Dalvedex.Handlers
             orderInfo.MemberID = "";
             orderInfo.MemberName = "";
             orderInfo.MemberLevel = 0;
-            orderInfo.OrderStatus = 0;
+            orderInfo.OrderStatus = (byte)OrderInfo.E_ORDER_STATUS.已点单;
             orderInfo.PreordainTypeID = "";
             orderInfo.PreordainID = "";
             orderInfo.OrderYuanShiMoney = 0;

@@ -621,7 +621,7 @@ namespace Com.Dalvedex.Service
                 kaiTaiOrderInfo["MemberID"] = "";
                 kaiTaiOrderInfo["MemberName"] = "";
                 kaiTaiOrderInfo["MemberLevel"] = 0;
-                kaiTaiOrderInfo["OrderStatus"] = 0;
+                kaiTaiOrderInfo["OrderStatus"] = (int)OrderInfo.E_ORDER_STATUS.已点单;
                 kaiTaiOrderInfo["PreordainTypeID"] = "";
                 kaiTaiOrderInfo["PreordainID"] = "";
                 kaiTaiOrderInfo["OrderYuanShiMoney"] = 0;

@@ -63,7 +63,7 @@ namespace Com.Dalvedex.Service.Interface
                 orderInfo.MemberID = "";
                 orderInfo.MemberName = "";
                 orderInfo.MemberLevel = 0;
-                orderInfo.OrderStatus = 0;
+                orderInfo.OrderStatus = (byte)OrderInfo.E_ORDER_STATUS.已点单;
                 orderInfo.PreordainTypeID = "";
                 orderInfo.PreordainID = handlePreordain ? hisPreordain.UID : "";
                 orderInfo.OrderYuanShiMoney = 0;
@@ -293,7 +293,7 @@ namespace Com.Dalvedex.Service.Interface
                 orderInfoDic["MemberID"] = "";
                 orderInfoDic["MemberName"] = "";
                 orderInfoDic["MemberLevel"] = 0;
-                orderInfoDic["OrderStatus"] = 0;
+                orderInfoDic["OrderStatus"] = (int)OrderInfo.E_ORDER_STATUS.已点单;
                 orderInfoDic["PreordainTypeID"] = "";
                 orderInfoDic["PreordainID"] = handlePreordain ? predata?["UID"] : "";
                 orderInfoDic["OrderYuanShiMoney"] = 0;
@@ -429,7 +429,7 @@ namespace Com.Dalvedex.Service.Interface
                 orderInfoDic["MemberID"] = "";
                 orderInfoDic["MemberName"] = "";
                 orderInfoDic["MemberLevel"] = 0;
-                orderInfoDic["OrderStatus"] = 0;
+                orderInfoDic["OrderStatus"] = (int)OrderInfo.E_ORDER_STATUS.已点单;
                 orderInfoDic["PreordainTypeID"] = "";
                 orderInfoDic["PreordainID"] = "";
                 orderInfoDic["OrderYuanShiMoney"] = 0;
@@ -536,7 +536,7 @@ namespace Com.Dalvedex.Service.Interface
                 orderInfoDic["MemberID"] = "";
                 orderInfoDic["MemberName"] = "";
                 orderInfoDic["MemberLevel"] = 0;
-                orderInfoDic["OrderStatus"] = 0;
+                orderInfoDic["OrderStatus"] = (int)OrderInfo.E_ORDER_STATUS.已点单;
                 orderInfoDic["PreordainTypeID"] = "";
                 orderInfoDic["PreordainID"] = "";
                 orderInfoDic["OrderYuanShiMoney"] = 0;

@@ -132,7 +132,7 @@ namespace Com.Dalvedex.Service.Interface
                 dic["MemberID"] = "";
                 dic["MemberName"] = "";
                 dic["MemberLevel"] = 0;
-                dic["OrderStatus"] = 0;
+                dic["OrderStatus"] = (int)OrderInfo.E_ORDER_STATUS.已点单;
                 dic["PreordainTypeID"] = "";
                 dic["PreordainID"] = "";
                 dic["OrderYuanShiMoney"] = 0;
