@@ -828,8 +828,8 @@ namespace  Com.Dalvedex.Handlers
             HandleResult handleResult = new HandleResult();
             // Finds set-meal dishes on this table that still have a quantity, ordered or free, yet
             // no set-meal detail rows; only the first found is named in the message.
-            string dishNmae = "select orderzhuotaidish.DishName from orderzhuotaidish left join orderpackagedishdetail on orderpackagedishdetail.OrderZhuoTaiDishID = orderzhuotaidish.UID  where orderzhuotaidish.IsPackage = 1 AND orderzhuotaidish.OrderZhuoTaiID = '" + EscapeSql(orderZhuoTaiID) + "' AND (orderzhuotaidish.DishNum + orderzhuotaidish.DishZengSongNum > 0) AND IFNULL(orderpackagedishdetail.UID,'') = ''";
-            DataTable dtDishList = DataManager.Instance.ExecuteQueryReturnTable(dishNmae);
+            string dishNameSql = "select orderzhuotaidish.DishName from orderzhuotaidish left join orderpackagedishdetail on orderpackagedishdetail.OrderZhuoTaiDishID = orderzhuotaidish.UID  where orderzhuotaidish.IsPackage = 1 AND orderzhuotaidish.OrderZhuoTaiID = '" + EscapeSql(orderZhuoTaiID) + "' AND (orderzhuotaidish.DishNum + orderzhuotaidish.DishZengSongNum > 0) AND IFNULL(orderpackagedishdetail.UID,'') = ''";
+            DataTable dtDishList = DataManager.Instance.ExecuteQueryReturnTable(dishNameSql);
 
             if (dtDishList.Rows.Count > 0)
             {

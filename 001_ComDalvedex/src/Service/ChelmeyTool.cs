@@ -283,14 +283,14 @@ where UID in ('{id_str}')", null);
                                 if (similardish != null)
                                 {
                                     similarItem.dish_name = similardish.dishName;
-                                    SimilarDish diarDish = new SimilarDish()
+                                    SimilarDish scoredDish = new SimilarDish()
                                     {
                                         dishid = similarItem.dish_id,
                                         dishName = similardish.dishName,
                                         salePrice = similardish.salePrice,
                                         score = Decimal.Round(similarItem.similarity * 100, 2)
                                     };
-                                    dt2.Add(diarDish);
+                                    dt2.Add(scoredDish);
                                 }
                             }
 
