@@ -292,7 +292,7 @@ namespace Com.Dalvedex.Business.Activity
             // Tags the qualifying rows with "1," plus this detail's UID so later counts include
             // only rows belonging to this detail. Rows already tagged by another detail are left
             // untouched.
-            insertSqls.Add($"UPDATE OrderZhuoTaiDish SET Memo5 = '1,{this.ActivityDish.UID}',AddTime='{zengSongDishObj.AddTime}',UpdateTime = '{zengSongDishObj.UpdateTime}' WHERE OrderZhuoTaiID = '{this.RelatedOrderZhuoTai.UID}' AND DishStatusID <> 1 AND DishID = '{ActivityDish.ActivityDishID1}' AND (Memo5 = '1,{this.ActivityDish.UID}' OR IFNULL(Memo5,'') = '')");
+            insertSqls.Add($"UPDATE OrderZhuoTaiDish SET Memo5 = '1,{this.ActivityDish.UID}',AddTime='{zengSongDishObj.AddTime:yyyy-MM-ddTHH:mm:ss}',UpdateTime = '{zengSongDishObj.UpdateTime:yyyy-MM-ddTHH:mm:ss}' WHERE OrderZhuoTaiID = '{this.RelatedOrderZhuoTai.UID}' AND DishStatusID <> 1 AND DishID = '{ActivityDish.ActivityDishID1}' AND (Memo5 = '1,{this.ActivityDish.UID}' OR IFNULL(Memo5,'') = '')");
             // Any previous OrderActivity record for this table, activity and detail is removed
             // before the new one is inserted, so one record is kept per detail.
             insertSqls.Add($"DELETE FROM OrderActivity Where OrderZhuoTaiID = '{this.RelatedOrderZhuoTai.UID}' AND ActivityID = '{this.Activity.UID}' AND RelatedDishID = '{ActivityDish.UID}'");
