@@ -248,6 +248,24 @@ namespace Dalvedex.Tests
             Assert.Equal(0, Call("ActivityHandler", "ApplyActivity", zhuoTaiID, "act01").Value<int>("ResultCode"));
             Assert.Equal(2m, EntityTool.GetEntityList<OrderZhuoTaiDish>("OrderID='" + orderID + "' AND ActivityParam='act01'").Single().DishNum);
             Assert.Equal(2, EntityTool.GetEntityList<OrderActivity>("OrderID='" + orderID + "'").Single().Times);
+
+            // 买 2 送 1（买菜同送）：另一单点 2 份应用，再点 2 份重新应用，赠菜行改成 2 份、2 次，桌台的菜仍读得出
+            Assert.True(new BaseActivity { UID = "act02", ActivityName = "买2送1", ActivityType = 0, IsOverLay = true, IsEnable = true, StoreID = 1, AddUser = "", UpdateUser = "", AddTime = now, UpdateTime = now, StartTime = now.AddDays(-1), EndTime = now.AddDays(1), IsLongTerm = true, DishTypeIDs = "", DishIDs = "", CanBieIDs = "", Weeks = "", ZongBuUID = "" }.Insert());
+            Assert.True(new BaseActivityDetail { UID = "actd02", ActivityID = "act02", ActivityDishID1 = Lib.DishID, ActivityDishID2 = Lib.DishID, ActivityNum1 = 2, ActivityNum2 = 1, StoreID = 1, AddUser = "", UpdateUser = "", AddTime = now, UpdateTime = now, StartTime = now, EndTime = now, BAK1 = "", BAK2 = "", BAK3 = "", ZongBuUID = "" }.Insert());
+            Cache.ClearAll();
+            orderID = QuickMeal(2);
+            zhuoTaiID = EntityTool.GetEntity<OrderZhuoTai>("OrderID='" + orderID + "'").UID;
+            // 单品活动只算未送单（状态 0）的菜，如堂食点了还没送单
+            string unsent = "UPDATE OrderZhuoTaiDish SET DishStatusID = 0 WHERE OrderID = '" + orderID + "'";
+            Assert.True(DataManager.Instance.ExecuteNonQuery(unsent));
+            Assert.Equal(0, Call("ActivityHandler", "ApplyDishActivity", zhuoTaiID, "act02", Lib.DishID).Value<int>("ResultCode"));
+            Assert.Equal(0, Call("OperationHandler", "AddOrderDishForQuickMeal", orderID, zhuoTaiID, Lib.DishID, 2, Lib.UserID, 1, 0).Value<int>("ResultCode"));
+            Assert.True(DataManager.Instance.ExecuteNonQuery(unsent));
+            JObject reapplied = Call("ActivityHandler", "ApplyDishActivity", zhuoTaiID, "act02", Lib.DishID);
+            Assert.True(reapplied.Value<int>("ResultCode") == 0, reapplied.ToString());
+            OrderZhuoTaiDish gift = BusinessHandler.Instance.GetOrderZhuoTaiDishesBaseZhuoTai(zhuoTaiID).Single(o => o.Memo5 == "2,actd02");
+            Assert.Equal(2m, gift.DishNum);
+            Assert.Equal(2, gift.ActivityTimes);
         }
 
         /// <summary>
