@@ -803,7 +803,6 @@ namespace Com.Dalvedex.Business
                     count -= n;
                     offset += n;
                 }
-                response.Close();
                 System.IO.FileStream fs = new System.IO.FileStream(targetPath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                 fs.Write(buf, 0, buf.Length);
                 fs.Flush();
@@ -992,7 +991,6 @@ namespace Com.Dalvedex.Business
                     count -= n;
                     offset += n;
                 }
-                response.Close();
 
 
                 // Always overwrites the same file, startBG.png, whatever the format of the source
