@@ -462,6 +462,9 @@ namespace Dalvedex.Tests
             Assert.Contains("koubei.catering.order.info.sync", error);
         }
 
+        /// <summary>
+        /// 按厅面价格方案取菜的价格（9 元）：缓存里的菜仍是原价 12.5 元
+        /// </summary>
         [Fact]
         public void FloorPlanPriceDoesNotLeakIntoTheCachedDish()
         {
@@ -472,6 +475,9 @@ namespace Dalvedex.Tests
             Assert.Equal(12.5m, BaseDataHandler.Instance.GetBaseDishList().First(d => d.UID == Lib.DishID).SalePrice);
         }
 
+        /// <summary>
+        /// 页面经 callBaseDataHandler 调用带 int 参数的方法，传来的数字照样接受
+        /// </summary>
         [Fact]
         public void CallBaseDataHandlerTakesNumbersForIntParameters()
         {
