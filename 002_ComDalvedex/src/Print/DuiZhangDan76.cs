@@ -52,17 +52,17 @@ public class DuiZhangDan76 : DuiZhangDan
         // Quotes are doubled because the id is concatenated into every SQL string below; every
         // query in this method reuses safeOrderId.
         string safeOrderId = (orderid ?? "").Replace("'", "''");
-        string commandText = "SELECT * FROM OrderInfo with(nolock) WHERE UID='" + safeOrderId + "'";
-        string commandText2 = "SELECT * FROM OrderZhuoTai with(nolock) WHERE OrderID='" + safeOrderId + "'";
-        var commandText3 = "";
-        DataTable dataTable = ExecuteQuery(commandText);
+        string orderHeadSql = "SELECT * FROM OrderInfo with(nolock) WHERE UID='" + safeOrderId + "'";
+        string orderTableSql = "SELECT * FROM OrderZhuoTai with(nolock) WHERE OrderID='" + safeOrderId + "'";
+        var orderDishSql = "";
+        DataTable dtOrderMain = ExecuteQuery(orderHeadSql);
         // No order row means there is nothing to print and an empty string is returned before any
         // other query runs.
-        if (dataTable.Rows.Count <= 0)
+        if (dtOrderMain.Rows.Count <= 0)
         {
             return "";
         }
-        DataRow row = dataTable.Rows[0];
+        DataRow orderRow = dtOrderMain.Rows[0];
 
 
 
@@ -73,7 +73,7 @@ public class DuiZhangDan76 : DuiZhangDan
         if (!param.showMergeSameDishPrint)
             if (param.selDishDisplay.Equals("0"))
             {
-                commandText3 =
+                orderDishSql =
                     "select t.*,BaseDish.Memo,BaseDishType.TypeName,BaseDish.DisplayOrder,BaseDish.SalePrice,IFNULL(BaseDish.MinZheKou,0) as MinZheKou,IFNULL(BaseDishStatisticsType.UID,'系统类型') as StatisticsTypeUID,IFNULL(BaseDishStatisticsType.StatisticsName,'系统类型') as StatisticsName from (" +
                     "SELECT '-1' AS UID,DishID,DishName,ZuoFaNames,KouWeiNames,UnitName,DishPrice,DishVIPPrice,DishZuoFaMoney,DishTotalMoney DishTotalMoney,DishNum DishNum,DishTuiCaiNum DishTuiCaiNum,DishZengSongNum DishZengSongNum,DishZheKouMoney DishZheKouMoney,DishPaidMoney DishPaidMoney,IsPackage,DishStatusID,DishTypeID,IsTeJia,DishDisplayOrder,AddTime,Memo6 " +
                     " FROM OrderZhuoTaiDish with(nolock) " +
@@ -90,7 +90,7 @@ public class DuiZhangDan76 : DuiZhangDan
             }
             else
             {
-                commandText3 =
+                orderDishSql =
                     "select t.*,BaseDish.Memo,BaseDishType.TypeName,BaseDish.DisplayOrder,BaseDish.SalePrice,IFNULL(BaseDish.MinZheKou,0) as MinZheKou,IFNULL(BaseDishStatisticsType.UID,'系统类型') as StatisticsTypeUID,IFNULL(BaseDishStatisticsType.StatisticsName,'系统类型') as StatisticsName from (" +
                     "SELECT '-1' AS UID,DishID,DishName,ZuoFaNames,KouWeiNames,UnitName,DishPrice,DishVIPPrice,DishZuoFaMoney,DishTotalMoney DishTotalMoney,DishNum DishNum,DishTuiCaiNum DishTuiCaiNum,DishZengSongNum DishZengSongNum,DishZheKouMoney DishZheKouMoney,DishPaidMoney DishPaidMoney,IsPackage,DishStatusID,DishTypeID,IsTeJia,DishDisplayOrder,AddTime,Memo6 " +
                     " FROM OrderZhuoTaiDish with(nolock) " +
@@ -107,7 +107,7 @@ public class DuiZhangDan76 : DuiZhangDan
             }
         else
         {
-            commandText3 =
+            orderDishSql =
                 "select t.*,BaseDish.Memo,BaseDishType.TypeName,BaseDish.DisplayOrder,BaseDish.SalePrice,IFNULL(BaseDish.MinZheKou,0) as MinZheKou ,IFNULL(BaseDishStatisticsType.UID,'系统类型') as StatisticsTypeUID,IFNULL(BaseDishStatisticsType.StatisticsName,'系统类型') as StatisticsName from (" +
                 "SELECT '-1' AS UID,DishID,DishName,ZuoFaNames,KouWeiNames,UnitName,DishPrice,DishVIPPrice,DishZuoFaMoney,SUM(DishTotalMoney) DishTotalMoney,SUM(DishNum) DishNum,SUM(DishTuiCaiNum) DishTuiCaiNum,SUM(DishZengSongNum) DishZengSongNum,SUM(DishZheKouMoney) DishZheKouMoney,SUM(DishPaidMoney) DishPaidMoney,IsPackage,DishStatusID,DishTypeID,IsTeJia,IFNULL(Memo6,'') AS Memo6 " +
                 " FROM OrderZhuoTaiDish with(nolock) " +
@@ -123,9 +123,9 @@ public class DuiZhangDan76 : DuiZhangDan
                 + " BaseDishType.PrintOrder,BaseDish.DisplayOrder ";
         }
 
-        string commandText4 = "SELECT OrderZheKou.*,BaseZheKouTemplate.IsHuiYuanPrice FROM OrderZheKou with(nolock) LEFT JOIN BaseZheKouTemplate with(nolock) ON OrderZheKou.ZKID = BaseZheKouTemplate.UID WHERE OrderZheKou.OrderID='" + safeOrderId + "' AND OrderZheKou.BAK2 <> '0'";
-        string commandText6 = "SELECT * FROM OrderJieSuan with(nolock) WHERE OrderID='" + safeOrderId + "' AND IsValid = 1";
-        string commandText7 = "SELECT IFNULL(sum(DishTotalMoney),0) as DishTotalMoney,IFNULL(sum(DishPaidMoney),0) as DishPaidMoney,IFNULL(StatisticsName,'其它') as StatisticsName FROM (" +
+        string orderZheKouSql = "SELECT OrderZheKou.*,BaseZheKouTemplate.IsHuiYuanPrice FROM OrderZheKou with(nolock) LEFT JOIN BaseZheKouTemplate with(nolock) ON OrderZheKou.ZKID = BaseZheKouTemplate.UID WHERE OrderZheKou.OrderID='" + safeOrderId + "' AND OrderZheKou.BAK2 <> '0'";
+        string orderJieSuanSql = "SELECT * FROM OrderJieSuan with(nolock) WHERE OrderID='" + safeOrderId + "' AND IsValid = 1";
+        string orderStatisticsTypeSql = "SELECT IFNULL(sum(DishTotalMoney),0) as DishTotalMoney,IFNULL(sum(DishPaidMoney),0) as DishPaidMoney,IFNULL(StatisticsName,'其它') as StatisticsName FROM (" +
                               " SELECT OrderZhuoTaiDish.DishTotalMoney,OrderZhuoTaiDish.DishPaidMoney,BaseDishStatisticsType.StatisticsName,CAST(replace(BaseDishStatisticsType.StatisticsCode,'#','') AS int) as StatisticsCode " +
                               " from OrderZhuoTaiDish with(nolock) " +
                               " INNER JOIN BaseDish with(nolock) ON BaseDish.UID = OrderZhuoTaiDish.DishID " +
@@ -133,23 +133,23 @@ public class DuiZhangDan76 : DuiZhangDan
                               " WHERE OrderZhuoTaiDish.OrderID = '" + safeOrderId + "') as t " +
                               " GROUP BY StatisticsCode,StatisticsName order by StatisticsCode";
         string text = UserManager.CurrentUserID;
-        string commandText8 = "SELECT * FROM SysGroupUser with(nolock) WHERE UID='" + (text ?? "").Replace("'", "''") + "'";
-        DataTable dataTable3 = ExecuteQuery(commandText2);
-        DataTable dataTable4 = ExecuteQuery(commandText3);
-        DataTable dataTable5 = ExecuteQuery(commandText4);
-        DataTable dataTable6 = ExecuteQuery(commandText6);
-        DataTable dataTable7 = null;
+        string sqlUser = "SELECT * FROM SysGroupUser with(nolock) WHERE UID='" + (text ?? "").Replace("'", "''") + "'";
+        DataTable dtOrderZhuoTai = ExecuteQuery(orderTableSql);
+        DataTable dtOrderZhuoTaiDish = ExecuteQuery(orderDishSql);
+        DataTable dtOrderZheKou = ExecuteQuery(orderZheKouSql);
+        DataTable dtOrderJieSuan = ExecuteQuery(orderJieSuanSql);
+        DataTable dtOrderStatisticsType = null;
         if (param.showStatisticsType)
         {
-            dataTable7 = ExecuteQuery(commandText7);
+            dtOrderStatisticsType = ExecuteQuery(orderStatisticsTypeSql);
         }
-        DataTable dataTable8 = ExecuteQuery(commandText8);
-        string text2 = "折扣";
+        DataTable dtUser = ExecuteQuery(sqlUser);
+        string zhekouText = "折扣";
         // Only the first discount row's name is used as the whole-order discount label; with no
         // rows the label stays "折扣".
-        for (int i = 0; i < dataTable5.Rows.Count; i++)
+        for (int i = 0; i < dtOrderZheKou.Rows.Count; i++)
         {
-            text2 = dataTable5.Rows[i]["ZKName"].ToString(); //记录整单折扣
+            zhekouText = dtOrderZheKou.Rows[i]["ZKName"].ToString(); //记录整单折扣
             break;
         }
 
@@ -165,40 +165,40 @@ public class DuiZhangDan76 : DuiZhangDan
         // 空行
         stringBuilder.Append(PrintBlank());
 
-        string text3 = "";
-        string text4 = "";
-        for (int j = 0; j < dataTable3.Rows.Count; j++)
+        string strWaiter = "";
+        string zt = "";
+        for (int j = 0; j < dtOrderZhuoTai.Rows.Count; j++)
         {
             // Table names are joined with commas for merged tables, and the waiter shown is the
             // first non-empty one found.
-            text4 = text4 + dataTable3.Rows[j]["ZhuoTaiName"]?.ToString() + ",";
-            if (string.IsNullOrEmpty(text3))
+            zt = zt + dtOrderZhuoTai.Rows[j]["ZhuoTaiName"]?.ToString() + ",";
+            if (string.IsNullOrEmpty(strWaiter))
             {
-                text3 = (object.Equals(dataTable3.Rows[j]["WaiterName"], null) ? "" : dataTable3.Rows[j]["WaiterName"].ToString());
+                strWaiter = (object.Equals(dtOrderZhuoTai.Rows[j]["WaiterName"], null) ? "" : dtOrderZhuoTai.Rows[j]["WaiterName"].ToString());
             }
         }
 
-        text4 = text4.TrimEnd(',');
+        zt = zt.TrimEnd(',');
 
-        // If ztFont does not parse, TryParse sets btlen to 0, not 3, so the default only survives
+        // If ztFont does not parse, TryParse sets ztFont to 0, not 3, so the default only survives
         // when parsing is skipped.
-        int btlen = 3;
-        int.TryParse(param.ztFont, out btlen);
-        stringBuilder.Append(DanJu.GetPrintLine(text4, 1, btlen));
+        int ztFont = 3;
+        int.TryParse(param.ztFont, out ztFont);
+        stringBuilder.Append(DanJu.GetPrintLine(zt, 1, ztFont));
         stringBuilder.Append(PrintBlank());
 
         SysGroupUser currentUser = UserManager.CurrentUser;
         if (!isWaiMai)
         {
-            stringBuilder.Append(DanJu.GetPrintLine("账单号：" + (row["OrderCode"]?.ToString()), 0, 0));
-            stringBuilder.Append(DanJu.GetPrintLine("服务员：" + text3 + " 人数：" + (row["TotalPeopleNum"]?.ToString()), 0, 0));
+            stringBuilder.Append(DanJu.GetPrintLine("账单号：" + (orderRow["OrderCode"]?.ToString()), 0, 0));
+            stringBuilder.Append(DanJu.GetPrintLine("服务员：" + strWaiter + " 人数：" + (orderRow["TotalPeopleNum"]?.ToString()), 0, 0));
             if (this.param.showCanBie)
             {
-                stringBuilder.Append(DanJu.GetPrintLine("餐别：" + base.GetCanBieByAddTime(Convert.ToDateTime(row["AddTime"]).ToString("yyyy-MM-ddTHH:mm:ss")), 0, 0));
+                stringBuilder.Append(DanJu.GetPrintLine("餐别：" + base.GetCanBieByAddTime(Convert.ToDateTime(orderRow["AddTime"]).ToString("yyyy-MM-ddTHH:mm:ss")), 0, 0));
             }
-            if (this.param.showRelatedMemberInfo && !object.Equals(row["MemberName"], null) && !string.IsNullOrEmpty(row["MemberName"].ToString()))
+            if (this.param.showRelatedMemberInfo && !object.Equals(orderRow["MemberName"], null) && !string.IsNullOrEmpty(orderRow["MemberName"].ToString()))
             {
-                stringBuilder.Append(DanJu.GetPrintLine("会员名称：" + row["MemberName"].ToString(), 0, 0));
+                stringBuilder.Append(DanJu.GetPrintLine("会员名称：" + orderRow["MemberName"].ToString(), 0, 0));
             }
 
             if (param.showPrinter)
@@ -206,20 +206,20 @@ public class DuiZhangDan76 : DuiZhangDan
                 stringBuilder.Append(DanJu.GetPrintLine("打印人:" + (object.Equals(currentUser, null) ? "" : currentUser.TrueName.Trim()), 0, 0));
             }
 
-            stringBuilder.Append(DanJu.GetPrintLine("开台时间：" + ((DateTime)row["AddTime"]).ToString("yyyy-MM-dd HH:mm:ss"), 0, 0));
+            stringBuilder.Append(DanJu.GetPrintLine("开台时间：" + ((DateTime)orderRow["AddTime"]).ToString("yyyy-MM-dd HH:mm:ss"), 0, 0));
         }
         else
         {
-            string commandText9 = "SELECT * FROM OrderWaiMaiAddress with(nolock) WHERE OrderId = '" + safeOrderId + "'";
-            DataTable dataTable9 = ExecuteQuery(commandText9);
-            if (dataTable9.Rows.Count > 0)
+            string wmSql = "SELECT * FROM OrderWaiMaiAddress with(nolock) WHERE OrderId = '" + safeOrderId + "'";
+            DataTable dtwm = ExecuteQuery(wmSql);
+            if (dtwm.Rows.Count > 0)
             {
-                DataRow dataRow = dataTable9.Rows[0];
-                stringBuilder.Append(DanJu.GetPrintLine("账单号：" + (row["OrderCode"]?.ToString()), 0, 0));
-                stringBuilder.Append(DanJu.GetPrintLine("顾客：" + (dataRow["LinkName"]?.ToString()), 0, Convert.ToInt32(this.param.selWMTitleFont)));
-                stringBuilder.Append(DanJu.GetPrintLine("联系电话：" + (dataRow["LinkTel"]?.ToString()), 0, Convert.ToInt32(this.param.selWMTitleFont)));
-                stringBuilder.Append(DanJu.GetPrintLine("地址：" + (dataRow["Address"]?.ToString()), 0, Convert.ToInt32(this.param.selWMTitleFont)));
-                stringBuilder.Append(DanJu.GetPrintLine("预约时间：" + DateTime.Parse(dataRow["ArriveTime"].ToString().Replace("T", " ")).ToString("yyyy-MM-dd HH:mm:ss"), 0, 0));
+                DataRow drWaiMaiAddress = dtwm.Rows[0];
+                stringBuilder.Append(DanJu.GetPrintLine("账单号：" + (orderRow["OrderCode"]?.ToString()), 0, 0));
+                stringBuilder.Append(DanJu.GetPrintLine("顾客：" + (drWaiMaiAddress["LinkName"]?.ToString()), 0, Convert.ToInt32(this.param.selWMTitleFont)));
+                stringBuilder.Append(DanJu.GetPrintLine("联系电话：" + (drWaiMaiAddress["LinkTel"]?.ToString()), 0, Convert.ToInt32(this.param.selWMTitleFont)));
+                stringBuilder.Append(DanJu.GetPrintLine("地址：" + (drWaiMaiAddress["Address"]?.ToString()), 0, Convert.ToInt32(this.param.selWMTitleFont)));
+                stringBuilder.Append(DanJu.GetPrintLine("预约时间：" + DateTime.Parse(drWaiMaiAddress["ArriveTime"].ToString().Replace("T", " ")).ToString("yyyy-MM-dd HH:mm:ss"), 0, 0));
             }
         }
 
@@ -227,18 +227,18 @@ public class DuiZhangDan76 : DuiZhangDan
 
         // 分割行
         stringBuilder.Append(PrintSeparatedLine());
-        bool flag = param.showHuiYuanJia;
+        bool showHuiYuanJia = param.showHuiYuanJia;
         String price_type = "折扣价";
         decimal sumHYMoney = 0;
-        bool flag2 = false;
+        bool showCalHYPrice = false;
         // With no discount row, a member discount is computed from the HYZhekouForOrder setting
-        // and flag2 marks that member prices were calculated; any failure is swallowed and the
+        // and showCalHYPrice marks that member prices were calculated; any failure is swallowed and the
         // bill prints with the plain discount heading.
-        if (flag)
+        if (showHuiYuanJia)
         {
-            if (dataTable5.Rows.Count > 0)
+            if (dtOrderZheKou.Rows.Count > 0)
             {
-                price_type = CommonTool.ConvertToBool(dataTable5.Rows[0]["IsHuiYuanPrice"]) ? "会员价" : "折扣价";
+                price_type = CommonTool.ConvertToBool(dtOrderZheKou.Rows[0]["IsHuiYuanPrice"]) ? "会员价" : "折扣价";
             }
             else
             {
@@ -248,9 +248,9 @@ public class DuiZhangDan76 : DuiZhangDan
                     //会员折算，如果常规处理没有处理菜品会员折扣信息，进一步处理
                     if (transForOrder != "")
                     {
-                        dataTable4 = base.CalDishVipPrice(transForOrder, dataTable4);
+                        dtOrderZhuoTaiDish = base.CalDishVipPrice(transForOrder, dtOrderZhuoTaiDish);
                         price_type = "会员价";
-                        flag2 = true;
+                        showCalHYPrice = true;
                     }
                 }
                 catch (Exception)
@@ -260,7 +260,7 @@ public class DuiZhangDan76 : DuiZhangDan
             }
         }
 
-        if (flag)
+        if (showHuiYuanJia)
         {
             if (param.showHuiYuanJiaZongJia)
             {
@@ -287,52 +287,52 @@ public class DuiZhangDan76 : DuiZhangDan
         decimal sumWeiSongDan = 0; //记录未送单菜品总金额
         if ((this.param.showDishTypeName || this.param.showDishStatisticsTypeName) && param.selDishDisplay.Equals("1"))
         {
-            List<string> list = new List<string>();
-            for (int j = 0; j < dataTable4.Rows.Count; j++)
+            List<string> allType = new List<string>();
+            for (int j = 0; j < dtOrderZhuoTaiDish.Rows.Count; j++)
             {
-                DataRow dataRow2 = dataTable4.Rows[j];
-                string item = dataRow2["DishTypeID"].ToString();
-                string statisticsItem = dataRow2["StatisticsTypeUID"].ToString();
+                DataRow drDish = dtOrderZhuoTaiDish.Rows[j];
+                string tId = drDish["DishTypeID"].ToString();
+                string statisticsId = drDish["StatisticsTypeUID"].ToString();
                 // A type is added only once per list, in first-seen order of the query, so the
                 // group order follows the query ORDER BY. When both flags are on, dish type wins
                 // and statistics types are only collected for rows whose type is already listed.
-                if (base.param.showDishTypeName && list.IndexOf(item) == -1)
+                if (base.param.showDishTypeName && allType.IndexOf(tId) == -1)
                 {
-                    list.Add(item);
+                    allType.Add(tId);
                 }
-                else if (base.param.showDishStatisticsTypeName && list.IndexOf(statisticsItem) == -1)
+                else if (base.param.showDishStatisticsTypeName && allType.IndexOf(statisticsId) == -1)
                 {
-                    list.Add(statisticsItem);
+                    allType.Add(statisticsId);
                 }
             }
 
-            for (int k = 0; k < list.Count; k++)
+            for (int k = 0; k < allType.Count; k++)
             {
-                DataRow[] array;
+                DataRow[] drTypeDishs;
                 if (this.param.showDishTypeName)
                 {
-                    array = dataTable4.Select("DishTypeID='" + list[k] + "'", "DisplayOrder asc");
+                    drTypeDishs = dtOrderZhuoTaiDish.Select("DishTypeID='" + allType[k] + "'", "DisplayOrder asc");
 
                 }
                 else
                 {
-                    array = dataTable4.Select("StatisticsTypeUID='" + list[k] + "'", "DisplayOrder asc");
+                    drTypeDishs = dtOrderZhuoTaiDish.Select("StatisticsTypeUID='" + allType[k] + "'", "DisplayOrder asc");
                 }
 
                 // A separate table per group is passed to the dish printer, so the per-group
                 // totals it returns are summed across groups; the whole-table branch assigns them
                 // instead.
-                DataTable printDishDt = dataTable4.Clone();
-                for (int l = 0; l < array.Length; l++)
+                DataTable printDishDt = dtOrderZhuoTaiDish.Clone();
+                for (int l = 0; l < drTypeDishs.Length; l++)
                 {
-                    printDishDt.ImportRow(array[l]);
+                    printDishDt.ImportRow(drTypeDishs[l]);
                 }
 
                 // The group header line shows the group's total, excluding the service fee row
                 // when the fee is shown separately.
                 if (base.JudgeIfPrintTypeNameForDZD(printDishDt, param.showServiceFee))
                 {
-                    text = ((array.Length != 0) ? (this.param.showDishTypeName ? array[0]["TypeName"].ToString() : array[0]["StatisticsName"].ToString()) : "");
+                    text = ((drTypeDishs.Length != 0) ? (this.param.showDishTypeName ? drTypeDishs[0]["TypeName"].ToString() : drTypeDishs[0]["StatisticsName"].ToString()) : "");
 
                     decimal typeMoney;
                     try
@@ -340,14 +340,14 @@ public class DuiZhangDan76 : DuiZhangDan
                         if (this.param.showServiceFee)
                         {
                             //有服务费时，品项合计不取服务费的金额
-                            typeMoney = array.Where(p => p["DishName"].ToString() != "服务费").Sum((p) =>
+                            typeMoney = drTypeDishs.Where(p => p["DishName"].ToString() != "服务费").Sum((p) =>
                             {
                                 return Convert.ToDecimal(p["DishTotalMoney"].ToString());
                             });
                         }
                         else
                         {
-                            typeMoney = array.Sum((p) => { return Convert.ToDecimal(p["DishTotalMoney"].ToString()); });
+                            typeMoney = drTypeDishs.Sum((p) => { return Convert.ToDecimal(p["DishTotalMoney"].ToString()); });
                         }
 
                         stringBuilder.Append(DanJu.GetPrintLine(DishTypePrintToZhangDanText(text, 30,
@@ -364,20 +364,20 @@ public class DuiZhangDan76 : DuiZhangDan
 
                 // Totals are accumulated per group here so that the sum over all groups matches
                 // the whole-table total.
-                Dictionary<string, decimal> skfa = PrintDuiZhangDan76Dish(printDishDt, stringBuilder, flag, flag2);
-                sumHYMoney += skfa["sumHYMoney"];
-                sumYuanTotal += skfa["sumYuanTotal"];
-                sumWeiSongDan += skfa["sumWeiSongDan"];
+                Dictionary<string, decimal> dishTotalMap = PrintDuiZhangDan76Dish(printDishDt, stringBuilder, showHuiYuanJia, showCalHYPrice);
+                sumHYMoney += dishTotalMap["sumHYMoney"];
+                sumYuanTotal += dishTotalMap["sumYuanTotal"];
+                sumWeiSongDan += dishTotalMap["sumWeiSongDan"];
             }
         }
         else
         {
-            Dictionary<string, decimal> dkd = PrintDuiZhangDan76Dish(dataTable4, stringBuilder, flag, flag2);
-            sumHYMoney += dkd["sumHYMoney"];
+            Dictionary<string, decimal> dishTotalMap = PrintDuiZhangDan76Dish(dtOrderZhuoTaiDish, stringBuilder, showHuiYuanJia, showCalHYPrice);
+            sumHYMoney += dishTotalMap["sumHYMoney"];
             // In the ungrouped path the totals are assigned rather than added, which is fine
             // because this is the only call.
-            sumYuanTotal = dkd["sumYuanTotal"];
-            sumWeiSongDan = dkd["sumWeiSongDan"];
+            sumYuanTotal = dishTotalMap["sumYuanTotal"];
+            sumWeiSongDan = dishTotalMap["sumWeiSongDan"];
         }
 
 
@@ -385,13 +385,13 @@ public class DuiZhangDan76 : DuiZhangDan
         {
             stringBuilder.Append(PrintSeparatedLine());
             decimal totalNum = 0;
-            for (int j = 0; j < dataTable4.Rows.Count; j++)
+            for (int j = 0; j < dtOrderZhuoTaiDish.Rows.Count; j++)
             {
                 // The service fee row is left out of the dish count when the fee is printed on its
                 // own line.
-                if (!param.showServiceFee || !"服务费".Equals(dataTable4.Rows[j]["DishName"].ToString().Trim()))
+                if (!param.showServiceFee || !"服务费".Equals(dtOrderZhuoTaiDish.Rows[j]["DishName"].ToString().Trim()))
                 {
-                    totalNum += decimal.Parse(dataTable4.Rows[j]["DishNum"].ToString());
+                    totalNum += decimal.Parse(dtOrderZhuoTaiDish.Rows[j]["DishNum"].ToString());
                 }
             }
 
@@ -400,158 +400,158 @@ public class DuiZhangDan76 : DuiZhangDan
 
         if (this.param.showTuiCai)
         {
-            bool flag3 = this.WriteTuiCaiInfo(dataTable4, stringBuilder); //退菜汇总信息
-            this.WriteTuiCaiInfoForDetail(stringBuilder, orderid, false, flag3); //退菜明细行，根据参数判断是否显示
+            bool isShowTuiCaiTitle = this.WriteTuiCaiInfo(dtOrderZhuoTaiDish, stringBuilder); //退菜汇总信息
+            this.WriteTuiCaiInfoForDetail(stringBuilder, orderid, false, isShowTuiCaiTitle); //退菜明细行，根据参数判断是否显示
         }
-        decimal num = this.WriteZengSongInfo(dataTable4, stringBuilder); //赠送汇总信息
+        decimal zengsongTotalMoney = this.WriteZengSongInfo(dtOrderZhuoTaiDish, stringBuilder); //赠送汇总信息
 
         stringBuilder.Append(PrintSeparatedLine());
-        if (flag2)
+        if (showCalHYPrice)
         {
             stringBuilder.Append(DanJu.GetPrintLine("会员价合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(sumHYMoney), 10), 2, 1));
         }
         // The consumption total is either the order's actual amount or the sum of dish totals,
         // optionally plus the gifted amount. For example, 200 of dishes with 30 gifted gives 230
         // when showConsumptionTotalAddZSMoney is on.
-        decimal num2 = 0;
+        decimal total = 0;
         if (param.showConsumptionTotalAddZSMoney)
         {
             if (param.showConsumptionTotal)
             {
-                num2 = decimal.Parse(row["OrderShiJiMoney"].ToString()) + num;
+                total = decimal.Parse(orderRow["OrderShiJiMoney"].ToString()) + zengsongTotalMoney;
             }
             else
             {
-                num2 = sumYuanTotal + num;
+                total = sumYuanTotal + zengsongTotalMoney;
             }
         }
         else if (param.showConsumptionTotal)
         {
-            num2 = decimal.Parse(row["OrderShiJiMoney"].ToString());
+            total = decimal.Parse(orderRow["OrderShiJiMoney"].ToString());
         }
         else
         {
-            num2 = sumYuanTotal;
+            total = sumYuanTotal;
         }
         if (this.param.showServiceFee)
         {
             //计算服务费
-            decimal tempServiceFee = CalculateServiceFee(dataTable4);
+            decimal tempServiceFee = CalculateServiceFee(dtOrderZhuoTaiDish);
             // The item total is the consumption total minus the fee, e.g. 230 - 20 = 210 when the
             // fee is 20.
-            stringBuilder.Append(DanJu.GetPrintLine("品项合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(num2 - tempServiceFee), 10), 2, 1));
+            stringBuilder.Append(DanJu.GetPrintLine("品项合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(total - tempServiceFee), 10), 2, 1));
             stringBuilder.Append(DanJu.GetPrintLine("服务费:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(tempServiceFee), 10), 2, 1));
         }
-        stringBuilder.Append(DanJu.GetPrintLine("消费合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(num2), 10), 2, 1));
+        stringBuilder.Append(DanJu.GetPrintLine("消费合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(total), 10), 2, 1));
 
-        List<string> list2 = base.DanXiangZheKou(orderid, 80);
+        List<string> dtOrderZheKouDish = base.DanXiangZheKou(orderid, 80);
         this.param.showYouHuiInfoDetail = object.Equals(this.param.showYouHuiInfoDetail, null) || this.param.showYouHuiInfoDetail;
         // The discount block is printed only when discount + waiver + rounding is non-zero; each
         // amount is printed negated so it reads as a deduction.
-        if (this.param.showYouHuiInfo && decimal.Parse(row["OrderZheKouMoney"].ToString()) + decimal.Parse(row["OrderYouMianMoney"].ToString()) + decimal.Parse(row["OrderMoLingMoney"].ToString()) != 0m)
+        if (this.param.showYouHuiInfo && decimal.Parse(orderRow["OrderZheKouMoney"].ToString()) + decimal.Parse(orderRow["OrderYouMianMoney"].ToString()) + decimal.Parse(orderRow["OrderMoLingMoney"].ToString()) != 0m)
         {
             stringBuilder.Append(PrintSeparatedLine());
             stringBuilder.Append(DanJu.GetPrintLine("优惠金额", 0, 0));
             if (this.param.showYouHuiInfoDetail)
             {
-                if (dataTable5.Rows.Count > 0)
+                if (dtOrderZheKou.Rows.Count > 0)
                 {
-                    if (decimal.Parse(row["OrderZheKouMoney"].ToString()) != 0m)
+                    if (decimal.Parse(orderRow["OrderZheKouMoney"].ToString()) != 0m)
                     {
-                        stringBuilder.Append(DanJu.GetPrintLine(text2 + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(row["OrderZheKouMoney"].ToString())), 10), 2, 0));
+                        stringBuilder.Append(DanJu.GetPrintLine(zhekouText + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(orderRow["OrderZheKouMoney"].ToString())), 10), 2, 0));
                     }
 
-                    if (this.param.showItemDiscount && list2.Count > 0)
+                    if (this.param.showItemDiscount && dtOrderZheKouDish.Count > 0)
                     {
-                        // list2[1] holds the single-item discount amount and list2[0] holds the
+                        // dtOrderZheKouDish[1] holds the single-item discount amount and dtOrderZheKouDish[0] holds the
                         // prepared detail text appended further down.
-                        stringBuilder.Append(DanJu.GetPrintLine("(其中单品折扣:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(list2[1])) + ")", 10), 2, 0));
+                        stringBuilder.Append(DanJu.GetPrintLine("(其中单品折扣:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(dtOrderZheKouDish[1])) + ")", 10), 2, 0));
                     }
 
                 }
-                else if (list2.Count > 0)
+                else if (dtOrderZheKouDish.Count > 0)
                 {
-                    stringBuilder.Append(DanJu.GetPrintLine("单品折扣:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(list2[1])), 10), 2, 0));
+                    stringBuilder.Append(DanJu.GetPrintLine("单品折扣:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(dtOrderZheKouDish[1])), 10), 2, 0));
                 }
 
-                this.ShiTeJiaZheKou(stringBuilder, orderid, 80, dataTable5.Rows.Count > 0);
-                if (decimal.Parse(row["OrderYouMianMoney"].ToString()) > 0m)
+                this.ShiTeJiaZheKou(stringBuilder, orderid, 80, dtOrderZheKou.Rows.Count > 0);
+                if (decimal.Parse(orderRow["OrderYouMianMoney"].ToString()) > 0m)
                 {
-                    stringBuilder.Append(DanJu.GetPrintLine("优免:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(row["OrderYouMianMoney"].ToString())), 10), 2, 0));
+                    stringBuilder.Append(DanJu.GetPrintLine("优免:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(orderRow["OrderYouMianMoney"].ToString())), 10), 2, 0));
                 }
 
                 if (this.param.showMoLingMoney)
                 {
-                    if (decimal.Parse(row["OrderMoLingMoney"].ToString()) > 0m)
+                    if (decimal.Parse(orderRow["OrderMoLingMoney"].ToString()) > 0m)
                     {
-                        stringBuilder.Append(DanJu.GetPrintLine("抹零:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(row["OrderMoLingMoney"].ToString())), 10), 2, 0));
+                        stringBuilder.Append(DanJu.GetPrintLine("抹零:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(orderRow["OrderMoLingMoney"].ToString())), 10), 2, 0));
                     }
-                    else if (decimal.Parse(row["OrderMoLingMoney"].ToString()) < 0m)
+                    else if (decimal.Parse(orderRow["OrderMoLingMoney"].ToString()) < 0m)
                     {
-                        stringBuilder.Append(DanJu.GetPrintLine("四舍五入:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(row["OrderMoLingMoney"].ToString())), 10), 2, 0));
+                        stringBuilder.Append(DanJu.GetPrintLine("四舍五入:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(orderRow["OrderMoLingMoney"].ToString())), 10), 2, 0));
                     }
 
-                    stringBuilder.Append(DanJu.GetPrintLine("合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-(decimal.Parse(row["OrderZheKouMoney"].ToString()) + decimal.Parse(row["OrderYouMianMoney"].ToString()) + decimal.Parse(row["OrderMoLingMoney"].ToString()))), 10), 2, 1));
+                    stringBuilder.Append(DanJu.GetPrintLine("合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-(decimal.Parse(orderRow["OrderZheKouMoney"].ToString()) + decimal.Parse(orderRow["OrderYouMianMoney"].ToString()) + decimal.Parse(orderRow["OrderMoLingMoney"].ToString()))), 10), 2, 1));
                 }
                 else
                 {
-                    stringBuilder.Append(DanJu.GetPrintLine("合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-(decimal.Parse(row["OrderZheKouMoney"].ToString()) + decimal.Parse(row["OrderYouMianMoney"].ToString()))), 10), 2, 1));
+                    stringBuilder.Append(DanJu.GetPrintLine("合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-(decimal.Parse(orderRow["OrderZheKouMoney"].ToString()) + decimal.Parse(orderRow["OrderYouMianMoney"].ToString()))), 10), 2, 1));
                 }
 
             }
             else
             {
-                stringBuilder.Append(DanJu.GetPrintLine("合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-(decimal.Parse(row["OrderZheKouMoney"].ToString()) + decimal.Parse(row["OrderYouMianMoney"].ToString()) + decimal.Parse(row["OrderMoLingMoney"].ToString()))), 10), 2, 1));
+                stringBuilder.Append(DanJu.GetPrintLine("合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-(decimal.Parse(orderRow["OrderZheKouMoney"].ToString()) + decimal.Parse(orderRow["OrderYouMianMoney"].ToString()) + decimal.Parse(orderRow["OrderMoLingMoney"].ToString()))), 10), 2, 1));
             }
 
 
         }
 
-        if (this.param.showItemDiscount && list2.Count > 0)
+        if (this.param.showItemDiscount && dtOrderZheKouDish.Count > 0)
         {
-            stringBuilder.Append(list2[0]);
+            stringBuilder.Append(dtOrderZheKouDish[0]);
         }
-        if (this.param.showStatisticsType && !object.Equals(dataTable7, null) && dataTable7.Rows.Count > 0)
+        if (this.param.showStatisticsType && !object.Equals(dtOrderStatisticsType, null) && dtOrderStatisticsType.Rows.Count > 0)
         {
             stringBuilder.Append(PrintSeparatedLine());
             stringBuilder.Append(DanJu.GetPrintLine("统计类型", 0, 0));
-            decimal num3 = 0m;
-            foreach (DataRow dataRow3 in dataTable7.Rows)
+            decimal statisticsTotal = 0m;
+            foreach (DataRow drOrderStatisticsType in dtOrderStatisticsType.Rows)
             {
-                num3 += decimal.Parse(dataRow3["DishTotalMoney"].ToString());
-                stringBuilder.Append(DanJu.GetPrintLine(dataRow3["StatisticsName"].ToString() + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(dataRow3["DishTotalMoney"].ToString())), 10), 2, 0));
+                statisticsTotal += decimal.Parse(drOrderStatisticsType["DishTotalMoney"].ToString());
+                stringBuilder.Append(DanJu.GetPrintLine(drOrderStatisticsType["StatisticsName"].ToString() + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(drOrderStatisticsType["DishTotalMoney"].ToString())), 10), 2, 0));
             }
 
-            stringBuilder.Append(DanJu.GetPrintLine("合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(num3), 10), 2, 1));
+            stringBuilder.Append(DanJu.GetPrintLine("合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(statisticsTotal), 10), 2, 1));
         }
-        decimal num4 = 0m;
+        decimal jieSuanMoney = 0m;
         if (this.param.showPayManner)
         {
-            if (dataTable6.Rows.Count > 0)
+            if (dtOrderJieSuan.Rows.Count > 0)
             {
                 stringBuilder.Append(PrintSeparatedLine());
                 stringBuilder.Append(DanJu.GetPrintLine("支付方式", 0, 0));
-                for (int j = 0; j < dataTable6.Rows.Count; j++)
+                for (int j = 0; j < dtOrderJieSuan.Rows.Count; j++)
                 {
-                    DataRow dataRow4 = dataTable6.Rows[j];
-                    num4 += decimal.Parse(dataRow4["ShiShouMoney"].ToString());
+                    DataRow drJieSuanRow = dtOrderJieSuan.Rows[j];
+                    jieSuanMoney += decimal.Parse(drJieSuanRow["ShiShouMoney"].ToString());
                     // Cash rows show the amount received and the change; all other rows show the
                     // amount actually collected. Every row adds its collected amount to the
                     // payment total.
-                    if (!base.IsSpecialPayMannerInclude(dataRow4["CWKMID"].ToString().Trim(), "现金"))
+                    if (!base.IsSpecialPayMannerInclude(drJieSuanRow["CWKMID"].ToString().Trim(), "现金"))
                     {
-                        string cwkmid = dataRow4["CWKMID"].ToString().Trim();
-                        if (base.IsSpecialPayMannerInclude(cwkmid, "会员卡") && dataRow4["Memo3"] != null && dataRow4["Memo3"].ToString().Trim() != "")
+                        string cwkmid = drJieSuanRow["CWKMID"].ToString().Trim();
+                        if (base.IsSpecialPayMannerInclude(cwkmid, "会员卡") && drJieSuanRow["Memo3"] != null && drJieSuanRow["Memo3"].ToString().Trim() != "")
                         {
                             try
                             {
                                 // Card number and coupon details are read from base64-encoded JSON
                                 // in Memo3; if decoding fails, the row is skipped without
                                 // printing.
-                                Dictionary<string, object> dictionary = JsonTool.ToDictionary(EncryptorManager.DecodeBase64(dataRow4["Memo3"].ToString().Trim()));
-                                if (!object.Equals(dictionary, null))
+                                Dictionary<string, object> memberCardPay = JsonTool.ToDictionary(EncryptorManager.DecodeBase64(drJieSuanRow["Memo3"].ToString().Trim()));
+                                if (!object.Equals(memberCardPay, null))
                                 {
-                                    stringBuilder.Append(DanJu.GetPrintLine(dataRow4["CWKMName"]?.ToString() + "(" + dictionary["cardNo"] + "):" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(dataRow4["ShiShouMoney"].ToString())), 10), 2, 0));
+                                    stringBuilder.Append(DanJu.GetPrintLine(drJieSuanRow["CWKMName"]?.ToString() + "(" + memberCardPay["cardNo"] + "):" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(drJieSuanRow["ShiShouMoney"].ToString())), 10), 2, 0));
                                 }
                             }
                             catch (Exception)
@@ -559,24 +559,24 @@ public class DuiZhangDan76 : DuiZhangDan
                             }
 
                         }
-                        else if (base.IsSpecialPayManner(cwkmid, "抵用券") && dataRow4["Memo1"] != null && dataRow4["Memo1"].ToString().Trim() != "")
+                        else if (base.IsSpecialPayManner(cwkmid, "抵用券") && drJieSuanRow["Memo1"] != null && drJieSuanRow["Memo1"].ToString().Trim() != "")
                         {
-                            stringBuilder.Append(DanJu.GetPrintLine(dataRow4["CWKMName"]?.ToString() + "(" + dataRow4["Memo1"]?.ToString() + "张):" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(dataRow4["ShiShouMoney"].ToString())), 10), 2, 0));
+                            stringBuilder.Append(DanJu.GetPrintLine(drJieSuanRow["CWKMName"]?.ToString() + "(" + drJieSuanRow["Memo1"]?.ToString() + "张):" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(drJieSuanRow["ShiShouMoney"].ToString())), 10), 2, 0));
                         }
-                        else if (base.IsSpecialPayManner(cwkmid, "优惠券") && dataRow4["Memo3"] != null && dataRow4["Memo3"].ToString().Trim() != "")
+                        else if (base.IsSpecialPayManner(cwkmid, "优惠券") && drJieSuanRow["Memo3"] != null && drJieSuanRow["Memo3"].ToString().Trim() != "")
                         {
                             try
                             {
-                                Dictionary<string, object> dictionary2 = JsonTool.ToDictionary(EncryptorManager.DecodeBase64(dataRow4["Memo3"].ToString().Trim()));
-                                if (!object.Equals(dictionary2, null))
+                                Dictionary<string, object> couponPay = JsonTool.ToDictionary(EncryptorManager.DecodeBase64(drJieSuanRow["Memo3"].ToString().Trim()));
+                                if (!object.Equals(couponPay, null))
                                 {
                                     if (this.param.showYHQType)
                                     {
-                                        stringBuilder.Append(DanJu.GetPrintLine(CommonConvertMethod.QuanNameConvertToChineseName(dictionary2["type"].ToString()) + "(" + dictionary2["usecount"] + "张):" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(dataRow4["ShiShouMoney"].ToString())), 10), 2, 0));
+                                        stringBuilder.Append(DanJu.GetPrintLine(CommonConvertMethod.QuanNameConvertToChineseName(couponPay["type"].ToString()) + "(" + couponPay["usecount"] + "张):" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(drJieSuanRow["ShiShouMoney"].ToString())), 10), 2, 0));
                                     }
                                     else
                                     {
-                                        stringBuilder.Append(DanJu.GetPrintLine(dataRow4["CWKMName"]?.ToString() + "(" + dictionary2["usecount"] + "张):" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(dataRow4["ShiShouMoney"].ToString())), 10), 2, 0));
+                                        stringBuilder.Append(DanJu.GetPrintLine(drJieSuanRow["CWKMName"]?.ToString() + "(" + couponPay["usecount"] + "张):" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(drJieSuanRow["ShiShouMoney"].ToString())), 10), 2, 0));
                                     }
 
                                 }
@@ -588,25 +588,25 @@ public class DuiZhangDan76 : DuiZhangDan
                         }
                         else
                         {
-                            stringBuilder.Append(DanJu.GetPrintLine(dataRow4["CWKMName"]?.ToString() + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(dataRow4["ShiShouMoney"].ToString())), 10), 2, 0));
+                            stringBuilder.Append(DanJu.GetPrintLine(drJieSuanRow["CWKMName"]?.ToString() + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(drJieSuanRow["ShiShouMoney"].ToString())), 10), 2, 0));
                         }
                     }
                     else
                     {
-                        stringBuilder.Append(DanJu.GetPrintLine(dataRow4["CWKMName"]?.ToString() + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(dataRow4["ShouDaoMoney"].ToString())), 10), 2, 0));
-                        stringBuilder.Append(DanJu.GetPrintLine("找零:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(dataRow4["ZhaoLingMoney"].ToString())), 10), 2, 0));
+                        stringBuilder.Append(DanJu.GetPrintLine(drJieSuanRow["CWKMName"]?.ToString() + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(drJieSuanRow["ShouDaoMoney"].ToString())), 10), 2, 0));
+                        stringBuilder.Append(DanJu.GetPrintLine("找零:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(drJieSuanRow["ZhaoLingMoney"].ToString())), 10), 2, 0));
                     }
                 }
 
-                stringBuilder.Append(DanJu.GetPrintLine("合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(num4), 10), 2, 1));
+                stringBuilder.Append(DanJu.GetPrintLine("合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(jieSuanMoney), 10), 2, 1));
             }
         }
         else
         {
-            for (int j = 0; j < dataTable6.Rows.Count; j++)
+            for (int j = 0; j < dtOrderJieSuan.Rows.Count; j++)
             {
-                DataRow dataRow5 = dataTable6.Rows[j];
-                num4 += decimal.Parse(dataRow5["ShiShouMoney"].ToString());
+                DataRow drJieSuanRow = dtOrderJieSuan.Rows[j];
+                jieSuanMoney += decimal.Parse(drJieSuanRow["ShiShouMoney"].ToString());
             }
         }
 
@@ -614,15 +614,15 @@ public class DuiZhangDan76 : DuiZhangDan
         {
             stringBuilder.Append(PrintSeparatedLine());
             //应付金额
-            if (CommonTool.HandleNum(decimal.Parse(row["OrderShiJiMoney"].ToString()), 2, 0) != 0m)
+            if (CommonTool.HandleNum(decimal.Parse(orderRow["OrderShiJiMoney"].ToString()), 2, 0) != 0m)
             {
-                stringBuilder.Append(DanJu.GetPrintLine("应付金额:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(row["OrderShiJiMoney"].ToString())), 10), 2, 1));
+                stringBuilder.Append(DanJu.GetPrintLine("应付金额:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(orderRow["OrderShiJiMoney"].ToString())), 10), 2, 1));
             }
 
             //还需支付
-            if (CommonTool.HandleNum(num4, 2, 0) != 0m)
+            if (CommonTool.HandleNum(jieSuanMoney, 2, 0) != 0m)
             {
-                stringBuilder.Append(DanJu.GetPrintLine("还需支付:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(row["OrderShiJiMoney"].ToString()) - num4), 10), 2, 1));
+                stringBuilder.Append(DanJu.GetPrintLine("还需支付:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(decimal.Parse(orderRow["OrderShiJiMoney"].ToString()) - jieSuanMoney), 10), 2, 1));
             }
 
             //未送单菜品总金额
@@ -632,15 +632,15 @@ public class DuiZhangDan76 : DuiZhangDan
             }
         }
 
-        if (this.param.showRemark && !object.Equals(row["OrderDesc"], null) && !string.IsNullOrEmpty(row["OrderDesc"].ToString()))
+        if (this.param.showRemark && !object.Equals(orderRow["OrderDesc"], null) && !string.IsNullOrEmpty(orderRow["OrderDesc"].ToString()))
         {
             stringBuilder.Append(PrintBlank());
-            stringBuilder.Append(DanJu.GetPrintLine("备注:" + this.RemoveNewlineSymbol(row["OrderDesc"].ToString()), 0, selRemarkFont));
+            stringBuilder.Append(DanJu.GetPrintLine("备注:" + this.RemoveNewlineSymbol(orderRow["OrderDesc"].ToString()), 0, selRemarkFont));
         }
 
         // The tip header prints when the discount statistics are on, or when member pricing was
         // computed and would save money.
-        if (flag2 && this.param.showHuiYuanJiaChaJia && sumYuanTotal - sumHYMoney > 0m || this.param.showYouHuiStatistics)
+        if (showCalHYPrice && this.param.showHuiYuanJiaChaJia && sumYuanTotal - sumHYMoney > 0m || this.param.showYouHuiStatistics)
         {
             stringBuilder.Append(PrintBlank());
             stringBuilder.Append(DanJu.GetPrintLine("-----温馨提示-----", 1, 0));
@@ -656,7 +656,7 @@ public class DuiZhangDan76 : DuiZhangDan
             base.CalculateTableMinConsume(stringBuilder, orderid);
         }
 
-        if (flag2 && this.param.showHuiYuanJiaChaJia && sumYuanTotal - sumHYMoney > 0m)
+        if (showCalHYPrice && this.param.showHuiYuanJiaChaJia && sumYuanTotal - sumHYMoney > 0m)
         {
             stringBuilder.Append(DanJu.GetPrintLine("邀请您成为会员,本次可以节省" + Formatter.DecimalMoneyFormatter(sumYuanTotal - sumHYMoney) + "元", 0, 1));
         }
@@ -679,15 +679,15 @@ public class DuiZhangDan76 : DuiZhangDan
             this.param.showZTPayCodeType = this.param.showZTPayCodeType == null ? "0" : this.param.showZTPayCodeType;
             if (this.param.showZTPayCodeType.Equals("0"))
             {
-                stringBuilder.Append(PrintQrCode(Settings.WeiXinUrl + "/Stage/DishTransfer.html?GroupID|" + UserManager.CurrentGroupID.ToString() + "^StoreID|" + UserManager.CurrentStoreID.ToString() + "^ZhuoTaiUID|" + (dataTable3.Rows.Count > 0 ? dataTable3.Rows[0]["ZhuoTaiID"].ToString() : "")));
+                stringBuilder.Append(PrintQrCode(Settings.WeiXinUrl + "/Stage/DishTransfer.html?GroupID|" + UserManager.CurrentGroupID.ToString() + "^StoreID|" + UserManager.CurrentStoreID.ToString() + "^ZhuoTaiUID|" + (dtOrderZhuoTai.Rows.Count > 0 ? dtOrderZhuoTai.Rows[0]["ZhuoTaiID"].ToString() : "")));
             }
             else if (this.param.showZTPayCodeType.Equals("1"))
             {
-                stringBuilder.Append(PrintQrCode(Settings.WeiXinUrl + "/Stage/OrderZhuoTaiPay.html?GroupID|" + UserManager.CurrentGroupID.ToString() + "^StoreID|" + UserManager.CurrentStoreID.ToString() + "^ZhuoTaiUID|" + (dataTable3.Rows.Count > 0 ? dataTable3.Rows[0]["ZhuoTaiID"].ToString() : "")));
+                stringBuilder.Append(PrintQrCode(Settings.WeiXinUrl + "/Stage/OrderZhuoTaiPay.html?GroupID|" + UserManager.CurrentGroupID.ToString() + "^StoreID|" + UserManager.CurrentStoreID.ToString() + "^ZhuoTaiUID|" + (dtOrderZhuoTai.Rows.Count > 0 ? dtOrderZhuoTai.Rows[0]["ZhuoTaiID"].ToString() : "")));
             }
             else if (this.param.showZTPayCodeType.Equals("2"))
             {
-                stringBuilder.Append(PrintQrCode(Settings.WeiXinUrl + "/Stage/MiniTransfer.html?GroupID|" + UserManager.CurrentGroupID.ToString() + "^StoreID|" + UserManager.CurrentStoreID.ToString() + "^ZhuoTaiUID|" + (dataTable3.Rows.Count > 0 ? dataTable3.Rows[0]["ZhuoTaiID"].ToString() : "")));
+                stringBuilder.Append(PrintQrCode(Settings.WeiXinUrl + "/Stage/MiniTransfer.html?GroupID|" + UserManager.CurrentGroupID.ToString() + "^StoreID|" + UserManager.CurrentStoreID.ToString() + "^ZhuoTaiUID|" + (dtOrderZhuoTai.Rows.Count > 0 ? dtOrderZhuoTai.Rows[0]["ZhuoTaiID"].ToString() : "")));
             }
             else if (this.param.showZTPayCodeType.Equals("3"))
             {
@@ -699,7 +699,7 @@ public class DuiZhangDan76 : DuiZhangDan
                     + belong + ".html?GroupID|"
                     + UserManager.CurrentGroupID.ToString()
                     + "^StoreID|" + UserManager.CurrentStoreID.ToString()
-                    + "^ZhuoTaiUID|" + (dataTable3.Rows.Count > 0 ? dataTable3.Rows[0]["ZhuoTaiID"].ToString() : "")
+                    + "^ZhuoTaiUID|" + (dtOrderZhuoTai.Rows.Count > 0 ? dtOrderZhuoTai.Rows[0]["ZhuoTaiID"].ToString() : "")
                     + "^IsWaiMai|0^belong|" + belong));
                 }
 
