@@ -737,60 +737,60 @@ public class DuiZhangDan76 : DuiZhangDan
         decimal sumWeiSongDan = 0; //记录未送单菜品总金额
         for (int i = 0; i < dtOrderZhuoTaiDish.Rows.Count; i++)
         {
-            DataRow dr = dtOrderZhuoTaiDish.Rows[i];
+            DataRow drDish = dtOrderZhuoTaiDish.Rows[i];
             // Rows with zero or negative quantity are skipped, so they add nothing to the totals
             // either.
-            if (decimal.Parse(dr["DishNum"].ToString()) <= 0)
+            if (decimal.Parse(drDish["DishNum"].ToString()) <= 0)
             {
                 continue;
             }
 
             #region 配菜计算
-            decimal peiCaiMoney = GetPeiCaiMoneyForDuiZhangDan(dr);//单个菜品配菜价格
+            decimal peiCaiMoney = GetPeiCaiMoneyForDuiZhangDan(drDish);//单个菜品配菜价格
             #endregion
 
             // When the fee is shown separately, the service fee row only contributes to the totals
             // and prints no dish line.
-            if (this.param.showServiceFee && "服务费".Equals(dr["DishName"].ToString().Trim()))
+            if (this.param.showServiceFee && "服务费".Equals(drDish["DishName"].ToString().Trim()))
             {
-                sumYuanTotal += decimal.Parse(dr["DishTotalMoney"].ToString());
-                if (dr["DishStatusID"].ToString().Equals("0"))
+                sumYuanTotal += decimal.Parse(drDish["DishTotalMoney"].ToString());
+                if (drDish["DishStatusID"].ToString().Equals("0"))
                 {
-                    sumWeiSongDan += decimal.Parse(dr["DishTotalMoney"].ToString());
+                    sumWeiSongDan += decimal.Parse(drDish["DishTotalMoney"].ToString());
                 }
                 if (isShowPriceForZheKou & showCalHYPrice)  //折后价
                 {
-                    sumHYMoney += Convert.ToDecimal(dr["DishVIPPrice"].ToString()) * Convert.ToDecimal(dr["DishNum"].ToString())
-                        + Convert.ToDecimal(dr["DishZuoFaMoney"].ToString()) + peiCaiMoney;
+                    sumHYMoney += Convert.ToDecimal(drDish["DishVIPPrice"].ToString()) * Convert.ToDecimal(drDish["DishNum"].ToString())
+                        + Convert.ToDecimal(drDish["DishZuoFaMoney"].ToString()) + peiCaiMoney;
                 }
             }
             else
             {
-                string text = CommonTool.ConvertToBool(dr["IsPackage"]) ? "(套)" + dr["DishName"].ToString().Trim() : dr["DishName"].ToString().Trim();
+                string dishName = CommonTool.ConvertToBool(drDish["IsPackage"]) ? "(套)" + drDish["DishName"].ToString().Trim() : drDish["DishName"].ToString().Trim();
 
-                if (CommonTool.ConvertToBool(dr["IsTeJia"]))
+                if (CommonTool.ConvertToBool(drDish["IsTeJia"]))
                 {
-                    text = "(特)" + text;
+                    dishName = "(特)" + dishName;
                 }
-                if (decimal.Parse(dr["DishZheKouMoney"].ToString()) > 0)
+                if (decimal.Parse(drDish["DishZheKouMoney"].ToString()) > 0)
                 {
-                    text = "↓" + text;
+                    dishName = "↓" + dishName;
                 }
                 if (!param.showZuoFaAddPrice)
                 {
-                    if (!object.Equals(dr["ZuoFaNames"], null) && !string.IsNullOrEmpty(dr["ZuoFaNames"].ToString().Trim()) && param.showZuoFa)
+                    if (!object.Equals(drDish["ZuoFaNames"], null) && !string.IsNullOrEmpty(drDish["ZuoFaNames"].ToString().Trim()) && param.showZuoFa)
                     {
-                        text = text + "," + dr["ZuoFaNames"].ToString().Trim();
+                        dishName = dishName + "," + drDish["ZuoFaNames"].ToString().Trim();
                     }
-                    if (!object.Equals(dr["KouWeiNames"], null) && !string.IsNullOrEmpty(dr["KouWeiNames"].ToString().Trim()) && param.showKouWei)
+                    if (!object.Equals(drDish["KouWeiNames"], null) && !string.IsNullOrEmpty(drDish["KouWeiNames"].ToString().Trim()) && param.showKouWei)
                     {
-                        text = text + "," + dr["KouWeiNames"].ToString().Trim();
+                        dishName = dishName + "," + drDish["KouWeiNames"].ToString().Trim();
                     }
                 }
                 // Without the original-price option, the unit price is the line total divided by
                 // the quantity, e.g. 45 / 3 = 15. This is safe here because zero quantities were
                 // skipped above.
-                decimal dishPrice = this.param.showYuanJia ? decimal.Parse(dr["DishPrice"].ToString()) : decimal.Parse(dr["DishTotalMoney"].ToString()) / decimal.Parse(dr["DishNum"].ToString());
+                decimal dishPrice = this.param.showYuanJia ? decimal.Parse(drDish["DishPrice"].ToString()) : decimal.Parse(drDish["DishTotalMoney"].ToString()) / decimal.Parse(drDish["DishNum"].ToString());
 
 
 
@@ -799,42 +799,42 @@ public class DuiZhangDan76 : DuiZhangDan
                 {
                     if (showCalHYPrice)
                     {
-                        sumHYMoney = sumHYMoney + Convert.ToDecimal(dr["DishVIPPrice"].ToString()) * Convert.ToDecimal(dr["DishNum"].ToString())
-                        + Convert.ToDecimal(dr["DishZuoFaMoney"].ToString()) + peiCaiMoney; //总会员价
+                        sumHYMoney = sumHYMoney + Convert.ToDecimal(drDish["DishVIPPrice"].ToString()) * Convert.ToDecimal(drDish["DishNum"].ToString())
+                        + Convert.ToDecimal(drDish["DishZuoFaMoney"].ToString()) + peiCaiMoney; //总会员价
                     }
                     // With no discount the list price is shown; otherwise the member price plus
                     // the per-unit cooking-method charge plus side dishes, e.g. 20 + 6/2 + 1 = 24.
-                    decimal zheKouPrice = decimal.Parse(dr["DishZheKouMoney"].ToString()) == 0 ? decimal.Parse(dr["DishPrice"].ToString()) : decimal.Parse(dr["DishVIPPrice"].ToString()) + decimal.Parse(dr["DishZuoFaMoney"].ToString()) / decimal.Parse(dr["DishNum"].ToString()) + peiCaiMoney;
+                    decimal zheKouPrice = decimal.Parse(drDish["DishZheKouMoney"].ToString()) == 0 ? decimal.Parse(drDish["DishPrice"].ToString()) : decimal.Parse(drDish["DishVIPPrice"].ToString()) + decimal.Parse(drDish["DishZuoFaMoney"].ToString()) / decimal.Parse(drDish["DishNum"].ToString()) + peiCaiMoney;
                     if (this.param.showHuiYuanJiaZongJia)//显示折后价，并且折后价合计之和与小计的总金额等于原总金额
                     {
                         // Names that fit in 11 width units share the line with the numbers; longer
                         // names are printed on their own line in font 0, and the numbers follow on
                         // the next line indented by 11.
-                        if (base.GetStrLength(text, 1) <= 11)
+                        if (base.GetStrLength(dishName, 1) <= 11)
                         {
-                            string textForzhekou = base.FixStringLength(text, 11) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(dr["DishNum"].ToString()), dr["UnitName"].ToString()) + dr["UnitName"].ToString(), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 6) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(dr["DishTotalMoney"].ToString())), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(dr["DishPaidMoney"].ToString())), 7);
+                            string textForzhekou = base.FixStringLength(dishName, 11) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString(), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 6) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPaidMoney"].ToString())), 7);
                             duiZhangDanText.Append(DanJu.GetPrintLine(textForzhekou, 0, int.Parse(param.selDishFont)));
                         }
                         else
                         {
-                            duiZhangDanText.Append(DanJu.GetPrintLine(text, 0, 0));
-                            string textForzhekou = base.FixStringLength(" ", 11) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(dr["DishNum"].ToString()), dr["UnitName"].ToString()) + dr["UnitName"].ToString(), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 6) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(dr["DishTotalMoney"].ToString())), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(dr["DishPaidMoney"].ToString())), 7);
+                            duiZhangDanText.Append(DanJu.GetPrintLine(dishName, 0, 0));
+                            string textForzhekou = base.FixStringLength(" ", 11) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString(), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 6) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPaidMoney"].ToString())), 7);
                             duiZhangDanText.Append(DanJu.GetPrintLine(textForzhekou, 0, int.Parse(param.selDishFont)));
                         }
 
                     }
                     else
                     {
-                        if (base.GetStrLength(text, 1) <= 11)
+                        if (base.GetStrLength(dishName, 1) <= 11)
                         {
-                            string text2 = base.FixStringLength(text, 11) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(dr["DishNum"].ToString()), dr["UnitName"].ToString()) + dr["UnitName"].ToString(), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 6) + base.FixLeftStringLength(Formatter.DecimalFormatter(zheKouPrice), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(dr["DishTotalMoney"].ToString())), 7);
-                            duiZhangDanText.Append(DanJu.GetPrintLine(text2, 0, int.Parse(param.selDishFont)));
+                            string strDishInfo = base.FixStringLength(dishName, 11) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString(), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 6) + base.FixLeftStringLength(Formatter.DecimalFormatter(zheKouPrice), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), 7);
+                            duiZhangDanText.Append(DanJu.GetPrintLine(strDishInfo, 0, int.Parse(param.selDishFont)));
                         }
                         else
                         {
-                            duiZhangDanText.Append(DanJu.GetPrintLine(text, 0, 0));
-                            string text2 = base.FixStringLength(" ", 11) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(dr["DishNum"].ToString()), dr["UnitName"].ToString()) + dr["UnitName"].ToString(), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 6) + base.FixLeftStringLength(Formatter.DecimalFormatter(zheKouPrice), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(dr["DishTotalMoney"].ToString())), 7);
-                            duiZhangDanText.Append(DanJu.GetPrintLine(text2, 0, int.Parse(param.selDishFont)));
+                            duiZhangDanText.Append(DanJu.GetPrintLine(dishName, 0, 0));
+                            string strDishInfo = base.FixStringLength(" ", 11) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString(), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 6) + base.FixLeftStringLength(Formatter.DecimalFormatter(zheKouPrice), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), 7);
+                            duiZhangDanText.Append(DanJu.GetPrintLine(strDishInfo, 0, int.Parse(param.selDishFont)));
                         }
                     }
 
@@ -843,112 +843,112 @@ public class DuiZhangDan76 : DuiZhangDan
                 {
                     // Without the discount column the name field widens to 15 and the quantity
                     // field to 9.
-                    if (base.GetStrLength(text, 1) <= 15)
+                    if (base.GetStrLength(dishName, 1) <= 15)
                     {
-                        string text2 = base.FixStringLength(text, 15) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(dr["DishNum"].ToString()), dr["UnitName"].ToString()) + dr["UnitName"].ToString(), 9) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(dr["DishTotalMoney"].ToString())), 7);
-                        duiZhangDanText.Append(DanJu.GetPrintLine(text2, 0, int.Parse(param.selDishFont)));
+                        string strDishInfo = base.FixStringLength(dishName, 15) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString(), 9) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), 7);
+                        duiZhangDanText.Append(DanJu.GetPrintLine(strDishInfo, 0, int.Parse(param.selDishFont)));
                     }
                     else
                     {
-                        duiZhangDanText.Append(DanJu.GetPrintLine(text, 0, 0));
-                        string text2 = base.FixStringLength(" ", 15) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(dr["DishNum"].ToString()), dr["UnitName"].ToString()) + dr["UnitName"].ToString(), 9) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(dr["DishTotalMoney"].ToString())), 7);
-                        duiZhangDanText.Append(DanJu.GetPrintLine(text2, 0, int.Parse(param.selDishFont)));
+                        duiZhangDanText.Append(DanJu.GetPrintLine(dishName, 0, 0));
+                        string strDishInfo = base.FixStringLength(" ", 15) + base.FixLeftStringLength(GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString(), 9) + base.FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), 7) + base.FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), 7);
+                        duiZhangDanText.Append(DanJu.GetPrintLine(strDishInfo, 0, int.Parse(param.selDishFont)));
                     }
                 }
                 if (this.param.showZuoFaAddPrice)
                 {
                     string zuoFaText = string.Empty;
-                    if (!object.Equals(dr["ZuoFaNames"], null) && !string.IsNullOrEmpty(dr["ZuoFaNames"].ToString().Trim()))
+                    if (!object.Equals(drDish["ZuoFaNames"], null) && !string.IsNullOrEmpty(drDish["ZuoFaNames"].ToString().Trim()))
                     {
-                        zuoFaText = dr["ZuoFaNames"].ToString().Trim();
+                        zuoFaText = drDish["ZuoFaNames"].ToString().Trim();
                     }
-                    if (!object.Equals(dr["KouWeiNames"], null) && !string.IsNullOrEmpty(dr["KouWeiNames"].ToString().Trim()))
+                    if (!object.Equals(drDish["KouWeiNames"], null) && !string.IsNullOrEmpty(drDish["KouWeiNames"].ToString().Trim()))
                     {
                         if (string.IsNullOrEmpty(zuoFaText))
                         {
-                            zuoFaText = dr["KouWeiNames"].ToString().Trim();
+                            zuoFaText = drDish["KouWeiNames"].ToString().Trim();
                         }
                         else
                         {
-                            zuoFaText = zuoFaText + "," + dr["KouWeiNames"].ToString().Trim();
+                            zuoFaText = zuoFaText + "," + drDish["KouWeiNames"].ToString().Trim();
                         }
                     }
-                    decimal num = decimal.Parse(dr["DishZuoFaMoney"].ToString());
+                    decimal zuofaKouweiPrice = decimal.Parse(drDish["DishZuoFaMoney"].ToString());
                     if (!string.IsNullOrEmpty(zuoFaText))
                     {
                         zuoFaText = "  " + zuoFaText;
                         if (base.GetStrLength(zuoFaText, 1) <= 20)
                         {
-                            string text2 = base.FixStringLength(zuoFaText, 20) + base.FixLeftStringLength("+" + Formatter.DecimalFormatter(num), 10);
-                            duiZhangDanText.Append(DanJu.GetPrintLine(text2, 0, int.Parse(param.selDishFont)));
+                            string strZuoFaInfo = base.FixStringLength(zuoFaText, 20) + base.FixLeftStringLength("+" + Formatter.DecimalFormatter(zuofaKouweiPrice), 10);
+                            duiZhangDanText.Append(DanJu.GetPrintLine(strZuoFaInfo, 0, int.Parse(param.selDishFont)));
                         }
                         else
                         {
                             duiZhangDanText.Append(DanJu.GetPrintLine(zuoFaText, 0, int.Parse(param.selDishFont)));
-                            string text2 = base.FixStringLength(" ", 20) + base.FixLeftStringLength("+" + Formatter.DecimalFormatter(num), 10);
-                            duiZhangDanText.Append(DanJu.GetPrintLine(text2, 0, int.Parse(param.selDishFont)));
+                            string strZuoFaInfo = base.FixStringLength(" ", 20) + base.FixLeftStringLength("+" + Formatter.DecimalFormatter(zuofaKouweiPrice), 10);
+                            duiZhangDanText.Append(DanJu.GetPrintLine(strZuoFaInfo, 0, int.Parse(param.selDishFont)));
                         }
 
                     }
                 }
-                if (IsHandleDishData() && !object.Equals(null, dr["Memo"]) && !string.IsNullOrEmpty(dr["Memo"].ToString().Trim()))
+                if (IsHandleDishData() && !object.Equals(null, drDish["Memo"]) && !string.IsNullOrEmpty(drDish["Memo"].ToString().Trim()))
                 {
-                    duiZhangDanText.Append(DanJu.GetPrintLine(dr["Memo"].ToString().Trim(), 0, 0));
+                    duiZhangDanText.Append(DanJu.GetPrintLine(drDish["Memo"].ToString().Trim(), 0, 0));
                 }
 
 
                 //添加备菜内容
                 string peicai = "";
-                if (!object.Equals(dr["Memo6"], null) && !string.IsNullOrEmpty(dr["Memo6"].ToString().Trim()))
+                if (!object.Equals(drDish["Memo6"], null) && !string.IsNullOrEmpty(drDish["Memo6"].ToString().Trim()))
                 {
-                    peicai = dr["Memo6"].ToString().Trim();
+                    peicai = drDish["Memo6"].ToString().Trim();
                 }
 
                 if (!string.IsNullOrEmpty(peicai))
                 {
-                    foreach (var item in peicai.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList())
+                    foreach (var memo6Str in peicai.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList())
                     {
-                        duiZhangDanText.Append(DanJu.GetPrintLine("(配)" + item, 0, int.Parse(param.selDishFont)));
+                        duiZhangDanText.Append(DanJu.GetPrintLine("(配)" + memo6Str, 0, int.Parse(param.selDishFont)));
                     }
                 }
 
-                sumYuanTotal += decimal.Parse(dr["DishTotalMoney"].ToString());
+                sumYuanTotal += decimal.Parse(drDish["DishTotalMoney"].ToString());
 
-                if (dr["DishStatusID"].ToString().Equals("0"))
+                if (drDish["DishStatusID"].ToString().Equals("0"))
                 {
-                    sumWeiSongDan += decimal.Parse(dr["DishTotalMoney"].ToString());
+                    sumWeiSongDan += decimal.Parse(drDish["DishTotalMoney"].ToString());
                 }
-                if (this.param.showTaoCanDish && CommonTool.ConvertToBool(dr["IsPackage"]))
+                if (this.param.showTaoCanDish && CommonTool.ConvertToBool(drDish["IsPackage"]))
                 {
-                    List<Dictionary<string, object>> orderPackageDishDetailList = base.GetOrderPackageDishDetailList(dr);
+                    List<Dictionary<string, object>> orderPackageDishDetailList = base.GetOrderPackageDishDetailList(drDish);
                     for (int k = 0; k < orderPackageDishDetailList.Count; k++)
                     {
-                        Dictionary<string, object> dictionary = orderPackageDishDetailList[k];
-                        decimal num3 = decimal.Parse(dictionary["DishNum"].ToString());
+                        Dictionary<string, object> packageDetailRow = orderPackageDishDetailList[k];
+                        decimal dishPackageNum = decimal.Parse(packageDetailRow["DishNum"].ToString());
                         if (this.param.showTaoCanDishNum)
                         {
-                            decimal num2 = object.Equals(dictionary["TuiCaiSum"], null) || Convert.IsDBNull(dictionary["TuiCaiSum"]) ? 0m : Convert.ToDecimal(dictionary["TuiCaiSum"].ToString());
+                            decimal dishTuicaiNum = object.Equals(packageDetailRow["TuiCaiSum"], null) || Convert.IsDBNull(packageDetailRow["TuiCaiSum"]) ? 0m : Convert.ToDecimal(packageDetailRow["TuiCaiSum"].ToString());
                             // A set-meal item's quantity is the set quantity times (gifted +
                             // included quantity), minus returns. When that product is zero, the
                             // return count is used instead.
-                            num3 = decimal.Parse(dr["DishNum"].ToString()) * (decimal.Parse(dictionary["DishZengSongNum"].ToString()) + num3);
-                            num3 = ((num3 == 0m) ? num2 : (num3 - num2));
+                            dishPackageNum = decimal.Parse(drDish["DishNum"].ToString()) * (decimal.Parse(packageDetailRow["DishZengSongNum"].ToString()) + dishPackageNum);
+                            dishPackageNum = ((dishPackageNum == 0m) ? dishTuicaiNum : (dishPackageNum - dishTuicaiNum));
                         }
                         // Items that end up at zero or fewer are not printed.
-                        if (!(num3 <= 0m))
+                        if (!(dishPackageNum <= 0m))
                         {
-                            if (base.GetStrLength("*" + dictionary["DishName"].ToString().Trim()) <= 24)
+                            if (base.GetStrLength("*" + packageDetailRow["DishName"].ToString().Trim()) <= 24)
                             {
-                                duiZhangDanText.Append(DanJu.GetPrintLine(base.FixStringLength("*" + dictionary["DishName"].ToString().Trim(), 24) + base.FixLeftStringLength(GetUnitFormatter(num3, dictionary["UnitName"].ToString()) + dictionary["UnitName"]?.ToString(), 10), 0, int.Parse(param.selDishFont)));
+                                duiZhangDanText.Append(DanJu.GetPrintLine(base.FixStringLength("*" + packageDetailRow["DishName"].ToString().Trim(), 24) + base.FixLeftStringLength(GetUnitFormatter(dishPackageNum, packageDetailRow["UnitName"].ToString()) + packageDetailRow["UnitName"]?.ToString(), 10), 0, int.Parse(param.selDishFont)));
                             }
                             else
                             {
-                                duiZhangDanText.Append(DanJu.GetPrintLine("*" + dictionary["DishName"].ToString().Trim(), 0, int.Parse(param.selDishFont)));
-                                duiZhangDanText.Append(DanJu.GetPrintLine(base.FixStringLength("*", 24) + base.FixLeftStringLength(GetUnitFormatter(num3, dictionary["UnitName"].ToString()) + dictionary["UnitName"]?.ToString(), 10), 0, int.Parse(param.selDishFont)));
+                                duiZhangDanText.Append(DanJu.GetPrintLine("*" + packageDetailRow["DishName"].ToString().Trim(), 0, int.Parse(param.selDishFont)));
+                                duiZhangDanText.Append(DanJu.GetPrintLine(base.FixStringLength("*", 24) + base.FixLeftStringLength(GetUnitFormatter(dishPackageNum, packageDetailRow["UnitName"].ToString()) + packageDetailRow["UnitName"]?.ToString(), 10), 0, int.Parse(param.selDishFont)));
                             }
-                            if (IsHandleDishData() && !object.Equals(null, dictionary["Memo"]) && !string.IsNullOrEmpty(dictionary["Memo"].ToString().Trim()))
+                            if (IsHandleDishData() && !object.Equals(null, packageDetailRow["Memo"]) && !string.IsNullOrEmpty(packageDetailRow["Memo"].ToString().Trim()))
                             {
-                                duiZhangDanText.Append(DanJu.GetPrintLine(dictionary["Memo"].ToString().Trim(), 0, 0));
+                                duiZhangDanText.Append(DanJu.GetPrintLine(packageDetailRow["Memo"].ToString().Trim(), 0, 0));
                             }
                         }
                     }
