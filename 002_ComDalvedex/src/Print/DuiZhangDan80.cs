@@ -266,16 +266,16 @@ LEFT JOIN BaseZheKouTemplate with(nolock) ON OrderZheKou.ZKID = BaseZheKouTempla
                 DataTable dtwm = ExecuteQuery(wmSql, null);
                 if (dtwm.Rows.Count > 0)
                 {
-                    DataRow dr = dtwm.Rows[0];
+                    DataRow drWaiMaiAddress = dtwm.Rows[0];
                     duiZhangDanText.Append(DanJu.GetPrintLine("账单号：" + orderRow["OrderCode"]?.ToString(), 0, 0));
                     // The delivery title font setting defaults to "0" at the top of Generate, so
                     // this conversion sees a value.
-                    duiZhangDanText.Append(DanJu.GetPrintLine("顾客：" + dr["LinkName"]?.ToString(), 0, Convert.ToInt32(param.selWMTitleFont)));
-                    duiZhangDanText.Append(DanJu.GetPrintLine("联系电话：" + (dr["LinkTel"])?.ToString(), 0, Convert.ToInt32(param.selWMTitleFont)));
-                    duiZhangDanText.Append(DanJu.GetPrintLine("地址：" + dr["Address"]?.ToString(), 0, Convert.ToInt32(param.selWMTitleFont)));
+                    duiZhangDanText.Append(DanJu.GetPrintLine("顾客：" + drWaiMaiAddress["LinkName"]?.ToString(), 0, Convert.ToInt32(param.selWMTitleFont)));
+                    duiZhangDanText.Append(DanJu.GetPrintLine("联系电话：" + (drWaiMaiAddress["LinkTel"])?.ToString(), 0, Convert.ToInt32(param.selWMTitleFont)));
+                    duiZhangDanText.Append(DanJu.GetPrintLine("地址：" + drWaiMaiAddress["Address"]?.ToString(), 0, Convert.ToInt32(param.selWMTitleFont)));
                     // ArriveTime is read as text with any "T" separator replaced by a space, so
                     // both ISO-style and plain date strings parse.
-                    duiZhangDanText.Append(DanJu.GetPrintLine("预约时间：" + DateTime.Parse(dr["ArriveTime"].ToString().Replace("T", " ")).ToString("yyyy-MM-dd HH:mm:ss"), 0, 0));
+                    duiZhangDanText.Append(DanJu.GetPrintLine("预约时间：" + DateTime.Parse(drWaiMaiAddress["ArriveTime"].ToString().Replace("T", " ")).ToString("yyyy-MM-dd HH:mm:ss"), 0, 0));
                 }
             }
 
@@ -717,13 +717,13 @@ LEFT JOIN BaseZheKouTemplate with(nolock) ON OrderZheKou.ZKID = BaseZheKouTempla
                     duiZhangDanText.Append(PrintSeparatedLineNew(param.selPrintOption));
                     duiZhangDanText.Append(DanJu.GetPrintLine("统计类型", 0, 0));
                     decimal statisticsTotal = 0m;
-                    foreach (DataRow dr in dtOrderStatisticsType.Rows)
+                    foreach (DataRow drOrderStatisticsType in dtOrderStatisticsType.Rows)
                     {
                         // Each row is a sum per statistics type, grouped and ordered by the
                         // numeric part of StatisticsCode after "#" is stripped. Dishes with no
                         // type fall under "其它".
-                        statisticsTotal += decimal.Parse(dr["DishTotalMoney"].ToString());
-                        duiZhangDanText.Append(DanJu.GetPrintLine(dr["StatisticsName"].ToString() + ":" + FixLeftStringLength((Formatter.DecimalMoneyFormatter(decimal.Parse(dr["DishTotalMoney"].ToString()))), 10, 0), 2, 0));
+                        statisticsTotal += decimal.Parse(drOrderStatisticsType["DishTotalMoney"].ToString());
+                        duiZhangDanText.Append(DanJu.GetPrintLine(drOrderStatisticsType["StatisticsName"].ToString() + ":" + FixLeftStringLength((Formatter.DecimalMoneyFormatter(decimal.Parse(drOrderStatisticsType["DishTotalMoney"].ToString()))), 10, 0), 2, 0));
                     }
                     duiZhangDanText.Append(DanJu.GetPrintLine("合计:" + FixLeftStringLength((Formatter.DecimalMoneyFormatter(statisticsTotal)), 10, 0), 2, 1));
                 }
@@ -753,10 +753,10 @@ LEFT JOIN BaseZheKouTemplate with(nolock) ON OrderZheKou.ZKID = BaseZheKouTempla
                                 //会员卡
                                 try
                                 {
-                                    Dictionary<string, object> dic = JsonTool.ToDictionary(EncryptorManager.DecodeBase64(drJieSuanRow["Memo3"].ToString().Trim()));
-                                    if (!object.Equals(dic, null))
+                                    Dictionary<string, object> memberCardPay = JsonTool.ToDictionary(EncryptorManager.DecodeBase64(drJieSuanRow["Memo3"].ToString().Trim()));
+                                    if (!object.Equals(memberCardPay, null))
                                     {
-                                        duiZhangDanText.Append(DanJu.GetPrintLine(drJieSuanRow["CWKMName"]?.ToString() + "(" + dic["cardNo"].ToString() + ")" + ":" + FixLeftStringLength((Formatter.DecimalMoneyFormatter(decimal.Parse(drJieSuanRow["ShiShouMoney"].ToString()))), 10, 0), 2, 0));
+                                        duiZhangDanText.Append(DanJu.GetPrintLine(drJieSuanRow["CWKMName"]?.ToString() + "(" + memberCardPay["cardNo"].ToString() + ")" + ":" + FixLeftStringLength((Formatter.DecimalMoneyFormatter(decimal.Parse(drJieSuanRow["ShiShouMoney"].ToString()))), 10, 0), 2, 0));
                                     }
 
                                 }
@@ -775,17 +775,17 @@ LEFT JOIN BaseZheKouTemplate with(nolock) ON OrderZheKou.ZKID = BaseZheKouTempla
                                 //优惠券
                                 try
                                 {
-                                    Dictionary<string, object> dic = JsonTool.ToDictionary(EncryptorManager.DecodeBase64(drJieSuanRow["Memo3"].ToString().Trim()));
-                                    if (!object.Equals(dic, null))
+                                    Dictionary<string, object> couponPay = JsonTool.ToDictionary(EncryptorManager.DecodeBase64(drJieSuanRow["Memo3"].ToString().Trim()));
+                                    if (!object.Equals(couponPay, null))
                                     {
                                         //优惠券打印类型
                                         if (param.showYHQType)
                                         {
-                                            duiZhangDanText.Append(DanJu.GetPrintLine(CommonConvertMethod.QuanNameConvertToChineseName(dic["type"].ToString()) + "(" + dic["usecount"].ToString() + "张)" + ":" + FixLeftStringLength((Formatter.DecimalMoneyFormatter(decimal.Parse(drJieSuanRow["ShiShouMoney"].ToString()))), 10, 0), 2, 0));
+                                            duiZhangDanText.Append(DanJu.GetPrintLine(CommonConvertMethod.QuanNameConvertToChineseName(couponPay["type"].ToString()) + "(" + couponPay["usecount"].ToString() + "张)" + ":" + FixLeftStringLength((Formatter.DecimalMoneyFormatter(decimal.Parse(drJieSuanRow["ShiShouMoney"].ToString()))), 10, 0), 2, 0));
                                         }
                                         else
                                         {
-                                            duiZhangDanText.Append(DanJu.GetPrintLine(drJieSuanRow["CWKMName"]?.ToString() + "(" + dic["usecount"].ToString() + "张)" + ":" + FixLeftStringLength((Formatter.DecimalMoneyFormatter(decimal.Parse(drJieSuanRow["ShiShouMoney"].ToString()))), 10, 0), 2, 0));
+                                            duiZhangDanText.Append(DanJu.GetPrintLine(drJieSuanRow["CWKMName"]?.ToString() + "(" + couponPay["usecount"].ToString() + "张)" + ":" + FixLeftStringLength((Formatter.DecimalMoneyFormatter(decimal.Parse(drJieSuanRow["ShiShouMoney"].ToString()))), 10, 0), 2, 0));
                                         }
 
                                     }
@@ -948,10 +948,10 @@ LEFT JOIN BaseZheKouTemplate with(nolock) ON OrderZheKou.ZKID = BaseZheKouTempla
                 duiZhangDanText.Append(PrintPic("80axk.bmp", 1));
             }
             //打印次数+1
-            int num = RememberPrintCount(2, orderid, "", "", "", "");
+            int printCount = RememberPrintCount(2, orderid, "", "", "", "");
             if (param.showPrintCount)
             {
-                duiZhangDanText.Append(DanJu.GetPrintLine("第" + num.ToString() + "次打印", 1, 0));
+                duiZhangDanText.Append(DanJu.GetPrintLine("第" + printCount.ToString() + "次打印", 1, 0));
             }
 
             //走纸多少行
