@@ -1087,33 +1087,33 @@ LEFT JOIN BaseZheKouTemplate with(nolock) ON OrderZheKou.ZKID = BaseZheKouTempla
                     // price is the VIP price plus the per-unit method surcharge plus the side-dish
                     // fee. For example, with VIP price 20, surcharge 4 for 2 units and side-dish
                     // fee 3: 20 + 4/2 + 3 = 25.
-                    decimal price2 = decimal.Parse(drDish["DishZheKouMoney"].ToString()) == 0 ? decimal.Parse(drDish["DishPrice"].ToString()) : decimal.Parse(drDish["DishVIPPrice"].ToString()) + (decimal.Parse(drDish["DishZuoFaMoney"].ToString()) / decimal.Parse(drDish["DishNum"].ToString())) + dichPCfei;
+                    decimal zheKouPrice = decimal.Parse(drDish["DishZheKouMoney"].ToString()) == 0 ? decimal.Parse(drDish["DishPrice"].ToString()) : decimal.Parse(drDish["DishVIPPrice"].ToString()) + (decimal.Parse(drDish["DishZuoFaMoney"].ToString()) / decimal.Parse(drDish["DishNum"].ToString())) + dichPCfei;
                     if (param.showHuiYuanJiaZongJia)
                     {
                         if (GetStrLength(dishName, 1) <= length)
                         {
-                            string str = FixStringLength(dishName, length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(price), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), dishTotalMoneyLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPaidMoney"].ToString())), dishPaidMoneyLenth, 0);
-                            duiZhangDanText.Append(DanJu.GetPrintLine(str, 0, int.Parse(param.selDishFont)));
+                            string strDishInfo = FixStringLength(dishName, length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(price), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), dishTotalMoneyLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPaidMoney"].ToString())), dishPaidMoneyLenth, 0);
+                            duiZhangDanText.Append(DanJu.GetPrintLine(strDishInfo, 0, int.Parse(param.selDishFont)));
                         }
                         else
                         {
                             duiZhangDanText.Append(DanJu.GetPrintLine(dishName, 0, int.Parse(param.selDishFont)));
-                            string str = FixStringLength(" ", length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(price), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), dishTotalMoneyLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPaidMoney"].ToString())), dishPaidMoneyLenth, 0);
-                            duiZhangDanText.Append(DanJu.GetPrintLine(str, 0, int.Parse(param.selDishFont)));
+                            string strDishInfo = FixStringLength(" ", length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(price), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), dishTotalMoneyLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPaidMoney"].ToString())), dishPaidMoneyLenth, 0);
+                            duiZhangDanText.Append(DanJu.GetPrintLine(strDishInfo, 0, int.Parse(param.selDishFont)));
                         }
                     }
                     else
                     {
                         if (GetStrLength(dishName, 1) <= length)
                         {
-                            string str = FixStringLength(dishName, length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(price), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(price2), dishTotalMoneyLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), dishPaidMoneyLenth, 0);
-                            duiZhangDanText.Append(DanJu.GetPrintLine(str, 0, int.Parse(param.selDishFont)));
+                            string strDishInfo = FixStringLength(dishName, length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(price), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(zheKouPrice), dishTotalMoneyLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), dishPaidMoneyLenth, 0);
+                            duiZhangDanText.Append(DanJu.GetPrintLine(strDishInfo, 0, int.Parse(param.selDishFont)));
                         }
                         else
                         {
                             duiZhangDanText.Append(DanJu.GetPrintLine(dishName, 0, int.Parse(param.selDishFont)));
-                            string str = FixStringLength(" ", length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(price), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(price2), dishTotalMoneyLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), dishPaidMoneyLenth, 0);
-                            duiZhangDanText.Append(DanJu.GetPrintLine(str, 0, int.Parse(param.selDishFont)));
+                            string strDishInfo = FixStringLength(" ", length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(price), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(zheKouPrice), dishTotalMoneyLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), dishPaidMoneyLenth, 0);
+                            duiZhangDanText.Append(DanJu.GetPrintLine(strDishInfo, 0, int.Parse(param.selDishFont)));
                         }
                     }
                 }
@@ -1121,14 +1121,14 @@ LEFT JOIN BaseZheKouTemplate with(nolock) ON OrderZheKou.ZKID = BaseZheKouTempla
                 {
                     if (GetStrLength(dishName, 1) <= length)
                     {
-                        string str = FixStringLength(dishName, length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(price), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), dishTotalMoneyLenth, 0);
-                        duiZhangDanText.Append(DanJu.GetPrintLine(str, 0, int.Parse(param.selDishFont)));
+                        string strDishInfo = FixStringLength(dishName, length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(price), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), dishTotalMoneyLenth, 0);
+                        duiZhangDanText.Append(DanJu.GetPrintLine(strDishInfo, 0, int.Parse(param.selDishFont)));
                     }
                     else
                     {
                         duiZhangDanText.Append(DanJu.GetPrintLine(dishName, 0, int.Parse(param.selDishFont)));
-                        string str = FixStringLength(" ", length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(price), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), dishTotalMoneyLenth, 0);
-                        duiZhangDanText.Append(DanJu.GetPrintLine(str, 0, int.Parse(param.selDishFont)));
+                        string strDishInfo = FixStringLength(" ", length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(price), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString())), dishTotalMoneyLenth, 0);
+                        duiZhangDanText.Append(DanJu.GetPrintLine(strDishInfo, 0, int.Parse(param.selDishFont)));
                     }
                 }
 
@@ -1163,14 +1163,14 @@ LEFT JOIN BaseZheKouTemplate with(nolock) ON OrderZheKou.ZKID = BaseZheKouTempla
                         // goes on the following line.
                         if (GetStrLength(zuofaKouweiNameStr, 1) <= 28)
                         {
-                            string str2 = FixStringLength(zuofaKouweiNameStr, 28, 0) + FixLeftStringLength("+" + Formatter.DecimalFormatter(zuofaKouweiPrice), 10, 0);
-                            duiZhangDanText.Append(DanJu.GetPrintLine(str2, 0, int.Parse(param.selDishFont)));
+                            string strZuoFaInfo = FixStringLength(zuofaKouweiNameStr, 28, 0) + FixLeftStringLength("+" + Formatter.DecimalFormatter(zuofaKouweiPrice), 10, 0);
+                            duiZhangDanText.Append(DanJu.GetPrintLine(strZuoFaInfo, 0, int.Parse(param.selDishFont)));
                         }
                         else
                         {
                             duiZhangDanText.Append(DanJu.GetPrintLine(zuofaKouweiNameStr, 0, int.Parse(param.selDishFont)));
-                            string str2 = FixStringLength(" ", 28, 0) + FixLeftStringLength("+" + Formatter.DecimalFormatter(zuofaKouweiPrice), 10, 0);
-                            duiZhangDanText.Append(DanJu.GetPrintLine(str2, 0, int.Parse(param.selDishFont)));
+                            string strZuoFaInfo = FixStringLength(" ", 28, 0) + FixLeftStringLength("+" + Formatter.DecimalFormatter(zuofaKouweiPrice), 10, 0);
+                            duiZhangDanText.Append(DanJu.GetPrintLine(strZuoFaInfo, 0, int.Parse(param.selDishFont)));
                         }
 
                     }
@@ -1403,9 +1403,9 @@ LEFT JOIN BaseZheKouTemplate with(nolock) ON OrderZheKou.ZKID = BaseZheKouTempla
                     // example, with list price 5, side quantity 2, parent quantity 3 and
                     // ZheKouParam 80: the subtotal is 5×2×3 = 30 and the discounted amount is
                     // 5×2×3×0.8 = 24.
-                    decimal price2 = Convert.ToDecimal(drDish["ZheKouParam"]) < 100 ? dishPrice : dishVIPPrice;
+                    decimal discountBasePrice = Convert.ToDecimal(drDish["ZheKouParam"]) < 100 ? dishPrice : dishVIPPrice;
                     decimal dichTotal = dishPrice * dishNum * Convert.ToDecimal(drDish["DishNum"]);
-                    decimal discountPrice = price2 * dishNum * Convert.ToDecimal(drDish["DishNum"]) * (Convert.ToDecimal(drDish["ZheKouParam"]) / 100);
+                    decimal discountPrice = discountBasePrice * dishNum * Convert.ToDecimal(drDish["DishNum"]) * (Convert.ToDecimal(drDish["ZheKouParam"]) / 100);
                     sumAoumtMoney += dichTotal;
                     sumAoumtMoneyHuiYuanZheKou += discountPrice;
                     string peicaiStr = "(配)" + drPeiCaiDishRow["DishName"].ToString();
@@ -1413,28 +1413,28 @@ LEFT JOIN BaseZheKouTemplate with(nolock) ON OrderZheKou.ZKID = BaseZheKouTempla
                     {
                         if (GetStrLength(peicaiStr, 1) <= length)
                         {
-                            string str = FixStringLength(peicaiStr, length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drPeiCaiDishRow["DishNum"].ToString()) * decimal.Parse(drDish["DishNum"].ToString()), drPeiCaiDishRow["UnitName"].ToString()) + drPeiCaiDishRow["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(dichTotal), dishTotalMoneyLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(discountPrice), dishPaidMoneyLenth, 0);
-                            peicaiStrBuilder.Append(DanJu.GetPrintLine(str, 0, int.Parse(param.selDishFont)));
+                            string strPeiCaiInfo = FixStringLength(peicaiStr, length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drPeiCaiDishRow["DishNum"].ToString()) * decimal.Parse(drDish["DishNum"].ToString()), drPeiCaiDishRow["UnitName"].ToString()) + drPeiCaiDishRow["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(dichTotal), dishTotalMoneyLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(discountPrice), dishPaidMoneyLenth, 0);
+                            peicaiStrBuilder.Append(DanJu.GetPrintLine(strPeiCaiInfo, 0, int.Parse(param.selDishFont)));
                         }
                         else
                         {
                             peicaiStrBuilder.Append(DanJu.GetPrintLine(peicaiStr, 0, int.Parse(param.selDishFont)));
-                            string str = FixStringLength(" ", length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drPeiCaiDishRow["DishNum"].ToString()) * decimal.Parse(drDish["DishNum"].ToString()), drPeiCaiDishRow["UnitName"].ToString()) + drPeiCaiDishRow["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(dichTotal), dishTotalMoneyLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(discountPrice), dishPaidMoneyLenth, 0);
-                            peicaiStrBuilder.Append(DanJu.GetPrintLine(str, 0, int.Parse(param.selDishFont)));
+                            string strPeiCaiInfo = FixStringLength(" ", length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drPeiCaiDishRow["DishNum"].ToString()) * decimal.Parse(drDish["DishNum"].ToString()), drPeiCaiDishRow["UnitName"].ToString()) + drPeiCaiDishRow["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(dichTotal), dishTotalMoneyLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(discountPrice), dishPaidMoneyLenth, 0);
+                            peicaiStrBuilder.Append(DanJu.GetPrintLine(strPeiCaiInfo, 0, int.Parse(param.selDishFont)));
                         }
                     }
                     else
                     {
                         if (GetStrLength(peicaiStr, 1) <= length)
                         {
-                            string str = FixStringLength(peicaiStr, length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drPeiCaiDishRow["DishNum"].ToString()) * decimal.Parse(drDish["DishNum"].ToString()), drPeiCaiDishRow["UnitName"].ToString()) + drPeiCaiDishRow["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(dichTotal), dishTotalMoneyLenth, 0);
-                            peicaiStrBuilder.Append(DanJu.GetPrintLine(str, 0, int.Parse(param.selDishFont)));
+                            string strPeiCaiInfo = FixStringLength(peicaiStr, length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drPeiCaiDishRow["DishNum"].ToString()) * decimal.Parse(drDish["DishNum"].ToString()), drPeiCaiDishRow["UnitName"].ToString()) + drPeiCaiDishRow["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(dichTotal), dishTotalMoneyLenth, 0);
+                            peicaiStrBuilder.Append(DanJu.GetPrintLine(strPeiCaiInfo, 0, int.Parse(param.selDishFont)));
                         }
                         else
                         {
                             peicaiStrBuilder.Append(DanJu.GetPrintLine(peicaiStr, 0, int.Parse(param.selDishFont)));
-                            string str = FixStringLength(" ", length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drPeiCaiDishRow["DishNum"].ToString()) * decimal.Parse(drDish["DishNum"].ToString()), drPeiCaiDishRow["UnitName"].ToString()) + drPeiCaiDishRow["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(dichTotal), dishTotalMoneyLenth, 0);
-                            peicaiStrBuilder.Append(DanJu.GetPrintLine(str, 0, int.Parse(param.selDishFont)));
+                            string strPeiCaiInfo = FixStringLength(" ", length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drPeiCaiDishRow["DishNum"].ToString()) * decimal.Parse(drDish["DishNum"].ToString()), drPeiCaiDishRow["UnitName"].ToString()) + drPeiCaiDishRow["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(dishPrice), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(dichTotal), dishTotalMoneyLenth, 0);
+                            peicaiStrBuilder.Append(DanJu.GetPrintLine(strPeiCaiInfo, 0, int.Parse(param.selDishFont)));
                         }
                     }
                 }
@@ -1446,28 +1446,28 @@ LEFT JOIN BaseZheKouTemplate with(nolock) ON OrderZheKou.ZKID = BaseZheKouTempla
                         // each side dish is printed below on its own line with its own amounts.
                         // Main line plus side lines therefore add back up to DishTotalMoney and
                         // DishPaidMoney.
-                        string str = FixStringLength(dishName, length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPrice"].ToString())), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString()) - sumAoumtMoney), dishTotalMoneyLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPaidMoney"].ToString()) - sumAoumtMoneyHuiYuanZheKou), dishPaidMoneyLenth, 0);
-                        duiZhangDanText.Append(DanJu.GetPrintLine(str, 0, int.Parse(param.selDishFont)));
+                        string strDishInfo = FixStringLength(dishName, length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPrice"].ToString())), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString()) - sumAoumtMoney), dishTotalMoneyLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPaidMoney"].ToString()) - sumAoumtMoneyHuiYuanZheKou), dishPaidMoneyLenth, 0);
+                        duiZhangDanText.Append(DanJu.GetPrintLine(strDishInfo, 0, int.Parse(param.selDishFont)));
                     }
                     else
                     {
                         duiZhangDanText.Append(DanJu.GetPrintLine(dishName, 0, int.Parse(param.selDishFont)));
-                        string str = FixStringLength(" ", length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPrice"].ToString())), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString()) - sumAoumtMoney), dishTotalMoneyLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPaidMoney"].ToString()) - sumAoumtMoneyHuiYuanZheKou), dishPaidMoneyLenth, 0);
-                        duiZhangDanText.Append(DanJu.GetPrintLine(str, 0, int.Parse(param.selDishFont)));
+                        string strDishInfo = FixStringLength(" ", length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPrice"].ToString())), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString()) - sumAoumtMoney), dishTotalMoneyLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPaidMoney"].ToString()) - sumAoumtMoneyHuiYuanZheKou), dishPaidMoneyLenth, 0);
+                        duiZhangDanText.Append(DanJu.GetPrintLine(strDishInfo, 0, int.Parse(param.selDishFont)));
                     }
                 }
                 else
                 {
                     if (GetStrLength(dishName, 1) <= length)
                     {
-                        string str = FixStringLength(dishName, length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPrice"].ToString())), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString()) - sumAoumtMoney), dishTotalMoneyLenth, 0);
-                        duiZhangDanText.Append(DanJu.GetPrintLine(str, 0, int.Parse(param.selDishFont)));
+                        string strDishInfo = FixStringLength(dishName, length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPrice"].ToString())), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString()) - sumAoumtMoney), dishTotalMoneyLenth, 0);
+                        duiZhangDanText.Append(DanJu.GetPrintLine(strDishInfo, 0, int.Parse(param.selDishFont)));
                     }
                     else
                     {
                         duiZhangDanText.Append(DanJu.GetPrintLine(dishName, 0, int.Parse(param.selDishFont)));
-                        string str = FixStringLength(" ", length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPrice"].ToString())), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString()) - sumAoumtMoney), dishTotalMoneyLenth, 0);
-                        duiZhangDanText.Append(DanJu.GetPrintLine(str, 0, int.Parse(param.selDishFont)));
+                        string strDishInfo = FixStringLength(" ", length, 0) + FixLeftStringLength((GetUnitFormatter(decimal.Parse(drDish["DishNum"].ToString()), drDish["UnitName"].ToString()) + drDish["UnitName"].ToString()), dishNumLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishPrice"].ToString())), priceLenth, 0) + FixLeftStringLength(Formatter.DecimalFormatter(decimal.Parse(drDish["DishTotalMoney"].ToString()) - sumAoumtMoney), dishTotalMoneyLenth, 0);
+                        duiZhangDanText.Append(DanJu.GetPrintLine(strDishInfo, 0, int.Parse(param.selDishFont)));
                     }
                 }
 
