@@ -93,29 +93,29 @@ namespace Com.Dalvedex.Print
                 {
                 }
                 printLine = printLine.Replace("[tiaoma]", "");
-                int num;
+                int barcodeWidth;
                 // BarcodeWidth must parse and lie in 2..6. Otherwise PaperType 1 gets 3 and other
                 // types get 4; for example, "8" on PaperType 2 gives 4.
-                if (!int.TryParse(Settings.GetSystemConfig("BarcodeWidth", "3"), out num))
+                if (!int.TryParse(Settings.GetSystemConfig("BarcodeWidth", "3"), out barcodeWidth))
                 {
-                    num = ((printerData.PaperType == 1) ? 3 : 4);
+                    barcodeWidth = ((printerData.PaperType == 1) ? 3 : 4);
                 }
-                if (num < 2 || num > 6)
+                if (barcodeWidth < 2 || barcodeWidth > 6)
                 {
-                    num = ((printerData.PaperType == 1) ? 3 : 4);
+                    barcodeWidth = ((printerData.PaperType == 1) ? 3 : 4);
                 }
-                int num2;
-                if (!int.TryParse(Settings.GetSystemConfig("BarcodeHeight", "80"), out num2))
+                int barcodeHeight;
+                if (!int.TryParse(Settings.GetSystemConfig("BarcodeHeight", "80"), out barcodeHeight))
                 {
-                    num2 = 80;
+                    barcodeHeight = 80;
                 }
                 // The height is kept within 1..255, the range of a single byte; anything else
                 // becomes 80.
-                if (num2 < 1 || num2 > 255)
+                if (barcodeHeight < 1 || barcodeHeight > 255)
                 {
-                    num2 = 80;
+                    barcodeHeight = 80;
                 }
-                printer.PrintTiaoMa(printLine, num2, num, 2, 1);
+                printer.PrintTiaoMa(printLine, barcodeHeight, barcodeWidth, 2, 1);
                 return;
             }
             if (printLine.StartsWith("[tiaoma128]"))
@@ -138,79 +138,79 @@ namespace Com.Dalvedex.Print
         {
             // Segments are separated by "&&&" and fields by "&"; for example,
             // "align=1&size=2&text=Total" prints "Total" with align 1 and size 2.
-            string[] array = printText.Split(new string[1] { "&&&" }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (string str in array)
+            string[] segments = printText.Split(new string[1] { "&&&" }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (string segment in segments)
             {
-                if (string.IsNullOrWhiteSpace(str))
+                if (string.IsNullOrWhiteSpace(segment))
                 {
                     continue;
                 }
-                string[] array2 = str.Split('&');
+                string[] splitFields = segment.Split('&');
                 StringDictionary stringDictionary = new StringDictionary();
-                string[] array3 = array2;
-                foreach (string str2 in array3)
+                string[] fields = splitFields;
+                foreach (string field in fields)
                 {
                     // A field with more than one '=' goes to the "text=" split, so "text=a=b"
                     // yields text "a=b".
-                    string[] array4 = str2.Split('=');
-                    if (array4.Length == 2)
+                    string[] fieldParts = field.Split('=');
+                    if (fieldParts.Length == 2)
                     {
                         // StringDictionary keys are case-insensitive and Add throws on a
                         // duplicate, so a repeated key aborts the whole line.
-                        stringDictionary.Add(array4[0], array4[1]);
+                        stringDictionary.Add(fieldParts[0], fieldParts[1]);
                     }
-                    else if (str2.IndexOf("text=") >= 0)
+                    else if (field.IndexOf("text=") >= 0)
                     {
-                        array4 = str2.Split(new string[1] { "text=" }, StringSplitOptions.RemoveEmptyEntries);
-                        if (array4.Length == 1)
+                        fieldParts = field.Split(new string[1] { "text=" }, StringSplitOptions.RemoveEmptyEntries);
+                        if (fieldParts.Length == 1)
                         {
-                            stringDictionary.Add("text", array4[0]);
+                            stringDictionary.Add("text", fieldParts[0]);
                         }
                         else
                         {
-                            stringDictionary.Add(array4[0], "");
+                            stringDictionary.Add(fieldParts[0], "");
                         }
                     }
                     else
                     {
-                        stringDictionary.Add(array4[0], "");
+                        stringDictionary.Add(fieldParts[0], "");
                     }
                 }
                 // The indexer returns null for missing keys, which leaves the defaults below in
                 // place.
-                string text = stringDictionary["align"];
-                string text2 = stringDictionary["size"];
-                string text3 = stringDictionary["text"];
-                string text4 = stringDictionary["bold"];
+                string alignValue = stringDictionary["align"];
+                string sizeValue = stringDictionary["size"];
+                string textValue = stringDictionary["text"];
+                string boldValue = stringDictionary["bold"];
                 // Missing or unparsable values stay 0.
-                int num = 0;
-                int num2 = 0;
-                int num3 = 0;
-                if (text != null)
+                int fontAlign = 0;
+                int fontSize = 0;
+                int fontStyle = 0;
+                if (alignValue != null)
                 {
                     try
                     {
-                        num = int.Parse(text);
+                        fontAlign = int.Parse(alignValue);
                     }
                     catch
                     {
                     }
                 }
-                if (text2 != null)
+                if (sizeValue != null)
                 {
                     try
                     {
-                        num2 = int.Parse(text2);
+                        fontSize = int.Parse(sizeValue);
                     }
                     catch
                     {
                     }
                 }
-                if (text4 != null)
+                if (boldValue != null)
                 {
                     try
                     {
-                        num3 = int.Parse(text4);
+                        fontStyle = int.Parse(boldValue);
                     }
                     catch
                     {
@@ -218,9 +218,9 @@ namespace Com.Dalvedex.Print
                 }
                 // A segment without text prints nothing but does not stop later segments. Exactly
                 // one newline follows the whole line.
-                if (!object.Equals(null, text3))
+                if (!object.Equals(null, textValue))
                 {
-                    printer.PrintText(text3, num, num2, num3, isZhengDa? 1 : 0);
+                    printer.PrintText(textValue, fontAlign, fontSize, fontStyle, isZhengDa? 1 : 0);
                 }
             }
             printer.PrintNewLines(1);
@@ -228,51 +228,51 @@ namespace Com.Dalvedex.Print
 
         protected void PrintPic(IPrinter printer, string printText)
         {
-            string[] array = printText.Split('&');
+            string[] splitFields = printText.Split('&');
             StringDictionary stringDictionary = new StringDictionary();
-            string[] array2 = array;
-            foreach (string str in array2)
+            string[] fields = splitFields;
+            foreach (string field in fields)
             {
-                string[] array3 = str.Split('=');
-                if (array3.Length == 2)
+                string[] fieldParts = field.Split('=');
+                if (fieldParts.Length == 2)
                 {
-                    stringDictionary.Add(array3[0], array3[1]);
+                    stringDictionary.Add(fieldParts[0], fieldParts[1]);
                 }
                 else
                 {
-                    stringDictionary.Add(array3[0], "");
+                    stringDictionary.Add(fieldParts[0], "");
                 }
             }
-            string text = stringDictionary["align"];
+            string alignValue = stringDictionary["align"];
             // The align field is used as the space count; a missing name becomes "".
-            string text2 = ((stringDictionary["name"] != null) ? stringDictionary["name"].Trim() : "");
+            string fileName = ((stringDictionary["name"] != null) ? stringDictionary["name"].Trim() : "");
             int spaceCount = 0;
-            if (text != null)
+            if (alignValue != null)
             {
                 try
                 {
-                    spaceCount = int.Parse(text);
+                    spaceCount = int.Parse(alignValue);
                 }
                 catch (Exception ex)
                 {
                 }
             }
-            printer.PrintPic(text2, spaceCount);
+            printer.PrintPic(fileName, spaceCount);
         }
 
         protected void printBarCodeBmp(IPrinter printer, TYPE type, string code)
         {
             // Bitmap width is 450, or 350 for E_PAPER_TYPE.五十八毫米.
-            int num = 450;
+            int bitmapWidth = 450;
             if (printer.PaperType == E_PAPER_TYPE.五十八毫米)
             {
-                num = 350;
+                bitmapWidth = 350;
             }
             Barcode barcode = new Barcode
             {
                 IncludeLabel = true,
                 Alignment = AlignmentPositions.CENTER,
-                Width = num,
+                Width = bitmapWidth,
                 Height = 100,
                 RotateFlipType = RotateFlipType.RotateNoneFlipNone,
                 BackColor = Color.White,
@@ -291,50 +291,50 @@ namespace Com.Dalvedex.Print
 
         protected void PrintQRCode(IPrinter printer, string printText)
         {
-            string[] array = printText.Split('&');
+            string[] splitFields = printText.Split('&');
             StringDictionary stringDictionary = new StringDictionary();
-            string[] array2 = array;
-            foreach (string str in array2)
+            string[] fields = splitFields;
+            foreach (string field in fields)
             {
-                string[] array3 = str.Split('=');
-                if (array3.Length == 2)
+                string[] fieldParts = field.Split('=');
+                if (fieldParts.Length == 2)
                 {
                     // '^' stands for '&' and '|' for '=', since those characters separate fields;
                     // "text=a^b|c" yields "a&b=c". A raw '=' in a value splits it and leaves the
                     // value "".
-                    stringDictionary.Add(array3[0], array3[1].Replace("^", "&").Replace("|", "="));
+                    stringDictionary.Add(fieldParts[0], fieldParts[1].Replace("^", "&").Replace("|", "="));
                 }
                 else
                 {
-                    stringDictionary.Add(array3[0], "");
+                    stringDictionary.Add(fieldParts[0], "");
                 }
             }
-            string text = stringDictionary["align"];
-            string text2 = stringDictionary["times"];
-            string text3 = stringDictionary["size"];
-            string text4 = stringDictionary["text"];
+            string alignValue = stringDictionary["align"];
+            string timesValue = stringDictionary["times"];
+            string sizeValue = stringDictionary["size"];
+            string textValue = stringDictionary["text"];
             // int.TryParse writes 0 when parsing fails, so "times=x" gives 0, not the default 1.
             int align = 0;
             int times = 1;
             int moduleSize = 5;
-            if (!string.IsNullOrWhiteSpace(text))
+            if (!string.IsNullOrWhiteSpace(alignValue))
             {
-                int.TryParse(text, out align);
+                int.TryParse(alignValue, out align);
             }
-            if (!string.IsNullOrWhiteSpace(text2))
+            if (!string.IsNullOrWhiteSpace(timesValue))
             {
-                int.TryParse(text2, out times);
+                int.TryParse(timesValue, out times);
             }
-            if (!string.IsNullOrWhiteSpace(text3))
+            if (!string.IsNullOrWhiteSpace(sizeValue))
             {
-                int.TryParse(text3, out moduleSize);
+                int.TryParse(sizeValue, out moduleSize);
             }
             else
             {
                 // Used only when no size is given; an unparsable setting gives 0.
                 int.TryParse(Settings.GetSystemConfig("PrintQrCodeDefaultSize", "5"), out moduleSize);
             }
-            printer.PrintQrcode(text4, times, align, moduleSize);
+            printer.PrintQrcode(textValue, times, align, moduleSize);
         }
 
         private void PrintBeep(BasePrinter printerData, IPrinter printer)
