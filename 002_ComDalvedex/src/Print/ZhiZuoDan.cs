@@ -243,34 +243,34 @@ namespace Com.Dalvedex.Print
             }
             List<Dictionary<string, object>> mainDishList = GetMainDishList(orderDishRowsList);
             List<Dictionary<string, object>> mainPackageDishList = GetMainDishList(orderPackageDishList);
-            string sqlText = "SELECT * FROM OrderZhuoTai with(nolock) WHERE UID='" + EscapeSqlValue(orderzhuotaiid) + "'";
-            DataTable dt = this.ExecuteQuery(sqlText, null);
-            if (dt.Rows.Count <= 0)
+            string orderZhuoTaiSql = "SELECT * FROM OrderZhuoTai with(nolock) WHERE UID='" + EscapeSqlValue(orderzhuotaiid) + "'";
+            DataTable orderZhuoTaiDt = this.ExecuteQuery(orderZhuoTaiSql, null);
+            if (orderZhuoTaiDt.Rows.Count <= 0)
             {
                 return "";
             }
-            DataRow orderZhuoTaiRow = dt.Rows[0];
+            DataRow orderZhuoTaiRow = orderZhuoTaiDt.Rows[0];
             string orderId = orderZhuoTaiRow["OrderID"].ToString();
 
-            string sqlText2 = "SELECT * FROM OrderInfo with(nolock) WHERE UID='" + EscapeSqlValue(orderId) + "'";
-            DataTable dt2 = this.ExecuteQuery(sqlText2, null);
-            if (dt2.Rows.Count <= 0)
+            string orderInfoSql = "SELECT * FROM OrderInfo with(nolock) WHERE UID='" + EscapeSqlValue(orderId) + "'";
+            DataTable orderInfoDt = this.ExecuteQuery(orderInfoSql, null);
+            if (orderInfoDt.Rows.Count <= 0)
             {
                 return "";
             }
             string arriveTime = "";
-            string sqlText3 = "SELECT * FROM OrderWaiMaiAddress with(nolock) WHERE OrderId = '" + EscapeSqlValue(orderId) + "'";
-            DataTable dt3 = this.ExecuteQuery(sqlText3, null);
+            string waimaiSql = "SELECT * FROM OrderWaiMaiAddress with(nolock) WHERE OrderId = '" + EscapeSqlValue(orderId) + "'";
+            DataTable waimaiDataTable = this.ExecuteQuery(waimaiSql, null);
             // Delivery time only applies to orders with an address row. In all other cases
             // arriveTime stays empty.
-            if (dt3.Rows.Count > 0)
+            if (waimaiDataTable.Rows.Count > 0)
             {
                 bool isPreOrder = false;
                 try
                 {
                     // An empty Bak4 counts as a pre-order. If Bak4 cannot be decoded or has no
                     // IsPre key, the exception is swallowed and the order counts as immediate.
-                    string bakInfo = dt3.Rows [0] [ "Bak4" ].ToString ( ) ;
+                    string bakInfo = waimaiDataTable.Rows [0] [ "Bak4" ].ToString ( ) ;
                     isPreOrder = string.IsNullOrEmpty(bakInfo) ? true : Convert.ToBoolean(JsonTool.ToDictionary(EncryptorManager.DecodeBase64(bakInfo))["IsPre"].ToString());
                 }
                 catch (Exception)
@@ -278,30 +278,30 @@ namespace Com.Dalvedex.Print
                 }
                 try
                 {
-                    string source = dt3.Rows [0] [ "Source" ].ToString ( ) ;
+                    string source = waimaiDataTable.Rows [0] [ "Source" ].ToString ( ) ;
                     // Only sources "11", "12", "0" and "1" get a delivery time. A pre-order shows
                     // "MM-dd HH:mm", and any other order shows "立即送达".
                     if (source.Equals("11") || source.Equals("12") || source.Equals("0") || source.Equals("1"))
                     {
                         // Replacing 'T' lets ISO-style stamps such as "2020-01-02T12:30" parse. A
                         // parse failure leaves arriveTime empty.
-                        arriveTime = isPreOrder ? Convert.ToDateTime(dt3.Rows [ 0 ] [ "ArriveTime" ].ToString ( ).Replace('T', ' ')).ToString("MM-dd HH:mm") : "立即送达";
+                        arriveTime = isPreOrder ? Convert.ToDateTime(waimaiDataTable.Rows [ 0 ] [ "ArriveTime" ].ToString ( ).Replace('T', ' ')).ToString("MM-dd HH:mm") : "立即送达";
                     }
                 }
                 catch (Exception)
                 {
                 }
             }
-            string tmlcName = CombineTMLCName(dt.Rows[0]["ZhuoTaiID"].ToString(), orderId, "");
+            string tmlcName = CombineTMLCName(orderZhuoTaiDt.Rows[0]["ZhuoTaiID"].ToString(), orderId, "");
 
-            string ordercode = dt2.Rows[0]["OrderCode"].ToString();
+            string ordercode = orderInfoDt.Rows[0]["OrderCode"].ToString();
             DataTable dtZengSongReson = new DataTable();
             if (param.showZengSongReson)
             {
                 dtZengSongReson = GetDishZengSongReson(orderDishRowsList);
             }
 
-            DataRow orderRow = dt2.Rows[0];
+            DataRow orderRow = orderInfoDt.Rows[0];
             string zhuotaiDesc = string.Empty;
             if (param.showZhuoTaiDesc && !object.Equals(orderZhuoTaiRow["ZhuoTaiDesc"], null) && !string.IsNullOrWhiteSpace(orderZhuoTaiRow["ZhuoTaiDesc"].ToString()))
             {
@@ -326,24 +326,24 @@ namespace Com.Dalvedex.Print
             {
                 var orderZhuoTaiDish = mainDishList[i];
                 //制作单是否拆份 如果总数量有小数，另一块也进行拆份处理
-                var flag = Convert.ToInt32(Settings.GetLocalSetting("runmode", 0)) == 3 ||
+                var suCanBaoMode = Convert.ToInt32(Settings.GetLocalSetting("runmode", 0)) == 3 ||
                     Convert.ToInt32(Settings.GetLocalSetting("runmode", 0)) == 1 ||
                     Convert.ToInt32(Settings.GetLocalSetting("runmode", 0)) == 20 ||
                     Convert.ToInt32(Settings.GetLocalSetting("runmode", 0)) == 11 ||
                     Convert.ToInt32(Settings.GetLocalSetting("runmode", 0)) == 19 ? 1 : 0;//判断是否速餐宝模式
-                // In run modes 3, 1, 20, 11 and 19, with showFootTaoCanDish off, flag1 is false. A
+                // In run modes 3, 1, 20, 11 and 19, with showFootTaoCanDish off, printTaoCanChildren is false. A
                 // set meal is then printed as one dish, not split into its children.
                 var showtaocantcdish = param.showFootTaoCanDish ? "1" : "0";
-                var flag1 = true;
-                if (flag != 0 && showtaocantcdish.Equals("0"))
+                var printTaoCanChildren = true;
+                if (suCanBaoMode != 0 && showtaocantcdish.Equals("0"))
                 {
-                    flag1 = false;
+                    printTaoCanChildren = false;
                 }
                 // A top-level set meal always counts as split here. Whether each child prints per
                 // portion is decided per child below.
                 if (JudgeZhiZuoDanIsChaiFen(orderZhuoTaiDish, false))//拆份情况
                 {
-                    if (flag1 && CommonTool.ConvertToBool(orderZhuoTaiDish["IsPackage"]))
+                    if (printTaoCanChildren && CommonTool.ConvertToBool(orderZhuoTaiDish["IsPackage"]))
                     {
                         List<Dictionary<string, object>> mainPackageChildList = new List<Dictionary<string, object>>();
 
@@ -426,7 +426,7 @@ namespace Com.Dalvedex.Print
                 }
                 else//未拆份情况
                 {
-                    if (flag1 && CommonTool.ConvertToBool(orderZhuoTaiDish["IsPackage"]))
+                    if (printTaoCanChildren && CommonTool.ConvertToBool(orderZhuoTaiDish["IsPackage"]))
                     {
                         List<Dictionary<string, object>> mainPackageChildList = new List<Dictionary<string, object>>();
 
@@ -510,8 +510,8 @@ namespace Com.Dalvedex.Print
             var strName = "";
             if (isLianTai)
             {
-                var str = "select * from OrderZhuoTai with(nolock) where OrderID='" + EscapeSqlValue(orderid) + "'  ";
-                var dtZhuoTai = this.ExecuteQuery(str, null);
+                var orderZhuoTaiSql = "select * from OrderZhuoTai with(nolock) where OrderID='" + EscapeSqlValue(orderid) + "'  ";
+                var dtZhuoTai = this.ExecuteQuery(orderZhuoTaiSql, null);
                 if (!Equals(null, dtZhuoTai))
                 {
                     for (var i = 0; i < dtZhuoTai.Rows.Count; i++)
@@ -541,10 +541,10 @@ namespace Com.Dalvedex.Print
         {
             // With flag false, a set meal returns true at once, so its children get checked one by
             // one. Callers pass true for set children, which skips this shortcut.
-            bool flag1 = true;
+            bool isChaiFen = true;
             if (!flag && CommonTool.ConvertToBool(orderZhuoTaiDish["IsPackage"]))
             {
-                return flag1;
+                return isChaiFen;
             }
             // Splitting only happens with showOneByOnePrintForUnitOfFen on, and only for the units
             // "份", "大份" and "中份".
@@ -558,19 +558,19 @@ namespace Com.Dalvedex.Print
                     // example, 1.5 paid with 1 gift prints as a single ticket.
                     if (dishZengSongNum > 0 && (Math.Ceiling(dishNum) - dishNum > 0 || Math.Ceiling(dishZengSongNum) - dishZengSongNum > 0))
                     {
-                        flag1 = false;
+                        isChaiFen = false;
                     }
                 }
                 else
                 {
-                    flag1 = false;
+                    isChaiFen = false;
                 }
             }
             else
             {
-                flag1 = false;
+                isChaiFen = false;
             }
-            return flag1;
+            return isChaiFen;
 
         }
         /// <summary>
@@ -603,20 +603,20 @@ namespace Com.Dalvedex.Print
             {
                 var orderZhuoTaiDish = mainDishList[i];
                 //制作单是否拆份 如果总数量有小数，另一块也进行拆份处理
-                var flag = Convert.ToInt32(Settings.GetLocalSetting("runmode", 0)) == 3 ||
+                var suCanBaoMode = Convert.ToInt32(Settings.GetLocalSetting("runmode", 0)) == 3 ||
                     Convert.ToInt32(Settings.GetLocalSetting("runmode", 0)) == 1 ||
                     Convert.ToInt32(Settings.GetLocalSetting("runmode", 0)) == 20 ||
                     Convert.ToInt32(Settings.GetLocalSetting("runmode", 0)) == 11 ||
                     Convert.ToInt32(Settings.GetLocalSetting("runmode", 0)) == 19 ? 1 : 0;//判断是否速餐宝模式
                 var showtaocantcdish = param.showFootTaoCanDish ? "1" : "0";
-                var flag1 = true;
-                if (flag != 0 && showtaocantcdish.Equals("0"))
+                var printTaoCanChildren = true;
+                if (suCanBaoMode != 0 && showtaocantcdish.Equals("0"))
                 {
-                    flag1 = false;
+                    printTaoCanChildren = false;
                 }
                 if (JudgeZhiZuoDanIsChaiFen(orderZhuoTaiDish, false))
                 {
-                    if (flag1 && CommonTool.ConvertToBool(orderZhuoTaiDish["IsPackage"]))
+                    if (printTaoCanChildren && CommonTool.ConvertToBool(orderZhuoTaiDish["IsPackage"]))
                     {
 
                         List<Dictionary<string, object>> mainPackageChildList = new List<Dictionary<string, object>>();
@@ -639,28 +639,28 @@ namespace Com.Dalvedex.Print
                                 // The page count is the rounded-up paid tickets plus the
                                 // rounded-up gift tickets. For example, 2.5 paid and 1 gift gives
                                 // 3 + 1 = 4 pages.
-                                decimal num = Math.Ceiling(totalDishNumChild) + Math.Ceiling(zengsongNum);
+                                decimal pageCount = Math.Ceiling(totalDishNumChild) + Math.Ceiling(zengsongNum);
                                 zzdPageNumList.Add(new ZhiZuoDanPageNumModel()
                                 {
                                     UID = mainPackageChild["UID"].ToString(),
                                     TotalPageNum = 0,
                                     StartPageNum = i == 0 && j == 0 ? 1 : startpagenum + 1,
-                                    CurrPageNum = num
+                                    CurrPageNum = pageCount
                                 });
-                                startpagenum += num;
+                                startpagenum += pageCount;
                             }
                             else
                             {
                                 // An unsplit child prints one ticket, so it takes one page.
-                                decimal num = 1;
+                                decimal pageCount = 1;
                                 zzdPageNumList.Add(new ZhiZuoDanPageNumModel()
                                 {
                                     UID = mainPackageChild["UID"].ToString(),
                                     TotalPageNum = 0,
                                     StartPageNum = i == 0 && j == 0 ? 1 : startpagenum + 1,
-                                    CurrPageNum = num
+                                    CurrPageNum = pageCount
                                 });
-                                startpagenum += num;
+                                startpagenum += pageCount;
                             }
                         }
                     }
@@ -670,21 +670,21 @@ namespace Com.Dalvedex.Print
                         decimal zengsongNum = decimal.Parse(orderZhuoTaiDish["DishZengSongNum"].ToString());
                         // For example, 2 paid and 1 gift gives 3 pages, which matches the three
                         // tickets Generate prints.
-                        decimal num = Math.Ceiling(dishNum) + Math.Ceiling(zengsongNum);
+                        decimal pageCount = Math.Ceiling(dishNum) + Math.Ceiling(zengsongNum);
                         zzdPageNumList.Add(new ZhiZuoDanPageNumModel()
                         {
                             UID = orderZhuoTaiDish["UID"].ToString(),
                             TotalPageNum = 0,
                             StartPageNum = i == 0 ? 1 : startpagenum + 1,
-                            CurrPageNum = num
+                            CurrPageNum = pageCount
                         });
-                        startpagenum += num;
+                        startpagenum += pageCount;
                     }
 
                 }
                 else//未拆份情况
                 {
-                    if (flag1 && CommonTool.ConvertToBool(orderZhuoTaiDish["IsPackage"]))
+                    if (printTaoCanChildren && CommonTool.ConvertToBool(orderZhuoTaiDish["IsPackage"]))
                     {
                         List<Dictionary<string, object>> mainPackageChildList = new List<Dictionary<string, object>>();
 
@@ -698,29 +698,29 @@ namespace Com.Dalvedex.Print
                         for (int j = 0; j < mainPackageChildList.Count; j++)
                         {
                             var mainPackageChild = mainPackageChildList[j];
-                            var num = 1;
+                            var pageCount = 1;
                             zzdPageNumList.Add(new ZhiZuoDanPageNumModel()
                             {
                                 UID = mainPackageChild["UID"].ToString(),
                                 TotalPageNum = 0,
                                 StartPageNum = i == 0 && j == 0 ? 1 : startpagenum + 1,
-                                CurrPageNum = num
+                                CurrPageNum = pageCount
                             });
-                            startpagenum += num;
+                            startpagenum += pageCount;
 
                         }
                     }
                     else
                     {
-                        decimal num = 1;
+                        decimal pageCount = 1;
                         zzdPageNumList.Add(new ZhiZuoDanPageNumModel()
                         {
                             UID = orderZhuoTaiDish["UID"].ToString(),
                             TotalPageNum = 0,
                             StartPageNum = i == 0 ? 1 : startpagenum + 1,
-                            CurrPageNum = num
+                            CurrPageNum = pageCount
                         });
-                        startpagenum += num;
+                        startpagenum += pageCount;
                     }
 
                 }
