@@ -264,7 +264,7 @@ namespace Com.Dalvedex.Print
             // Category totals come from non-package dishes plus package components, so a package
             // is counted through its parts, not as a whole. UNION (not UNION ALL) removes
             // duplicate rows; the UID column keeps distinct lines apart.
-            string sql1 = "SELECT IFNULL(sum(DishTotalMoney),0) as totalMoney,IFNULL(sum(DishPaidMoney),0) as totalPaid,TypeName,sum(num) as num " +
+            string dishTypeStatisticsSql = "SELECT IFNULL(sum(DishTotalMoney),0) as totalMoney,IFNULL(sum(DishPaidMoney),0) as totalPaid,TypeName,sum(num) as num " +
                         "FROM (" +
                         "SELECT HisOrderZhuoTaiDish.UID,HisOrderZhuoTaiDish.DishTotalMoney,HisOrderZhuoTaiDish.DishPaidMoney," +
                         "(HisOrderZhuoTaiDish.DishNum + HisOrderZhuoTaiDish.DishZengSongNum) as num," +
@@ -288,7 +288,7 @@ namespace Com.Dalvedex.Print
             // printing loop is unchanged.
             if(param.showFenTanFeiShiShou == true)
             {
-                sql1 = "SELECT IFNULL(sum(FenTanDishPaidMoney),0) as totalMoney,IFNULL(sum(DishPaidMoney),0) as totalPaid,TypeName,sum(num) as num " +
+                dishTypeStatisticsSql = "SELECT IFNULL(sum(FenTanDishPaidMoney),0) as totalMoney,IFNULL(sum(DishPaidMoney),0) as totalPaid,TypeName,sum(num) as num " +
                         "FROM (" +
                         "SELECT HisOrderZhuoTaiDish.UID,HisOrderZhuoTaiDish.FenTanDishPaidMoney,HisOrderZhuoTaiDish.DishPaidMoney," +
                         "(HisOrderZhuoTaiDish.DishNum + HisOrderZhuoTaiDish.DishZengSongNum) as num," +
@@ -314,7 +314,7 @@ namespace Com.Dalvedex.Print
             // pre-discount value that the financial section later reports as receivable.
             if (ifDiffAsYouHui == true)
             {
-                sql1 = " SELECT S.UID, S.TypeName, SUM(S.M) as totalMoney,SUM(num) as num FROM " +
+                dishTypeStatisticsSql = " SELECT S.UID, S.TypeName, SUM(S.M) as totalMoney,SUM(num) as num FROM " +
                         "(" +
                         " select IFNULL(dtype.UID, '') UID,IFNULL(dtype.TypeName, '无') as TypeName,sum(dish.DishNum + dish.DishZengSongNum) as num,IFNULL(dtype.PrintOrder,'') as PrintOrder,SUM(dish.DishTotalMoney) as M " +
                         "  from HisOrderInfo info " +
@@ -342,7 +342,7 @@ namespace Com.Dalvedex.Print
                         " ORDER BY S.PrintOrder ";
             }
 
-            List<Dictionary<string, object>> dishTypeStatisticsList = EntityTool.ToDictionaryList(sql1);
+            List<Dictionary<string, object>> dishTypeStatisticsList = EntityTool.ToDictionaryList(dishTypeStatisticsSql);
 
             // The column widths come from the paper type. With ifZhenDa, the 76 mm layout is used
             // whatever paperType says.
@@ -355,24 +355,24 @@ namespace Com.Dalvedex.Print
                 decimal totalMoney = 0;
                 for (int i = 0; i < dishTypeStatisticsList.Count; i++)
                 {
-                    Dictionary<string, object> dictionary = dishTypeStatisticsList[i];
-                    decimal num = Formatter.GetFormattedNum(Convert.ToDecimal(dictionary["num"]), 3);
-                    string tName = dictionary["TypeName"].ToString();
+                    Dictionary<string, object> dishTypeRow = dishTypeStatisticsList[i];
+                    decimal dishNum = Formatter.GetFormattedNum(Convert.ToDecimal(dishTypeRow["num"]), 3);
+                    string tName = dishTypeRow["TypeName"].ToString();
                     // A name wider than the first column goes on its own line, and its figures
                     // follow on a second line with the name column left blank.
                     if (this.GetStrLength(tName, 1) <= titleModel.FirstColumn)
                     {
-                        string str3 = this.FixStringLength(tName, titleModel.FirstColumn) + this.FixLeftStringLength(Formatter.DecimalFormatter(num), titleModel.SecondColumn) + this.FixLeftStringLength(Formatter.DecimalFormatter(Convert.ToDecimal(dictionary["totalMoney"])), titleModel.ThirdColumn);
-                        strBuilder.Append(GetPrintLine(str3, E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                        string nameAndFiguresLine = this.FixStringLength(tName, titleModel.FirstColumn) + this.FixLeftStringLength(Formatter.DecimalFormatter(dishNum), titleModel.SecondColumn) + this.FixLeftStringLength(Formatter.DecimalFormatter(Convert.ToDecimal(dishTypeRow["totalMoney"])), titleModel.ThirdColumn);
+                        strBuilder.Append(GetPrintLine(nameAndFiguresLine, E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
                     else
                     {
                         strBuilder.Append(GetPrintLine(tName, E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
-                        string str4 = this.FixStringLength(" ", titleModel.FirstColumn) + this.FixLeftStringLength(Formatter.DecimalFormatter(num), titleModel.SecondColumn) + this.FixLeftStringLength(Formatter.DecimalFormatter(Convert.ToDecimal(dictionary["totalMoney"])), titleModel.ThirdColumn);
-                        strBuilder.Append(GetPrintLine(str4, E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                        string figuresLine = this.FixStringLength(" ", titleModel.FirstColumn) + this.FixLeftStringLength(Formatter.DecimalFormatter(dishNum), titleModel.SecondColumn) + this.FixLeftStringLength(Formatter.DecimalFormatter(Convert.ToDecimal(dishTypeRow["totalMoney"])), titleModel.ThirdColumn);
+                        strBuilder.Append(GetPrintLine(figuresLine, E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
 
-                    totalMoney = totalMoney + Convert.ToDecimal(dictionary["totalMoney"]);
+                    totalMoney = totalMoney + Convert.ToDecimal(dishTypeRow["totalMoney"]);
                 }
                 // This total is the sum of the printed rows, not a separate query.
                 strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(totalMoney), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
@@ -381,7 +381,7 @@ namespace Com.Dalvedex.Print
 
             // Same structure as the category query, but grouped by statistics type. Dishes with no
             // statistics type fall under the fixed name and sort last under code '9999'.
-            string sql2 = "SELECT IFNULL(sum(DishTotalMoney),0) as totalMoney,IFNULL(sum(DishPaidMoney),0) as totalPaid,StatisticsName,sum(num) as num " +
+            string dishStatisticTypeStatisticsSql = "SELECT IFNULL(sum(DishTotalMoney),0) as totalMoney,IFNULL(sum(DishPaidMoney),0) as totalPaid,StatisticsName,sum(num) as num " +
                         "FROM (" +
                         "SELECT HisOrderZhuoTaiDish.UID,HisOrderZhuoTaiDish.DishTotalMoney,HisOrderZhuoTaiDish.DishPaidMoney," +
                         "(HisOrderZhuoTaiDish.DishNum + HisOrderZhuoTaiDish.DishZengSongNum) as num," +
@@ -405,7 +405,7 @@ namespace Com.Dalvedex.Print
 
             if (param.showFenTanFeiShiShou == true)
             {
-                sql2 = "SELECT IFNULL(sum(FenTanDishPaidMoney),0) as totalMoney,IFNULL(sum(DishPaidMoney),0) as totalPaid,StatisticsName,sum(num) as num " +
+                dishStatisticTypeStatisticsSql = "SELECT IFNULL(sum(FenTanDishPaidMoney),0) as totalMoney,IFNULL(sum(DishPaidMoney),0) as totalPaid,StatisticsName,sum(num) as num " +
                         "FROM (" +
                         "SELECT HisOrderZhuoTaiDish.UID,HisOrderZhuoTaiDish.FenTanDishPaidMoney,HisOrderZhuoTaiDish.DishPaidMoney," +
                         "(HisOrderZhuoTaiDish.DishNum + HisOrderZhuoTaiDish.DishZengSongNum) as num," +
@@ -430,9 +430,9 @@ namespace Com.Dalvedex.Print
 
             if (ifDiffAsYouHui == true)
             {
-                // As with sql1, this override replaces the apportioned variant whenever
+                // As with dishTypeStatisticsSql, this override replaces the apportioned variant whenever
                 // ifDiffAsYouHui is on.
-                sql2 = " SELECT S.UID, S.Name as StatisticsName, SUM(S.M) as totalMoney,SUM(num) as num FROM " +
+                dishStatisticTypeStatisticsSql = " SELECT S.UID, S.Name as StatisticsName, SUM(S.M) as totalMoney,SUM(num) as num FROM " +
                         "(" +
                         " select IFNULL(statis.UID, '') UID,IFNULL(statis.StatisticsName, '无品项统计类型') Name,sum(dish.DishNum + dish.DishZengSongNum) as num,statis.StatisticsCode,SUM(dish.DishTotalMoney) as M " +
                         "  from HisOrderInfo info " +
@@ -465,12 +465,12 @@ namespace Com.Dalvedex.Print
                         " ORDER BY S.StatisticsCode ";
             }
 
-            List<Dictionary<string, object>> dishStatisticTypeStatisticsList = EntityTool.ToDictionaryList(sql2);
+            List<Dictionary<string, object>> dishStatisticTypeStatisticsList = EntityTool.ToDictionaryList(dishStatisticTypeStatisticsSql);
 
             // By default the final "s" column is OrderShiJiMoney. It is swapped for the
             // apportioned received money below, but only when the statistics-type section is
             // printed and apportioned non-received mode is on.
-            string sql3 = "select IFNULL(sum(OrderZheKouMoney),0) as z,IFNULL(sum(OrderYouMianMoney),0) as y,IFNULL(sum(OrderMoLingMoney),0) as ml,IFNULL(sum(OrderYuanShiMoney),0) as ys,IFNULL(sum(OrderShiJiMoney),0) as s from HisOrderInfo " +
+            string youHuiTotalsSql = "select IFNULL(sum(OrderZheKouMoney),0) as z,IFNULL(sum(OrderYouMianMoney),0) as y,IFNULL(sum(OrderMoLingMoney),0) as ml,IFNULL(sum(OrderYuanShiMoney),0) as ys,IFNULL(sum(OrderShiJiMoney),0) as s from HisOrderInfo " +
                         " where  bancihaoid = '" + EscapeSql(banci.UID) + "'";
 
             
@@ -482,35 +482,35 @@ namespace Com.Dalvedex.Print
                 decimal totalMoney = 0;
                 for (int i = 0; i < dishStatisticTypeStatisticsList.Count; i++)
                 {
-                    Dictionary<string, object> dictionary = dishStatisticTypeStatisticsList[i];
-                    decimal num = Formatter.GetFormattedNum(Convert.ToDecimal(dictionary["num"]), 3);
-                    string tName = dictionary["StatisticsName"].ToString();
+                    Dictionary<string, object> statisticsTypeRow = dishStatisticTypeStatisticsList[i];
+                    decimal dishNum = Formatter.GetFormattedNum(Convert.ToDecimal(statisticsTypeRow["num"]), 3);
+                    string tName = statisticsTypeRow["StatisticsName"].ToString();
                     if (this.GetStrLength(tName, 1) <= titleModel.FirstColumn)
                     {
-                        string str3 = this.FixStringLength(tName, titleModel.FirstColumn) + this.FixLeftStringLength(Formatter.DecimalFormatter(num), titleModel.SecondColumn) + this.FixLeftStringLength(Formatter.DecimalFormatter(Convert.ToDecimal(dictionary["totalMoney"])), titleModel.ThirdColumn);
-                        strBuilder.Append(GetPrintLine(str3, E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                        string nameAndFiguresLine = this.FixStringLength(tName, titleModel.FirstColumn) + this.FixLeftStringLength(Formatter.DecimalFormatter(dishNum), titleModel.SecondColumn) + this.FixLeftStringLength(Formatter.DecimalFormatter(Convert.ToDecimal(statisticsTypeRow["totalMoney"])), titleModel.ThirdColumn);
+                        strBuilder.Append(GetPrintLine(nameAndFiguresLine, E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
                     else
                     {
                         strBuilder.Append(GetPrintLine(tName, E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
-                        string str4 = this.FixStringLength(" ", titleModel.FirstColumn) + this.FixLeftStringLength(Formatter.DecimalFormatter(num), titleModel.SecondColumn) + this.FixLeftStringLength(Formatter.DecimalFormatter(Convert.ToDecimal(dictionary["totalMoney"])), titleModel.ThirdColumn);
-                        strBuilder.Append(GetPrintLine(str4, E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                        string figuresLine = this.FixStringLength(" ", titleModel.FirstColumn) + this.FixLeftStringLength(Formatter.DecimalFormatter(dishNum), titleModel.SecondColumn) + this.FixLeftStringLength(Formatter.DecimalFormatter(Convert.ToDecimal(statisticsTypeRow["totalMoney"])), titleModel.ThirdColumn);
+                        strBuilder.Append(GetPrintLine(figuresLine, E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
 
-                    totalMoney = totalMoney + Convert.ToDecimal(dictionary["totalMoney"]);
+                    totalMoney = totalMoney + Convert.ToDecimal(statisticsTypeRow["totalMoney"]);
                 }
                 strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(totalMoney), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
 
                 if (param.showFenTanFeiShiShou == true)
                 {
-                    sql3 = "select IFNULL(sum(OrderZheKouMoney),0) as z,IFNULL(sum(OrderYouMianMoney),0) as y,IFNULL(sum(OrderMoLingMoney),0) as ml,IFNULL(sum(OrderYuanShiMoney),0) as ys,IFNULL(sum(OrderFenTanShiShouMoney),0) as s from HisOrderInfo " +
+                    youHuiTotalsSql = "select IFNULL(sum(OrderZheKouMoney),0) as z,IFNULL(sum(OrderYouMianMoney),0) as y,IFNULL(sum(OrderMoLingMoney),0) as ml,IFNULL(sum(OrderYuanShiMoney),0) as ys,IFNULL(sum(OrderFenTanShiShouMoney),0) as s from HisOrderInfo " +
                              " where  bancihaoid = '" + EscapeSql(banci.UID) + "'";
                 }
             }
 
             // The z, y, ml, ys and s fields are read from row 0 of this single aggregate row in
             // the financial section.
-            List<Dictionary<string, object>> youHuiTotals = EntityTool.ToDictionaryList(sql3);
+            List<Dictionary<string, object>> youHuiTotals = EntityTool.ToDictionaryList(youHuiTotalsSql);
 
             if (param.showFinancialStatistics == true)
             {
@@ -523,8 +523,8 @@ namespace Com.Dalvedex.Print
                 {
                     for (int i = 0; i < dishTypeStatisticsList.Count; i++)
                     {
-                        Dictionary<string, object> dictionary = dishTypeStatisticsList[i];
-                        yingShou += Convert.ToDecimal(dictionary["totalMoney"]);
+                        Dictionary<string, object> dishTypeRow = dishTypeStatisticsList[i];
+                        yingShou += Convert.ToDecimal(dishTypeRow["totalMoney"]);
                     }
                     strBuilder.Append(GetPrintLine("应收：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(yingShou), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                 }
@@ -578,7 +578,7 @@ namespace Com.Dalvedex.Print
                 else
                 {
                     // Without ifDiffAsYouHui, the total is the stored actual money, or the
-                    // apportioned received money if sql3 was swapped above.
+                    // apportioned received money if youHuiTotalsSql was swapped above.
                     strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(youHuiTotals[0]["s"])), 10, E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
                 }
 
@@ -692,11 +692,11 @@ namespace Com.Dalvedex.Print
                     decimal outWaiMaiAmount = 0;
                     for (int i = 0; i < outWaiMaiList.Count; i++)
                     {
-                        Dictionary<string,object> item = outWaiMaiList[i];
-                        strBuilder.Append(GetPrintLine(item["CWKMName"]?.ToString() + "：" +
-                                                       this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["ShiShouMoney"])), 10, E_DANJU_FONT_SIZE.正常大小),
+                        Dictionary<string,object> outWaiMaiJieSuan = outWaiMaiList[i];
+                        strBuilder.Append(GetPrintLine(outWaiMaiJieSuan["CWKMName"]?.ToString() + "：" +
+                                                       this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(outWaiMaiJieSuan["ShiShouMoney"])), 10, E_DANJU_FONT_SIZE.正常大小),
                             E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
-                        outWaiMaiAmount += Convert.ToDecimal(item["ShiShouMoney"]);
+                        outWaiMaiAmount += Convert.ToDecimal(outWaiMaiJieSuan["ShiShouMoney"]);
                     }
                     strBuilder.Append(GetPrintLine("合计：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(outWaiMaiAmount), 10, E_DANJU_FONT_SIZE.两倍高),
                         E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
@@ -782,24 +782,24 @@ namespace Com.Dalvedex.Print
                     List<Dictionary<string, object>> cwkmsInfo = JsonTool.Deserialize<List<Dictionary<string, object>>>(sumInfo["cwkm"].ToString());
                     for (int i = 0; i < cwkmsInfo.Count; i++)
                     {
-                        Dictionary<string, object> item = cwkmsInfo[i];
+                        Dictionary<string, object> cwkmDic = cwkmsInfo[i];
                         // An account counts as cash if its name contains 现金 or
                         // IsSpecialPayMannerInclude matches it. Card fees (kafei) count toward the
                         // cash top-up.
-                        if (item["cwkmname"].ToString().Contains("现金") || IsSpecialPayMannerInclude(item["cwkmuid"].ToString(), "现金"))
+                        if (cwkmDic["cwkmname"].ToString().Contains("现金") || IsSpecialPayMannerInclude(cwkmDic["cwkmuid"].ToString(), "现金"))
                         {
                             totalChongZhiMoney = Formatter.
-                                GetMoneyFormatter(totalChongZhiMoney + Convert.ToDecimal(item["chongzhimoney"]) + Convert.ToDecimal(item["kafei"]));
+                                GetMoneyFormatter(totalChongZhiMoney + Convert.ToDecimal(cwkmDic["chongzhimoney"]) + Convert.ToDecimal(cwkmDic["kafei"]));
                         }
 
                         // A row without an IfShiShou flag is treated as received money.
-                        if (!item.ContainsKey("IfShiShou") || CommonTool.ConvertToBool(item["IfShiShou"]))
+                        if (!cwkmDic.ContainsKey("IfShiShou") || CommonTool.ConvertToBool(cwkmDic["IfShiShou"]))
                         {
-                            AddTongJiJieSuanList(addJieSuanList, item["cwkmname"].ToString(), Formatter.GetMoneyFormatter(Convert.ToDecimal(item["chongzhimoney"]) + Convert.ToDecimal(item["kafei"])));
+                            AddTongJiJieSuanList(addJieSuanList, cwkmDic["cwkmname"].ToString(), Formatter.GetMoneyFormatter(Convert.ToDecimal(cwkmDic["chongzhimoney"]) + Convert.ToDecimal(cwkmDic["kafei"])));
                         }
 
-                        strBuilder.Append(GetPrintLine(item["cwkmname"] +"：" +
-                                                       this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["chongzhimoney"]) + Convert.ToDecimal(item["kafei"])), 10, E_DANJU_FONT_SIZE.正常大小),
+                        strBuilder.Append(GetPrintLine(cwkmDic["cwkmname"] +"：" +
+                                                       this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(cwkmDic["chongzhimoney"]) + Convert.ToDecimal(cwkmDic["kafei"])), 10, E_DANJU_FONT_SIZE.正常大小),
                             E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                     }
 
@@ -819,18 +819,18 @@ namespace Com.Dalvedex.Print
                         decimal totalOpenCardMoney = 0;
                         for (int i = 0; i < openCards.Count; i++)
                         {
-                            Dictionary<string, object> item = openCards[i];
-                            totalOpenCardMoney = Formatter.GetMoneyFormatter(totalOpenCardMoney + Convert.ToDecimal(item["HisMoney"]));
-                            if (!item.ContainsKey("IfShiShou") || CommonTool.ConvertToBool(item["IfShiShou"]))
+                            Dictionary<string, object> cwkmDic = openCards[i];
+                            totalOpenCardMoney = Formatter.GetMoneyFormatter(totalOpenCardMoney + Convert.ToDecimal(cwkmDic["HisMoney"]));
+                            if (!cwkmDic.ContainsKey("IfShiShou") || CommonTool.ConvertToBool(cwkmDic["IfShiShou"]))
                             {
-                                AddTongJiJieSuanList(addJieSuanList, item["CWKMName"].ToString(), Formatter.GetMoneyFormatter(Convert.ToDecimal(item["HisMoney"])));
+                                AddTongJiJieSuanList(addJieSuanList, cwkmDic["CWKMName"].ToString(), Formatter.GetMoneyFormatter(Convert.ToDecimal(cwkmDic["HisMoney"])));
                             }
-                            if (item["CWKMName"].ToString().Contains("现金") || IsSpecialPayMannerInclude(item["CWKMGuid"].ToString(), "现金"))
+                            if (cwkmDic["CWKMName"].ToString().Contains("现金") || IsSpecialPayMannerInclude(cwkmDic["CWKMGuid"].ToString(), "现金"))
                             {
-                                CardAmount = Formatter.GetMoneyFormatter(CardAmount + Convert.ToDecimal(item["HisMoney"]));
+                                CardAmount = Formatter.GetMoneyFormatter(CardAmount + Convert.ToDecimal(cwkmDic["HisMoney"]));
                             }
-                            strBuilder.Append(GetPrintLine(item["CWKMName"] + "：" +
-                                                           this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["HisMoney"])), 10, E_DANJU_FONT_SIZE.正常大小),
+                            strBuilder.Append(GetPrintLine(cwkmDic["CWKMName"] + "：" +
+                                                           this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(cwkmDic["HisMoney"])), 10, E_DANJU_FONT_SIZE.正常大小),
                                 E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                         }
 
@@ -846,19 +846,19 @@ namespace Com.Dalvedex.Print
                         decimal totalOpenCardMoney = 0;
                         for (int i = 0; i < openCards.Count; i++)
                         {
-                            Dictionary<string, object> item = openCards[i];
-                            totalOpenCardMoney = Formatter.GetMoneyFormatter(totalOpenCardMoney + Convert.ToDecimal(item["HisMoney"]));
-                            if (!item.ContainsKey("IfShiShou") || CommonTool.ConvertToBool(item["IfShiShou"]))
+                            Dictionary<string, object> cwkmDic = openCards[i];
+                            totalOpenCardMoney = Formatter.GetMoneyFormatter(totalOpenCardMoney + Convert.ToDecimal(cwkmDic["HisMoney"]));
+                            if (!cwkmDic.ContainsKey("IfShiShou") || CommonTool.ConvertToBool(cwkmDic["IfShiShou"]))
                             {
-                                AddTongJiJieSuanList(addJieSuanList, item["CWKMName"].ToString(), Formatter.GetMoneyFormatter(Convert.ToDecimal(item["HisMoney"])));
+                                AddTongJiJieSuanList(addJieSuanList, cwkmDic["CWKMName"].ToString(), Formatter.GetMoneyFormatter(Convert.ToDecimal(cwkmDic["HisMoney"])));
                             }
-                            if (item["CWKMName"].ToString().Contains("现金") || IsSpecialPayMannerInclude(item["CWKMGuid"].ToString(), "现金"))
+                            if (cwkmDic["CWKMName"].ToString().Contains("现金") || IsSpecialPayMannerInclude(cwkmDic["CWKMGuid"].ToString(), "现金"))
                             {
-                                ReNewAmount = Formatter.GetMoneyFormatter(ReNewAmount + Convert.ToDecimal(item["HisMoney"]));
+                                ReNewAmount = Formatter.GetMoneyFormatter(ReNewAmount + Convert.ToDecimal(cwkmDic["HisMoney"]));
 
                             }
-                            strBuilder.Append(GetPrintLine(item["CWKMName"] + "：" +
-                                                           this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["HisMoney"])), 10, E_DANJU_FONT_SIZE.正常大小),
+                            strBuilder.Append(GetPrintLine(cwkmDic["CWKMName"] + "：" +
+                                                           this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(cwkmDic["HisMoney"])), 10, E_DANJU_FONT_SIZE.正常大小),
                                 E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                         }
 
@@ -883,24 +883,24 @@ namespace Com.Dalvedex.Print
                         List<Dictionary<string, object>> cwkmsInfoFu = JsonTool.Deserialize<List<Dictionary<string, object>>>(sumInfo["cwkm_fuchongzhi"].ToString());
                         for (int i = 0; i < cwkmsInfoFu.Count; i++)
                         {
-                            Dictionary<string, object> item = cwkmsInfoFu[i];
-                            if (string.Equals(item["cwkmname"].ToString(), "负赠送"))
+                            Dictionary<string, object> cwkmDic = cwkmsInfoFu[i];
+                            if (string.Equals(cwkmDic["cwkmname"].ToString(), "负赠送"))
                             {
-                                strBuilder.Append(GetPrintLine(item["cwkmname"] + "：" +
+                                strBuilder.Append(GetPrintLine(cwkmDic["cwkmname"] + "：" +
                                                                this.FixLeftStringLength(
                                                                    Formatter.DecimalMoneyFormatter(
                                                                        Convert.ToDecimal(
-                                                                           item["zengsongmoney"])), 10,
+                                                                           cwkmDic["zengsongmoney"])), 10,
                                                                    E_DANJU_FONT_SIZE.正常大小),
                                     E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                             }
                             else
                             {
-                                strBuilder.Append(GetPrintLine(item["cwkmname"] + "：" +
+                                strBuilder.Append(GetPrintLine(cwkmDic["cwkmname"] + "：" +
                                                                this.FixLeftStringLength(
                                                                    Formatter.DecimalMoneyFormatter(
                                                                        Convert.ToDecimal(
-                                                                           item["chongzhimoney"])), 10,
+                                                                           cwkmDic["chongzhimoney"])), 10,
                                                                    E_DANJU_FONT_SIZE.正常大小),
                                     E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                             }
@@ -994,27 +994,27 @@ namespace Com.Dalvedex.Print
                             List<Dictionary<string, object>> cwkmsInfoFu = JsonTool.Deserialize<List<Dictionary<string, object>>>(sumInfo["cwkmtuika"].ToString());
                             for (int i = 0; i < cwkmsInfoFu.Count; i++)
                             {
-                                Dictionary<string, object> item = cwkmsInfoFu[i];
+                                Dictionary<string, object> cwkmDic = cwkmsInfoFu[i];
                                 // Card-cancellation amounts are printed negated. They also enter
                                 // the received summary as negative amounts.
-                                strBuilder.Append(GetPrintLine(item["cwkmname"] + "：" +
+                                strBuilder.Append(GetPrintLine(cwkmDic["cwkmname"] + "：" +
                                                                this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(
-                                                                       -(Convert.ToDecimal(item["chongzhimoney"]) +
-                                                                         Convert.ToDecimal(item["kafei"]))), 10,
+                                                                       -(Convert.ToDecimal(cwkmDic["chongzhimoney"]) +
+                                                                         Convert.ToDecimal(cwkmDic["kafei"]))), 10,
                                                                    E_DANJU_FONT_SIZE.正常大小),
                                     E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
-                                chongzhimoney = Formatter.GetMoneyFormatter(chongzhimoney + Convert.ToDecimal(item["chongzhimoney"]));
+                                chongzhimoney = Formatter.GetMoneyFormatter(chongzhimoney + Convert.ToDecimal(cwkmDic["chongzhimoney"]));
 
                                 // TkAmount adds up only cash refund accounts, and is
                                 // later subtracted from the cash to hand in.
-                                if (item["cwkmname"].ToString().Contains("现金") || (item.ContainsKey("cwkmuid") && IsSpecialPayMannerInclude(item["cwkmuid"].ToString(), "现金")))
+                                if (cwkmDic["cwkmname"].ToString().Contains("现金") || (cwkmDic.ContainsKey("cwkmuid") && IsSpecialPayMannerInclude(cwkmDic["cwkmuid"].ToString(), "现金")))
                                 {
-                                    TkAmount = Formatter.GetMoneyFormatter(TkAmount + Convert.ToDecimal(item["chongzhimoney"]) + Convert.ToDecimal(item["kafei"]));
+                                    TkAmount = Formatter.GetMoneyFormatter(TkAmount + Convert.ToDecimal(cwkmDic["chongzhimoney"]) + Convert.ToDecimal(cwkmDic["kafei"]));
                                 }
 
-                                if (!item.ContainsKey("IfShiShou") || CommonTool.ConvertToBool(item["IfShiShou"]))
+                                if (!cwkmDic.ContainsKey("IfShiShou") || CommonTool.ConvertToBool(cwkmDic["IfShiShou"]))
                                 {
-                                    AddTongJiJieSuanList(addJieSuanList, item["cwkmname"].ToString(), Formatter.GetMoneyFormatter(-(Convert.ToDecimal(item["chongzhimoney"]) + Convert.ToDecimal(item["kafei"]))));
+                                    AddTongJiJieSuanList(addJieSuanList, cwkmDic["cwkmname"].ToString(), Formatter.GetMoneyFormatter(-(Convert.ToDecimal(cwkmDic["chongzhimoney"]) + Convert.ToDecimal(cwkmDic["kafei"]))));
                                 }
                             }
                         }
@@ -1034,20 +1034,20 @@ namespace Com.Dalvedex.Print
                     List<Dictionary<string, object>> repayInfo = JsonTool.Deserialize<List<Dictionary<string, object>>>(sumInfo["signreplayinfo"].ToString());
                     for (int i = 0; i < repayInfo.Count; i++)
                     {
-                        Dictionary<string, object> item = repayInfo[i];
-                        strBuilder.Append(GetPrintLine(item["RepayCWKM"]?.ToString() + "(" + item["ReplayCount"]?.ToString() + "次)：" +
-                                                       this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["RepayMoney"])), 10, E_DANJU_FONT_SIZE.正常大小),
+                        Dictionary<string, object> cwkmDic = repayInfo[i];
+                        strBuilder.Append(GetPrintLine(cwkmDic["RepayCWKM"]?.ToString() + "(" + cwkmDic["ReplayCount"]?.ToString() + "次)：" +
+                                                       this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(cwkmDic["RepayMoney"])), 10, E_DANJU_FONT_SIZE.正常大小),
                             E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
                         // Repayment cash is detected by name only, unlike top-ups, which also
                         // check IsSpecialPayMannerInclude.
-                        if (item["RepayCWKM"].ToString().Contains("现金"))
+                        if (cwkmDic["RepayCWKM"].ToString().Contains("现金"))
                         {
-                            RepayAmount = Formatter.GetMoneyFormatter(RepayAmount + Convert.ToDecimal(item["RepayMoney"]));
+                            RepayAmount = Formatter.GetMoneyFormatter(RepayAmount + Convert.ToDecimal(cwkmDic["RepayMoney"]));
                         }
 
-                        if (BaseDataHandler.Instance.GetBaseCaiWuKeMuBaseName(item["RepayCWKM"].ToString()).IfShiShou)
+                        if (BaseDataHandler.Instance.GetBaseCaiWuKeMuBaseName(cwkmDic["RepayCWKM"].ToString()).IfShiShou)
                         {
-                            AddTongJiJieSuanList(addJieSuanList, item["RepayCWKM"].ToString(), Formatter.GetMoneyFormatter(Convert.ToDecimal(item["RepayMoney"])));
+                            AddTongJiJieSuanList(addJieSuanList, cwkmDic["RepayCWKM"].ToString(), Formatter.GetMoneyFormatter(Convert.ToDecimal(cwkmDic["RepayMoney"])));
                         }
                     }
 
@@ -1308,8 +1308,8 @@ namespace Com.Dalvedex.Print
                         E_DANJU_FONT_SIZE.正常大小));
                     decimal shiShouTotal = 0;
                     decimal notShiShouTotal = 0;
-                    StringBuilder builder3 = new StringBuilder();
-                    StringBuilder builder4 = new StringBuilder();
+                    StringBuilder shiShouLines = new StringBuilder();
+                    StringBuilder notShiShouLines = new StringBuilder();
                     foreach (var cwkm in sListShiShou.Keys)
                     {
                         decimal shiShouMoney = 0;
@@ -1319,7 +1319,7 @@ namespace Com.Dalvedex.Print
                             //实收
                             shiShouMoney = Formatter.GetMoneyFormatter(sListFsListShiShou[cwkm]);
                             shiShouTotal += shiShouMoney;
-                            builder3.Append(GetPrintLine(cwkm + "：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(shiShouMoney), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                            shiShouLines.Append(GetPrintLine(cwkm + "：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(shiShouMoney), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                         }
 
                         if (qtList.ContainsKey(cwkm))
@@ -1327,19 +1327,19 @@ namespace Com.Dalvedex.Print
                             //非实收
                             qitaMoney = Formatter.GetMoneyFormatter(qtList[cwkm]);
                             notShiShouTotal += qitaMoney;
-                            builder4.Append(GetPrintLine(cwkm + "：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(qitaMoney), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                            notShiShouLines.Append(GetPrintLine(cwkm + "：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(qitaMoney), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                         }
                     }
 
                     strBuilder.Append(GetPrintLine("实收", E_DANJU_ALIGN.居左,
                         E_DANJU_FONT_SIZE.正常大小));
-                    strBuilder.Append(builder3.ToString());
+                    strBuilder.Append(shiShouLines.ToString());
                     strBuilder.Append(GetPrintLine("小计：" +
                                                    this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(shiShouTotal), 10, E_DANJU_FONT_SIZE.正常大小),
                         E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
                     strBuilder.Append(GetPrintLine("非实收", E_DANJU_ALIGN.居左,
                         E_DANJU_FONT_SIZE.正常大小));
-                    strBuilder.Append(builder4.ToString());
+                    strBuilder.Append(notShiShouLines.ToString());
                     strBuilder.Append(GetPrintLine("小计：" +
                                                    this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(notShiShouTotal), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.两倍高));
                     // The grand total is the received subtotal plus the non-received subtotal.
@@ -1400,11 +1400,11 @@ namespace Com.Dalvedex.Print
             for (int i = 0; i < senderCard02.Count; i++)
             {
                 //每一笔账单
-                Dictionary<string, object> item = senderCard02[i];
+                Dictionary<string, object> orderInfo = senderCard02[i];
 
 
-                List<Dictionary<string, object>> lstJieSuan = lstJieSuanAll[item["UID"].ToString()].ToList();
-                List<Dictionary<string, object>> lstOrderDaTai = lstOrderDaTaiAll[item["UID"].ToString()].ToList();
+                List<Dictionary<string, object>> lstJieSuan = lstJieSuanAll[orderInfo["UID"].ToString()].ToList();
+                List<Dictionary<string, object>> lstOrderDaTai = lstOrderDaTaiAll[orderInfo["UID"].ToString()].ToList();
 
                 string daTaiStr = "";
                 string daTaiStr2 = "";
@@ -1429,7 +1429,7 @@ namespace Com.Dalvedex.Print
 
                 if (ifZhenDa)
                 {
-                    strBuilder.Append(GetPrintLine("" + item["OrderCode"]?.ToString() + "," + daTaiStr2, E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                    strBuilder.Append(GetPrintLine("" + orderInfo["OrderCode"]?.ToString() + "," + daTaiStr2, E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     if (lstJieSuan != null && lstJieSuan.Count > 0)
                     {
                         string orderDetail = FixStringLength(" ", 4);
@@ -1442,18 +1442,18 @@ namespace Com.Dalvedex.Print
 
                         // The discount shown per order is discount + waiver + rounding amount.
                         orderDetail = orderDetail + "优惠：" +
-                                      Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["OrderZheKouMoney"]) +
-                                                                      Convert.ToDecimal(item["OrderYouMianMoney"]) + Convert.ToDecimal(item["OrderMoLingMoney"]));
+                                      Formatter.DecimalMoneyFormatter(Convert.ToDecimal(orderInfo["OrderZheKouMoney"]) +
+                                                                      Convert.ToDecimal(orderInfo["OrderYouMianMoney"]) + Convert.ToDecimal(orderInfo["OrderMoLingMoney"]));
                         strBuilder.Append(GetPrintLine(orderDetail, E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
                     else
                     {
-                        strBuilder.Append(GetPrintLine(FixStringLength(" ", 4) + "优惠：" + Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["OrderZheKouMoney"]) + Convert.ToDecimal(item["OrderYouMianMoney"]) + Convert.ToDecimal(item["OrderMoLingMoney"])), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                        strBuilder.Append(GetPrintLine(FixStringLength(" ", 4) + "优惠：" + Formatter.DecimalMoneyFormatter(Convert.ToDecimal(orderInfo["OrderZheKouMoney"]) + Convert.ToDecimal(orderInfo["OrderYouMianMoney"]) + Convert.ToDecimal(orderInfo["OrderMoLingMoney"])), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
                 }
                 else
                 {
-                    strBuilder.Append(GetPrintLine("账单号：" + item["OrderCode"]?.ToString(), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                    strBuilder.Append(GetPrintLine("账单号：" + orderInfo["OrderCode"]?.ToString(), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
 
                     if (lstJieSuan != null && lstJieSuan.Count > 0)
                     {
@@ -1466,15 +1466,15 @@ namespace Com.Dalvedex.Print
                         }
 
                         orderDetail = orderDetail + "优惠金额：" +
-                                      Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["OrderZheKouMoney"]) +
-                                                                      Convert.ToDecimal(item["OrderYouMianMoney"]) + Convert.ToDecimal(item["OrderMoLingMoney"])) + daTaiStr + "\r\n";
+                                      Formatter.DecimalMoneyFormatter(Convert.ToDecimal(orderInfo["OrderZheKouMoney"]) +
+                                                                      Convert.ToDecimal(orderInfo["OrderYouMianMoney"]) + Convert.ToDecimal(orderInfo["OrderMoLingMoney"])) + daTaiStr + "\r\n";
                         strBuilder.Append(GetPrintLine(orderDetail, E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
                     else
                     {
                         strBuilder.Append(GetPrintLine(FixStringLength(" ", 4) + "优惠金额：" +
-                                                       Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["OrderZheKouMoney"]) +
-                                                                                       Convert.ToDecimal(item["OrderYouMianMoney"]) + Convert.ToDecimal(item["OrderMoLingMoney"])) + daTaiStr,
+                                                       Formatter.DecimalMoneyFormatter(Convert.ToDecimal(orderInfo["OrderZheKouMoney"]) +
+                                                                                       Convert.ToDecimal(orderInfo["OrderYouMianMoney"]) + Convert.ToDecimal(orderInfo["OrderMoLingMoney"])) + daTaiStr,
                             E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
                 }
@@ -1528,19 +1528,19 @@ namespace Com.Dalvedex.Print
             }
 
             string tempTypeName = "";
-            decimal sumTotal = 0;
-            decimal total2 = 0;
+            decimal totalDishNum = 0;
+            decimal totalMoney = 0;
             for (int i = 0; i < xiaoShouDishDetail.Count; i++)
             {
-                var item = xiaoShouDishDetail[i];
+                var xiaoShouDish = xiaoShouDishDetail[i];
 
-                sumTotal += Convert.ToDecimal(item["DishNum"]);
-                total2 += Convert.ToDecimal(item["DishTotalMoney"]);
+                totalDishNum += Convert.ToDecimal(xiaoShouDish["DishNum"]);
+                totalMoney += Convert.ToDecimal(xiaoShouDish["DishTotalMoney"]);
                 // A type header is printed whenever the type name changes. This relies on the
                 // query ordering rows by type.
-                if (!string.Equals(item["TypeName"].ToString(), tempTypeName))
+                if (!string.Equals(xiaoShouDish["TypeName"].ToString(), tempTypeName))
                 {
-                    tempTypeName = item["TypeName"].ToString();
+                    tempTypeName = xiaoShouDish["TypeName"].ToString();
                     strBuilder.Append(ifZhenDa ? PrintSeparatedLine(E_PAPER_TYPE.七十六毫米) : PrintSeparatedLine(paperType));
                     strBuilder.Append(GetPrintLine(tempTypeName, E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     strBuilder.Append(ifZhenDa ? PrintSeparatedLine(E_PAPER_TYPE.七十六毫米) : PrintSeparatedLine(paperType));
@@ -1551,45 +1551,45 @@ namespace Com.Dalvedex.Print
                     // Each branch uses the same number as the name width and as the wrap
                     // threshold: 22 for 76 mm, 20 for type 0, 15 for 58 mm, or 16 on the other 58
                     // mm printer. Longer names take a line of their own.
-                    if (GetStrLength(item["DishName"].ToString().Trim()) <= 22)
+                    if (GetStrLength(xiaoShouDish["DishName"].ToString().Trim()) <= 22)
                     {
-                        strBuilder.Append(GetPrintLine(FixStringLength(item["DishName"].ToString().Trim(), 22) +
-                                                       FixLeftStringLength(GetSpecialUnitFormatter(Convert.ToDecimal(item["DishNum"])) ?? "", 8,
+                        strBuilder.Append(GetPrintLine(FixStringLength(xiaoShouDish["DishName"].ToString().Trim(), 22) +
+                                                       FixLeftStringLength(GetSpecialUnitFormatter(Convert.ToDecimal(xiaoShouDish["DishNum"])) ?? "", 8,
                                                            E_DANJU_FONT_SIZE.正常大小) +
-                                                       FixLeftStringLength(Formatter.GetMoneyFormatter(Convert.ToDecimal(item["DishTotalMoney"])).ToString() ?? "", 8,
+                                                       FixLeftStringLength(Formatter.GetMoneyFormatter(Convert.ToDecimal(xiaoShouDish["DishTotalMoney"])).ToString() ?? "", 8,
                                                            E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
                     else
                     {
-                        strBuilder.Append(GetPrintLine(item["DishName"].ToString().Trim(), E_DANJU_ALIGN.居左,
+                        strBuilder.Append(GetPrintLine(xiaoShouDish["DishName"].ToString().Trim(), E_DANJU_ALIGN.居左,
                             E_DANJU_FONT_SIZE.正常大小));
                         strBuilder.Append(GetPrintLine(FixLeftStringLength(
-                            GetSpecialUnitFormatter(Convert.ToDecimal(item["DishNum"])) ?? "", 30,
+                            GetSpecialUnitFormatter(Convert.ToDecimal(xiaoShouDish["DishNum"])) ?? "", 30,
                             E_DANJU_FONT_SIZE.正常大小) +
                                                        FixLeftStringLength(Formatter
-                                                               .GetMoneyFormatter(Convert.ToDecimal(item["DishTotalMoney"])).ToString() ?? "", 8,
+                                                               .GetMoneyFormatter(Convert.ToDecimal(xiaoShouDish["DishTotalMoney"])).ToString() ?? "", 8,
                                                            E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
                 }
                 else if ((int)paperType == 0)
                 {
-                    if (GetStrLength(item["DishName"].ToString().Trim()) <= 20)
+                    if (GetStrLength(xiaoShouDish["DishName"].ToString().Trim()) <= 20)
                     {
-                        strBuilder.Append(GetPrintLine(FixStringLength(item["DishName"].ToString().Trim(), 20) +
-                                                       FixLeftStringLength(GetSpecialUnitFormatter(Convert.ToDecimal(item["DishNum"])) ?? "", 10,
+                        strBuilder.Append(GetPrintLine(FixStringLength(xiaoShouDish["DishName"].ToString().Trim(), 20) +
+                                                       FixLeftStringLength(GetSpecialUnitFormatter(Convert.ToDecimal(xiaoShouDish["DishNum"])) ?? "", 10,
                                                            E_DANJU_FONT_SIZE.正常大小) +
-                                                       FixLeftStringLength(Formatter.GetMoneyFormatter(Convert.ToDecimal(item["DishTotalMoney"])).ToString() ?? "", 12,
+                                                       FixLeftStringLength(Formatter.GetMoneyFormatter(Convert.ToDecimal(xiaoShouDish["DishTotalMoney"])).ToString() ?? "", 12,
                                                            E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
                     else
                     {
-                        strBuilder.Append(GetPrintLine(item["DishName"].ToString().Trim(), E_DANJU_ALIGN.居左,
+                        strBuilder.Append(GetPrintLine(xiaoShouDish["DishName"].ToString().Trim(), E_DANJU_ALIGN.居左,
                             E_DANJU_FONT_SIZE.正常大小));
                         strBuilder.Append(GetPrintLine(FixLeftStringLength(
-                            GetSpecialUnitFormatter(Convert.ToDecimal(item["DishNum"])) ?? "", 30,
+                            GetSpecialUnitFormatter(Convert.ToDecimal(xiaoShouDish["DishNum"])) ?? "", 30,
                             E_DANJU_FONT_SIZE.正常大小) +
                                                        FixLeftStringLength(Formatter
-                                                               .GetMoneyFormatter(Convert.ToDecimal(item["DishTotalMoney"])).ToString() ?? "", 12,
+                                                               .GetMoneyFormatter(Convert.ToDecimal(xiaoShouDish["DishTotalMoney"])).ToString() ?? "", 12,
                                                            E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
                 }
@@ -1597,46 +1597,46 @@ namespace Com.Dalvedex.Print
                 {
                     if (!isAiBaoPrinter)
                     {
-                        if (GetStrLength(item["DishName"].ToString().Trim()) <= 15)
+                        if (GetStrLength(xiaoShouDish["DishName"].ToString().Trim()) <= 15)
                         {
-                            strBuilder.Append(GetPrintLine(FixStringLength(item["DishName"].ToString().Trim(), 15) +
-                                                           FixLeftStringLength(GetSpecialUnitFormatter(Convert.ToDecimal(item["DishNum"])) ?? "", 8,
+                            strBuilder.Append(GetPrintLine(FixStringLength(xiaoShouDish["DishName"].ToString().Trim(), 15) +
+                                                           FixLeftStringLength(GetSpecialUnitFormatter(Convert.ToDecimal(xiaoShouDish["DishNum"])) ?? "", 8,
                                                                E_DANJU_FONT_SIZE.正常大小) +
-                                                           FixLeftStringLength(Formatter.GetMoneyFormatter(Convert.ToDecimal(item["DishTotalMoney"])).ToString() ?? "", 9,
+                                                           FixLeftStringLength(Formatter.GetMoneyFormatter(Convert.ToDecimal(xiaoShouDish["DishTotalMoney"])).ToString() ?? "", 9,
                                                                E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                         }
                         else
                         {
-                            strBuilder.Append(GetPrintLine(item["DishName"].ToString().Trim(), E_DANJU_ALIGN.居左,
+                            strBuilder.Append(GetPrintLine(xiaoShouDish["DishName"].ToString().Trim(), E_DANJU_ALIGN.居左,
                                 E_DANJU_FONT_SIZE.正常大小));
                             strBuilder.Append(GetPrintLine(FixLeftStringLength(
-                                    GetSpecialUnitFormatter(Convert.ToDecimal(item["DishNum"])) ?? "", 23,
+                                    GetSpecialUnitFormatter(Convert.ToDecimal(xiaoShouDish["DishNum"])) ?? "", 23,
                                     E_DANJU_FONT_SIZE.正常大小) +
                                                            FixLeftStringLength(Formatter
-                                                                   .GetMoneyFormatter(Convert.ToDecimal(item["DishTotalMoney"]))
+                                                                   .GetMoneyFormatter(Convert.ToDecimal(xiaoShouDish["DishTotalMoney"]))
                                                                    .ToString() ?? "", 9,
                                                                E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                         }
                     }
                     else
                     {
-                        if (GetStrLength(item["DishName"].ToString().Trim()) <= 16)
+                        if (GetStrLength(xiaoShouDish["DishName"].ToString().Trim()) <= 16)
                         {
-                            strBuilder.Append(GetPrintLine(FixStringLength(item["DishName"].ToString().Trim(), 16) +
-                                                           FixLeftStringLength(GetSpecialUnitFormatter(Convert.ToDecimal(item["DishNum"])) ?? "", 6,
+                            strBuilder.Append(GetPrintLine(FixStringLength(xiaoShouDish["DishName"].ToString().Trim(), 16) +
+                                                           FixLeftStringLength(GetSpecialUnitFormatter(Convert.ToDecimal(xiaoShouDish["DishNum"])) ?? "", 6,
                                                                E_DANJU_FONT_SIZE.正常大小) +
-                                                           FixLeftStringLength(Formatter.GetMoneyFormatter(Convert.ToDecimal(item["DishTotalMoney"])).ToString() ?? "", 7,
+                                                           FixLeftStringLength(Formatter.GetMoneyFormatter(Convert.ToDecimal(xiaoShouDish["DishTotalMoney"])).ToString() ?? "", 7,
                                                                E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                         }
                         else
                         {
-                            strBuilder.Append(GetPrintLine(item["DishName"].ToString().Trim(), E_DANJU_ALIGN.居左,
+                            strBuilder.Append(GetPrintLine(xiaoShouDish["DishName"].ToString().Trim(), E_DANJU_ALIGN.居左,
                                 E_DANJU_FONT_SIZE.正常大小));
                             strBuilder.Append(GetPrintLine(FixLeftStringLength(
-                                    GetSpecialUnitFormatter(Convert.ToDecimal(item["DishNum"])) ?? "", 22,
+                                    GetSpecialUnitFormatter(Convert.ToDecimal(xiaoShouDish["DishNum"])) ?? "", 22,
                                     E_DANJU_FONT_SIZE.正常大小) +
                                                            FixLeftStringLength(Formatter
-                                                                   .GetMoneyFormatter(Convert.ToDecimal(item["DishTotalMoney"]))
+                                                                   .GetMoneyFormatter(Convert.ToDecimal(xiaoShouDish["DishTotalMoney"]))
                                                                    .ToString() ?? "", 7,
                                                                E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                         }
@@ -1648,21 +1648,21 @@ namespace Com.Dalvedex.Print
             strBuilder.Append(PrintBlank());
             if (ifZhenDa)
             {
-                strBuilder.Append(GetPrintLine(FixStringLength("合计", 22) + FixLeftStringLength(GetSpecialUnitFormatter(sumTotal), 8, E_DANJU_FONT_SIZE.两倍高) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(total2), 8, E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.两倍高));
+                strBuilder.Append(GetPrintLine(FixStringLength("合计", 22) + FixLeftStringLength(GetSpecialUnitFormatter(totalDishNum), 8, E_DANJU_FONT_SIZE.两倍高) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(totalMoney), 8, E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.两倍高));
             }
             else if ((int)paperType == 0)
             {
-                strBuilder.Append(GetPrintLine(FixStringLength("合计", 20) + FixLeftStringLength(GetSpecialUnitFormatter(sumTotal), 10, E_DANJU_FONT_SIZE.两倍高) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(total2), 12, E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.两倍高));
+                strBuilder.Append(GetPrintLine(FixStringLength("合计", 20) + FixLeftStringLength(GetSpecialUnitFormatter(totalDishNum), 10, E_DANJU_FONT_SIZE.两倍高) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(totalMoney), 12, E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.两倍高));
             }
             else if (paperType == E_PAPER_TYPE.五十八毫米)
             {
                 if (!isAiBaoPrinter)
                 {
-                    strBuilder.Append(GetPrintLine(FixStringLength("合计", 15) + FixLeftStringLength(GetSpecialUnitFormatter(sumTotal), 8, E_DANJU_FONT_SIZE.两倍高) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(total2), 9, E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.两倍高));
+                    strBuilder.Append(GetPrintLine(FixStringLength("合计", 15) + FixLeftStringLength(GetSpecialUnitFormatter(totalDishNum), 8, E_DANJU_FONT_SIZE.两倍高) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(totalMoney), 9, E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.两倍高));
                 }
                 else
                 {
-                    strBuilder.Append(GetPrintLine(FixStringLength("合计", 16) + FixLeftStringLength(GetSpecialUnitFormatter(sumTotal), 6, E_DANJU_FONT_SIZE.两倍高) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(total2), 7, E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.两倍高));
+                    strBuilder.Append(GetPrintLine(FixStringLength("合计", 16) + FixLeftStringLength(GetSpecialUnitFormatter(totalDishNum), 6, E_DANJU_FONT_SIZE.两倍高) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(totalMoney), 7, E_DANJU_FONT_SIZE.两倍高), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.两倍高));
                 }
             }
 
@@ -1808,21 +1808,21 @@ namespace Com.Dalvedex.Print
             int cishu = 0;
             for (int i = 0; i < senderCard01.Count; i++)
             {
-                Dictionary<string, object> item = senderCard01[i];
-                totalMoney += Convert.ToDecimal(item["totalMoney"]);
-                cishu += Convert.ToInt32(item["c"]);
+                Dictionary<string, object> jsItem = senderCard01[i];
+                totalMoney += Convert.ToDecimal(jsItem["totalMoney"]);
+                cishu += Convert.ToInt32(jsItem["c"]);
 
                 // In apportioned mode, non-received amounts print negated, because they are
                 // deductions from the receivable. In every other case the stored sign is kept.
                 string totalm = (ifShiShou || !isFenTan) ? 
-                    Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["totalMoney"])) :
-                     Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(item["totalMoney"]));
+                    Formatter.DecimalMoneyFormatter(Convert.ToDecimal(jsItem["totalMoney"])) :
+                     Formatter.DecimalMoneyFormatter(-Convert.ToDecimal(jsItem["totalMoney"]));
                
 
                 // Voucher accounts also show the number of vouchers used, the sum of Memo1 taken
                 // as an integer. If that count cannot be computed, the line falls back to the
                 // plain form without it.
-                if (IsSpecialPayManner(item["CWKMID"].ToString(), "抵用券"))
+                if (IsSpecialPayManner(jsItem["CWKMID"].ToString(), "抵用券"))
                 {
                     try
                     {
@@ -1833,11 +1833,11 @@ namespace Com.Dalvedex.Print
                                      "       WHERE  HisOrderJieSuan.IsValid = 1 AND (((HisOrderJieSuan.CWKMName = '抵用券') AND (BaseCaiWuKeMu.CWKMTypeID IS NULL OR " +
                                      "                BaseCaiWuKeMu.CWKMTypeID = ''))    OR   (BaseCaiWuKeMuType.Name = '抵用券')) " +
                                      "       AND OrderID IN (SELECT UID FROM HisOrderInfo WHERE BanCiHaoID = '" +
-                                     EscapeSql(banciID) + "')  AND HisOrderJieSuan.Memo1 <> '' AND HisOrderJieSuan.CWKMID = '" + EscapeSql(item["CWKMID"].ToString()) +
+                                     EscapeSql(banciID) + "')  AND HisOrderJieSuan.Memo1 <> '' AND HisOrderJieSuan.CWKMID = '" + EscapeSql(jsItem["CWKMID"].ToString()) +
                                      "' ) as t";
                         int cs = Convert.ToInt32(DataManager.Instance.ExecuteScalar(csS));
                         //用券张数
-                        string itemS = item["CWKMName"] + "(" + Convert.ToInt32(item["c"]).ToString() + "笔)(" + cs.ToString() + "张):";
+                        string itemS = jsItem["CWKMName"] + "(" + Convert.ToInt32(jsItem["c"]).ToString() + "笔)(" + cs.ToString() + "张):";
 
                         if (paperType == E_PAPER_TYPE.五十八毫米)
                         {
@@ -1845,7 +1845,7 @@ namespace Com.Dalvedex.Print
                             if (GetStrLength(itemS) <= 22)
                             {
                                 strBuilder.Append(GetPrintLine(
-                                    (item["CWKMName"] + "(" + Convert.ToInt32(item["c"]).ToString() + "笔)(" + cs.ToString() + "张):" +
+                                    (jsItem["CWKMName"] + "(" + Convert.ToInt32(jsItem["c"]).ToString() + "笔)(" + cs.ToString() + "张):" +
                                      this.FixLeftStringLength(totalm, 10, E_DANJU_FONT_SIZE.正常大小)), E_DANJU_ALIGN.居右,
                                     E_DANJU_FONT_SIZE.正常大小));
                             }
@@ -1861,20 +1861,20 @@ namespace Com.Dalvedex.Print
                         else
                         {
                             strBuilder.Append(GetPrintLine(
-                                (item["CWKMName"] + "(" + Convert.ToInt32(item["c"]).ToString() + "笔)(" + cs.ToString() + "张):" +
+                                (jsItem["CWKMName"] + "(" + Convert.ToInt32(jsItem["c"]).ToString() + "笔)(" + cs.ToString() + "张):" +
                                  this.FixLeftStringLength(totalm, 10, E_DANJU_FONT_SIZE.正常大小)), E_DANJU_ALIGN.居右,
                                 E_DANJU_FONT_SIZE.正常大小));
                         }
                     }
                     catch (Exception)
                     {
-                        string itemS = item["CWKMName"] + "(" + Convert.ToInt32(item["c"]).ToString() + "笔):";
+                        string itemS = jsItem["CWKMName"] + "(" + Convert.ToInt32(jsItem["c"]).ToString() + "笔):";
                         if (paperType == E_PAPER_TYPE.五十八毫米)
                         {
                             if (GetStrLength(itemS) <= 22)
                             {
                                 strBuilder.Append(GetPrintLine(
-                                    (item["CWKMName"] + "(" + Convert.ToInt32(item["c"]).ToString() + "笔):" +
+                                    (jsItem["CWKMName"] + "(" + Convert.ToInt32(jsItem["c"]).ToString() + "笔):" +
                                      this.FixLeftStringLength(totalm, 10, E_DANJU_FONT_SIZE.正常大小)), E_DANJU_ALIGN.居右,
                                     E_DANJU_FONT_SIZE.正常大小));
                             }
@@ -1890,14 +1890,14 @@ namespace Com.Dalvedex.Print
                         else
                         {
                             strBuilder.Append(GetPrintLine(
-                                (item["CWKMName"] + "(" + Convert.ToInt32(item["c"]).ToString() + "笔):" +
+                                (jsItem["CWKMName"] + "(" + Convert.ToInt32(jsItem["c"]).ToString() + "笔):" +
                                  this.FixLeftStringLength(totalm, 10, E_DANJU_FONT_SIZE.正常大小)), E_DANJU_ALIGN.居右,
                                 E_DANJU_FONT_SIZE.正常大小));
                         }
                         
                     }
                 }
-                else if (IsSpecialPayManner(item["CWKMID"].ToString(), "优惠券"))
+                else if (IsSpecialPayManner(jsItem["CWKMID"].ToString(), "优惠券"))
                 {
                     try
                     {
@@ -1906,7 +1906,7 @@ namespace Com.Dalvedex.Print
                         // all.
                         if (ifShowYHQType)
                         {
-                            string dealWith = JieBanDanYHQDealWith(item["CWKMID"].ToString(), banciID, paperType);
+                            string dealWith = JieBanDanYHQDealWith(jsItem["CWKMID"].ToString(), banciID, paperType);
                             if (!string.IsNullOrWhiteSpace(dealWith))
                             {
                                 strBuilder.Append(dealWith);
@@ -1914,13 +1914,13 @@ namespace Com.Dalvedex.Print
                         }
                         else
                         {
-                            string itemS = item["CWKMName"] + "(" + Convert.ToInt32(item["c"]).ToString() + "笔):";
+                            string itemS = jsItem["CWKMName"] + "(" + Convert.ToInt32(jsItem["c"]).ToString() + "笔):";
                             if (paperType == E_PAPER_TYPE.五十八毫米)
                             {
                                 if (GetStrLength(itemS) <= 22)
                                 {
                                     strBuilder.Append(GetPrintLine(
-                                        (item["CWKMName"] + "(" + Convert.ToInt32(item["c"]).ToString() + "笔):" +
+                                        (jsItem["CWKMName"] + "(" + Convert.ToInt32(jsItem["c"]).ToString() + "笔):" +
                                          this.FixLeftStringLength(totalm, 10, E_DANJU_FONT_SIZE.正常大小)), E_DANJU_ALIGN.居右,
                                         E_DANJU_FONT_SIZE.正常大小));
                                 }
@@ -1936,7 +1936,7 @@ namespace Com.Dalvedex.Print
                             else
                             {
                                 strBuilder.Append(GetPrintLine(
-                                    (item["CWKMName"] + "(" + Convert.ToInt32(item["c"]).ToString() + "笔):" +
+                                    (jsItem["CWKMName"] + "(" + Convert.ToInt32(jsItem["c"]).ToString() + "笔):" +
                                      this.FixLeftStringLength(totalm, 10, E_DANJU_FONT_SIZE.正常大小)), E_DANJU_ALIGN.居右,
                                     E_DANJU_FONT_SIZE.正常大小));
                             }
@@ -1950,13 +1950,13 @@ namespace Com.Dalvedex.Print
                 }
                 else
                 {
-                    string itemS = item["CWKMName"] + "(" + Convert.ToInt32(item["c"]).ToString() + "笔):";
+                    string itemS = jsItem["CWKMName"] + "(" + Convert.ToInt32(jsItem["c"]).ToString() + "笔):";
                     if (paperType == E_PAPER_TYPE.五十八毫米)
                     {
                         if (GetStrLength(itemS) <= 22)
                         {
                             strBuilder.Append(GetPrintLine(
-                                (item["CWKMName"] + "(" + Convert.ToInt32(item["c"]).ToString() + "笔):" +
+                                (jsItem["CWKMName"] + "(" + Convert.ToInt32(jsItem["c"]).ToString() + "笔):" +
                                  this.FixLeftStringLength(totalm, 10, E_DANJU_FONT_SIZE.正常大小)), E_DANJU_ALIGN.居右,
                                 E_DANJU_FONT_SIZE.正常大小));
                         }
@@ -1972,7 +1972,7 @@ namespace Com.Dalvedex.Print
                     else
                     {
                         strBuilder.Append(GetPrintLine(
-                            (item["CWKMName"] + "(" + Convert.ToInt32(item["c"]).ToString() + "笔):" +
+                            (jsItem["CWKMName"] + "(" + Convert.ToInt32(jsItem["c"]).ToString() + "笔):" +
                              this.FixLeftStringLength(totalm, 10, E_DANJU_FONT_SIZE.正常大小)), E_DANJU_ALIGN.居右,
                             E_DANJU_FONT_SIZE.正常大小));
                     }
@@ -2164,29 +2164,29 @@ namespace Com.Dalvedex.Print
                                                                                          " group by  t.OrderID,t.lx, cwkm.IfShiShou, t.OrderYuanShiMoney " +
                                                                                          " order by lx ");
             // Channels are printed in this fixed order, and a channel with no orders is skipped.
-            string[] addArr = new[] {"堂食", "打包", "微信外卖", "美团外卖","饿了么"};
-            for (int i = 0; i < addArr.Length; i++)
+            string[] channelNames = new[] {"堂食", "打包", "微信外卖", "美团外卖","饿了么"};
+            for (int i = 0; i < channelNames.Length; i++)
             {
-                var item2 = zhongChouList.Where(o => string.Equals(o["lx"].ToString(), addArr[i])).ToList();
-                if (item2.Count > 0)
+                var channelRows = zhongChouList.Where(o => string.Equals(o["lx"].ToString(), channelNames[i])).ToList();
+                if (channelRows.Count > 0)
                 {
-                    decimal type7Order = 0;
-                    decimal type7Order1 = 0;
+                    decimal channelYuanShiMoney = 0;
+                    decimal channelShiShouMoney = 0;
                     List<string> chongZhouOrders = new List<string>();
-                    for (int j = 0; j < item2.Count; j++)
+                    for (int j = 0; j < channelRows.Count; j++)
                     {
-                        if (CommonTool.ConvertToBool(item2[j]["IfShiShou"]))
+                        if (CommonTool.ConvertToBool(channelRows[j]["IfShiShou"]))
                         {
                             //实收
-                            type7Order1 += Convert.ToDecimal(item2[j]["ShiShouMoney"]);
+                            channelShiShouMoney += Convert.ToDecimal(channelRows[j]["ShiShouMoney"]);
                         }
-                        var chongzhouUID = item2[j]["OrderID"].ToString();
+                        var chongzhouUID = channelRows[j]["OrderID"].ToString();
                         // Order money and order count are taken once per order ID, since an order
                         // may appear in several rows. Received money is added from every received
                         // row.
                         if (chongZhouOrders.IndexOf(chongzhouUID) < 0)
                         {
-                            type7Order += Convert.ToDecimal(item2[j]["OrderYuanShiMoney"]);
+                            channelYuanShiMoney += Convert.ToDecimal(channelRows[j]["OrderYuanShiMoney"]);
                             chongZhouOrders.Add(chongzhouUID);
                         }
                     }
@@ -2196,11 +2196,11 @@ namespace Com.Dalvedex.Print
                         strBud.Append(this.PrintBlank());
                     }
 
-                    strBud.Append(GetPrintLine(addArr[i] + "    账单数：" + (this.FixLeftStringLength((chongZhouOrders.Count).ToString(), 10, E_DANJU_FONT_SIZE.正常大小)),
+                    strBud.Append(GetPrintLine(channelNames[i] + "    账单数：" + (this.FixLeftStringLength((chongZhouOrders.Count).ToString(), 10, E_DANJU_FONT_SIZE.正常大小)),
                         E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
-                    strBud.Append(GetPrintLine(addArr[i] + "  账单总额：" + (this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(type7Order), 10, E_DANJU_FONT_SIZE.正常大小)),
+                    strBud.Append(GetPrintLine(channelNames[i] + "  账单总额：" + (this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(channelYuanShiMoney), 10, E_DANJU_FONT_SIZE.正常大小)),
                         E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
-                    strBud.Append(GetPrintLine(addArr[i] + "  账单实收：" + (this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(type7Order1), 10, E_DANJU_FONT_SIZE.正常大小)),
+                    strBud.Append(GetPrintLine(channelNames[i] + "  账单实收：" + (this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(channelShiShouMoney), 10, E_DANJU_FONT_SIZE.正常大小)),
                         E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
 
                 }
@@ -2342,63 +2342,63 @@ namespace Com.Dalvedex.Print
                                                                                             " where js.CWKMName = '美团团购优惠' and info.BanCiHaoID = '" + EscapeSql(banCiID) + "' and IsValid = 1 and IFNULL(cwkm.CWKMTypeID, '') = '' ");
                 SortedList<string, Dictionary<string, object>> zhqList = new SortedList<string, Dictionary<string, object>>();
 
-                foreach (var item in couponsList)
+                foreach (var couponJieSuan in couponsList)
                 {
                     // Related on a received-coupon row points to the UID of its matching discount
                     // row. Only the first match is used.
-                    List<Dictionary<string, object>> item2 = couponsList2.Where(o => string.Equals(o["UID"].ToString(), item["Related"].ToString())).ToList();
+                    List<Dictionary<string, object>> youHuiJieSuanList = couponsList2.Where(o => string.Equals(o["UID"].ToString(), couponJieSuan["Related"].ToString())).ToList();
                     decimal jiesuanYouhui = 0;//结算表中，结算优惠的金额
-                    if (item2.Count > 0)
+                    if (youHuiJieSuanList.Count > 0)
                     {
-                        jiesuanYouhui = Convert.ToDecimal(item2[0]["ShiShouMoney"]);
+                        jiesuanYouhui = Convert.ToDecimal(youHuiJieSuanList[0]["ShiShouMoney"]);
                     }
 
-                    if (item["Memo3"] != null && !string.IsNullOrWhiteSpace(item["Memo3"].ToString()))
+                    if (couponJieSuan["Memo3"] != null && !string.IsNullOrWhiteSpace(couponJieSuan["Memo3"].ToString()))
                     {
                         string couponTitle = "";
                         // Memo4 "1" marks a mini-program self-check and takes precedence over the
                         // title in Memo3. Rows with an empty title are not counted.
-                        if (!object.Equals(null, item["Memo4"]) && string.Equals("1", item["Memo4"].ToString()))
+                        if (!object.Equals(null, couponJieSuan["Memo4"]) && string.Equals("1", couponJieSuan["Memo4"].ToString()))
                         {
                             couponTitle = "小程序美团自助验券";
                         }
-                        else if (!object.Equals(null, item["Memo3"]) && !string.IsNullOrWhiteSpace(item["Memo3"].ToString()))
+                        else if (!object.Equals(null, couponJieSuan["Memo3"]) && !string.IsNullOrWhiteSpace(couponJieSuan["Memo3"].ToString()))
                         {
-                            Dictionary<string, object> item3 = JsonTool.ToDictionary(EncryptorManager.DecodeBase64(item["Memo3"].ToString()));
-                            couponTitle = item3.ContainsKey("couponTitle") ? item3["couponTitle"].ToString().Trim() : "";
+                            Dictionary<string, object> memo3Info = JsonTool.ToDictionary(EncryptorManager.DecodeBase64(couponJieSuan["Memo3"].ToString()));
+                            couponTitle = memo3Info.ContainsKey("couponTitle") ? memo3Info["couponTitle"].ToString().Trim() : "";
                         }
 
                         if (!string.IsNullOrWhiteSpace(couponTitle))
                         {
                             if (zhqList.ContainsKey(couponTitle))
                             {
-                                Dictionary<string, object> item4 = zhqList[couponTitle];
-                                item4["CouponNum"] = Convert.ToInt32(item4["CouponNum"]) + Convert.ToInt32(item["Num"]);
+                                Dictionary<string, object> couponSummary = zhqList[couponTitle];
+                                couponSummary["CouponNum"] = Convert.ToInt32(couponSummary["CouponNum"]) + Convert.ToInt32(couponJieSuan["Num"]);
                                 // When received money is shown, only the received amount is
                                 // summed. Otherwise the linked discount is added to it as well.
                                 if (param.showShiShouMoneyGroupPurchaseCoupon)
                                 {
-                                    item4["CouponMoney"] = Convert.ToDecimal(item4["CouponMoney"]) + Convert.ToDecimal(item["ShiShouMoney"]);
+                                    couponSummary["CouponMoney"] = Convert.ToDecimal(couponSummary["CouponMoney"]) + Convert.ToDecimal(couponJieSuan["ShiShouMoney"]);
                                 }
                                 else
                                 {
-                                    item4["CouponMoney"] = Convert.ToDecimal(item4["CouponMoney"]) + Convert.ToDecimal(item["ShiShouMoney"]) + jiesuanYouhui;
+                                    couponSummary["CouponMoney"] = Convert.ToDecimal(couponSummary["CouponMoney"]) + Convert.ToDecimal(couponJieSuan["ShiShouMoney"]) + jiesuanYouhui;
                                 }
                             }
                             else
                             {
-                                Dictionary<string, object> item5 = new Dictionary<string, object>();
-                                item5["CouponName"] = couponTitle.Trim();
-                                item5["CouponNum"] = Convert.ToInt32(item["Num"]);
+                                Dictionary<string, object> newCouponSummary = new Dictionary<string, object>();
+                                newCouponSummary["CouponName"] = couponTitle.Trim();
+                                newCouponSummary["CouponNum"] = Convert.ToInt32(couponJieSuan["Num"]);
                                 if (param.showShiShouMoneyGroupPurchaseCoupon)
                                 {
-                                    item5["CouponMoney"] = Convert.ToDecimal(item["ShiShouMoney"]);
+                                    newCouponSummary["CouponMoney"] = Convert.ToDecimal(couponJieSuan["ShiShouMoney"]);
                                 }
                                 else
                                 {
-                                    item5["CouponMoney"] = Convert.ToDecimal(item["ShiShouMoney"]) + jiesuanYouhui;
+                                    newCouponSummary["CouponMoney"] = Convert.ToDecimal(couponJieSuan["ShiShouMoney"]) + jiesuanYouhui;
                                 }
-                                zhqList.Add(couponTitle, item5);
+                                zhqList.Add(couponTitle, newCouponSummary);
                             }
                         }
                     }
@@ -2422,42 +2422,42 @@ namespace Com.Dalvedex.Print
                         strBuilder.Append(GetPrintLine("券名                      数量    金额", E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
                     
-                    foreach (Dictionary<string, object> item in zhqList.Values)
+                    foreach (Dictionary<string, object> couponSummary in zhqList.Values)
                     {
                         if ((int)paperType == 0)
                         {
-                            if (this.GetStrLength(item["CouponName"].ToString()) <= 20)
+                            if (this.GetStrLength(couponSummary["CouponName"].ToString()) <= 20)
                             {
-                                strBuilder.Append(GetPrintLine(this.FixStringLength(item["CouponName"].ToString(), 20) + this.FixLeftStringLength(item["CouponNum"].ToString(), 10, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["CouponMoney"])), 12, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(this.FixStringLength(couponSummary["CouponName"].ToString(), 20) + this.FixLeftStringLength(couponSummary["CouponNum"].ToString(), 10, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(couponSummary["CouponMoney"])), 12, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                             }
                             else
                             {
-                                strBuilder.Append(GetPrintLine(item["CouponName"].ToString(), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
-                                strBuilder.Append(GetPrintLine(FixLeftStringLength(item["CouponNum"].ToString(), 30, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["CouponMoney"])), 12, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(couponSummary["CouponName"].ToString(), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(FixLeftStringLength(couponSummary["CouponNum"].ToString(), 30, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(couponSummary["CouponMoney"])), 12, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                             }
                         }
                         else if (paperType == E_PAPER_TYPE.五十八毫米)
                         {
-                            if (this.GetStrLength(item["CouponName"].ToString()) <= 15)
+                            if (this.GetStrLength(couponSummary["CouponName"].ToString()) <= 15)
                             {
-                                strBuilder.Append(GetPrintLine(this.FixStringLength(item["CouponName"].ToString(), 15) + this.FixLeftStringLength(item["CouponNum"].ToString(), 8, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["CouponMoney"])), 9, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(this.FixStringLength(couponSummary["CouponName"].ToString(), 15) + this.FixLeftStringLength(couponSummary["CouponNum"].ToString(), 8, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(couponSummary["CouponMoney"])), 9, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                             }
                             else
                             {
-                                strBuilder.Append(GetPrintLine(item["CouponName"].ToString(), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
-                                strBuilder.Append(GetPrintLine(FixLeftStringLength(item["CouponNum"].ToString(), 23, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["CouponMoney"])), 9, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(couponSummary["CouponName"].ToString(), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(FixLeftStringLength(couponSummary["CouponNum"].ToString(), 23, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(couponSummary["CouponMoney"])), 9, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                             }
                         }
                         else
                         {
-                            if (this.GetStrLength(item["CouponName"].ToString()) <= 22)
+                            if (this.GetStrLength(couponSummary["CouponName"].ToString()) <= 22)
                             {
-                                strBuilder.Append(GetPrintLine(this.FixStringLength(item["CouponName"].ToString(), 22) + this.FixLeftStringLength(item["CouponNum"].ToString(), 8, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["CouponMoney"])), 8, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(this.FixStringLength(couponSummary["CouponName"].ToString(), 22) + this.FixLeftStringLength(couponSummary["CouponNum"].ToString(), 8, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(couponSummary["CouponMoney"])), 8, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                             }
                             else
                             {
-                                strBuilder.Append(GetPrintLine(item["CouponName"].ToString(), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
-                                strBuilder.Append(GetPrintLine(FixLeftStringLength(item["CouponNum"].ToString(), 30, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["CouponMoney"])), 8, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(couponSummary["CouponName"].ToString(), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(FixLeftStringLength(couponSummary["CouponNum"].ToString(), 30, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(couponSummary["CouponMoney"])), 8, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                             }
                         }
                     }
@@ -2499,52 +2499,52 @@ namespace Com.Dalvedex.Print
                                                                                             " where js.CWKMName = '抖音团购优惠' and info.BanCiHaoID = '" + EscapeSql(banCiID) + "' and IsValid = 1  ");
                 SortedList<string, Dictionary<string, object>> zhqList = new SortedList<string, Dictionary<string, object>>();
 
-                foreach (var item in couponsList)
+                foreach (var couponJieSuan in couponsList)
                 {
-                    List<Dictionary<string, object>> item2 = couponsList2.Where(o => string.Equals(o["UID"].ToString(), item["Related"].ToString())).ToList();
+                    List<Dictionary<string, object>> youHuiJieSuanList = couponsList2.Where(o => string.Equals(o["UID"].ToString(), couponJieSuan["Related"].ToString())).ToList();
                     decimal jiesuanYouhui = 0;//结算表中，结算优惠的金额
-                    if (item2.Count > 0)
+                    if (youHuiJieSuanList.Count > 0)
                     {
-                        jiesuanYouhui = Convert.ToDecimal(item2[0]["ShiShouMoney"]);
+                        jiesuanYouhui = Convert.ToDecimal(youHuiJieSuanList[0]["ShiShouMoney"]);
                     }
 
-                    if (item["Memo3"] != null && !string.IsNullOrWhiteSpace(item["Memo3"].ToString()))
+                    if (couponJieSuan["Memo3"] != null && !string.IsNullOrWhiteSpace(couponJieSuan["Memo3"].ToString()))
                     {
-                        Dictionary<string, object> item3 = JsonTool.ToDictionary(EncryptorManager.DecodeBase64(item["Memo3"].ToString()));
+                        Dictionary<string, object> memo3Info = JsonTool.ToDictionary(EncryptorManager.DecodeBase64(couponJieSuan["Memo3"].ToString()));
                         string couponTitle = "";
-                        if (item3.ContainsKey("couponTitle"))
+                        if (memo3Info.ContainsKey("couponTitle"))
                         {
-                            couponTitle = item3["couponTitle"].ToString();
+                            couponTitle = memo3Info["couponTitle"].ToString();
                         }
                         if (!string.IsNullOrWhiteSpace(couponTitle))
                         {
                             if (zhqList.ContainsKey(couponTitle))
                             {
-                                Dictionary<string, object> item4 = zhqList[couponTitle];
-                                item4["CouponNum"] = Convert.ToInt32(item4["CouponNum"]) + Convert.ToInt32(item["Num"]);
+                                Dictionary<string, object> couponSummary = zhqList[couponTitle];
+                                couponSummary["CouponNum"] = Convert.ToInt32(couponSummary["CouponNum"]) + Convert.ToInt32(couponJieSuan["Num"]);
                                 if (param.showShiShouMoneyGroupPurchaseCoupon)
                                 {
-                                    item4["CouponMoney"] = Convert.ToDecimal(item4["CouponMoney"]) + Convert.ToDecimal(item["ShiShouMoney"]);
+                                    couponSummary["CouponMoney"] = Convert.ToDecimal(couponSummary["CouponMoney"]) + Convert.ToDecimal(couponJieSuan["ShiShouMoney"]);
                                 }
                                 else
                                 {
-                                    item4["CouponMoney"] = Convert.ToDecimal(item4["CouponMoney"]) + Convert.ToDecimal(item["ShiShouMoney"]) + jiesuanYouhui;
+                                    couponSummary["CouponMoney"] = Convert.ToDecimal(couponSummary["CouponMoney"]) + Convert.ToDecimal(couponJieSuan["ShiShouMoney"]) + jiesuanYouhui;
                                 }
                             }
                             else
                             {
-                                Dictionary<string, object> item5 = new Dictionary<string, object>();
-                                item5["CouponName"] = couponTitle.Trim();
-                                item5["CouponNum"] = Convert.ToInt32(item["Num"]);
+                                Dictionary<string, object> newCouponSummary = new Dictionary<string, object>();
+                                newCouponSummary["CouponName"] = couponTitle.Trim();
+                                newCouponSummary["CouponNum"] = Convert.ToInt32(couponJieSuan["Num"]);
                                 if (param.showShiShouMoneyGroupPurchaseCoupon)
                                 {
-                                    item5["CouponMoney"] = Convert.ToDecimal(item["ShiShouMoney"]);
+                                    newCouponSummary["CouponMoney"] = Convert.ToDecimal(couponJieSuan["ShiShouMoney"]);
                                 }
                                 else
                                 {
-                                    item5["CouponMoney"] = Convert.ToDecimal(item["ShiShouMoney"]) + jiesuanYouhui;
+                                    newCouponSummary["CouponMoney"] = Convert.ToDecimal(couponJieSuan["ShiShouMoney"]) + jiesuanYouhui;
                                 }
-                                zhqList.Add(couponTitle, item5);
+                                zhqList.Add(couponTitle, newCouponSummary);
                             }
                         }
                     }
@@ -2568,42 +2568,42 @@ namespace Com.Dalvedex.Print
                         strBuilder.Append(GetPrintLine("券名                      数量    金额", E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
 
-                    foreach (Dictionary<string, object> item in zhqList.Values)
+                    foreach (Dictionary<string, object> couponSummary in zhqList.Values)
                     {
                         if ((int)paperType == 0)
                         {
-                            if (this.GetStrLength(item["CouponName"].ToString()) <= 20)
+                            if (this.GetStrLength(couponSummary["CouponName"].ToString()) <= 20)
                             {
-                                strBuilder.Append(GetPrintLine(this.FixStringLength(item["CouponName"].ToString(), 20) + this.FixLeftStringLength(item["CouponNum"].ToString(), 10, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["CouponMoney"])), 12, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(this.FixStringLength(couponSummary["CouponName"].ToString(), 20) + this.FixLeftStringLength(couponSummary["CouponNum"].ToString(), 10, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(couponSummary["CouponMoney"])), 12, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                             }
                             else
                             {
-                                strBuilder.Append(GetPrintLine(item["CouponName"].ToString(), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
-                                strBuilder.Append(GetPrintLine(FixLeftStringLength(item["CouponNum"].ToString(), 30, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["CouponMoney"])), 12, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(couponSummary["CouponName"].ToString(), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(FixLeftStringLength(couponSummary["CouponNum"].ToString(), 30, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(couponSummary["CouponMoney"])), 12, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                             }
                         }
                         else if (paperType == E_PAPER_TYPE.五十八毫米)
                         {
-                            if (this.GetStrLength(item["CouponName"].ToString()) <= 15)
+                            if (this.GetStrLength(couponSummary["CouponName"].ToString()) <= 15)
                             {
-                                strBuilder.Append(GetPrintLine(this.FixStringLength(item["CouponName"].ToString(), 15) + this.FixLeftStringLength(item["CouponNum"].ToString(), 8, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["CouponMoney"])), 9, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(this.FixStringLength(couponSummary["CouponName"].ToString(), 15) + this.FixLeftStringLength(couponSummary["CouponNum"].ToString(), 8, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(couponSummary["CouponMoney"])), 9, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                             }
                             else
                             {
-                                strBuilder.Append(GetPrintLine(item["CouponName"].ToString(), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
-                                strBuilder.Append(GetPrintLine(FixLeftStringLength(item["CouponNum"].ToString(), 23, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["CouponMoney"])), 9, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(couponSummary["CouponName"].ToString(), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(FixLeftStringLength(couponSummary["CouponNum"].ToString(), 23, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(couponSummary["CouponMoney"])), 9, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                             }
                         }
                         else
                         {
-                            if (this.GetStrLength(item["CouponName"].ToString()) <= 22)
+                            if (this.GetStrLength(couponSummary["CouponName"].ToString()) <= 22)
                             {
-                                strBuilder.Append(GetPrintLine(this.FixStringLength(item["CouponName"].ToString(), 22) + this.FixLeftStringLength(item["CouponNum"].ToString(), 8, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["CouponMoney"])), 8, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(this.FixStringLength(couponSummary["CouponName"].ToString(), 22) + this.FixLeftStringLength(couponSummary["CouponNum"].ToString(), 8, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(couponSummary["CouponMoney"])), 8, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                             }
                             else
                             {
-                                strBuilder.Append(GetPrintLine(item["CouponName"].ToString(), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
-                                strBuilder.Append(GetPrintLine(FixLeftStringLength(item["CouponNum"].ToString(), 30, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(item["CouponMoney"])), 8, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(couponSummary["CouponName"].ToString(), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                                strBuilder.Append(GetPrintLine(FixLeftStringLength(couponSummary["CouponNum"].ToString(), 30, E_DANJU_FONT_SIZE.正常大小) + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(couponSummary["CouponMoney"])), 8, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                             }
                         }
                     }
