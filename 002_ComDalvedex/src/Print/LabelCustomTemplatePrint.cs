@@ -85,12 +85,12 @@ namespace Com.Dalvedex.Print
                 // so each bundle prints only through its parent.
                 for (int i = 0; i < mainDishList.Count; i++)
                 {
-                    Dictionary<string, object> dic = mainDishList[i];
-                    if (!dic.ContainsKey("ParentID") ||
-                    object.Equals(dic["ParentID"], null) ||
-                    string.IsNullOrEmpty(dic["ParentID"].ToString().Trim()))
+                    Dictionary<string, object> mainDish = mainDishList[i];
+                    if (!mainDish.ContainsKey("ParentID") ||
+                    object.Equals(mainDish["ParentID"], null) ||
+                    string.IsNullOrEmpty(mainDish["ParentID"].ToString().Trim()))
                     {
-                        newmainDishList.Add(dic);
+                        newmainDishList.Add(mainDish);
                     }
                 }
 
@@ -154,9 +154,9 @@ namespace Com.Dalvedex.Print
                         }
                     }
 
-                    foreach (Dictionary<string, object> dic in sortList.Values)
+                    foreach (Dictionary<string, object> dish in sortList.Values)
                     {
-                        mergeMainDishList.Add(dic);
+                        mergeMainDishList.Add(dish);
                     }
                 }
 
@@ -329,16 +329,16 @@ namespace Com.Dalvedex.Print
         public void PrintBiaoQianOrderDesc(StringBuilder zhiZuoDanText, string ztname, string orderid, int papertype)
         {
             string sql = "SELECT * FROM OrderInfo WHERE UID='" + EscapeSql(orderid) + "'";
-            DataTable dt = ExecuteQuery(sql);
-            if (null == dt || dt.Rows.Count <= 0)
+            DataTable orderInfoDt = ExecuteQuery(sql);
+            if (null == orderInfoDt || orderInfoDt.Rows.Count <= 0)
             {
                 sql = "SELECT * FROM HisOrderInfo WHERE UID='" + EscapeSql(orderid) + "'";
-                dt = ExecuteQuery(sql);
+                orderInfoDt = ExecuteQuery(sql);
             }
             string OrderDesc = string.Empty;
-            if (!object.Equals(null, dt) && dt.Rows.Count > 0)
+            if (!object.Equals(null, orderInfoDt) && orderInfoDt.Rows.Count > 0)
             {
-                OrderDesc = dt.Rows[0]["OrderDesc"] == null ? "" : dt.Rows[0]["OrderDesc"].ToString();
+                OrderDesc = orderInfoDt.Rows[0]["OrderDesc"] == null ? "" : orderInfoDt.Rows[0]["OrderDesc"].ToString();
             }
             if (string.IsNullOrEmpty(OrderDesc)) return;
 
@@ -361,7 +361,7 @@ namespace Com.Dalvedex.Print
             zhiZuoDanText.Append(GetPrintLine("台卡号:" + ztname, 5, coordX, textSize, true));
             coordX += lineStep;
             int lenghth = 0;
-            string tmpStr = "";
+            string lineText = "";
             // Wraps by width as GetStrLength measures it. A line is at most lineWordNum * 2 units,
             // so the default budget is 28.
             for (int i = 0; i < OrderDesc.Length; i++)
@@ -370,7 +370,7 @@ namespace Com.Dalvedex.Print
 
                 if (lenghth + curCharLength <= lineWordNum * 2)
                 {
-                    tmpStr += OrderDesc.Substring(i, 1);
+                    lineText += OrderDesc.Substring(i, 1);
                     lenghth += curCharLength;
                 }
 
@@ -381,17 +381,17 @@ namespace Com.Dalvedex.Print
                     int nextCharLength = GetStrLength(OrderDesc.Substring(i + 1, 1));
                     if (lenghth == lineWordNum * 2 || (lenghth + nextCharLength) > lineWordNum * 2)
                     {
-                        zhiZuoDanText.Append(GetPrintLine(tmpStr, 5, coordX, textSize, false));
+                        zhiZuoDanText.Append(GetPrintLine(lineText, 5, coordX, textSize, false));
                         coordX += lineStep;
-                        tmpStr = "";
+                        lineText = "";
                         lenghth = 0;
                     }
                 }
                 else if (i == OrderDesc.Length - 1)
                 {
-                    zhiZuoDanText.Append(GetPrintLine(tmpStr, 5, coordX, textSize, false));
+                    zhiZuoDanText.Append(GetPrintLine(lineText, 5, coordX, textSize, false));
                     coordX += lineStep;
-                    tmpStr = "";
+                    lineText = "";
                     lenghth = 0;
                 }
             }
@@ -437,16 +437,16 @@ public class SortOrderDishComparer : IComparer<Dictionary<string, object>>
         if (isPrintMemberMark)
         {
             string sql = "SELECT * FROM OrderInfo WHERE UID='" + EscapeSql(orderID) + "'";
-            DataTable dt = ExecuteQuery(sql);
-            if (!object.Equals(null, dt) && dt.Rows.Count > 0 && CommonTool.ConvertToBool(dt.Rows[0]["IsMember"]))
+            DataTable orderInfoDt = ExecuteQuery(sql);
+            if (!object.Equals(null, orderInfoDt) && orderInfoDt.Rows.Count > 0 && CommonTool.ConvertToBool(orderInfoDt.Rows[0]["IsMember"]))
             {
                 memberMark = "☆";
             }
             else
             {
                 sql = "SELECT * FROM HisOrderInfo WHERE UID='" + EscapeSql(orderID) + "'";
-                dt = ExecuteQuery(sql);
-                if (!object.Equals(null, dt) && dt.Rows.Count > 0 && CommonTool.ConvertToBool(dt.Rows[0]["IsMember"]))
+                orderInfoDt = ExecuteQuery(sql);
+                if (!object.Equals(null, orderInfoDt) && orderInfoDt.Rows.Count > 0 && CommonTool.ConvertToBool(orderInfoDt.Rows[0]["IsMember"]))
                 {
                     memberMark = "☆";
                 }
