@@ -82,10 +82,10 @@ namespace Com.Dalvedex.Print
             if (showMemberMark)
             {
                 string sql = "SELECT * FROM OrderInfo WHERE UID='" + (orderID ?? "").Replace("'", "''") + "'";
-                DataTable dt = ExecuteQuery(sql);
-                if (!object.Equals(null, dt) && dt.Rows.Count > 0)
+                DataTable orderInfoDt = ExecuteQuery(sql);
+                if (!object.Equals(null, orderInfoDt) && orderInfoDt.Rows.Count > 0)
                 {
-                    if (CommonTool.ConvertToBool(dt.Rows[0]["IsMember"]))
+                    if (CommonTool.ConvertToBool(orderInfoDt.Rows[0]["IsMember"]))
                     {
                         memberMark = "☆";
                     }
@@ -102,20 +102,20 @@ namespace Com.Dalvedex.Print
         {
             string safeOrderId = (orderid ?? "").Replace("'", "''");
             string sql = "SELECT * FROM OrderInfo WHERE UID='" + safeOrderId + "'";
-            DataTable dt = ExecuteQuery(sql);
+            DataTable orderInfoDt = ExecuteQuery(sql);
 
             // History is checked only when the live query gives null. An empty result does not
             // fall through.
-            if (object.Equals(null, dt))
+            if (object.Equals(null, orderInfoDt))
             {
                 sql = "SELECT * FROM HisOrderInfo WHERE UID='" + safeOrderId + "'";
-                dt = ExecuteQuery(sql);
+                orderInfoDt = ExecuteQuery(sql);
             }
 
             string orderDesc = string.Empty;
-            if (!object.Equals(null, dt) && dt.Rows.Count > 0)
+            if (!object.Equals(null, orderInfoDt) && orderInfoDt.Rows.Count > 0)
             {
-                orderDesc = dt.Rows[0]["OrderDesc"] == null ? "" : dt.Rows[0]["OrderDesc"].ToString();
+                orderDesc = orderInfoDt.Rows[0]["OrderDesc"] == null ? "" : orderInfoDt.Rows[0]["OrderDesc"].ToString();
             }
             // No note means no label at all, not even the table line.
             if (string.IsNullOrEmpty(orderDesc))
@@ -138,40 +138,40 @@ namespace Com.Dalvedex.Print
             }
             zhiZuoDanText.Append(GetPrintLine("台卡号:" + ztname, 5, lineHeight, fontSize, true));
             lineHeight = lineHeight + lineDesc;
-            int temp = 0;
-            string tempStr = "";
+            int lineLength = 0;
+            string lineText = "";
             for (int i = 0; i < orderDesc.Length; i++)
             {
                 int bytecount = GetStrLength(orderDesc.Substring(i, 1));
-                if (temp + bytecount <= max * 2)
+                if (lineLength + bytecount <= max * 2)
                 {
-                    tempStr += orderDesc.Substring(i, 1);
-                    temp = temp + bytecount;
+                    lineText += orderDesc.Substring(i, 1);
+                    lineLength = lineLength + bytecount;
                 }
                 if (i < orderDesc.Length - 1)
                 {
                     int nextstrlen = GetStrLength(orderDesc.Substring(i + 1, 1));
                     // Break when the line is exactly full, or when the next character would not
                     // fit, so a wide character is never split across lines.
-                    if ((temp == max * 2) || (temp + nextstrlen > max * 2))
+                    if ((lineLength == max * 2) || (lineLength + nextstrlen > max * 2))
                     {
 
-                        zhiZuoDanText.Append(GetPrintLine(tempStr, 5, lineHeight, fontSize, false));
+                        zhiZuoDanText.Append(GetPrintLine(lineText, 5, lineHeight, fontSize, false));
                        
                         lineHeight = lineHeight + lineDesc;
-                        tempStr = "";
-                        temp = 0;
+                        lineText = "";
+                        lineLength = 0;
                     }
                 }
                 else if (i == orderDesc.Length - 1)
                 {
 
                     // The last character flushes whatever is left as the final line.
-                    zhiZuoDanText.Append(GetPrintLine(tempStr, 5, lineHeight, fontSize, false));
+                    zhiZuoDanText.Append(GetPrintLine(lineText, 5, lineHeight, fontSize, false));
 
                     lineHeight = lineHeight + lineDesc;
-                    tempStr = "";
-                    temp = 0;
+                    lineText = "";
+                    lineLength = 0;
                 }
             }
             zhiZuoDanText.Append("[label]\r\n");
@@ -241,7 +241,7 @@ namespace Com.Dalvedex.Print
             }
             Dictionary<string, object> orderZhuoTai = EntityTool.ToDictionary(orderZhuoTaidt.Rows[0]);
 
-            StringBuilder zhiZuoDanText1 = new StringBuilder();
+            StringBuilder biaoQianDanText = new StringBuilder();
 
             //1.是否合并相同菜品.
             bool showIsMergeSame = param.showIsMergeSame;
@@ -362,7 +362,7 @@ namespace Com.Dalvedex.Print
                     {
                         if (!CommonTool.IsWeightUnit(dish["UnitName"].ToString()))
                         {
-                            GenerateSingleZhiZuoDishBiaoQianTextOneByOne(zhiZuoDanText1, orderZhuoTai, dish, false, sumDishNum, curDishNum + 1, GetMemberMark(dish["OrderID"].ToString()), "");
+                            GenerateSingleZhiZuoDishBiaoQianTextOneByOne(biaoQianDanText, orderZhuoTai, dish, false, sumDishNum, curDishNum + 1, GetMemberMark(dish["OrderID"].ToString()), "");
                             // This moves by the full ordered plus gifted count, while the label
                             // loop prints only the floor of it. A fractional count therefore
                             // shifts later numbers.
@@ -370,12 +370,12 @@ namespace Com.Dalvedex.Print
                         }
                         else
                         {
-                            GenerateSingleZhiZuoDishBiaoQianText(zhiZuoDanText1, orderZhuoTai, dish, GetMemberMark(dish["OrderID"].ToString()));
+                            GenerateSingleZhiZuoDishBiaoQianText(biaoQianDanText, orderZhuoTai, dish, GetMemberMark(dish["OrderID"].ToString()));
                         }
                     }
                     else
                     {
-                        GenerateSingleZhiZuoDishBiaoQianText(zhiZuoDanText1, orderZhuoTai, dish, GetMemberMark(dish["OrderID"].ToString()));
+                        GenerateSingleZhiZuoDishBiaoQianText(biaoQianDanText, orderZhuoTai, dish, GetMemberMark(dish["OrderID"].ToString()));
                     }
 
                 }
@@ -393,29 +393,29 @@ namespace Com.Dalvedex.Print
                     {
                         // Work on a clone, so scaling the child's counts for this set does not
                         // change orderPackageDishList, which is read again for the next set.
-                        Dictionary<string, object> desc2 = CommonTool.CloneObject(desc) as Dictionary<string, object>;
+                        Dictionary<string, object> packageDish = CommonTool.CloneObject(desc) as Dictionary<string, object>;
                         // A DishNum of zero is treated as 1 so the per-unit price below does not
                         // divide by zero.
-                        decimal DishNum1 = System.Convert.ToDecimal(desc2["DishNum"].ToString()) == 0 ? 1 : System.Convert.ToDecimal(desc2["DishNum"].ToString());
+                        decimal childDishNum = System.Convert.ToDecimal(packageDish["DishNum"].ToString()) == 0 ? 1 : System.Convert.ToDecimal(packageDish["DishNum"].ToString());
                         // This is the per-unit price of the child, taken before DishNum is scaled
                         // up by the set count.
-                        string tcSkuPrice = param.showDishYuanPrice ? Formatter.DecimalFormatter(decimal.Parse(desc2["DishTotalMoney"].ToString()) / (DishNum1)) : Formatter.DecimalFormatter(decimal.Parse(desc2["DishPaidMoney"].ToString()) / (DishNum1));
+                        string tcSkuPrice = param.showDishYuanPrice ? Formatter.DecimalFormatter(decimal.Parse(packageDish["DishTotalMoney"].ToString()) / (childDishNum)) : Formatter.DecimalFormatter(decimal.Parse(packageDish["DishPaidMoney"].ToString()) / (childDishNum));
 
                         if (!CommonTool.IsWeightUnit(desc["UnitName"].ToString()))
                         {
                             // Child counts are multiplied by the set's ordered plus gifted count.
                             // Example: 2 sets with child DishNum 3 print 6 labels. Weight-sold
                             // children keep their own amount.
-                            desc2["DishNum"] = decimal.Parse(desc["DishNum"].ToString()) * (decimal.Parse(dish["DishNum"].ToString()) + decimal.Parse(dish["DishZengSongNum"].ToString()));
-                            desc2["DishZengSongNum"] = decimal.Parse(desc["DishZengSongNum"].ToString()) * (decimal.Parse(dish["DishNum"].ToString()) + decimal.Parse(dish["DishZengSongNum"].ToString()));
+                            packageDish["DishNum"] = decimal.Parse(desc["DishNum"].ToString()) * (decimal.Parse(dish["DishNum"].ToString()) + decimal.Parse(dish["DishZengSongNum"].ToString()));
+                            packageDish["DishZengSongNum"] = decimal.Parse(desc["DishZengSongNum"].ToString()) * (decimal.Parse(dish["DishNum"].ToString()) + decimal.Parse(dish["DishZengSongNum"].ToString()));
                         }
 
                         if (biaoQianMode == "1")
                         {
                             if (!CommonTool.IsWeightUnit(desc["UnitName"].ToString()))
                             {
-                                GenerateSingleZhiZuoDishBiaoQianTextOneByOne(zhiZuoDanText1, orderZhuoTai, desc2, true, sumDishNum, curDishNum + 1, GetMemberMark(dish["OrderID"].ToString()), tcSkuPrice);
-                                curDishNum = curDishNum + decimal.Parse(desc2["DishNum"].ToString()) + decimal.Parse(desc2["DishZengSongNum"].ToString());
+                                GenerateSingleZhiZuoDishBiaoQianTextOneByOne(biaoQianDanText, orderZhuoTai, packageDish, true, sumDishNum, curDishNum + 1, GetMemberMark(dish["OrderID"].ToString()), tcSkuPrice);
+                                curDishNum = curDishNum + decimal.Parse(packageDish["DishNum"].ToString()) + decimal.Parse(packageDish["DishZengSongNum"].ToString());
                             }
                             else
                             {
@@ -424,13 +424,13 @@ namespace Com.Dalvedex.Print
                                 // 1.5 gives 2 labels.
                                 for (int i = 0; i < decimal.Parse(dish["DishNum"].ToString()) + decimal.Parse(dish["DishZengSongNum"].ToString()); i++)
                                 {
-                                    GenerateSingleZhiZuoDishBiaoQianText(zhiZuoDanText1, orderZhuoTai, desc2, GetMemberMark(dish["OrderID"].ToString()));
+                                    GenerateSingleZhiZuoDishBiaoQianText(biaoQianDanText, orderZhuoTai, packageDish, GetMemberMark(dish["OrderID"].ToString()));
                                 }
                             }
                         }
                         else
                         {
-                            GenerateSingleZhiZuoDishBiaoQianText(zhiZuoDanText1, orderZhuoTai, desc2, GetMemberMark(dish["OrderID"].ToString()));
+                            GenerateSingleZhiZuoDishBiaoQianText(biaoQianDanText, orderZhuoTai, packageDish, GetMemberMark(dish["OrderID"].ToString()));
                         }
                     }
 
@@ -444,11 +444,11 @@ namespace Com.Dalvedex.Print
                 {
                     // The order note comes from the first listed dish's OrderID, so one table
                     // prints only one note even when it holds several orders.
-                    PrintBiaoQianOrderDesc(zhiZuoDanText1, orderZhuoTai["ZhuoTaiName"].ToString(), orderDishDescList[0]["OrderID"].ToString(),papertype);
+                    PrintBiaoQianOrderDesc(biaoQianDanText, orderZhuoTai["ZhuoTaiName"].ToString(), orderDishDescList[0]["OrderID"].ToString(),papertype);
                 }
                 
             }
-            return zhiZuoDanText1.ToString();
+            return biaoQianDanText.ToString();
         }
 
 
@@ -465,9 +465,9 @@ namespace Com.Dalvedex.Print
             {
                 memo = orderZhuoTaiDish["Memo6"].ToString().Trim();
             }
-            int curDishNum1 = (int)Math.Floor(decimal.Parse(orderZhuoTaiDish["DishNum"].ToString()) + decimal.Parse(orderZhuoTaiDish["DishZengSongNum"].ToString()));
+            int labelCount = (int)Math.Floor(decimal.Parse(orderZhuoTaiDish["DishNum"].ToString()) + decimal.Parse(orderZhuoTaiDish["DishZengSongNum"].ToString()));
             bool showDishSum = param.showDishSum;
-            for (int i = 0; i < curDishNum1; i++)
+            for (int i = 0; i < labelCount; i++)
             {
                 string dishName = memberMark;
                 if (!isPackage)
@@ -483,7 +483,7 @@ namespace Com.Dalvedex.Print
 
                 // The unit price is the line total divided by the label count. Example: 30 over 3
                 // labels prints 10 each.
-                string tcSkuPrice = param.showDishYuanPrice ? Formatter.DecimalFormatter(decimal.Parse(orderZhuoTaiDish["DishTotalMoney"].ToString()) / (curDishNum1)) : Formatter.DecimalFormatter(decimal.Parse(orderZhuoTaiDish["DishPaidMoney"].ToString()) / (curDishNum1));
+                string tcSkuPrice = param.showDishYuanPrice ? Formatter.DecimalFormatter(decimal.Parse(orderZhuoTaiDish["DishTotalMoney"].ToString()) / (labelCount)) : Formatter.DecimalFormatter(decimal.Parse(orderZhuoTaiDish["DishPaidMoney"].ToString()) / (labelCount));
                 string tcPrice = "";
                 if (!isPackage)
                 {
@@ -516,15 +516,15 @@ namespace Com.Dalvedex.Print
                 // at 140/180 (flag 2).
                 if (!string.IsNullOrEmpty(weiWeiNames) && !string.IsNullOrEmpty(memo))
                 {
-                    string weiWeiNames1 = "";
+                    string kouWeiZuoFaLine = "";
                     if (!string.IsNullOrEmpty((orderZhuoTaiDish["KouWeiNames"]?.ToString() + " " + orderZhuoTaiDish["ZuoFaNames"]?.ToString()).Trim()))
                     {
-                        weiWeiNames1 += (orderZhuoTaiDish["KouWeiNames"]?.ToString() + " " + orderZhuoTaiDish["ZuoFaNames"]?.ToString()).Trim();
+                        kouWeiZuoFaLine += (orderZhuoTaiDish["KouWeiNames"]?.ToString() + " " + orderZhuoTaiDish["ZuoFaNames"]?.ToString()).Trim();
                     }
 
-                    if (weiWeiNames1 != "")
+                    if (kouWeiZuoFaLine != "")
                     {
-                        zhiZuoDanText.Append(GetPrintLine(weiWeiNames1, 10, 60, 25, false));
+                        zhiZuoDanText.Append(GetPrintLine(kouWeiZuoFaLine, 10, 60, 25, false));
                     }
                     else
                     {
@@ -541,7 +541,7 @@ namespace Com.Dalvedex.Print
                     }
                     if (!showDishSum)
                     {
-                        zhiZuoDanText.Append(GetPrintLine(tableName + (i + 1) + "/" + curDishNum1 + " (" + orderZhuoTaiDish["UnitName"]?.ToString() + ")" + tcPrice, 10, 130, 30, false));
+                        zhiZuoDanText.Append(GetPrintLine(tableName + (i + 1) + "/" + labelCount + " (" + orderZhuoTaiDish["UnitName"]?.ToString() + ")" + tcPrice, 10, 130, 30, false));
                     }
                     else
                     {
@@ -571,7 +571,7 @@ namespace Com.Dalvedex.Print
 
                     if (!showDishSum)
                     {
-                        zhiZuoDanText.Append(GetPrintLine(tableName + (i + 1) + "/" + curDishNum1 + " (" + orderZhuoTaiDish["UnitName"]?.ToString() + ")" + tcPrice, 10, 100, 30, false));
+                        zhiZuoDanText.Append(GetPrintLine(tableName + (i + 1) + "/" + labelCount + " (" + orderZhuoTaiDish["UnitName"]?.ToString() + ")" + tcPrice, 10, 100, 30, false));
                     }
                     else
                     {
@@ -622,14 +622,14 @@ namespace Com.Dalvedex.Print
 
             if (!string.IsNullOrEmpty(weiWeiNames) && !string.IsNullOrEmpty(memo))
             {
-                string weiWeiNames1 = "";
+                string kouWeiZuoFaLine = "";
                 if (!string.IsNullOrEmpty((orderZhuoTaiDish["KouWeiNames"]?.ToString() + " " + orderZhuoTaiDish["ZuoFaNames"]?.ToString()).Trim()))
                 {
-                    weiWeiNames1 += (orderZhuoTaiDish["KouWeiNames"]?.ToString() + " " + orderZhuoTaiDish["ZuoFaNames"]?.ToString()).Trim();
+                    kouWeiZuoFaLine += (orderZhuoTaiDish["KouWeiNames"]?.ToString() + " " + orderZhuoTaiDish["ZuoFaNames"]?.ToString()).Trim();
                 }
-                if (weiWeiNames1 != "")
+                if (kouWeiZuoFaLine != "")
                 {
-                    zhiZuoDanText.Append(GetPrintLine(weiWeiNames1, 10, 60, 30, false));
+                    zhiZuoDanText.Append(GetPrintLine(kouWeiZuoFaLine, 10, 60, 30, false));
                 }
                 else
                 {
@@ -679,12 +679,12 @@ namespace Com.Dalvedex.Print
         /// </summary>
         public StringBuilder PrintBiaoQianWeiHang(Dictionary<string, object> orderZhuoTai, Dictionary<string, object> orderZhuoTaiDish, int flag)
         {
-            int param1 = 166;
-            int param2 = 200;
+            int firstLineY = 166;
+            int secondLineY = 200;
             if (flag == 2)
             {
-                param1 = 140;
-                param2 = 180;
+                firstLineY = 140;
+                secondLineY = 180;
             }
             StringBuilder zhiZuoDanText = new StringBuilder();
 
@@ -699,58 +699,58 @@ namespace Com.Dalvedex.Print
 
             if (param.showWelcome && param.showIntroductionOfDishes)
             {
-                zhiZuoDanText.Append(GetPrintLine(dishIntroduce, 10, param1, 25, false));
-                zhiZuoDanText.Append(GetPrintLine(welCome, 10, param2, 30, false));
+                zhiZuoDanText.Append(GetPrintLine(dishIntroduce, 10, firstLineY, 25, false));
+                zhiZuoDanText.Append(GetPrintLine(welCome, 10, secondLineY, 30, false));
             }
             else if (param.showWelcome && param.showPrintTime)
             {
-                zhiZuoDanText.Append(GetPrintLine(welCome, 10, param1, 25, false));
-                zhiZuoDanText.Append(GetPrintLine("打印时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm"), 10, param2, 30, false));
+                zhiZuoDanText.Append(GetPrintLine(welCome, 10, firstLineY, 25, false));
+                zhiZuoDanText.Append(GetPrintLine("打印时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm"), 10, secondLineY, 30, false));
             }
             else if (param.showIntroductionOfDishes && param.showPrintTime)
             {
-                zhiZuoDanText.Append(GetPrintLine(dishIntroduce, 10, param1, 25, false));
-                zhiZuoDanText.Append(GetPrintLine("打印时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm"), 10, param2, 30, false));
+                zhiZuoDanText.Append(GetPrintLine(dishIntroduce, 10, firstLineY, 25, false));
+                zhiZuoDanText.Append(GetPrintLine("打印时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm"), 10, secondLineY, 30, false));
             }
             else if (param.showWelcome && param.showWelcome1)
             {
-                zhiZuoDanText.Append(GetPrintLine(welCome, 10, param1, 25, false));
-                zhiZuoDanText.Append(GetPrintLine(welCome1, 10, param2, 25, false));
+                zhiZuoDanText.Append(GetPrintLine(welCome, 10, firstLineY, 25, false));
+                zhiZuoDanText.Append(GetPrintLine(welCome1, 10, secondLineY, 25, false));
             }
             else if (param.showIntroductionOfDishes && param.showWelcome1)
             {
-                zhiZuoDanText.Append(GetPrintLine(dishIntroduce, 10, param1, 25, false));
-                zhiZuoDanText.Append(GetPrintLine(welCome1, 10, param2, 30, false));
+                zhiZuoDanText.Append(GetPrintLine(dishIntroduce, 10, firstLineY, 25, false));
+                zhiZuoDanText.Append(GetPrintLine(welCome1, 10, secondLineY, 30, false));
             }
             else if (param.showPrintTime && param.showWelcome1)
             {
-                zhiZuoDanText.Append(GetPrintLine(welCome1, 10, param1, 25, false));
-                zhiZuoDanText.Append(GetPrintLine("打印时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm"), 10, param2, 30, false));
+                zhiZuoDanText.Append(GetPrintLine(welCome1, 10, firstLineY, 25, false));
+                zhiZuoDanText.Append(GetPrintLine("打印时间:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm"), 10, secondLineY, 30, false));
             }
             else if (!param.showWelcome && !param.showIntroductionOfDishes && !param.showPrintTime && !param.showWelcome1)
             {
-                zhiZuoDanText.Append(GetPrintLine("台卡：" + orderZhuoTai["ZhuoTaiName"]?.ToString(), 10, param1, 30, false));
+                zhiZuoDanText.Append(GetPrintLine("台卡：" + orderZhuoTai["ZhuoTaiName"]?.ToString(), 10, firstLineY, 30, false));
             }
             else if (param.showWelcome)
             {
-                zhiZuoDanText.Append(GetPrintLine(welCome, 10, param1, 25, false));
-                zhiZuoDanText.Append(GetPrintLine("台卡：" + orderZhuoTai["ZhuoTaiName"]?.ToString(), 10, param2, 30, false));
+                zhiZuoDanText.Append(GetPrintLine(welCome, 10, firstLineY, 25, false));
+                zhiZuoDanText.Append(GetPrintLine("台卡：" + orderZhuoTai["ZhuoTaiName"]?.ToString(), 10, secondLineY, 30, false));
             }
             else if (param.showIntroductionOfDishes)
             {
-                zhiZuoDanText.Append(GetPrintLine(dishIntroduce, 10, param1, 25, false));
-                zhiZuoDanText.Append(GetPrintLine("台卡：" + orderZhuoTai["ZhuoTaiName"]?.ToString(), 10, param2, 30, false));
+                zhiZuoDanText.Append(GetPrintLine(dishIntroduce, 10, firstLineY, 25, false));
+                zhiZuoDanText.Append(GetPrintLine("台卡：" + orderZhuoTai["ZhuoTaiName"]?.ToString(), 10, secondLineY, 30, false));
             }
             else if (param.showPrintTime)
             {
-                zhiZuoDanText.Append(GetPrintLine("台卡：" + orderZhuoTai["ZhuoTaiName"]?.ToString(), 10, param1, 30, false));
-                zhiZuoDanText.Append(GetPrintLine("打印：" + DateTime.Now.ToString("yyyy-MM-dd HH:mm"), 10, param2, 30, false));
+                zhiZuoDanText.Append(GetPrintLine("台卡：" + orderZhuoTai["ZhuoTaiName"]?.ToString(), 10, firstLineY, 30, false));
+                zhiZuoDanText.Append(GetPrintLine("打印：" + DateTime.Now.ToString("yyyy-MM-dd HH:mm"), 10, secondLineY, 30, false));
 
             }
             else if (param.showWelcome1)
             {
-                zhiZuoDanText.Append(GetPrintLine(welCome1, 10, param1, 25, false));
-                zhiZuoDanText.Append(GetPrintLine("台卡：" + orderZhuoTai["ZhuoTaiName"]?.ToString(), 10, param2, 30, false));
+                zhiZuoDanText.Append(GetPrintLine(welCome1, 10, firstLineY, 25, false));
+                zhiZuoDanText.Append(GetPrintLine("台卡：" + orderZhuoTai["ZhuoTaiName"]?.ToString(), 10, secondLineY, 30, false));
             }
             return zhiZuoDanText;
         }
