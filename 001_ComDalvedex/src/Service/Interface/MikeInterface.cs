@@ -328,14 +328,14 @@ namespace Com.Dalvedex.Service.Interface
                             string DishTypeID = "";
                             string UnitId = "";
                             string DishTypeName = "";
-                            string str2 = "";
+                            string dishLookupSql = "";
                             //通过菜品ID获取菜品类型ID
                             try
                             {
-                                str2 = "select TypeID from BaseDish where UID='" + SqlText(billdish.DishID) + "'";
-                                DishTypeID = DataManager.Instance.ExecuteQueryReturnTable(str2).Rows[0]["TypeID"].ToString();
-                                str2 = "select TypeName from BaseDishType where UID=(select TypeID from BaseDish where UID='" + SqlText(billdish.DishID) + "')";
-                                DishTypeName = DataManager.Instance.ExecuteQueryReturnTable(str2).Rows[0]["TypeName"].ToString();
+                                dishLookupSql = "select TypeID from BaseDish where UID='" + SqlText(billdish.DishID) + "'";
+                                DishTypeID = DataManager.Instance.ExecuteQueryReturnTable(dishLookupSql).Rows[0]["TypeID"].ToString();
+                                dishLookupSql = "select TypeName from BaseDishType where UID=(select TypeID from BaseDish where UID='" + SqlText(billdish.DishID) + "')";
+                                DishTypeName = DataManager.Instance.ExecuteQueryReturnTable(dishLookupSql).Rows[0]["TypeName"].ToString();
                             }
                             catch (Exception ex)
                             {
@@ -349,8 +349,8 @@ namespace Com.Dalvedex.Service.Interface
                             }
                             try
                             {
-                                str2 = "select UID from SysUnit where UnitName='" + SqlText(billdish.Unit) + "'";
-                                UnitId = DataManager.Instance.ExecuteQueryReturnTable(str2).Rows[0]["UID"].ToString();
+                                dishLookupSql = "select UID from SysUnit where UnitName='" + SqlText(billdish.Unit) + "'";
+                                UnitId = DataManager.Instance.ExecuteQueryReturnTable(dishLookupSql).Rows[0]["UID"].ToString();
                             }
                             catch (Exception ex)
                             {
@@ -398,20 +398,20 @@ namespace Com.Dalvedex.Service.Interface
                                             PkgKouWeiNames += pkgKouWei.Name + ",";
                                         }
                                     }
-                                    str2 = "select TypeID from BaseDish where UID='" + SqlText(na.DishID) + "'";
-                                    string pkgDishTypeID = DataManager.Instance.ExecuteQueryReturnTable(str2).Rows[0]["TypeID"].ToString();
-                                    str2 = "select TypeName from BaseDishType where UID=(select TypeID from BaseDish where UID='" + SqlText(na.DishID) + "')";
-                                    string pkgDishTypeName = DataManager.Instance.ExecuteQueryReturnTable(str2).Rows[0]["TypeName"].ToString();
-                                    str2 = "select UID from SysUnit where UnitName='" + SqlText(na.Unit) + "'";
-                                    string pkgDishUnitID = DataManager.Instance.ExecuteQueryReturnTable(str2).Rows[0]["UID"].ToString();
+                                    dishLookupSql = "select TypeID from BaseDish where UID='" + SqlText(na.DishID) + "'";
+                                    string pkgDishTypeID = DataManager.Instance.ExecuteQueryReturnTable(dishLookupSql).Rows[0]["TypeID"].ToString();
+                                    dishLookupSql = "select TypeName from BaseDishType where UID=(select TypeID from BaseDish where UID='" + SqlText(na.DishID) + "')";
+                                    string pkgDishTypeName = DataManager.Instance.ExecuteQueryReturnTable(dishLookupSql).Rows[0]["TypeName"].ToString();
+                                    dishLookupSql = "select UID from SysUnit where UnitName='" + SqlText(na.Unit) + "'";
+                                    string pkgDishUnitID = DataManager.Instance.ExecuteQueryReturnTable(dishLookupSql).Rows[0]["UID"].ToString();
                                     string pkgUID = Guid.NewGuid().ToString("N");
                                     DishDDIDS += pkgUID + ",";
-                                    string sqlStr2 = " INSERT INTO OrderPackageDishDetail (UID,StoreID,OrderID,OrderZhuoTaiDishID,PackageID,OrderZhuoTaiID,DishID,DishName,DishTypeID,DishTypeName,UnitID,UnitName,DishNum,DishPrice,DishTotalMoney,DishStatusDesc,DishStatusID,DishDisplayOrder,ZuoFaIDs,ZuoFaNames,KouWeiIDS,KouWeiNames,SongDanTime,SongDanUserName,AddUser,AddTime,UpdateUser,UpdateTime) ";
-                                    sqlStr2 += " VALUES ('" + pkgUID + "','" + UserManager.CurrentStoreID + "','" + RestBillID + "','" + tempUID + "','" + SqlText(billdish.DishID) + "','" + ZDId + "','" + SqlText(na.DishID) + "','" + SqlText(na.Name) + "','" + pkgDishTypeID + "', ";
-                                    sqlStr2 += " '" + pkgDishTypeName + "', '" + pkgDishUnitID + "','" + SqlText(na.Unit) + "','" + SqlText(na.Amount) + "','" + SqlText(na.Price) + "', ";
-                                    sqlStr2 += " '" + (Convert.ToDecimal(na.Price) * Convert.ToDecimal(na.Amount)) + "', '' ,1,'" + PkgOrder + "', ";
-                                    sqlStr2 += " '" + SqlText(PkgZuoFaIDs) + "','" + SqlText(PkgZuoFaNames) + "','" + SqlText(PkgKouWeiIDs) + "','" + SqlText(PkgKouWeiNames) + "','" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "','" + UserManager.CurrentUserName + "','" + UserId + "','" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "','" + UserId + "','" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "') ";
-                                    sqlStrList.Add(sqlStr2);
+                                    string pkgDishInsertSql = " INSERT INTO OrderPackageDishDetail (UID,StoreID,OrderID,OrderZhuoTaiDishID,PackageID,OrderZhuoTaiID,DishID,DishName,DishTypeID,DishTypeName,UnitID,UnitName,DishNum,DishPrice,DishTotalMoney,DishStatusDesc,DishStatusID,DishDisplayOrder,ZuoFaIDs,ZuoFaNames,KouWeiIDS,KouWeiNames,SongDanTime,SongDanUserName,AddUser,AddTime,UpdateUser,UpdateTime) ";
+                                    pkgDishInsertSql += " VALUES ('" + pkgUID + "','" + UserManager.CurrentStoreID + "','" + RestBillID + "','" + tempUID + "','" + SqlText(billdish.DishID) + "','" + ZDId + "','" + SqlText(na.DishID) + "','" + SqlText(na.Name) + "','" + pkgDishTypeID + "', ";
+                                    pkgDishInsertSql += " '" + pkgDishTypeName + "', '" + pkgDishUnitID + "','" + SqlText(na.Unit) + "','" + SqlText(na.Amount) + "','" + SqlText(na.Price) + "', ";
+                                    pkgDishInsertSql += " '" + (Convert.ToDecimal(na.Price) * Convert.ToDecimal(na.Amount)) + "', '' ,1,'" + PkgOrder + "', ";
+                                    pkgDishInsertSql += " '" + SqlText(PkgZuoFaIDs) + "','" + SqlText(PkgZuoFaNames) + "','" + SqlText(PkgKouWeiIDs) + "','" + SqlText(PkgKouWeiNames) + "','" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "','" + UserManager.CurrentUserName + "','" + UserId + "','" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "','" + UserId + "','" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "') ";
+                                    sqlStrList.Add(pkgDishInsertSql);
                                 }
                             }
                         }
@@ -631,8 +631,8 @@ namespace Com.Dalvedex.Service.Interface
                         string JZType2 = "";
                         try
                         {
-                            string str3 = "select CWKMName from BaseCaiWuKeMu where UID='" + SqlText(payBill.DiscountMoneyID) + "'";
-                            JZType2 = DataManager.Instance.ExecuteQueryReturnTable(str3).Rows[0]["CWKMName"].ToString();
+                            string discountCWKMSql = "select CWKMName from BaseCaiWuKeMu where UID='" + SqlText(payBill.DiscountMoneyID) + "'";
+                            JZType2 = DataManager.Instance.ExecuteQueryReturnTable(discountCWKMSql).Rows[0]["CWKMName"].ToString();
                             if (!JZType2.Equals("米客优惠"))
                             {
                                 return JsonTool.Serialize(new PayBillResultDate() { ResultType = "0", Message = "该付款方式不是米客优惠", IsSettle = "0" });
