@@ -374,10 +374,10 @@ namespace Com.Dalvedex.Business
                 List<Dictionary<string, object>> dishMaps = EntityTool.ToDictionaryList(DataManager.Instance.ExecuteQueryReturnTable(sql, null));
                 sql = "SELECT IFNULL(ZKID,'') AS ZKID FROM HisOrderZheKou WHERE OrderID = '" + orderID + "'  AND BAK2 <> '0'";
                 string zkid = "";
-                object obj = DataManager.Instance.ExecuteScalar(sql);
-                if (!Equals(null, obj))
+                object zkidValue = DataManager.Instance.ExecuteScalar(sql);
+                if (!Equals(null, zkidValue))
                 {
-                    zkid = obj.ToString();
+                    zkid = zkidValue.ToString();
                 }
                 var items = new { MaindDetails = maps, OrderDishDetails = dishMaps };
                 int source = Convert.ToInt32(hisOrderInfo["Source"]);
@@ -405,17 +405,17 @@ namespace Com.Dalvedex.Business
                     PayTime = Convert.ToDateTime(hisOrderInfo["AddTime"]).ToString("yyyy-MM-ddTHH:mm:ss"),
                     JiFenSource = jiFenSource
                 };
-                ResponsedResult result1 = new ResponsedResult();
+                ResponsedResult jiFenResponse = new ResponsedResult();
                 int times = 1;
-                while (!result1.Result && times <= 3)
+                while (!jiFenResponse.Result && times <= 3)
                 {
-                    result1 = WebTool.PostHttp(Settings.MemberUrl + "/AjaxHandler.ashx?methodName=CardPayJiFen", JsonTool.Serialize(parammeters), true, "", "application/x-www-form-urlencoded");
+                    jiFenResponse = WebTool.PostHttp(Settings.MemberUrl + "/AjaxHandler.ashx?methodName=CardPayJiFen", JsonTool.Serialize(parammeters), true, "", "application/x-www-form-urlencoded");
                     times++;
                 }
-                if (result1.Result)
+                if (jiFenResponse.Result)
                 {
                     HandleResult<Dictionary<string, object>> handleResult =
-                     JsonTool.Deserialize<HandleResult<Dictionary<string, object>>>(result1.Value.ToString());
+                     JsonTool.Deserialize<HandleResult<Dictionary<string, object>>>(jiFenResponse.Value.ToString());
                     if (handleResult.CompleteSuccess)
                     {
                         result = true;
@@ -442,7 +442,7 @@ namespace Com.Dalvedex.Business
                 }
                 else
                 {
-                    errorMessage = result1.ErrorInfo;
+                    errorMessage = jiFenResponse.ErrorInfo;
                 }
                 if (!result)
                 {
