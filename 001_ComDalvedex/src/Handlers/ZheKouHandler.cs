@@ -406,23 +406,23 @@ namespace Com.Dalvedex.Handlers
             hr.CompleteSuccess = true;
 
             // A discount with no payment-method rows places no restriction and passes.
-            List<BaseZheKouCWKM> list = BaseDataHandler.Instance.GetBaseZheKouCWKMList().Where(o => string.Equals(o.ZheKouID, zheKouID)).ToList();
-            if (list.Count <= 0)
+            List<BaseZheKouCWKM> zheKouCWKMList = BaseDataHandler.Instance.GetBaseZheKouCWKMList().Where(o => string.Equals(o.ZheKouID, zheKouID)).ToList();
+            if (zheKouCWKMList.Count <= 0)
             {
                 return hr;
             }
 
-            List<OrderJieSuan> list2 = BusinessHandler.Instance.GetOrderJieSuanListExtra(orderID);
-            for (int i = 0; i < list2.Count; i++)
+            List<OrderJieSuan> jieSuanList = BusinessHandler.Instance.GetOrderJieSuanListExtra(orderID);
+            for (int i = 0; i < jieSuanList.Count; i++)
             {
-                for (int j = 0; j < list.Count; j++)
+                for (int j = 0; j < zheKouCWKMList.Count; j++)
                 {
                     // Any settlement using a listed payment method fails the check; the message is
                     // the last clashing method's name, since break exits only the inner loop.
-                    if (list2[i].CWKMID == list[j].CWKMID)
+                    if (jieSuanList[i].CWKMID == zheKouCWKMList[j].CWKMID)
                     {
                         hr.CompleteSuccess = false;
-                        hr.SetFail(list2[i].CWKMName.Trim());
+                        hr.SetFail(jieSuanList[i].CWKMName.Trim());
                         break;
                     }
 
