@@ -241,45 +241,45 @@ namespace Com.Dalvedex.Service
             try
             {
                 var responseModel = JsonConvert.DeserializeObject<ResponseModel>(resultJSON);
-                List<PredictFoodResultModel> list = new List<PredictFoodResultModel>();
+                List<PredictFoodResultModel> predictResults = new List<PredictFoodResultModel>();
                 if (responseModel.result.dish_information_array != null)
                 {
-                    foreach (var item in responseModel.result.dish_information_array)
+                    foreach (var detectedDish in responseModel.result.dish_information_array)
                     {
-                        match_information first = item.match_information_array.First();
+                        match_information first = detectedDish.match_information_array.First();
                         PredictFoodResultModel predictFoodResultModel = new PredictFoodResultModel();
                         predictFoodResultModel.UID = first.dish_id;
                         predictFoodResultModel.dishName = "";
                         predictFoodResultModel.score = Decimal.Round(first.similarity * 100, 2);
-                        predictFoodResultModel.x = item.location.left;
-                        predictFoodResultModel.y = item.location.top;
-                        predictFoodResultModel.width = item.location.width;
-                        predictFoodResultModel.height = item.location.height;
-                        var dt = DataManager.Instance.ExecuteQueryReturnTable(@$"
+                        predictFoodResultModel.x = detectedDish.location.left;
+                        predictFoodResultModel.y = detectedDish.location.top;
+                        predictFoodResultModel.width = detectedDish.location.width;
+                        predictFoodResultModel.height = detectedDish.location.height;
+                        var bestDishTable = DataManager.Instance.ExecuteQueryReturnTable(@$"
 select DishName,SalePrice from BaseDish  
 where UID='" + EscapeSql(first.dish_id) + "'");
                         // A best match whose UID is not in BaseDish is left out of the result, so
                         // the list can be shorter than the number of detected dishes.
-                        if (dt.Rows.Count > 0)
+                        if (bestDishTable.Rows.Count > 0)
                         {
-                            predictFoodResultModel.dishName = dt.Rows[0][0].ToString();
-                            predictFoodResultModel.salePrice = Convert.ToDecimal(dt.Rows[0][1]);
+                            predictFoodResultModel.dishName = bestDishTable.Rows[0][0].ToString();
+                            predictFoodResultModel.salePrice = Convert.ToDecimal(bestDishTable.Rows[0][1]);
                             // Only the first five matches are used, in the service's order. The
                             // best match itself is among them, so it also appears in
                             // similarDishes.
-                            var match_informationlist = item.match_information_array.Take(5).ToList();  //取前五个
+                            var match_informationlist = detectedDish.match_information_array.Take(5).ToList();  //取前五个
                             var id_str = String.Join("','", match_informationlist.Select(r => EscapeSql(r.dish_id)));
-                            List<SimilarDish> dt2 = new List<SimilarDish>();
+                            List<SimilarDish> similarDishes = new List<SimilarDish>();
                             // One query fetches all five candidates. The IN list is built from
                             // quote-escaped ids joined with ','.
-                            var list2 = DataManager.Instance.ExecuteQuery<SimilarDish>(@$"
+                            var candidateDishes = DataManager.Instance.ExecuteQuery<SimilarDish>(@$"
 select UID dishid,DishName dishName,SalePrice salePrice from BaseDish  
 where UID in ('{id_str}')", null);
                             // Walks the matches instead of the query rows, so similarDishes keeps
                             // the service's ranking and skips ids missing from BaseDish.
                             foreach (var similarItem in match_informationlist)
                             {
-                                SimilarDish similardish = list2.FirstOrDefault(r => r.dishid == similarItem.dish_id);
+                                SimilarDish similardish = candidateDishes.FirstOrDefault(r => r.dishid == similarItem.dish_id);
                                 if (similardish != null)
                                 {
                                     similarItem.dish_name = similardish.dishName;
@@ -290,15 +290,15 @@ where UID in ('{id_str}')", null);
                                         salePrice = similardish.salePrice,
                                         score = Decimal.Round(similarItem.similarity * 100, 2)
                                     };
-                                    dt2.Add(scoredDish);
+                                    similarDishes.Add(scoredDish);
                                 }
                             }
 
-                            predictFoodResultModel.similarDishes = dt2;
-                            list.Add(predictFoodResultModel);
+                            predictFoodResultModel.similarDishes = similarDishes;
+                            predictResults.Add(predictFoodResultModel);
                         }
                     }
-                    result.predictResults = list;
+                    result.predictResults = predictResults;
                 }
                 else
                 {
