@@ -145,9 +145,8 @@ namespace Com.Dalvedex.Print
                 {
                     continue;
                 }
-                string[] splitFields = segment.Split('&');
+                string[] fields = segment.Split('&');
                 StringDictionary stringDictionary = new StringDictionary();
-                string[] fields = splitFields;
                 foreach (string field in fields)
                 {
                     // A field with more than one '=' goes to the "text=" split, so "text=a=b"
@@ -228,9 +227,8 @@ namespace Com.Dalvedex.Print
 
         protected void PrintPic(IPrinter printer, string printText)
         {
-            string[] splitFields = printText.Split('&');
+            string[] fields = printText.Split('&');
             StringDictionary stringDictionary = new StringDictionary();
-            string[] fields = splitFields;
             foreach (string field in fields)
             {
                 string[] fieldParts = field.Split('=');
@@ -291,9 +289,8 @@ namespace Com.Dalvedex.Print
 
         protected void PrintQRCode(IPrinter printer, string printText)
         {
-            string[] splitFields = printText.Split('&');
+            string[] fields = printText.Split('&');
             StringDictionary stringDictionary = new StringDictionary();
-            string[] fields = splitFields;
             foreach (string field in fields)
             {
                 string[] fieldParts = field.Split('=');
