@@ -910,34 +910,34 @@ namespace Com.Dalvedex.Print
                     }
 
 
-                    string senderCard = "SELECT HisOrderJieSuan.UID, HisOrderJieSuan.StoreID, HisOrderJieSuan.OrderID, HisOrderJieSuan.ShiShouMoney, HisOrderJieSuan.CWKMName,HisOrderJieSuan.IsValid,HisOrderJieSuan.Memo3" +
+                    string huiYuanKaJieSuanSql = "SELECT HisOrderJieSuan.UID, HisOrderJieSuan.StoreID, HisOrderJieSuan.OrderID, HisOrderJieSuan.ShiShouMoney, HisOrderJieSuan.CWKMName,HisOrderJieSuan.IsValid,HisOrderJieSuan.Memo3" +
                                         "       FROM HisOrderJieSuan INNER JOIN BaseCaiWuKeMu ON HisOrderJieSuan.CWKMID = BaseCaiWuKeMu.UID" +
                                         "                            LEFT OUTER JOIN BaseCaiWuKeMuType ON BaseCaiWuKeMu.CWKMTypeID = BaseCaiWuKeMuType.UID" +
                                         "       WHERE  (((HisOrderJieSuan.CWKMName LIKE '%会员卡%') AND (BaseCaiWuKeMu.CWKMTypeID IS NULL OR " +
                                         "                BaseCaiWuKeMu.CWKMTypeID = '')) " +
                                         "   OR   (BaseCaiWuKeMuType.Name = '会员卡')) ";
-                    senderCard += " AND OrderID IN (SELECT UID FROM HisOrderInfo WHERE BanCiHaoID='" +
+                    huiYuanKaJieSuanSql += " AND OrderID IN (SELECT UID FROM HisOrderInfo WHERE BanCiHaoID='" +
                                   EscapeSql(banci.UID) + "') ";
-                    List<Dictionary<string, object>> senderCard01 = EntityTool.ToDictionaryList(senderCard);
+                    List<Dictionary<string, object>> huiYuanKaJieSuanList = EntityTool.ToDictionaryList(huiYuanKaJieSuanSql);
                     decimal XiaoFeiMoney = 0.0M;
                     int XiaoFeiMoneyCount = 0;
                     decimal chongzhixiaofei = 0;
                     int FanZhiCount = 0;             
                     decimal zzhixiaofei = 0;
                     decimal TKShouXuMoney = 0; 
-                    for (int i = 0; i < senderCard01.Count; i++)
+                    for (int i = 0; i < huiYuanKaJieSuanList.Count; i++)
                     {
                         // Valid card settlements with Memo3 are consumption. Rows not flagged as
                         // valid are counted as refunds to the card (返值), along with the deposit
                         // refunds computed next.
-                        if (CommonTool.ConvertToBool(senderCard01[i]["IsValid"]))
+                        if (CommonTool.ConvertToBool(huiYuanKaJieSuanList[i]["IsValid"]))
                         {
-                            if (senderCard01[i].ContainsKey("Memo3") && !string.IsNullOrWhiteSpace(senderCard01[i]["Memo3"].ToString()))
+                            if (huiYuanKaJieSuanList[i].ContainsKey("Memo3") && !string.IsNullOrWhiteSpace(huiYuanKaJieSuanList[i]["Memo3"].ToString()))
                             {
-                                XiaoFeiMoney = Formatter.GetMoneyFormatter(XiaoFeiMoney + Convert.ToDecimal(senderCard01[i]["ShiShouMoney"]));
+                                XiaoFeiMoney = Formatter.GetMoneyFormatter(XiaoFeiMoney + Convert.ToDecimal(huiYuanKaJieSuanList[i]["ShiShouMoney"]));
                                 XiaoFeiMoneyCount++;
                                 Dictionary<string, object> xfd = JsonTool.ToDictionary(
-                                    EncryptorManager.DecodeBase64(senderCard01[i]["Memo3"].ToString()));
+                                    EncryptorManager.DecodeBase64(huiYuanKaJieSuanList[i]["Memo3"].ToString()));
                                 if (xfd != null)
                                 {
                                     // Memo3 decodes to JSON. The top-up part of a payment is
@@ -952,7 +952,7 @@ namespace Com.Dalvedex.Print
                         else
                         {
                             TKShouXuMoney =
-                                Formatter.GetMoneyFormatter(TKShouXuMoney + Convert.ToDecimal(senderCard01[i]["ShiShouMoney"]));
+                                Formatter.GetMoneyFormatter(TKShouXuMoney + Convert.ToDecimal(huiYuanKaJieSuanList[i]["ShiShouMoney"]));
                             FanZhiCount++;
                         }
 
@@ -1103,14 +1103,14 @@ namespace Com.Dalvedex.Print
                     E_DANJU_FONT_SIZE.正常大小));
                 
                 // Cash is matched by account name, by type name, or by type UID '1001'.
-                string senderCard02 = "SELECT  IFNULL(SUM(HisOrderJieSuan.ShiShouMoney),0) AS totalMoney,Count(HisOrderJieSuan.CWKMID) AS c FROM " +
+                string xianJinSql = "SELECT  IFNULL(SUM(HisOrderJieSuan.ShiShouMoney),0) AS totalMoney,Count(HisOrderJieSuan.CWKMID) AS c FROM " +
                                       "  HisOrderJieSuan INNER JOIN HisOrderInfo ON HisOrderJieSuan.OrderID = HisOrderInfo.UID " +
                                       "INNER JOIN BaseCaiWuKeMu ON HisOrderJieSuan.CWKMID = BaseCaiWuKeMu.UID " +
                                       " LEFT JOIN BaseCaiWuKeMuType on BaseCaiWuKeMuType.UID=BaseCaiWuKeMu.CWKMTypeID " +
                                       " WHERE HisOrderJieSuan.IsValid = 1 AND HisOrderInfo.BanCiHaoID = '" + EscapeSql(banci.UID) + "' AND (BaseCaiWuKeMu.CWKMName like '%现金%' or BaseCaiWuKeMuType.Name  like '%现金%'  or BaseCaiWuKeMuType.UID='1001') ";
-                Dictionary<string, object> senderCard11 = EntityTool.ToDictionary(senderCard02);
+                Dictionary<string, object> xianJinTotal = EntityTool.ToDictionary(xianJinSql);
 
-                strBuilder.Append(GetPrintLine("前台现金：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(senderCard11["totalMoney"])), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
+                strBuilder.Append(GetPrintLine("前台现金：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(Convert.ToDecimal(xianJinTotal["totalMoney"])), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                 if (param.showUseMember == true)
                 {
                     strBuilder.Append(GetPrintLine("充值现金：" + this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(totalChongZhiMoney), 10, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
@@ -1125,13 +1125,13 @@ namespace Com.Dalvedex.Print
                     // Cash to hand in = counter cash + top-up cash + repayment cash + card opening
                     // + renewal - card cancellations. For example, 800 + 200 + 50 + 100 + 30 - 60
                     // = 1120. Without members, the last three terms are left out.
-                    yingJiao = Formatter.GetMoneyFormatter(Convert.ToDecimal(senderCard11["totalMoney"]) +
+                    yingJiao = Formatter.GetMoneyFormatter(Convert.ToDecimal(xianJinTotal["totalMoney"]) +
                                                            totalChongZhiMoney + RepayAmount + CardAmount + ReNewAmount
                                                            - TkAmount);
                 }
                 else
                 {
-                    yingJiao = Formatter.GetMoneyFormatter(Convert.ToDecimal(senderCard11["totalMoney"]) +
+                    yingJiao = Formatter.GetMoneyFormatter(Convert.ToDecimal(xianJinTotal["totalMoney"]) +
                                                            totalChongZhiMoney + RepayAmount);
                 }
 
@@ -1161,17 +1161,17 @@ namespace Com.Dalvedex.Print
                 //所有付款方式合计
                 if (param.showAllPaymentTotal == true)
                 {
-                    string senderCard01 = "SELECT  IFNULL(SUM(HisOrderJieSuan.ShiShouMoney),0) AS totalMoney,HisOrderJieSuan.CWKMName FROM " +
+                    string allPaymentTotalSql = "SELECT  IFNULL(SUM(HisOrderJieSuan.ShiShouMoney),0) AS totalMoney,HisOrderJieSuan.CWKMName FROM " +
                                           "  HisOrderJieSuan INNER JOIN HisOrderInfo ON HisOrderJieSuan.OrderID = HisOrderInfo.UID " +
                                           "INNER JOIN BaseCaiWuKeMu ON HisOrderJieSuan.CWKMID = BaseCaiWuKeMu.UID " +
                                           " LEFT JOIN BaseCaiWuKeMuType on BaseCaiWuKeMuType.UID=BaseCaiWuKeMu.CWKMTypeID " +
                                           " WHERE HisOrderJieSuan.IsValid = 1 AND HisOrderInfo.BanCiHaoID = '" + EscapeSql(banci.UID) + "' " +
                                           " group by HisOrderJieSuan.CWKMName ";
-                    List<Dictionary<string, object>> senderCard12 = EntityTool.ToDictionaryList(senderCard01);
+                    List<Dictionary<string, object>> allPaymentTotalList = EntityTool.ToDictionaryList(allPaymentTotalSql);
                     // Settlements and member amounts merge by account name. Card cancellations are
                     // subtracted and the rest is added.
                     SortedList<string, decimal> jieSuanSummary = new SortedList<string, decimal>();
-                    foreach (var jsItem in senderCard12)
+                    foreach (var jsItem in allPaymentTotalList)
                     {
                         var cwkm = jsItem["CWKMName"].ToString();
                         if (!jieSuanSummary.ContainsKey(cwkm))
@@ -1388,19 +1388,19 @@ namespace Com.Dalvedex.Print
             strBuilder.Append(GetPrintLine("结班明细", E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
             strBuilder.Append(ifZhenDa ? PrintSeparatedLine(E_PAPER_TYPE.七十六毫米) : PrintSeparatedLine(paperType));
 
-            List<Dictionary<string, object>> senderCard02 = EntityTool.ToDictionaryList("SELECT UID,OrderCode,OrderZheKouMoney,OrderYouMianMoney,OrderMoLingMoney FROM HisOrderInfo WHERE BanCiHaoID = '" + EscapeSql(banci.UID) + "' ORDER BY OrderCode");
-            List<Dictionary<string, object>> senderCard11 = EntityTool.ToDictionaryList("SELECT UID,OrderID,ZhuoTaiName FROM HisOrderZhuoTai" + " WHERE OrderID IN ( SELECT UID FROM HisOrderInfo WHERE BanCiHaoID = '" + EscapeSql(banci.UID) + "')");
+            List<Dictionary<string, object>> orderList = EntityTool.ToDictionaryList("SELECT UID,OrderCode,OrderZheKouMoney,OrderYouMianMoney,OrderMoLingMoney FROM HisOrderInfo WHERE BanCiHaoID = '" + EscapeSql(banci.UID) + "' ORDER BY OrderCode");
+            List<Dictionary<string, object>> orderZhuoTaiList = EntityTool.ToDictionaryList("SELECT UID,OrderID,ZhuoTaiName FROM HisOrderZhuoTai" + " WHERE OrderID IN ( SELECT UID FROM HisOrderInfo WHERE BanCiHaoID = '" + EscapeSql(banci.UID) + "')");
 
             // The lookups group settlements and tables by order ID, so each order reads its rows
             // without another query. An order with no rows gets an empty list.
             ILookup<string, Dictionary<string, object>> lstJieSuanAll = EntityTool.ToDictionaryList("SELECT HisOrderJieSuan.UID,HisOrderJieSuan.CWKMName,HisOrderJieSuan.ShiShouMoney,HisOrderJieSuan.OrderID FROM HisOrderJieSuan INNER JOIN HisOrderInfo ON HisOrderJieSuan.OrderID = HisOrderInfo.UID " + " WHERE HisOrderInfo.BanCiHaoID = '" + EscapeSql(banci.UID) + "' AND IsValid = 1").ToLookup(o => o["OrderID"].ToString());
-            ILookup<string, Dictionary<string, object>> lstOrderDaTaiAll = senderCard11.ToLookup(o => o["OrderID"].ToString());
+            ILookup<string, Dictionary<string, object>> lstOrderDaTaiAll = orderZhuoTaiList.ToLookup(o => o["OrderID"].ToString());
 
             //循环输出结班明细
-            for (int i = 0; i < senderCard02.Count; i++)
+            for (int i = 0; i < orderList.Count; i++)
             {
                 //每一笔账单
-                Dictionary<string, object> orderInfo = senderCard02[i];
+                Dictionary<string, object> orderInfo = orderList[i];
 
 
                 List<Dictionary<string, object>> lstJieSuan = lstJieSuanAll[orderInfo["UID"].ToString()].ToList();
@@ -1789,7 +1789,7 @@ namespace Com.Dalvedex.Print
             // filter.
             string shiShou = ifShiShou ? "BaseCaiWuKeMu.IfShiShou = 1" : "BaseCaiWuKeMu.IfShiShou = 0";
 
-            string senderCard = "SELECT t.*  FROM " +
+            string jieSuanSql = "SELECT t.*  FROM " +
                                 " (SELECT  IFNULL(SUM(HisOrderJieSuan.ShiShouMoney),0) AS totalMoney, HisOrderJieSuan.CWKMID, HisOrderJieSuan.CWKMName,COUNT(HisOrderJieSuan.CWKMID) AS c " +
                                 " FROM  " +
                                 "  HisOrderJieSuan INNER JOIN HisOrderInfo ON HisOrderJieSuan.OrderID = HisOrderInfo.UID " +
@@ -1798,7 +1798,7 @@ namespace Com.Dalvedex.Print
                                 "' AND " + shiShou + " GROUP BY HisOrderJieSuan.CWKMID, HisOrderJieSuan.CWKMName ) AS t " +
                                 "INNER JOIN BaseCaiWuKeMu AS BaseCaiWuKeMu ON t.CWKMID = BaseCaiWuKeMu.UID " +
                                 "ORDER BY BaseCaiWuKeMu.DisplayOrder";
-            List<Dictionary<string, object>> senderCard01 = EntityTool.ToDictionaryList(senderCard);
+            List<Dictionary<string, object>> jieSuanList = EntityTool.ToDictionaryList(jieSuanSql);
             if (!isFenTan)
             {
                 strBuilder.Append(GetPrintLine(ifShiShou ? "实收" : "非实收", E_DANJU_ALIGN.居左,
@@ -1806,9 +1806,9 @@ namespace Com.Dalvedex.Print
             }
             decimal totalMoney = 0;
             int cishu = 0;
-            for (int i = 0; i < senderCard01.Count; i++)
+            for (int i = 0; i < jieSuanList.Count; i++)
             {
-                Dictionary<string, object> jsItem = senderCard01[i];
+                Dictionary<string, object> jsItem = jieSuanList[i];
                 totalMoney += Convert.ToDecimal(jsItem["totalMoney"]);
                 cishu += Convert.ToInt32(jsItem["c"]);
 
@@ -2145,7 +2145,7 @@ namespace Com.Dalvedex.Print
             // Each order is put in one channel: packed-up table memo '1' first, then the delivery
             // source, otherwise dine-in. Grouping by IfShiShou can give an order several rows, one
             // per received and non-received group.
-            List<Dictionary<string, object>> zhongChouList = EntityTool.ToDictionaryList(" select  t.OrderID,t.OrderYuanShiMoney ,IFNULL(SUM(js.ShiShouMoney),0) as ShiShouMoney,t.lx,IFNULL(cwkm.IfShiShou,1) as IfShiShou " +
+            List<Dictionary<string, object>> channelOrderList = EntityTool.ToDictionaryList(" select  t.OrderID,t.OrderYuanShiMoney ,IFNULL(SUM(js.ShiShouMoney),0) as ShiShouMoney,t.lx,IFNULL(cwkm.IfShiShou,1) as IfShiShou " +
                                                                                          " from( " +
                                                                                          " select distinct info.UID as OrderID, info.OrderYuanShiMoney, info.BanCiHaoID, " +
                                                                                          " case when zt.Memo = '1' then '打包'  " +
@@ -2167,12 +2167,12 @@ namespace Com.Dalvedex.Print
             string[] channelNames = new[] {"堂食", "打包", "微信外卖", "美团外卖","饿了么"};
             for (int i = 0; i < channelNames.Length; i++)
             {
-                var channelRows = zhongChouList.Where(o => string.Equals(o["lx"].ToString(), channelNames[i])).ToList();
+                var channelRows = channelOrderList.Where(o => string.Equals(o["lx"].ToString(), channelNames[i])).ToList();
                 if (channelRows.Count > 0)
                 {
                     decimal channelYuanShiMoney = 0;
                     decimal channelShiShouMoney = 0;
-                    List<string> chongZhouOrders = new List<string>();
+                    List<string> countedOrderIDs = new List<string>();
                     for (int j = 0; j < channelRows.Count; j++)
                     {
                         if (CommonTool.ConvertToBool(channelRows[j]["IfShiShou"]))
@@ -2180,14 +2180,14 @@ namespace Com.Dalvedex.Print
                             //实收
                             channelShiShouMoney += Convert.ToDecimal(channelRows[j]["ShiShouMoney"]);
                         }
-                        var chongzhouUID = channelRows[j]["OrderID"].ToString();
+                        var orderID = channelRows[j]["OrderID"].ToString();
                         // Order money and order count are taken once per order ID, since an order
                         // may appear in several rows. Received money is added from every received
                         // row.
-                        if (chongZhouOrders.IndexOf(chongzhouUID) < 0)
+                        if (countedOrderIDs.IndexOf(orderID) < 0)
                         {
                             channelYuanShiMoney += Convert.ToDecimal(channelRows[j]["OrderYuanShiMoney"]);
-                            chongZhouOrders.Add(chongzhouUID);
+                            countedOrderIDs.Add(orderID);
                         }
                     }
 
@@ -2196,7 +2196,7 @@ namespace Com.Dalvedex.Print
                         strBud.Append(this.PrintBlank());
                     }
 
-                    strBud.Append(GetPrintLine(channelNames[i] + "    账单数：" + (this.FixLeftStringLength((chongZhouOrders.Count).ToString(), 10, E_DANJU_FONT_SIZE.正常大小)),
+                    strBud.Append(GetPrintLine(channelNames[i] + "    账单数：" + (this.FixLeftStringLength((countedOrderIDs.Count).ToString(), 10, E_DANJU_FONT_SIZE.正常大小)),
                         E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
                     strBud.Append(GetPrintLine(channelNames[i] + "  账单总额：" + (this.FixLeftStringLength(Formatter.DecimalMoneyFormatter(channelYuanShiMoney), 10, E_DANJU_FONT_SIZE.正常大小)),
                         E_DANJU_ALIGN.居右, E_DANJU_FONT_SIZE.正常大小));
