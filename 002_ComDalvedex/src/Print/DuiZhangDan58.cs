@@ -603,7 +603,7 @@ namespace Com.Dalvedex.Print
 
             // The single-item discount result is used two ways: index 0 is the printed detail
             // block and index 1 the amount. Any non-empty result must have both entries.
-            List<string> planCodes = DanXiangZheKou(orderid, 58);
+            List<string> danXiangZheKouResult = DanXiangZheKou(orderid, 58);
 
             param.showYouHuiInfoDetail = object.Equals(param.showYouHuiInfoDetail, null) || param.showYouHuiInfoDetail;
             //优惠金额
@@ -620,16 +620,16 @@ namespace Com.Dalvedex.Print
                             duiZhangDanText.Append(DanJu.GetPrintLine(strZhekou + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(dr["OrderZheKouMoney"].ToString())), 10, 0), 2, 0));
                         }
 
-                        if (param.showItemDiscount && planCodes.Count > 0)
+                        if (param.showItemDiscount && danXiangZheKouResult.Count > 0)
                         {
-                            duiZhangDanText.Append(DanJu.GetPrintLine("(其中单品折扣:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(planCodes[1])) + ")", 10, 0), 2, 0));
+                            duiZhangDanText.Append(DanJu.GetPrintLine("(其中单品折扣:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(danXiangZheKouResult[1])) + ")", 10, 0), 2, 0));
                         }
                     }
                     else
                     {
-                        if (planCodes.Count > 0)
+                        if (danXiangZheKouResult.Count > 0)
                         {
-                            duiZhangDanText.Append(DanJu.GetPrintLine("单品折扣:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(planCodes[1])), 10, 0), 2, 0));
+                            duiZhangDanText.Append(DanJu.GetPrintLine("单品折扣:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(danXiangZheKouResult[1])), 10, 0), 2, 0));
                         }
                     }
                     // Special-price discounts are printed by the base class. It is told whether an
@@ -674,9 +674,9 @@ namespace Com.Dalvedex.Print
 
             // The single-item discount detail prints even when the discount block above was
             // skipped.
-            if (param.showItemDiscount && planCodes.Count > 0)
+            if (param.showItemDiscount && danXiangZheKouResult.Count > 0)
             {
-                duiZhangDanText.Append(planCodes[0]);
+                duiZhangDanText.Append(danXiangZheKouResult[0]);
             }
 
             //统计类型打印

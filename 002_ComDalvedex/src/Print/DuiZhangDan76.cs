@@ -444,7 +444,7 @@ public class DuiZhangDan76 : DuiZhangDan
         }
         stringBuilder.Append(DanJu.GetPrintLine("消费合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(total), 10), 2, 1));
 
-        List<string> dtOrderZheKouDish = base.DanXiangZheKou(orderid, 80);
+        List<string> danXiangZheKouResult = base.DanXiangZheKou(orderid, 80);
         this.param.showYouHuiInfoDetail = object.Equals(this.param.showYouHuiInfoDetail, null) || this.param.showYouHuiInfoDetail;
         // The discount block is printed only when discount + waiver + rounding is non-zero; each
         // amount is printed negated so it reads as a deduction.
@@ -461,17 +461,17 @@ public class DuiZhangDan76 : DuiZhangDan
                         stringBuilder.Append(DanJu.GetPrintLine(zhekouText + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(orderRow["OrderZheKouMoney"].ToString())), 10), 2, 0));
                     }
 
-                    if (this.param.showItemDiscount && dtOrderZheKouDish.Count > 0)
+                    if (this.param.showItemDiscount && danXiangZheKouResult.Count > 0)
                     {
-                        // dtOrderZheKouDish[1] holds the single-item discount amount and dtOrderZheKouDish[0] holds the
+                        // danXiangZheKouResult[1] holds the single-item discount amount and danXiangZheKouResult[0] holds the
                         // prepared detail text appended further down.
-                        stringBuilder.Append(DanJu.GetPrintLine("(其中单品折扣:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(dtOrderZheKouDish[1])) + ")", 10), 2, 0));
+                        stringBuilder.Append(DanJu.GetPrintLine("(其中单品折扣:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(danXiangZheKouResult[1])) + ")", 10), 2, 0));
                     }
 
                 }
-                else if (dtOrderZheKouDish.Count > 0)
+                else if (danXiangZheKouResult.Count > 0)
                 {
-                    stringBuilder.Append(DanJu.GetPrintLine("单品折扣:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(dtOrderZheKouDish[1])), 10), 2, 0));
+                    stringBuilder.Append(DanJu.GetPrintLine("单品折扣:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-decimal.Parse(danXiangZheKouResult[1])), 10), 2, 0));
                 }
 
                 this.ShiTeJiaZheKou(stringBuilder, orderid, 80, dtOrderZheKou.Rows.Count > 0);
@@ -507,9 +507,9 @@ public class DuiZhangDan76 : DuiZhangDan
 
         }
 
-        if (this.param.showItemDiscount && dtOrderZheKouDish.Count > 0)
+        if (this.param.showItemDiscount && danXiangZheKouResult.Count > 0)
         {
-            stringBuilder.Append(dtOrderZheKouDish[0]);
+            stringBuilder.Append(danXiangZheKouResult[0]);
         }
         if (this.param.showStatisticsType && !object.Equals(dtOrderStatisticsType, null) && dtOrderStatisticsType.Rows.Count > 0)
         {

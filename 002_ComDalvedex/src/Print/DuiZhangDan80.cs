@@ -623,7 +623,7 @@ LEFT JOIN BaseZheKouTemplate with(nolock) ON OrderZheKou.ZKID = BaseZheKouTempla
             duiZhangDanText.Append(DanJu.GetPrintLine("消费合计:" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(total), 10, 0), 2, 1));
 
             //订单菜品单项折扣
-            List<string> dtOrderZheKouDish = DanXiangZheKou(orderid, 80);
+            List<string> danXiangZheKouResult = DanXiangZheKou(orderid, 80);
 
             // The discount detail defaults to on when the setting is absent.
             param.showYouHuiInfoDetail = object.Equals(param.showYouHuiInfoDetail, null) || param.showYouHuiInfoDetail;
@@ -646,18 +646,18 @@ LEFT JOIN BaseZheKouTemplate with(nolock) ON OrderZheKou.ZKID = BaseZheKouTempla
                                 //xx:-¥8.90
                                 duiZhangDanText.Append(DanJu.GetPrintLine(zhekouText + ":" + FixLeftStringLength((Formatter.DecimalMoneyFormatter(-(decimal.Parse(orderRow["OrderZheKouMoney"].ToString())))), 10, 0), 2, 0));
                             }
-                            if (param.showItemDiscount && dtOrderZheKouDish.Count > 0)
+                            if (param.showItemDiscount && danXiangZheKouResult.Count > 0)
                             {
                                 //单品折扣:10 -8.90
-                                duiZhangDanText.Append(DanJu.GetPrintLine("(其中单品折扣" + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-(decimal.Parse(dtOrderZheKouDish[1]))) + ")", 10, 0), 2, 0));
+                                duiZhangDanText.Append(DanJu.GetPrintLine("(其中单品折扣" + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-(decimal.Parse(danXiangZheKouResult[1]))) + ")", 10, 0), 2, 0));
                             }
                         }
                         else
                         {
-                            if (dtOrderZheKouDish.Count > 0)
+                            if (danXiangZheKouResult.Count > 0)
                             {
                                 //单品折扣:10 -8.90
-                                duiZhangDanText.Append(DanJu.GetPrintLine("单品折扣" + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-(decimal.Parse(dtOrderZheKouDish[1]))), 10, 0), 2, 0));
+                                duiZhangDanText.Append(DanJu.GetPrintLine("单品折扣" + ":" + FixLeftStringLength(Formatter.DecimalMoneyFormatter(-(decimal.Parse(danXiangZheKouResult[1]))), 10, 0), 2, 0));
                             }
                         }
 
@@ -704,9 +704,9 @@ LEFT JOIN BaseZheKouTemplate with(nolock) ON OrderZheKou.ZKID = BaseZheKouTempla
             }
 
             //添加单品折扣打印
-            if (param.showItemDiscount && dtOrderZheKouDish.Count > 0)
+            if (param.showItemDiscount && danXiangZheKouResult.Count > 0)
             {
-                duiZhangDanText.Append(dtOrderZheKouDish[0]);
+                duiZhangDanText.Append(danXiangZheKouResult[0]);
             }
 
             //显示统计类型
