@@ -115,9 +115,6 @@ namespace Com.Dalvedex.Business
             //还有逻辑性操作
             if (UserManager.IsLogin==false)
             {
-                // The flag must be cleared on every exit path, or every later call to operate()
-                // returns without doing anything.
-                isOperating = false;
                 return;
             }
             if (DataManager.UsingSqlServer)
@@ -153,7 +150,6 @@ namespace Com.Dalvedex.Business
                 // uploads, coupons and image syncs are skipped for this run.
                 if(!this.CheckTime())
                 {
-                    isOperating = false;
                     return ;
                 }
                 // Upload must come before SendCoupon, because sending coupons queries orders that
@@ -170,10 +166,10 @@ namespace Com.Dalvedex.Business
             }
             finally
             {
+                // The flag must be cleared on every exit path, or every later call to operate()
+                // returns without doing anything.
                 isOperating = false;
             }
-            
-            isOperating = false;          
 
         }
 
