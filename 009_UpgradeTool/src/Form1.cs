@@ -93,6 +93,18 @@ namespace UpgradeTool
             }
         }
 
+        /// <summary>
+        /// 在窗口线程上提示升级出错，并关闭窗口
+        /// </summary>
+        void showErrorAndClose(string reason)
+        {
+            Invoke(new MethodInvoker(() =>
+            {
+                MessageBox.Show("升级过程中发生错误，请重启程序！\r\n原因：" + reason, "错误", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
+                this.Close();
+            }));
+        }
+
         void setProgressBar(int percent)
         {
             try
@@ -179,11 +191,7 @@ namespace UpgradeTool
                 }
                 else
                 {
-                    Invoke(new MethodInvoker(() =>
-                    {
-                        MessageBox.Show("升级过程中发生错误，请重启程序！\r\n原因：" + reason, "错误", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
-                        this.Close();
-                    }));
+                    showErrorAndClose(reason);
                     return;
                 }
 
@@ -219,11 +227,7 @@ namespace UpgradeTool
                 Log.WriteLog("upgradeTool BeginUpdate():\r\n" + ex.ToString());
                 try
                 {
-                    Invoke(new MethodInvoker(() =>
-                    {
-                        MessageBox.Show("升级过程中发生错误，请重启程序！\r\n原因：" + ex.Message, "错误", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
-                        this.Close();
-                    }));
+                    showErrorAndClose(ex.Message);
                 }
                 catch (Exception exClose)
                 {
