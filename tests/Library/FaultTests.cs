@@ -6,6 +6,7 @@ using Com.Dalvedex.Business;
 using Com.Dalvedex.Common;
 using Com.Dalvedex.Data;
 using Com.Dalvedex.Service;
+using Com.Dalvedex.Service.Interface;
 using Xunit;
 
 namespace Dalvedex.Tests
@@ -99,6 +100,21 @@ namespace Dalvedex.Tests
 
             Assert.Equal(5, EntityTool.GetEntity<OrderZhuoTai>("UID='" + zhuoTai.UID + "'").ZTPeopleNum);
             Assert.Equal(5, EntityTool.GetEntity<OrderInfo>("UID='" + orderID + "'").TotalPeopleNum);
+        }
+
+        /// <summary>
+        /// 手机端查角色权限：RightIds 里整项比较，权限号是别的权限号的一部分时不算有权限
+        /// </summary>
+        [Fact]
+        public void RightByUserIDMatchesWholeRightIdsOfTheRole()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new SysGroupUser { UID = "user06", GroupID = 1, StoreID = 1, UserID = "0006", TrueName = "服务员", Password = "", Telephone = "", PasswordBak = "", LastCheckTime = now, AddTime = now, AddUser = "", UpdateTime = now, UpdateUser = "", IsEnable = true }.Insert());
+            Assert.True(new BaseJueSe { UID = "juese06", Name = "服务员", StoreID = 1, RightIds = "2001,2002", AddUser = "", AddTime = now, UpdateUser = "", UpdateTime = now }.Insert());
+            Assert.True(new BaseUserJueSe { UID = "userjuese06", UserID = "user06", JueSeUID = "juese06", StoreID = 1, AddUser = "", AddTime = now, UpdateUser = "", UpdateTime = now }.Insert());
+
+            Assert.Equal("true", FlowInterface.Instance.GetRightByUserID("user06", "2002"));
+            Assert.Equal("false", FlowInterface.Instance.GetRightByUserID("user06", "200"));
         }
     }
 }

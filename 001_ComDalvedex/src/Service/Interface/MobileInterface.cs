@@ -273,8 +273,10 @@ namespace Com.Dalvedex.Service.Interface
             sql = "select * from BaseUserJueSe with(nolock) where UserID='" + EscapeSqlText(UserID) + "'";
             foreach (DataRow dataRow in DataManager.Instance.ExecuteQueryReturnTable(sql, null).Rows)
             {
-                sql = "select * from BaseJueSe with(nolock) where UID='" + dataRow["JueSeUID"] + "' and RightIds like '%" + EscapeSqlText(RightID) + "%'";
-                if (DataManager.Instance.ExecuteQueryReturnTable(sql, null).Rows.Count > 0)
+                // RightIds 是逗号分隔的权限号：整项比较，不按子串匹配
+                sql = "select * from BaseJueSe with(nolock) where UID='" + dataRow["JueSeUID"] + "'";
+                DataTable jueSe = DataManager.Instance.ExecuteQueryReturnTable(sql, null);
+                if (jueSe.Rows.Count > 0 && ("," + jueSe.Rows[0]["RightIds"] + ",").Contains("," + RightID + ","))
                 {
                     return "true";
                 }
