@@ -484,5 +484,15 @@ namespace Dalvedex.Tests
             JObject result = JObject.Parse(JavaScriptInterop.Instance.callBaseDataHandler("HasUserRight", JsonTool.Serialize(new object[] { Lib.UserID, 1 })));
             Assert.True(result.Value<int>("ResultCode") == 0, result.ToString());
         }
+
+        /// <summary>
+        /// 还没有当前台卡时，客人报的台卡号带“号”字：下一个台卡是报的号加一
+        /// </summary>
+        [Fact]
+        public void NextTaiKaAfterAReportedNumberWithHaoSuffixIsThatNumberPlusOne()
+        {
+            Settings.SetLocalSettings("curtaikahao", "");
+            Assert.Equal(6, TaiKaHandler.Instance.SetNextTaiKaHao("5号").Data);
+        }
     }
 }

@@ -113,9 +113,9 @@ namespace Com.Dalvedex.Handlers
             if (!showTaiKaHao.Equals(curTaiKaHao) && !showTaiKaHao.Equals(curTaiKaHao + "号"))
             {
                 // When the reported number differs, the current number is returned as is; with no
-                // current number it is the reported number plus one, which throws if that is not
-                // an integer.
-                result.Data = string.IsNullOrWhiteSpace(curTaiKaHao) ? (int.Parse(showTaiKaHao) + 1) : curTaiKaHao;
+                // current number it is the reported number (a "号" suffix dropped) plus one, or the
+                // default number when that is not an integer.
+                result.Data = string.IsNullOrWhiteSpace(curTaiKaHao) ? (int.TryParse(showTaiKaHao.TrimEnd('号'), out taiKaHao) ? taiKaHao + 1 : (object)Settings.GetLocalSetting("defaulttaikahao", "")) : curTaiKaHao;
                 return result;
             }
 
