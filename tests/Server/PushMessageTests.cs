@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using System.Web;
 using Com.Dalvedex.Common;
 using Com.Dalvedex.Data;
 using Com.Dalvedex.Service;
@@ -52,6 +53,22 @@ namespace Dalvedex.Tests
                 Push("PreOrderChanaged:1");
                 Assert.Equal(1, DataManager.Instance.ExecuteQueryReturnTable("SELECT UID FROM HisPreordain WHERE UID=?", new object[] { marker }).Rows.Count);
             }
+        }
+
+        /// <summary>
+        /// 支付端的 SignalR 连接（isMulty）：连接请求的查询串里 Multi=1
+        /// </summary>
+        [Fact]
+        public void PaySignalRClientSendsTheMultiFlag()
+        {
+            string query = null;
+            using (Lib.Serve(context => { query = query ?? context.Request.Url.Query; context.Response.StatusCode = 500; context.Response.Close(); }, out string url))
+            {
+                var client = new SignalRClient(1, "pay", url, true);
+                client.ConnectAsync();
+                client.Stop();
+            }
+            Assert.Equal("1", HttpUtility.ParseQueryString(query)["Multi"]);
         }
     }
 }

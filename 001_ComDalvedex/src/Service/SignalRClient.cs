@@ -141,7 +141,7 @@ namespace Com.Dalvedex.Service
             _url = url;
             // The query string becomes "StoreID=<id>&Type=<topic>", with the Multi flag added for
             // pay clients. BuildConnection later appends IsForce.
-            _param = "StoreID=" + _storeID.ToString() + "&Type=" + _topic + (isMulty ? "&Multi = 1" : "");
+            _param = "StoreID=" + _storeID.ToString() + "&Type=" + _topic + (isMulty ? "&Multi=1" : "");
 
             // Set one hour in the past so the 10 s and 20 s throttles do not block the first
             // connect or disconnect.
