@@ -150,6 +150,19 @@ namespace Dalvedex.Tests
             }
         }
 
+        /// <summary>
+        /// 自助称重改菜：同一请求里有一道找不到的菜时报失败，前面的菜也不存
+        /// </summary>
+        [Fact]
+        public void SelfWeighChangeWithAnUnknownDishFailsAndSavesNothing()
+        {
+            LibraryTests.Call("SelfWeightHandler", "Init");
+            JObject saved = LibraryTests.Call("SelfWeightHandler", "SaveOrderDish", "[{\"UID\":\"" + Lib.DishID + "\",\"DishNum\":2},{\"UID\":\"nodish\",\"DishNum\":1}]");
+            Assert.Equal("未找到品项！", saved.Value<string>("Message"));
+            Assert.Equal(1, saved.Value<int>("ResultCode"));
+            Assert.DoesNotContain(SelfWeightHandler.Instance.GetBillInfo(), b => b.DishID == Lib.DishID);
+        }
+
         [Fact]
         public void TimeCardIsReadAndUsedOnce()
         {

@@ -425,7 +425,7 @@ namespace Com.Dalvedex.Handlers
                     {
                         result.SetFail(errorMsg);
 
-                        break;
+                        return result;
                     }
 
                     sqlArray.AddRange(sqlAdd);
@@ -458,7 +458,7 @@ namespace Com.Dalvedex.Handlers
                     {
                         result.SetFail(errorMsg);
 
-                        break;
+                        return result;
                     }
 
                     sqlArray.Add(sqlUpdate);
