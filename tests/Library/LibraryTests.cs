@@ -178,6 +178,23 @@ namespace Dalvedex.Tests
         }
 
         /// <summary>
+        /// 套餐明细换成称重菜（ConfirmSelectPackageDish）：新明细和加称重菜一样记为数量未确认
+        /// </summary>
+        [Fact]
+        public void PackageItemReplacedByAWeighedDishIsLeftUnconfirmed()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new BaseDish { UID = "wrep01", TypeID = "type01", DishCode = "wrep01", DishName = "称重鲈鱼", UnitName = "千克", SalePrice = 60m, ChangeWeight = true, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Assert.True(DataManager.Instance.ExecuteNonQuery("INSERT INTO BasePackageReplaceDish (UID, PackageID, PackageDishID, ReplaceDishID, DishNumber) VALUES ('rep01', 'tc01', ?, 'wrep01', 1)", new object[] { Lib.DishID }));
+            Cache.ClearAll();
+            Assert.True(new OrderPackageDishDetail { UID = "pkd02", OrderID = "pkorder02", OrderZhuoTaiDishID = "pkz02", PackageID = "tc01", DishID = Lib.DishID, DishName = "宫保鸡丁", UnitName = "份", DishNum = 1, IsSelect = true, DishNumOK = true, DishPrice = 12.5m, DishStatusID = 2, AddTime = now, UpdateTime = now }.Insert());
+            string group = JsonTool.Serialize(new[] { new[] { new { UID = "rep01", UnitNum = 1, DishID = "wrep01", DefaultDishID = Lib.DishID, DishNumber = 1, ZuoFaIDs = "", ZuoFaNames = "", KouWeiIDS = "", KouWeiNames = "" } } });
+            JObject confirmed = Call("OperationHandler", "ConfirmSelectPackageDish", "pkz02", "[]", group, "");
+            Assert.True(confirmed.Value<int>("ResultCode") == 0, confirmed.ToString());
+            Assert.False(EntityTool.GetEntity<OrderPackageDishDetail>("OrderZhuoTaiDishID='pkz02'").DishNumOK);
+        }
+
+        /// <summary>
         /// 沽清：按天限量 2 份，快餐单点到第 3 份被拒；退菜原因“沽清”把余量设成 0；删除沽清后又能点；沽清上传到产品服务器
         /// </summary>
         [Fact]
