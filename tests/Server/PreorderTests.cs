@@ -9,7 +9,7 @@ using Xunit;
 namespace Dalvedex.Tests
 {
     /// <summary>
-    /// 预订：预订记录上传到产品服务器的替身，开台后预点菜和它的配菜转成账单品项（页面的 callHandler）
+    /// 预订：预订记录上传到产品服务器的替身，开台后预点菜、它的配菜和套餐明细转成账单品项（页面的 callHandler）
     /// </summary>
     public class PreorderTests
     {
@@ -46,6 +46,26 @@ namespace Dalvedex.Tests
             Assert.Equal(3m, (decimal)dish["DishNum"]);
             Assert.Equal(75m, (decimal)dish["DishTotalMoney"]);
             Assert.Equal((string)dish["UID"], (string)Assert.Single(converted["Data"]["orderZhuoTaiDishesInPackage"])["ParentID"]);
+        }
+
+        /// <summary>
+        /// 预点的套餐转成账单品项：套餐明细的金额按明细自己的单价和数量（12.5 × 1），不按套餐的
+        /// </summary>
+        [Fact]
+        public void PreorderedPackageDetailIsPricedByItsOwnDish()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new BaseDish { UID = "tcpre01", TypeID = "type01", DishCode = "tcpre01", DishName = "双人套餐", UnitName = "份", SalePrice = 50m, IsPackage = true, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Assert.True(new BaseTingMianLouCeng { UID = "lcpre2", TMLCName = "包间二区", Description = "", IsEnable = true, StoreID = 1, AddTime = now, UpdateTime = now }.Insert());
+            Assert.True(new BaseZhuoTai { UID = "ztpre2", ZTCode = "bj2", ZTName = "包间二", TMLCID = "lcpre2", DisplayID = 2, StoreID = 1, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Cache.ClearAll();
+            Assert.True(new OrderZhuoTai { UID = "ozpre2", StoreID = 1, OrderID = "opre2", ZhuoTaiID = "ztpre2", ZhuoTaiName = "包间二", ZTPeopleNum = 2, Memo = "", BAK1 = "", BAK2 = "", AddUser = Lib.UserID, AddTime = now, UpdateUser = Lib.UserID, UpdateTime = now }.Insert());
+            Assert.True(new PreorderDish { UID = "pd11", PreorderID = "pre02", DishID = "tcpre01", DishName = "双人套餐", DishNum = 2, UnitID = "", UnitName = "份", ZuoFaIDs = "", ZuoFaNames = "", KouWeiIDs = "", KouWeiNames = "", DishPrice = 50m, DishTotalMoney = 100m, DishStatusDesc = "", AddUser = Lib.UserID, AddTime = now, Memo1 = "", Memo2 = "", Memo3 = "", ParentID = "" }.Insert());
+            Assert.True(new PreorderPackageDish { UID = "ppd11", PreorderID = "pre02", PreorderDishID = "pd11", PackageID = "tcpre01", DishID = Lib.DishID, DishName = "宫保鸡丁", DishNum = 1, UnitID = "", UnitName = "份", IsSelect = 0, ZuoFaIDs = "", ZuoFaNames = "", KouWeiIDs = "", KouWeiNames = "", DishPrice = 12.5m, DishTotalMoney = 12.5m, DishStatusDesc = "", AddUser = Lib.UserID, AddTime = now, Memo1 = "", Memo2 = "", Memo3 = "", BasePackageDishUID = "", GroupID = 1, StoreID = 1 }.Insert());
+
+            JObject converted = LibraryTests.Call("OperationHandler", "ConvertFromPreordainDish", "ozpre2", "pre02");
+            Assert.True(converted.Value<int>("ResultCode") == 0, converted.ToString());
+            Assert.Equal(12.5m, (decimal)Assert.Single(converted["Data"]["orderPackageDishDetails"])["DishTotalMoney"]);
         }
     }
 }

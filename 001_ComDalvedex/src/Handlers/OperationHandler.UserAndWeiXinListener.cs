@@ -349,7 +349,7 @@ namespace Com.Dalvedex.Handlers
                                 orderPackageDishDetail.DishPrice = packageBaseDish.SalePrice;
                                 orderPackageDishDetail.DishVIPPrice = packageBaseDish.MemberPrice;
                                 orderPackageDishDetail.DishWebPrice = packageBaseDish.WebPrice;
-                                orderPackageDishDetail.DishTotalMoney = Formatter.GetMoneyBaseUnit(orderZhuoTaiDish.DishPrice * Math.Abs(orderZhuoTaiDish.DishNum), baseDish.UnitName);
+                                orderPackageDishDetail.DishTotalMoney = Formatter.GetMoneyBaseUnit(orderPackageDishDetail.DishPrice * Math.Abs(orderPackageDishDetail.DishNum), orderPackageDishDetail.UnitName);
                                 orderPackageDishDetail.DishZheKouMoney = 0;
                                 // Package details carry no discount, so the amount paid equals the
                                 // total.
