@@ -67,5 +67,28 @@ namespace Dalvedex.Tests
             Assert.True(converted.Value<int>("ResultCode") == 0, converted.ToString());
             Assert.Equal(12.5m, (decimal)Assert.Single(converted["Data"]["orderPackageDishDetails"])["DishTotalMoney"]);
         }
+
+        /// <summary>
+        /// 预点了两份套餐：每份套餐只带上自己的套餐明细（按 PreorderDishID），不带另一份的
+        /// </summary>
+        [Fact]
+        public void EachPreorderedPackageGetsOnlyItsOwnDetails()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new BaseDish { UID = "tcpre03", TypeID = "type01", DishCode = "tcpre03", DishName = "单人套餐", UnitName = "份", SalePrice = 30m, IsPackage = true, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Assert.True(new BaseTingMianLouCeng { UID = "lcpre3", TMLCName = "包间三区", Description = "", IsEnable = true, StoreID = 1, AddTime = now, UpdateTime = now }.Insert());
+            Assert.True(new BaseZhuoTai { UID = "ztpre3", ZTCode = "bj3", ZTName = "包间三", TMLCID = "lcpre3", DisplayID = 3, StoreID = 1, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Cache.ClearAll();
+            Assert.True(new OrderZhuoTai { UID = "ozpre3", StoreID = 1, OrderID = "opre3", ZhuoTaiID = "ztpre3", ZhuoTaiName = "包间三", ZTPeopleNum = 2, Memo = "", BAK1 = "", BAK2 = "", AddUser = Lib.UserID, AddTime = now, UpdateUser = Lib.UserID, UpdateTime = now }.Insert());
+            foreach (string uid in new[] { "pd31", "pd32" })
+            {
+                Assert.True(new PreorderDish { UID = uid, PreorderID = "pre03", DishID = "tcpre03", DishName = "单人套餐", DishNum = 1, UnitID = "", UnitName = "份", ZuoFaIDs = "", ZuoFaNames = "", KouWeiIDs = "", KouWeiNames = "", DishPrice = 30m, DishTotalMoney = 30m, DishStatusDesc = "", AddUser = Lib.UserID, AddTime = now, Memo1 = "", Memo2 = "", Memo3 = "", ParentID = "" }.Insert());
+                Assert.True(new PreorderPackageDish { UID = "p" + uid, PreorderID = "pre03", PreorderDishID = uid, PackageID = "tcpre03", DishID = Lib.DishID, DishName = "宫保鸡丁", DishNum = 1, UnitID = "", UnitName = "份", IsSelect = 0, ZuoFaIDs = "", ZuoFaNames = "", KouWeiIDs = "", KouWeiNames = "", DishPrice = 12.5m, DishTotalMoney = 12.5m, DishStatusDesc = "", AddUser = Lib.UserID, AddTime = now, Memo1 = "", Memo2 = "", Memo3 = "", BasePackageDishUID = "", GroupID = 1, StoreID = 1 }.Insert());
+            }
+
+            JObject converted = LibraryTests.Call("OperationHandler", "ConvertFromPreordainDish", "ozpre3", "pre03");
+            Assert.True(converted.Value<int>("ResultCode") == 0, converted.ToString());
+            Assert.Equal(2, ((JArray)converted["Data"]["orderPackageDishDetails"]).Count);
+        }
     }
 }

@@ -71,8 +71,8 @@ namespace Com.Dalvedex.Handlers
             // This is the promotion list for the current moment, keyed by DishID. It is read once
             // so that every dish in this conversion is priced against the same list.
             SortedList<string, BaseDishCuXiaoDetail> cuXiaoDishes = BaseDataHandler.Instance.GetCurrentCuXiaoDishes();
-            // These are the set-meal contents for the whole pre-order. They are not keyed to a
-            // particular parent dish.
+            // These are the set-meal contents for the whole pre-order. Each set-meal item below
+            // takes only its own rows.
             List<PreorderPackageDish> packageDishes = EntityTool.GetEntityList<PreorderPackageDish>("PreorderID = '" + safePreordainUID + "'");
             List<OrderZhuoTaiDish> orderZhuoTaiDishesInPackage = new List<OrderZhuoTaiDish>();//套餐中的子品项
             //加独立挂菜的品项
@@ -309,9 +309,9 @@ namespace Com.Dalvedex.Handlers
                     {
                         // Detail display order restarts at 1 for each set-meal item.
                         int packageDisplayOrder = 0;
-                        // Every pre-ordered package row is attached to this set-meal item. The
-                        // rows are not filtered by package ID.
-                        foreach (PreorderPackageDish packageDish in packageDishes)
+                        // Only the pre-ordered package rows of this set-meal dish (by
+                        // PreorderDishID) are attached to this set-meal item.
+                        foreach (PreorderPackageDish packageDish in packageDishes.Where(o => string.Equals(o.PreorderDishID, parentDish.UID)))
                         {
                             OrderPackageDishDetail orderPackageDishDetail = new OrderPackageDishDetail();
                             BaseDish packageBaseDish = BaseDataHandler.Instance.GetBaseDishRelatedTingMian(baseZhuoTai.TMLCID, packageDish.DishID);
