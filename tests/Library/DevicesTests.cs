@@ -432,6 +432,30 @@ namespace Dalvedex.Tests
             }
         }
 
+        /// <summary>
+        /// 记录打印状态：单据记的状态与打印机的实时状态不符时，状态事件报打印机现在的状态
+        /// </summary>
+        [Fact]
+        public void PrintDataStatusEventReportsThePrintersLiveState()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new BasePrinter { UID = "prnst", StoreID = 1, Name = "前台", PrinterType = (int)E_PRINTER_TYPE.网络打印机, IPAddress = "127.0.0.1", ComPort = "1", IsEnable = true, DanJuList = "", RelatedPrinter = "", AddTime = now, UpdateTime = now }.Insert());
+            JavaScriptInterop.Instance.clearCache("BasePrinter");
+            Printer.GetPrinter("prnst").PrintState = E_PRINT_STATE.打印异常;
+            var reported = new List<string>();
+            Printer.PrintEventHanler changed = (sender, e) => { if (((PrintDataStruct)sender).PrinterID == "prnst") { reported.Add(e.Message); } };
+            Printer.PrintDataStatusChanged += changed;
+            try
+            {
+                Printer.RecordPrintState(new PrintDataStruct("prnst", "单据", E_PRINT_STATE.打印正常));
+            }
+            finally
+            {
+                Printer.PrintDataStatusChanged -= changed;
+            }
+            Assert.Equal(new[] { E_PRINT_STATE.打印异常.ToString() }, reported);
+        }
+
         [Fact]
         public void InvoiceQrCodeOfABillDecodesToItsUrl()
         {

@@ -477,7 +477,7 @@ namespace Com.Dalvedex.Print
             //数据对象跟实时状态不符，触发状态事件
             if (data.PrinterState != printer.PrintState)
             {
-                Printer.OnPrintDataStatusChanged(data, data.PrinterState);
+                Printer.OnPrintDataStatusChanged(data, printer.PrintState);
             }
 
             //重试3次
