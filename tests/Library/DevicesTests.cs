@@ -456,6 +456,15 @@ namespace Dalvedex.Tests
             Assert.Equal(new[] { E_PRINT_STATE.打印异常.ToString() }, reported);
         }
 
+        /// <summary>
+        /// Code128B 条码（GS k 73）：数据以码集选择 {B 开头，长度连它一起算
+        /// </summary>
+        [Fact]
+        public void Code128BBarcodeCommandStartsWithTheCodeSetSelector()
+        {
+            Assert.Equal("\x1dk" + (char)73 + (char)7 + "{B12345", new PrinterCMD().CmdTiaoMaPrint("12345", E_TIAOMA_CODE.Code128B));
+        }
+
         [Fact]
         public void InvoiceQrCodeOfABillDecodesToItsUrl()
         {

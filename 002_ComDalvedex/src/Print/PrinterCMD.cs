@@ -258,7 +258,7 @@ namespace Com.Dalvedex.Print
             }
             else if (code == E_TIAOMA_CODE.Code128B)
             {
-                return "\x1dk" + (char)73 + (char)numstr.Length + numstr;
+                return "\x1dk" + (char)73 + (char)(numstr.Length + 2) + "{B" + numstr;
             }
             else
             {
