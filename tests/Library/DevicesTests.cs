@@ -465,6 +465,24 @@ namespace Dalvedex.Tests
             Assert.Equal("\x1dk" + (char)73 + (char)7 + "{B12345", new PrinterCMD().CmdTiaoMaPrint("12345", E_TIAOMA_CODE.Code128B));
         }
 
+        /// <summary>
+        /// 58 毫米退赠单：退了半份菜，退菜数量是小数也照样出单
+        /// </summary>
+        [Fact]
+        public void ReturnAndGiftReport58PrintsAHalfPortionReturned()
+        {
+            string orderID = LibraryTests.QuickMeal(2);
+            string dishUID = EntityTool.GetEntity<OrderZhuoTaiDish>("OrderID='" + orderID + "'").UID;
+            Assert.Equal(0, LibraryTests.Call("OperationHandler", "TuiCai", dishUID, 0.5, "不要了", Lib.UserID, false).Value<int>("ResultCode"));
+            Assert.Equal(0, LibraryTests.Call("OperationHandler", "UpdateOrderReturnOrderInfo", orderID).Value<int>("ResultCode"));
+            LibraryTests.PayCashAndClose(orderID, 20);
+
+            string text = new TuiDanZengSongReport58().Generate(DateTime.Today, DateTime.Now.AddMinutes(1), "0", "0", "0", new List<string> { "type01" }, new List<string>(), out bool hasData);
+            Assert.True(hasData);
+            Assert.Contains("不要了：", text);
+            Assert.Contains("0.5份", text);
+        }
+
         [Fact]
         public void InvoiceQrCodeOfABillDecodesToItsUrl()
         {

@@ -363,7 +363,7 @@ namespace Com.Dalvedex.Print
 
                 //按照排序规则将退菜出力结果按照类型组合输出
                 string typeDesc = "";
-                int sumTuiCaiNum = 0;
+                decimal sumTuiCaiNum = 0;
                 decimal sumTuiCaiMoney = 0;
                 for (int i = 0; i < myTuiCaiDishList.Count; i++)
                 {
@@ -385,12 +385,12 @@ namespace Com.Dalvedex.Print
                     // by 15 units. The columns are 15, 8 and 9 wide, matching the header text.
                     if (GetStrLength(tui.DishName) <= 15)
                     {
-                        sbr.Append(DanJu.GetPrintLine((FixStringLength(tui.DishName ?? "", 15)) + FixLeftStringLength(tui.sumTuiCaiNum.ToString()+tui.UnitName, 8, E_DANJU_FONT_SIZE.正常大小) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(tui.DishTotalMoney), 9, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                        sbr.Append(DanJu.GetPrintLine((FixStringLength(tui.DishName ?? "", 15)) + FixLeftStringLength(Formatter.DecimalFormatter(tui.sumTuiCaiNum)+tui.UnitName, 8, E_DANJU_FONT_SIZE.正常大小) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(tui.DishTotalMoney), 9, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
                     else
                     {
                         sbr.Append(DanJu.GetPrintLine(tui.DishName, E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
-                        sbr.Append(DanJu.GetPrintLine((FixLeftStringLength(" ", 15, E_DANJU_FONT_SIZE.正常大小) + FixLeftStringLength(tui.sumTuiCaiNum.ToString()+tui.UnitName, 8, E_DANJU_FONT_SIZE.正常大小) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(tui.DishTotalMoney), 9, E_DANJU_FONT_SIZE.正常大小)), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                        sbr.Append(DanJu.GetPrintLine((FixLeftStringLength(" ", 15, E_DANJU_FONT_SIZE.正常大小) + FixLeftStringLength(Formatter.DecimalFormatter(tui.sumTuiCaiNum)+tui.UnitName, 8, E_DANJU_FONT_SIZE.正常大小) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(tui.DishTotalMoney), 9, E_DANJU_FONT_SIZE.正常大小)), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
 
                 }
@@ -398,7 +398,7 @@ namespace Com.Dalvedex.Print
                 //按照类型归类后输出菜品全部类型的合计行
                 sbr.Append(PrintBlank());
                 // The total row is printed in double height, unlike the detail rows.
-                sbr.Append(DanJu.GetPrintLine((FixStringLength("合计", 15)) + FixLeftStringLength(sumTuiCaiNum.ToString() ?? "", 8, E_DANJU_FONT_SIZE.正常大小) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(sumTuiCaiMoney), 9, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.两倍高));
+                sbr.Append(DanJu.GetPrintLine((FixStringLength("合计", 15)) + FixLeftStringLength(Formatter.DecimalFormatter(sumTuiCaiNum) ?? "", 8, E_DANJU_FONT_SIZE.正常大小) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(sumTuiCaiMoney), 9, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.两倍高));
                 sbr.Append(PrintBlank());
 
 
@@ -473,7 +473,7 @@ namespace Com.Dalvedex.Print
 
                 //按照排序规则将赠送出力结果按照类型组合输出
                 string typeDesc = "";
-                int sumZengSongNum = 0;
+                decimal sumZengSongNum = 0;
                 decimal sumZengSongMoney = 0;
                 for (int i = 0; i < myZengSongDishList.Count; i++)
                 {
@@ -491,19 +491,19 @@ namespace Com.Dalvedex.Print
                     }
                     if (GetStrLength(zeng.DishName) <= 15)
                     {
-                        sbr.Append(DanJu.GetPrintLine((FixStringLength(zeng.DishName ?? "", 15)) + FixLeftStringLength(zeng.sumZengSongNum.ToString()+zeng.UnitName, 8, E_DANJU_FONT_SIZE.正常大小) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(zeng.DishTotalMoney), 9, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                        sbr.Append(DanJu.GetPrintLine((FixStringLength(zeng.DishName ?? "", 15)) + FixLeftStringLength(Formatter.DecimalFormatter(zeng.sumZengSongNum)+zeng.UnitName, 8, E_DANJU_FONT_SIZE.正常大小) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(zeng.DishTotalMoney), 9, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
                     else
                     {
                         sbr.Append(DanJu.GetPrintLine(zeng.DishName, E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
-                        sbr.Append(DanJu.GetPrintLine((FixLeftStringLength(" ", 15, E_DANJU_FONT_SIZE.正常大小) + FixLeftStringLength(zeng.sumZengSongNum.ToString()+zeng.UnitName, 8, E_DANJU_FONT_SIZE.正常大小) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(zeng.DishTotalMoney), 9, E_DANJU_FONT_SIZE.正常大小)), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
+                        sbr.Append(DanJu.GetPrintLine((FixLeftStringLength(" ", 15, E_DANJU_FONT_SIZE.正常大小) + FixLeftStringLength(Formatter.DecimalFormatter(zeng.sumZengSongNum)+zeng.UnitName, 8, E_DANJU_FONT_SIZE.正常大小) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(zeng.DishTotalMoney), 9, E_DANJU_FONT_SIZE.正常大小)), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.正常大小));
                     }
 
                 }
 
                 //按照类型归类后输出菜品全部类型的合计行
                 sbr.Append(PrintBlank());
-                sbr.Append(DanJu.GetPrintLine((FixStringLength("合计", 15)) + FixLeftStringLength(sumZengSongNum.ToString() ?? "", 8, E_DANJU_FONT_SIZE.正常大小) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(sumZengSongMoney), 9, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.两倍高));
+                sbr.Append(DanJu.GetPrintLine((FixStringLength("合计", 15)) + FixLeftStringLength(Formatter.DecimalFormatter(sumZengSongNum) ?? "", 8, E_DANJU_FONT_SIZE.正常大小) + FixLeftStringLength(Formatter.DecimalMoneyFormatter(sumZengSongMoney), 9, E_DANJU_FONT_SIZE.正常大小), E_DANJU_ALIGN.居左, E_DANJU_FONT_SIZE.两倍高));
                 sbr.Append(PrintBlank());
 
 
@@ -520,8 +520,8 @@ namespace Com.Dalvedex.Print
         }
         /// <summary>
         /// Target for both queries' rows. Returned-dish rows fill sumTuiCaiNum and TuiCaiDesc, and
-        /// complimentary rows fill sumZengSongNum and ZengSongDesc. The counts are int while
-        /// DishNum is decimal.
+        /// complimentary rows fill sumZengSongNum and ZengSongDesc. The counts are decimal, like
+        /// DishNum.
         /// </summary>
         public class Dish
         {
@@ -532,13 +532,13 @@ namespace Com.Dalvedex.Print
             public decimal DishNum { get; set; }
 
             public decimal DishTotalMoney { get; set; }
-            public int sumTuiCaiNum { get; set; }
+            public decimal sumTuiCaiNum { get; set; }
 
             public String TuiCaiDesc { get; set; }
 
             public String UnitName { get; set; }
 
-            public int sumZengSongNum { get; set; }
+            public decimal sumZengSongNum { get; set; }
 
             public String ZengSongDesc { get; set; }
         }
