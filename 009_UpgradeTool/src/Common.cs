@@ -195,7 +195,8 @@ namespace UpgradeTool
                 //substr =》 SUBSTRING
                 if (strSql.IndexOf("substr") > -1 || strSql.IndexOf("SUBSTR") > -1)
                 {
-                    strSql = strSql.Replace("substr", "SUBSTRING");
+                    strSql = strSql.Replace("substring", "SUBSTR").Replace("SUBSTRING", "SUBSTR");
+                    strSql = strSql.Replace("substr", "SUBSTR");
                     strSql = strSql.Replace("SUBSTR", "SUBSTRING");
                 }
                 //length =》 LEN

@@ -50,6 +50,20 @@ namespace Dalvedex.Tests
         }
 
         /// <summary>
+        /// SQL Server 模式（Config.ini deviceactor=1）下小写的 substr 改成 SUBSTRING
+        /// </summary>
+        [Fact]
+        public void SqlServerMode_ChangeSqlTurnsSubstrIntoSubstring()
+        {
+            string app = Path.Combine(Path.GetTempPath(), "upg" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(app);
+            File.WriteAllText(Path.Combine(app, "Config.ini"), "[Setting]\r\ndeviceactor=1\r\n");
+            Ui.SaveDriver(app, typeof(UpgradeToolDriver).GetMethod("ChangeSql"));
+            Assert.Equal(0, Ui.RunDriver(app, "\"SELECT substr(name, 1, 2) FROM Dish\"", 60000));
+            Assert.Equal("SELECT SUBSTRING(name, 1, 2) FROM Dish", File.ReadAllText(Path.Combine(app, "sql.txt")));
+        }
+
+        /// <summary>
         /// 准备程序目录（Config.ini、version.ini、CanYin.db）和服务器目录（版本回答、升级包），运行升级工具后返回程序目录
         /// </summary>
         static string Run(string versionAnswer, Action<string> fillZip)
@@ -121,6 +135,16 @@ namespace Dalvedex.Tests
                 }
             };
             typeof(UpgradeTool.Form1).Assembly.EntryPoint.Invoke(null, new object[] { args });
+        }
+
+        /// <summary>
+        /// 在 Driver.exe 进程里运行：把 args[0] 经 Common.ChangeSql 转换后写到程序目录的 sql.txt
+        /// </summary>
+        public static void ChangeSql(string[] args)
+        {
+            string sql = args[0];
+            UpgradeTool.Common.ChangeSql(ref sql);
+            File.WriteAllText(Path.Combine(Application.StartupPath, "sql.txt"), sql);
         }
     }
 }
