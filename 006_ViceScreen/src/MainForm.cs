@@ -47,8 +47,6 @@ public partial class MainForm : Form
         timer3.Tick += Timer_Elapsed;
         Instance = this;
         NamedPipeServer.Start();
-        // Lets RotatePicture, which runs on a pool thread, set pictureBg without the cross-thread
-        // check raising.
         CheckForIllegalCrossThreadCalls = false;
     }
 
@@ -423,7 +421,7 @@ public partial class MainForm : Form
         // While the dish list is shown with dish pictures on, setLatestDishPic drives pictureBg
         // each tick and rotation would fight it.
         if (panelLeft.Visible && isShowDishPic) return;
-        Task.Factory.StartNew(() => { RotatePicture(); });
+        RotatePicture();
     }
 
     private void setLatestDishPic()
