@@ -49,13 +49,13 @@ namespace Dalvedex.Tests
         }
 
         /// <summary>
-        /// 预点的套餐转成账单品项：套餐明细的金额按明细自己的单价和数量（12.5 × 1），不按套餐的
+        /// 预点的套餐转成账单品项：套餐明细的金额按明细自己的单价和数量（12.5 × 1），提成按明细自己的菜品，都不按套餐的
         /// </summary>
         [Fact]
         public void PreorderedPackageDetailIsPricedByItsOwnDish()
         {
             DateTime now = DateTime.Now;
-            Assert.True(new BaseDish { UID = "tcpre01", TypeID = "type01", DishCode = "tcpre01", DishName = "双人套餐", UnitName = "份", SalePrice = 50m, IsPackage = true, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Assert.True(new BaseDish { UID = "tcpre01", TypeID = "type01", DishCode = "tcpre01", DishName = "双人套餐", UnitName = "份", SalePrice = 50m, TiChengPrice = 5m, IsPackage = true, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
             Assert.True(new BaseTingMianLouCeng { UID = "lcpre2", TMLCName = "包间二区", Description = "", IsEnable = true, StoreID = 1, AddTime = now, UpdateTime = now }.Insert());
             Assert.True(new BaseZhuoTai { UID = "ztpre2", ZTCode = "bj2", ZTName = "包间二", TMLCID = "lcpre2", DisplayID = 2, StoreID = 1, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
             Cache.ClearAll();
@@ -65,7 +65,9 @@ namespace Dalvedex.Tests
 
             JObject converted = LibraryTests.Call("OperationHandler", "ConvertFromPreordainDish", "ozpre2", "pre02");
             Assert.True(converted.Value<int>("ResultCode") == 0, converted.ToString());
-            Assert.Equal(12.5m, (decimal)Assert.Single(converted["Data"]["orderPackageDishDetails"])["DishTotalMoney"]);
+            JToken detail = Assert.Single(converted["Data"]["orderPackageDishDetails"]);
+            Assert.Equal(12.5m, (decimal)detail["DishTotalMoney"]);
+            Assert.Equal(0m, (decimal)detail["DishTiChengMoney"]);
         }
 
         /// <summary>

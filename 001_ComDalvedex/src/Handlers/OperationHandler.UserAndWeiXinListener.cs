@@ -355,7 +355,7 @@ namespace Com.Dalvedex.Handlers
                                 // total.
                                 orderPackageDishDetail.DishPaidMoney = orderPackageDishDetail.DishTotalMoney;
                                 orderPackageDishDetail.DishCostMoney = packageBaseDish.CostMoney;
-                                orderPackageDishDetail.DishTiChengMoney = baseDish.TiChengPrice;
+                                orderPackageDishDetail.DishTiChengMoney = packageBaseDish.TiChengPrice;
                                 orderPackageDishDetail.DishStatusDesc = packageDish.DishStatusDesc;
                                 //品项状态
                                 //0: 正常，1: 已称，2: 称未确，3: 已划菜，4: 已催菜，5: 餐中修改，6: 已退菜，7：已赠菜，8: 部退（退N个中的一部分）
