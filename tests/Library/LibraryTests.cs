@@ -243,6 +243,18 @@ namespace Dalvedex.Tests
         }
 
         /// <summary>
+        /// 沽清查看：菜名带英文双引号（12"披萨）时也列出，名称原样
+        /// </summary>
+        [Fact]
+        public void SoldOutListShowsADishWhoseNameHasAQuote()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new BaseDish { UID = "dish08", TypeID = "type01", DishCode = "08", DishName = "12\"披萨", UnitName = "份", SalePrice = 30m, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
+            Cache.ClearAll();
+            Assert.Equal("12\"披萨", GuQing.Instance.SearchDishAndGuQingStatus("-1", "披萨").Single()["DishName"]);
+        }
+
+        /// <summary>
         /// 满额赠菜（活动类型 2）：满 20 元送一份，快餐单 25 元时列出并应用；点到 50 元再应用，赠菜换成两份，账单上只留一条活动记录
         /// </summary>
         [Fact]

@@ -2891,7 +2891,8 @@ namespace Com.Dalvedex.Common
                 // or 0, not true or false; DateTime becomes a quoted local time in the form
                 // yyyy-MM-ddTHH:mm:ss with no zone, for example "2020-01-02T03:04:05"; primitive
                 // numbers and decimal are written unquoted through the culture's ToString;
-                // everything else becomes quoted text.
+                // everything else becomes quoted text, with quotes, backslashes and line breaks
+                // escaped.
                 for (int j = 0; j < tb.Columns.Count; j++)
                 {
                     // Type is looked up by column index, matching the cell index j.
@@ -2907,7 +2908,7 @@ namespace Com.Dalvedex.Common
                     else if (columnType.IsPrimitive || Equals(columnType, typeof(decimal)))
                         sbJson.Append("\"" + dicColumnName[j] + "\"" + ":" + tb.Rows[i][j] + ",");
                     else if (!isReplaceSpecialCh)
-                        sbJson.Append("\"" + dicColumnName[j] + "\"" + ":" + "\"" + tb.Rows[i][j] + "\",");
+                        sbJson.Append("\"" + dicColumnName[j] + "\"" + ":" + Newtonsoft.Json.JsonConvert.ToString(tb.Rows[i][j].ToString()) + ",");
                     else
                         sbJson.Append("\"" + dicColumnName[j] + "\"" + ":" + "\"" + CommonTool.ReplaceSpecialCh(tb.Rows[i][j].ToString()) + "\",");
                 }
