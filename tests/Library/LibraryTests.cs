@@ -255,6 +255,16 @@ namespace Dalvedex.Tests
         }
 
         /// <summary>
+        /// 数据库比对（SQL Server）：标准文件里 5 字节的 decimal（如 decimal(5,2) 的服务费）补列为 decimal(9,2)，存储仍是 5 字节，下次比对不再改
+        /// </summary>
+        [Fact]
+        public void FiveByteDecimalOfTheStandardFileIsAddedWithPrecisionNine()
+        {
+            var column = new Com.Dalvedex.Business.Comparison.DataColumns { ColumnName = "ServiceCharge", DataType = "decimal", Length = "5", Scale = "2", IsNullable = "1", DefaultValue = "" };
+            Assert.Contains("decimal(9,2)", new Com.Dalvedex.Business.Comparison.SQLComparison().GetAddColumnByTable("OrderInfo", column));
+        }
+
+        /// <summary>
         /// 满额赠菜（活动类型 2）：满 20 元送一份，快餐单 25 元时列出并应用；点到 50 元再应用，赠菜换成两份，账单上只留一条活动记录
         /// </summary>
         [Fact]

@@ -29,11 +29,12 @@ namespace Com.Dalvedex.Business.Comparison
             string strType = "";
             if (dataTypeByLen.Contains(dataType))
             {
-                // Stored length for decimal and numeric is halved byte storage, so it is doubled
-                // for precision; for example length 9 and scale 2 give (18,2).
+                // Stored length for decimal and numeric is byte storage (5, 9, 13 or 17); doubling
+                // it gives a precision with the same storage, for example length 9 and scale 2
+                // give (18,2). Only 5 bytes, which hold at most precision 9, give 9 instead of 10.
                 if (dataType == "decimal" || dataType == "numeric")
                 {
-                    strType = $"({int.Parse(len) * 2},{scale})";
+                    strType = $"({(len == "5" ? 9 : int.Parse(len) * 2)},{scale})";
                 }
                 else
                 {
