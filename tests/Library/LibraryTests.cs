@@ -265,6 +265,20 @@ namespace Dalvedex.Tests
         }
 
         /// <summary>
+        /// 页面登录：密码带英文单引号（it's）的用户输对密码能登录；手机端改成带单引号的密码后按它找得到操作员
+        /// </summary>
+        [Fact]
+        public void UserWhosePasswordHasAnApostropheLogsIn()
+        {
+            DateTime now = DateTime.Now;
+            Assert.True(new SysGroupUser { UID = "user04", GroupID = 1, StoreID = 1, UserID = "0004", TrueName = "服务员", Password = EncryptorManager.RSAEncrypt("it's"), Telephone = "", PasswordBak = "", LastCheckTime = now, AddTime = now, AddUser = "", UpdateTime = now, UpdateUser = "", IsEnable = true }.Insert());
+            Assert.True(JavaScriptInterop.Instance.login("0004", "it's"));
+            // 手机端改密码、按密码找操作员也一样
+            Assert.Equal("true", Com.Dalvedex.Service.Interface.FlowInterface.Instance.ResetGroupUserPassWord("user04", "o'k"));
+            Assert.NotEqual("", Com.Dalvedex.Service.Interface.FlowInterface.Instance.GetOperatorByPwd("0004", "o'k"));
+        }
+
+        /// <summary>
         /// 满额赠菜（活动类型 2）：满 20 元送一份，快餐单 25 元时列出并应用；点到 50 元再应用，赠菜换成两份，账单上只留一条活动记录
         /// </summary>
         [Fact]

@@ -267,7 +267,7 @@ namespace Com.Dalvedex.Business
             object o = DataManager.Instance.ExecuteScalar("SELECT Count(UID)  FROM SysGroupUser with(nolock) WHERE UserID = '"
                                                                             + userid?.Replace("'", "''") +
                                                                             "' AND Password = '" +
-                                                                            EncryptorManager.RSAEncrypt(pwd.Trim()) +
+                                                                            EncryptorManager.RSAEncrypt(pwd.Trim())?.Replace("'", "''") +
                                                                             "' AND IsEnable = 1");
             if (o != null && int.Parse(o.ToString()) > 0)
             {

@@ -432,7 +432,7 @@ namespace Com.Dalvedex.Service.Interface
 
         public string GetOperatorByPwd(string Operator_Code, string Operator_Password)
         {
-            string strSQLOperator = "SELECT * FROM SysGroupUser with(nolock) WHERE UserID = '" + Operator_Code.Trim().Replace("'", "''") + "' AND Password = '" + EncryptorManager.RSAEncrypt(Operator_Password.Trim()) + "'";
+            string strSQLOperator = "SELECT * FROM SysGroupUser with(nolock) WHERE UserID = '" + Operator_Code.Trim().Replace("'", "''") + "' AND Password = '" + EncryptorManager.RSAEncrypt(Operator_Password.Trim()).Replace("'", "''") + "'";
 
             DataTable dtOperator = DataManager.Instance.ExecuteQueryReturnTable(strSQLOperator);
             if (dtOperator.Rows.Count > 0)
@@ -445,7 +445,7 @@ namespace Com.Dalvedex.Service.Interface
         public string ResetGroupUserPassWord(string Operator_UID, string Operator_Password)
         {
 
-            string strSQLOperator = "UPDATE SysGroupUser set Password = '" + EncryptorManager.RSAEncrypt(Operator_Password.Trim()) + "' WHERE UID = '" + Operator_UID.Trim().Replace("'", "''") + "' ";
+            string strSQLOperator = "UPDATE SysGroupUser set Password = '" + EncryptorManager.RSAEncrypt(Operator_Password.Trim()).Replace("'", "''") + "' WHERE UID = '" + Operator_UID.Trim().Replace("'", "''") + "' ";
 
             if (DataManager.Instance.ExecuteNonQuery(strSQLOperator))
             {
