@@ -49,10 +49,10 @@ namespace Dalvedex.Tests
         }
 
         /// <summary>
-        /// 预点的套餐转成账单品项：套餐明细的金额按明细自己的单价和数量（12.5 × 1），提成按明细自己的菜品，都不按套餐的
+        /// 预点了两份套餐：每份只带上自己的套餐明细（按 PreorderDishID）；明细的金额按明细自己的单价和数量（12.5 × 1），提成按明细自己的菜品，都不按套餐的
         /// </summary>
         [Fact]
-        public void PreorderedPackageDetailIsPricedByItsOwnDish()
+        public void EachPreorderedPackageGetsOnlyItsOwnDetailsPricedByTheirOwnDish()
         {
             DateTime now = DateTime.Now;
             Assert.True(new BaseDish { UID = "tcpre01", TypeID = "type01", DishCode = "tcpre01", DishName = "双人套餐", UnitName = "份", SalePrice = 50m, TiChengPrice = 5m, IsPackage = true, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
@@ -60,37 +60,21 @@ namespace Dalvedex.Tests
             Assert.True(new BaseZhuoTai { UID = "ztpre2", ZTCode = "bj2", ZTName = "包间二", TMLCID = "lcpre2", DisplayID = 2, StoreID = 1, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
             Cache.ClearAll();
             Assert.True(new OrderZhuoTai { UID = "ozpre2", StoreID = 1, OrderID = "opre2", ZhuoTaiID = "ztpre2", ZhuoTaiName = "包间二", ZTPeopleNum = 2, Memo = "", BAK1 = "", BAK2 = "", AddUser = Lib.UserID, AddTime = now, UpdateUser = Lib.UserID, UpdateTime = now }.Insert());
-            Assert.True(new PreorderDish { UID = "pd11", PreorderID = "pre02", DishID = "tcpre01", DishName = "双人套餐", DishNum = 2, UnitID = "", UnitName = "份", ZuoFaIDs = "", ZuoFaNames = "", KouWeiIDs = "", KouWeiNames = "", DishPrice = 50m, DishTotalMoney = 100m, DishStatusDesc = "", AddUser = Lib.UserID, AddTime = now, Memo1 = "", Memo2 = "", Memo3 = "", ParentID = "" }.Insert());
-            Assert.True(new PreorderPackageDish { UID = "ppd11", PreorderID = "pre02", PreorderDishID = "pd11", PackageID = "tcpre01", DishID = Lib.DishID, DishName = "宫保鸡丁", DishNum = 1, UnitID = "", UnitName = "份", IsSelect = 0, ZuoFaIDs = "", ZuoFaNames = "", KouWeiIDs = "", KouWeiNames = "", DishPrice = 12.5m, DishTotalMoney = 12.5m, DishStatusDesc = "", AddUser = Lib.UserID, AddTime = now, Memo1 = "", Memo2 = "", Memo3 = "", BasePackageDishUID = "", GroupID = 1, StoreID = 1 }.Insert());
+            foreach (string uid in new[] { "pd11", "pd12" })
+            {
+                Assert.True(new PreorderDish { UID = uid, PreorderID = "pre02", DishID = "tcpre01", DishName = "双人套餐", DishNum = 2, UnitID = "", UnitName = "份", ZuoFaIDs = "", ZuoFaNames = "", KouWeiIDs = "", KouWeiNames = "", DishPrice = 50m, DishTotalMoney = 100m, DishStatusDesc = "", AddUser = Lib.UserID, AddTime = now, Memo1 = "", Memo2 = "", Memo3 = "", ParentID = "" }.Insert());
+                Assert.True(new PreorderPackageDish { UID = "p" + uid, PreorderID = "pre02", PreorderDishID = uid, PackageID = "tcpre01", DishID = Lib.DishID, DishName = "宫保鸡丁", DishNum = 1, UnitID = "", UnitName = "份", IsSelect = 0, ZuoFaIDs = "", ZuoFaNames = "", KouWeiIDs = "", KouWeiNames = "", DishPrice = 12.5m, DishTotalMoney = 12.5m, DishStatusDesc = "", AddUser = Lib.UserID, AddTime = now, Memo1 = "", Memo2 = "", Memo3 = "", BasePackageDishUID = "", GroupID = 1, StoreID = 1 }.Insert());
+            }
 
             JObject converted = LibraryTests.Call("OperationHandler", "ConvertFromPreordainDish", "ozpre2", "pre02");
             Assert.True(converted.Value<int>("ResultCode") == 0, converted.ToString());
-            JToken detail = Assert.Single(converted["Data"]["orderPackageDishDetails"]);
-            Assert.Equal(12.5m, (decimal)detail["DishTotalMoney"]);
-            Assert.Equal(0m, (decimal)detail["DishTiChengMoney"]);
-        }
-
-        /// <summary>
-        /// 预点了两份套餐：每份套餐只带上自己的套餐明细（按 PreorderDishID），不带另一份的
-        /// </summary>
-        [Fact]
-        public void EachPreorderedPackageGetsOnlyItsOwnDetails()
-        {
-            DateTime now = DateTime.Now;
-            Assert.True(new BaseDish { UID = "tcpre03", TypeID = "type01", DishCode = "tcpre03", DishName = "单人套餐", UnitName = "份", SalePrice = 30m, IsPackage = true, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
-            Assert.True(new BaseTingMianLouCeng { UID = "lcpre3", TMLCName = "包间三区", Description = "", IsEnable = true, StoreID = 1, AddTime = now, UpdateTime = now }.Insert());
-            Assert.True(new BaseZhuoTai { UID = "ztpre3", ZTCode = "bj3", ZTName = "包间三", TMLCID = "lcpre3", DisplayID = 3, StoreID = 1, IsEnable = true, AddTime = now, UpdateTime = now }.Insert());
-            Cache.ClearAll();
-            Assert.True(new OrderZhuoTai { UID = "ozpre3", StoreID = 1, OrderID = "opre3", ZhuoTaiID = "ztpre3", ZhuoTaiName = "包间三", ZTPeopleNum = 2, Memo = "", BAK1 = "", BAK2 = "", AddUser = Lib.UserID, AddTime = now, UpdateUser = Lib.UserID, UpdateTime = now }.Insert());
-            foreach (string uid in new[] { "pd31", "pd32" })
+            JArray details = (JArray)converted["Data"]["orderPackageDishDetails"];
+            Assert.Equal(2, details.Count);
+            Assert.All(details, detail =>
             {
-                Assert.True(new PreorderDish { UID = uid, PreorderID = "pre03", DishID = "tcpre03", DishName = "单人套餐", DishNum = 1, UnitID = "", UnitName = "份", ZuoFaIDs = "", ZuoFaNames = "", KouWeiIDs = "", KouWeiNames = "", DishPrice = 30m, DishTotalMoney = 30m, DishStatusDesc = "", AddUser = Lib.UserID, AddTime = now, Memo1 = "", Memo2 = "", Memo3 = "", ParentID = "" }.Insert());
-                Assert.True(new PreorderPackageDish { UID = "p" + uid, PreorderID = "pre03", PreorderDishID = uid, PackageID = "tcpre03", DishID = Lib.DishID, DishName = "宫保鸡丁", DishNum = 1, UnitID = "", UnitName = "份", IsSelect = 0, ZuoFaIDs = "", ZuoFaNames = "", KouWeiIDs = "", KouWeiNames = "", DishPrice = 12.5m, DishTotalMoney = 12.5m, DishStatusDesc = "", AddUser = Lib.UserID, AddTime = now, Memo1 = "", Memo2 = "", Memo3 = "", BasePackageDishUID = "", GroupID = 1, StoreID = 1 }.Insert());
-            }
-
-            JObject converted = LibraryTests.Call("OperationHandler", "ConvertFromPreordainDish", "ozpre3", "pre03");
-            Assert.True(converted.Value<int>("ResultCode") == 0, converted.ToString());
-            Assert.Equal(2, ((JArray)converted["Data"]["orderPackageDishDetails"]).Count);
+                Assert.Equal(12.5m, (decimal)detail["DishTotalMoney"]);
+                Assert.Equal(0m, (decimal)detail["DishTiChengMoney"]);
+            });
         }
     }
 }
