@@ -466,7 +466,7 @@ namespace Dalvedex.Tests
         }
 
         /// <summary>
-        /// 58 毫米退赠单：退了半份菜，退菜数量是小数也照样出单
+        /// 58 毫米退赠单：退了半份菜，退菜数量是小数也照样出单；赠送部分也按所选厅面筛选
         /// </summary>
         [Fact]
         public void ReturnAndGiftReport58PrintsAHalfPortionReturned()
@@ -474,6 +474,10 @@ namespace Dalvedex.Tests
             string orderID = LibraryTests.QuickMeal(2);
             string dishUID = EntityTool.GetEntity<OrderZhuoTaiDish>("OrderID='" + orderID + "'").UID;
             Assert.Equal(0, LibraryTests.Call("OperationHandler", "TuiCai", dishUID, 0.5, "不要了", Lib.UserID, false).Value<int>("ResultCode"));
+            Assert.True(new SysGroupUser { UID = "mgr26", GroupID = 1, StoreID = 1, UserID = "0026", TrueName = "店长", Password = "", Telephone = "", PasswordBak = "", LastCheckTime = DateTime.Now, AddTime = DateTime.Now, AddUser = "", UpdateTime = DateTime.Now, UpdateUser = "", IsEnable = true, IsManager = true }.Insert());
+            JavaScriptInterop.Instance.clearCache("SysGroupUser");
+            ResponsedResult gift = QianTai.ZengDan(dishUID, 1, "老客", "mgr26");
+            Assert.True(gift.Result, gift.ErrorInfo);
             Assert.Equal(0, LibraryTests.Call("OperationHandler", "UpdateOrderReturnOrderInfo", orderID).Value<int>("ResultCode"));
             LibraryTests.PayCashAndClose(orderID, 20);
 
@@ -481,6 +485,12 @@ namespace Dalvedex.Tests
             Assert.True(hasData);
             Assert.Contains("不要了：", text);
             Assert.Contains("0.5份", text);
+            Assert.Contains("老客", text);
+
+            // 只选别的厅面：赠送和退菜一样按厅面筛掉
+            Assert.True(new BaseTingMianLouCeng { UID = "lczs", TMLCName = "大厅", Description = "", IsEnable = true, StoreID = 1, AddTime = DateTime.Now, UpdateTime = DateTime.Now }.Insert());
+            text = new TuiDanZengSongReport58().Generate(DateTime.Today, DateTime.Now.AddMinutes(1), "0", "0", "0", new List<string> { "type01" }, new List<string> { "lczs" }, out hasData);
+            Assert.Contains("无赠送信息", text);
         }
 
         [Fact]

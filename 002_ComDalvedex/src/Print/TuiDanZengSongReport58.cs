@@ -183,11 +183,12 @@ namespace Com.Dalvedex.Print
         /// <param name="typeIDsForSql">菜品类型ID</param>
         /// <param name="sort">排序规则</param>
         /// <param name="canBieCondition">餐别查询条件</param>
+        /// <param name="tmlcCondition">厅面查询条件，赠送部分同样使用</param>
         /// <returns></returns>
-        private List<Dish> GetDishesForTuiZengDanJu(string typeIDsForSql, string sort, String canBieCondition, List<String> tmlcList)
+        private List<Dish> GetDishesForTuiZengDanJu(string typeIDsForSql, string sort, String canBieCondition, List<String> tmlcList, out string tmlcCondition)
         {
             string xiaoShouDanTypeMode = Settings.GetSystemConfig("XiaoShouDanTypeMode", "0");
-            string tmlcCondition = "";
+            tmlcCondition = "";
             if (tmlcList != null)
             {
                 for (int i = 0; i < tmlcList.Count; i++)
@@ -342,7 +343,7 @@ namespace Com.Dalvedex.Print
                 }
             }
             //查询出退菜明细
-            var myTuiCaiDishList = GetDishesForTuiZengDanJu(typeIDsForSql, sort, canBieCondition, tmlcList);
+            var myTuiCaiDishList = GetDishesForTuiZengDanJu(typeIDsForSql, sort, canBieCondition, tmlcList, out string tmlcCondition);
 
             try
             {
@@ -423,9 +424,9 @@ namespace Com.Dalvedex.Print
                + "HisOrderZhuoTaiDish.DishName,HisOrderZhuoTaiDish.DishPrice,HisOrderZhuoTaiDish.UnitName,"
                + "(sum(HisOrderZengSongDish.DishNum) * HisOrderZhuoTaiDish.DishPrice) as DishTotalMoney "
                + " FROM HisOrderZengSongDish INNER JOIN HisOrderInfo ON HisOrderZengSongDish.OrderID = HisOrderInfo.UID"
-               + " INNER JOIN  HisOrderZhuoTaiDish ON HisOrderZengSongDish.OrderZhuoTaiDishID = HisOrderZhuoTaiDish.UID "
+               + " INNER JOIN  HisOrderZhuoTaiDish ON HisOrderZengSongDish.OrderZhuoTaiDishID = HisOrderZhuoTaiDish.UID LEFT JOIN HisOrderZhuoTai ON HisOrderZhuoTai.UID = HisOrderZengSongDish.OrderZhuoTaiID LEFT JOIN BaseZhuoTai ON HisOrderZhuoTai.ZhuoTaiID = BaseZhuoTai.UID "
                + " INNER JOIN BaseDish ON BaseDish.UID = HisOrderZhuoTaiDish.DishID "
-               + " WHERE BaseDish.StatisticsTypeID IN (" + typeIDsForSql + ") " + canBieCondition
+               + " WHERE BaseDish.StatisticsTypeID IN (" + typeIDsForSql + ") " + canBieCondition + tmlcCondition
                + " GROUP BY HisOrderZengSongDish.ZengSongDesc,HisOrderZhuoTaiDish.DishName,HisOrderZhuoTaiDish.DishPrice,HisOrderZhuoTaiDish.UnitName";
             }
             else
@@ -434,8 +435,8 @@ namespace Com.Dalvedex.Print
                + "HisOrderZhuoTaiDish.DishName,HisOrderZhuoTaiDish.DishPrice,HisOrderZhuoTaiDish.UnitName,"
                + "(sum(HisOrderZengSongDish.DishNum) * HisOrderZhuoTaiDish.DishPrice) as DishTotalMoney "
                + " FROM HisOrderZengSongDish INNER JOIN HisOrderInfo ON HisOrderZengSongDish.OrderID = HisOrderInfo.UID"
-               + " INNER JOIN  HisOrderZhuoTaiDish ON HisOrderZengSongDish.OrderZhuoTaiDishID = HisOrderZhuoTaiDish.UID "
-               + " WHERE HisOrderZhuoTaiDish.DishTypeID IN (" + typeIDsForSql + ") " + canBieCondition
+               + " INNER JOIN  HisOrderZhuoTaiDish ON HisOrderZengSongDish.OrderZhuoTaiDishID = HisOrderZhuoTaiDish.UID LEFT JOIN HisOrderZhuoTai ON HisOrderZhuoTai.UID = HisOrderZengSongDish.OrderZhuoTaiID LEFT JOIN BaseZhuoTai ON HisOrderZhuoTai.ZhuoTaiID = BaseZhuoTai.UID "
+               + " WHERE HisOrderZhuoTaiDish.DishTypeID IN (" + typeIDsForSql + ") " + canBieCondition + tmlcCondition
                + " GROUP BY HisOrderZengSongDish.ZengSongDesc,HisOrderZhuoTaiDish.DishName,HisOrderZhuoTaiDish.DishPrice,HisOrderZhuoTaiDish.UnitName";
             }
 

@@ -196,14 +196,15 @@ namespace Com.Dalvedex.Print
         /// <param name="sort"></param>
         /// <param name="canBieCondition"></param>
         /// <param name="tmlcList"></param>
+        /// <param name="tmlcCondition">厅面查询条件，赠送部分同样使用</param>
         /// <returns></returns>
-        private List<Dish> GetDishesForTuiZengDanJu(string typeIDsForSql, string sort, string canBieCondition, List<string> tmlcList)
+        private List<Dish> GetDishesForTuiZengDanJu(string typeIDsForSql, string sort, string canBieCondition, List<string> tmlcList, out string tmlcCondition)
         {
             // Mode "1" filters by the dish's statistics type from BaseDish; any other value
             // filters by the dish type stored on the order line. The same setting is read again
             // for the complimentary section so both sections agree.
             string mode = Settings.GetSystemConfig("XiaoShouDanTypeMode", "0");
-            string tmlcCondition = "";
+            tmlcCondition = "";
             if (tmlcList != null)
             {
                 for (int i = 0; i < tmlcList.Count; i++)
@@ -333,7 +334,7 @@ namespace Com.Dalvedex.Print
                 }
                 typeIDsForSql.Append("'" + EscapeSqlValue(type) + "'");
             }
-            List<Dish> tuiCaiList = GetDishesForTuiZengDanJu(typeIDsForSql.ToString(), sort, canBieCondition, tmlcList);
+            List<Dish> tuiCaiList = GetDishesForTuiZengDanJu(typeIDsForSql.ToString(), sort, canBieCondition, tmlcList, out string tmlcCondition);
 
             // Any exception while building a section is swallowed, so the slip still prints with
             // that section cut short and the next section follows.
@@ -410,21 +411,20 @@ namespace Com.Dalvedex.Print
             string zengSongSql = "";
             if (mode == "1")
             {
-                // The complimentary query has no area join, so the selected areas do not filter
-                // this section, unlike the returned section.
+                // The complimentary query filters by the selected areas, as the returned section does.
                 zengSongSql = "SELECT HisOrderZengSongDish.ZengSongDesc,sum(HisOrderZengSongDish.DishNum) as sumZengSongNum,HisOrderZhuoTaiDish.DishName,HisOrderZhuoTaiDish.DishPrice,HisOrderZhuoTaiDish.UnitName,(sum(HisOrderZengSongDish.DishNum) * HisOrderZhuoTaiDish.DishPrice) as DishTotalMoney " +
                     " FROM HisOrderZengSongDish INNER JOIN HisOrderInfo ON HisOrderZengSongDish.OrderID = HisOrderInfo.UID INNER JOIN " +
-                    " HisOrderZhuoTaiDish ON HisOrderZengSongDish.OrderZhuoTaiDishID = HisOrderZhuoTaiDish.UID " +
+                    " HisOrderZhuoTaiDish ON HisOrderZengSongDish.OrderZhuoTaiDishID = HisOrderZhuoTaiDish.UID LEFT JOIN HisOrderZhuoTai ON HisOrderZhuoTai.UID = HisOrderZengSongDish.OrderZhuoTaiID LEFT JOIN BaseZhuoTai ON HisOrderZhuoTai.ZhuoTaiID = BaseZhuoTai.UID " +
                     " INNER JOIN BaseDish ON BaseDish.UID = HisOrderZhuoTaiDish.DishID" +
-                    " WHERE BaseDish.StatisticsTypeID IN (" + typeIDsForSql.ToString() + ") " + canBieCondition +
+                    " WHERE BaseDish.StatisticsTypeID IN (" + typeIDsForSql.ToString() + ") " + canBieCondition + tmlcCondition +
                     " GROUP BY HisOrderZengSongDish.ZengSongDesc,HisOrderZhuoTaiDish.DishName,HisOrderZhuoTaiDish.DishPrice,HisOrderZhuoTaiDish.UnitName";
             }
             else
             {
                 zengSongSql = "SELECT HisOrderZengSongDish.ZengSongDesc,sum(HisOrderZengSongDish.DishNum) as sumZengSongNum,HisOrderZhuoTaiDish.DishName,HisOrderZhuoTaiDish.DishPrice,HisOrderZhuoTaiDish.UnitName,(sum(HisOrderZengSongDish.DishNum) * HisOrderZhuoTaiDish.DishPrice) as DishTotalMoney " +
                     " FROM HisOrderZengSongDish INNER JOIN HisOrderInfo ON HisOrderZengSongDish.OrderID = HisOrderInfo.UID INNER JOIN " +
-                    " HisOrderZhuoTaiDish ON HisOrderZengSongDish.OrderZhuoTaiDishID = HisOrderZhuoTaiDish.UID " +
-                    " WHERE HisOrderZhuoTaiDish.DishTypeID IN (" + typeIDsForSql.ToString() + ") " + canBieCondition +
+                    " HisOrderZhuoTaiDish ON HisOrderZengSongDish.OrderZhuoTaiDishID = HisOrderZhuoTaiDish.UID LEFT JOIN HisOrderZhuoTai ON HisOrderZhuoTai.UID = HisOrderZengSongDish.OrderZhuoTaiID LEFT JOIN BaseZhuoTai ON HisOrderZhuoTai.ZhuoTaiID = BaseZhuoTai.UID " +
+                    " WHERE HisOrderZhuoTaiDish.DishTypeID IN (" + typeIDsForSql.ToString() + ") " + canBieCondition + tmlcCondition +
                     " GROUP BY HisOrderZengSongDish.ZengSongDesc,HisOrderZhuoTaiDish.DishName,HisOrderZhuoTaiDish.DishPrice,HisOrderZhuoTaiDish.UnitName";
             }
             if (sort == "1") //按数量排序
